@@ -1,0 +1,14 @@
+using System;
+
+namespace GingerCore.Config
+{
+    /// <summary>
+    /// Создание нового объекта обязательно во время создания контекста настройки
+    /// </summary>
+    public class ConfigCreateNewRequiedAttribute: Attribute
+    {
+        public ConfigCreateNewRequiedAttribute()
+        {
+        }
+    }
+}

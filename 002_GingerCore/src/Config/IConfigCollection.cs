@@ -1,0 +1,7 @@
+namespace GingerCore.Config
+{
+    internal interface IConfigCollection
+    {
+        string SerializeString { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace GingerCore.Config
+{
+    public class ParentConfigIDAttribute: Attribute
+    {
+        public ParentConfigIDAttribute()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace GingerCore
+{
+    public enum ParameterDirectionConfig { input, output, inputoutput };
+
+    public enum IdentificatorType { none, internalAutoincreament, externalAutoincreament, randomValue }
+}

@@ -1,0 +1,40 @@
+using System;
+
+namespace GingerCore.Data
+{
+    public class DataViewTotalInt : DataViewTotalItemBase
+    {
+        private Int32 sum = 0;
+        private Int32 min = 0;
+        private Int32 max = 0;
+        private bool hasValue = false;
+
+        public override string GetTotalString(TotalType total, string format)
+        {
+            if (View.Count == 0) return string.Empty;
+            if (total == TotalType.avg) return ((sum * 1.0) / View.Count).ToString(format);
+            if (total == TotalType.max) return max.ToString(format);
+            if (total == TotalType.min) return min.ToString(format);
+            return sum.ToString(format);
+        }
+
+        public override void Read(int rowIndex)
+        {
+            if (Ignore(rowIndex)) return;
+
+            Int32 value = (Int32)View[rowIndex].Row[Column];
+            sum += value;
+            if (!hasValue || value < min) min = value;
+            if (!hasValue || value > max) max = value;
+            hasValue = true;
+        }
+
+        public override void SetZero()
+        {
+            sum = 0;
+            min = 0;
+            max = 0;
+            hasValue = false;
+        }
+    }
+}

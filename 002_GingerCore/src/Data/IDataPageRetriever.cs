@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace GingerCore.Data
+{
+    public interface IDataPageRetriever
+    {
+        DataTable SupplyPageOfData(int lowerPageBoundary, int rowsPerPage);
+    }
+}

@@ -1,0 +1,13 @@
+namespace GingerCore.Data
+{
+    public enum TotalType { sum, avg, min, max, none };
+
+    public enum ParameterSourceType
+    {
+        defaultValue,      //Фиксированное значение параметра
+        dataColumn,        //Данные для параметра попадают из определенного поля актуальной строки (Таблицы)
+        inputValue         //Пользователь должен ввести значения для данного параметра
+
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace GingerCore {
+    public abstract class DataFieldTyped<T> : DataField {
+
+        public abstract T GetNativeValue(object value);
+
+        public abstract T ParseToNativeValue(string value);
+
+
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using GingerCore.Data;
+
+namespace GingerCore.DataObjects
+{
+    public class DataObjectsTotalDecimal : DataObjectsTotalItemBase
+    {
+        private decimal sum;
+        private decimal min;
+        private decimal max;
+        public override string GetTotalString(DataObjectsTotalType total, string format)
+        {
+            if (this.View.Count == 0)
+                return string.Empty;
+            if (total == DataObjectsTotalType.avg)
+                return ((double)this.sum / (double)this.View.Count).ToString(format);
+            if (total == DataObjectsTotalType.max)
+                return this.max.ToString(format);
+            if (total == DataObjectsTotalType.min)
+                return this.min.ToString(format);
+            if (string.IsNullOrWhiteSpace(format) && this.Field != null)
+                return this.Field.GetDisplayValue(this.sum);
+            return this.sum.ToString(format);
+        }
+
+        public override void Read(int rowIndex)
+        {
+            if (this.Ignore(rowIndex))
+                return;
+            decimal num = ValueUtils.ValueAsDecimal(((IGingerObjectList)this.View).GetValue(this.Field, rowIndex), Decimal.Zero);
+            this.sum += num;
+            if (num < this.min)
+                this.min = num;
+            if (num <= this.max)
+                return;
+            this.max = num;
+        }
+
+        public override void SetZero()
+        {
+            this.sum = new Decimal();
+            this.min = new Decimal();
+            this.max = new Decimal();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using GingerCore.Data;
+
+namespace GingerCore.DataObjects
+{
+    public class DataObjectsTotalFloat : DataObjectsTotalItemBase
+    {
+        private float sum;
+        private float min;
+        private float max;
+        public override string GetTotalString(DataObjectsTotalType total, string format)
+        {
+            if (this.View.Count == 0)
+                return string.Empty;
+            if (total == DataObjectsTotalType.avg)
+                return ((double)this.sum / (double)this.View.Count).ToString(format);
+            if (total == DataObjectsTotalType.max)
+                return this.max.ToString(format);
+            if (total == DataObjectsTotalType.min)
+                return this.min.ToString(format);
+            if (string.IsNullOrWhiteSpace(format) && this.Field != null)
+                return this.Field.GetDisplayValue(this.sum);
+            return this.sum.ToString(format);
+        }
+
+        public override void Read(int rowIndex)
+        {
+            if (this.Ignore(rowIndex))
+                return;
+            float num = (float)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
+            this.sum += num;
+            if ((double)num < (double)this.min)
+                this.min = num;
+            if ((double)num <= (double)this.max)
+                return;
+            this.max = num;
+        }
+
+        public override void SetZero()
+        {
+            this.sum = 0.0f;
+            this.min = 0.0f;
+            this.max = 0.0f;
+        }
+    }
+}

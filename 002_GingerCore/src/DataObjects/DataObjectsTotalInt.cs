@@ -1,0 +1,43 @@
+using GingerCore.Data;
+
+namespace GingerCore.DataObjects
+{
+    public class DataObjectsTotalInt : DataObjectsTotalItemBase
+    {
+        private int sum;
+        private int min;
+        private int max;
+        public override string GetTotalString(DataObjectsTotalType total, string format)
+        {
+            if (this.View.Count == 0)
+                return string.Empty;
+            if (total == DataObjectsTotalType.avg)
+                return ((double)this.sum / (double)this.View.Count).ToString(format);
+            if (total == DataObjectsTotalType.max)
+                return this.max.ToString(format);
+            if (total == DataObjectsTotalType.min)
+                return this.min.ToString(format);
+            return this.sum.ToString(format);
+        }
+
+        public override void Read(int rowIndex)
+        {
+            if (this.Ignore(rowIndex))
+                return;
+            int num = (int)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
+            this.sum += num;
+            if (num < this.min)
+                this.min = num;
+            if (num <= this.max)
+                return;
+            this.max = num;
+        }
+
+        public override void SetZero()
+        {
+            this.sum = 0;
+            this.min = 0;
+            this.max = 0;
+        }
+    }
+}

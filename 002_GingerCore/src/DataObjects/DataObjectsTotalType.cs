@@ -1,0 +1,4 @@
+namespace GingerCore.DataObjects
+{
+    public enum DataObjectsTotalType { sum, avg, min, max, none };
+}

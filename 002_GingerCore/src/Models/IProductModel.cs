@@ -1,0 +1,8 @@
+namespace GingerCore.Models
+{
+    public interface IProductModel : IGingerItem, IGingerData
+    {
+        int ProductID { get; }
+        string ProductName { get; }
+    }
+}

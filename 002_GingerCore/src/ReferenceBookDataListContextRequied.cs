@@ -1,0 +1,10 @@
+namespace GingerCore
+{
+    public class ReferenceBookDataListContextRequied: ReferenceBookDataList
+    {
+        protected override bool getContextRequied()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GingerCore.Semantic
+{
+    /// <summary>
+    /// Состояние одного основного лексемма
+    /// </summary>
+    public enum LexemSetState { selectable, requied, ignored }
+}

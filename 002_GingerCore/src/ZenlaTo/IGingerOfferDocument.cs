@@ -1,0 +1,10 @@
+using GingerCore.Data;
+
+namespace GingerCore.ZenlaTo
+{
+    public interface IGingerOfferDocument : IGingerDocument, IDataSingleController
+    {
+        IGingerOfferRowsCollection Rows { get; }
+
+    }
+}

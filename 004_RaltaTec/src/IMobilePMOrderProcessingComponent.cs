@@ -1,0 +1,9 @@
+namespace RaltaTec
+{
+    public interface IMobilePMOrderProcessingComponent
+    {
+        IOfferService Service { get; set; }
+
+        void SetMobilePMOrder(MobilePMOrderDocument doc);
+    }
+}

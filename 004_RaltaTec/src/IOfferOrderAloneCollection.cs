@@ -1,0 +1,7 @@
+namespace RaltaTec
+{
+    public interface IOfferOrderAloneCollection
+    {
+        decimal GetOrderQuantity(IOfferRow row);
+    }
+}

@@ -1,0 +1,8 @@
+namespace RaltaTec
+{
+    public interface IOutputPriceRounder
+    {
+        decimal Round(decimal value);
+        string DisplayName { get; }
+    }
+}

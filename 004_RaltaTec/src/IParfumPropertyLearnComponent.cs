@@ -1,0 +1,10 @@
+using GingerCore;
+using RaltaTec.Models;
+
+namespace RaltaTec
+{
+    public interface IParfumPropertyLearnComponent: IVisualGingerComponent
+    {
+        DefineInfo DefineInfo { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using RaltaTec.Models;
+
+namespace RaltaTec
+{
+    public interface IParfumeDefineItemsList
+    {
+        DefineInfo GetDefineInfo(int rowIndex);
+    }
+}

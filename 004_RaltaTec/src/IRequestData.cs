@@ -1,0 +1,9 @@
+namespace RaltaTec
+{
+    public interface IRequestData
+    {
+        int OfferRowID { get; }
+        decimal RequestQuant { get; }
+        decimal RequestPrice { get; }
+    }
+}

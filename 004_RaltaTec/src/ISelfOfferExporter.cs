@@ -1,0 +1,7 @@
+namespace RaltaTec
+{
+    public interface ISelfOfferExporter
+    {
+        bool Export(SelfOfferRowList lst);
+    }
+}

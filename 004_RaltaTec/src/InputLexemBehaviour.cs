@@ -1,0 +1,9 @@
+namespace RaltaTec
+{
+    public enum InputLexemBehaviour
+    {
+        startWith,
+        wholeWord,
+        contains
+    }
+}

@@ -1,0 +1,6 @@
+using GingerCore;
+using GingerCore.Config;
+
+namespace RaltaTec.Models
+{
+}

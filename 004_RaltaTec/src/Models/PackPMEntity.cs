@@ -1,0 +1,16 @@
+using GingerCore;
+using GingerCore.Config;
+using GingerCore.DB;
+
+
+namespace RaltaTec.Models
+{
+    [ConfigDisplayName("Упаковка PM - сущность")]
+    public class PackPMEntity : ParfumPropertyEntityManagerTyped<PackPM>
+    {
+        protected override bool checkExistanceDataOnStart()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using GingerCore;
+using GingerCore.Drawings;
+using RaltaTec.ZenlaToCore;
+
+namespace RaltaTec.Models {
+    public class WordInfoParfum : WordInfo {
+
+
+        public WordInfoParfum() {
+        }
+
+        public WordInfoParfum(string word) : base(word) {
+        }
+
+        public WordInfoParfumType ParfumType { get; set; }
+
+
+
+
+
+
+    }
+}

@@ -1,0 +1,13 @@
+using GingerCore;
+using GingerCore.Config;
+
+namespace RaltaTec
+{
+	public class ParfumReferenceBook
+	{
+		public ParfumReferenceBook()
+		{
+		}
+		
+	}
+}

@@ -1,0 +1,9 @@
+using GingerCore;
+using System.Data;
+
+namespace RaltaTec
+{
+    public class ProductIndex : GingerIndex<DataRow>
+    {
+    }
+}

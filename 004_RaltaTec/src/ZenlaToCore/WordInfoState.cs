@@ -1,0 +1,10 @@
+namespace RaltaTec.ZenlaToCore
+{
+    public enum WordInfoState
+    {
+        normal,
+        requied,
+        locked,
+        generated
+    }
+}
