@@ -42,7 +42,7 @@ namespace GingerCore {
 			if (update != null) {
 				ConfigParameter[] ps = update.GetConfigParameters();
 				foreach (ConfigParameter p in ps) {
-					if (!ups.ContainsKey(p.ColumnSourceName) && p.Direction == ParameterDirection.Input) {
+					if (!ups.ContainsKey(p.ColumnSourceName) && p.Direction == ParameterDirectionConfig.input) {
 						ups.Add(p.ColumnSourceName, p);
 					}
 				}

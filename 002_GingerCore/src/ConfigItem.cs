@@ -2,5 +2,5 @@ namespace GingerCore
 {
     public enum ParameterDirectionConfig { input, output, inputoutput };
 
-    public enum IdentificatorType { none, internalAutoincreament, externalAutoincreament, randomValue }
+    public enum IdentificatorType { none, internalAutoincreament, externalAutoincreament, randomValue, RandomInt64 = randomValue }
 }

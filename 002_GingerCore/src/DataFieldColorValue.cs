@@ -1,5 +1,4 @@
 using GingerCore.Config;
-using GingerCore.FieldEditors;
 
 namespace GingerCore
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Data;
-using GingerCore.Helpers;
-using GingerCore.Entity;
 using GingerCore.Config;
 
 namespace GingerCore

@@ -1,5 +1,4 @@
 using System;
-using GingerCore.Helpers;
 using GingerCore.Config;
 
 namespace GingerCore

@@ -4,7 +4,6 @@ using System.Data;
 
 using GingerCore.Config;
 using GingerCore.Data;
-using GingerCore.FieldEditors;
 
 namespace GingerCore
 {

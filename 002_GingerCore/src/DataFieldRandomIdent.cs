@@ -2,7 +2,6 @@ using System;
 
 using GingerCore.Config;
 using GingerCore.Data;
-using GingerCore.FieldEditors;
 
 namespace GingerCore
 {

@@ -4,7 +4,6 @@ using System.Data;
 
 using GingerCore.Data;
 using GingerCore.Config;
-using GingerCore.FieldEditors;
 
 
 namespace GingerCore

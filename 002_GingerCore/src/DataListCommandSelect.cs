@@ -8,7 +8,7 @@ namespace GingerCore
 {
     [ConfigDisplayName("Запрос")]
     [ConfigDescription("Простой DataListController для загрузки данных. Может использоваться для просмотра без фильтрации. При отсутствии в конфигурации ключевого поля - только экспорт")]
-    public class DataListCommandSelect : List<GingerDataObjectBase>, IDataListController
+    public class DataListCommandSelect : List<GingerDataObjectBase>, IDataListController, IGingerDataObjectsCollection
     {
 
         string GetSortedFieldName()

@@ -71,7 +71,7 @@ namespace GingerCore {
 				if (SingleMode) {
 					AppManager.SendPopupMessage("Предварительная обработка", this.GetDisplayName(), MessageLevel.info);
 				}
-				if (!AppManager.ExecuteCommand(BeforePostCommandID, ExecuteContext, null)) {
+				if (!AppManager.ExecuteCommand(BeforePostCommandID, ExecuteContext, (IDbConnection)null)) {
 					if (SingleMode) {
 						AppManager.WaitEnd();
 						AppManager.SendMessage("Не удалось выполнить команду предварительной обработки", this.GetDisplayName(), MessageLevel.critical, false, false);
@@ -95,7 +95,7 @@ namespace GingerCore {
 				if (SingleMode) {
 					AppManager.SendPopupMessage("Окончательная обработка", this.GetDisplayName(), MessageLevel.info);
 				}
-				if (!AppManager.ExecuteCommand(AfterPostCommandID, ExecuteContext, null)) {
+				if (!AppManager.ExecuteCommand(AfterPostCommandID, ExecuteContext, (IDbConnection)null)) {
 					if (SingleMode) {
 						AppManager.WaitEnd();
 						AppManager.SendMessage("Не удалось выполнить команду окончательной обработки", this.GetDisplayName(), MessageLevel.critical, false, false);

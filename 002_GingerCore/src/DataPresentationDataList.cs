@@ -376,6 +376,52 @@ namespace GingerCore
             return _listController.LoadData();
         }
 
+        public virtual ValueControllerSet GetValuesControllerAdd(IGingerValuesContext context)
+        {
+            return new ValueControllerSet(_listController.GetDataFieldsForAdd());
+        }
+
+        public virtual ValueControllerSet GetValuesControllerUpdate(int rowIndex)
+        {
+            return new ValueControllerSet(_listController.GetDataFieldsForEdit(), GetContext(rowIndex));
+        }
+
+        public virtual int ExecuteAppend(IGingerValuesContext context)
+        {
+            IGingerData data = _listController.Add(new GingerContext(context));
+            if (data == null)
+            {
+                return -1;
+            }
+            this.PerfomSelection();
+            return base.IndexOf(data);
+        }
+
+        public virtual bool ExecuteUpdate(int rowIndex, IGingerValuesContext context)
+        {
+            if (rowIndex < 0 || rowIndex >= this.Count)
+            {
+                return false;
+            }
+            GingerContext ctx = new GingerContext(GetContext(rowIndex));
+            ctx.Join(context, true);
+            return _listController.Update(ctx);
+        }
+
+        public virtual bool ExecuteRemove(int rowIndex)
+        {
+            if (rowIndex < 0 || rowIndex >= this.Count)
+            {
+                return false;
+            }
+            return _listController.Delete(new GingerContext(GetContext(rowIndex)));
+        }
+
+        public virtual bool ExecuteRemove(IGingerValuesContext context)
+        {
+            return _listController.Delete(new GingerContext(context));
+        }
+
         public IGingerValuesContext GetContext(int rowIndex)
         {
             if(rowIndex<0 || rowIndex>=this.Count)

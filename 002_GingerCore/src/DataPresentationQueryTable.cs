@@ -1159,7 +1159,7 @@ namespace GingerCore
         /// <returns>ДА/НЕТ</returns>
         public bool ExecuteUpdate(int rowIndex, IGingerValuesContext context)
         {
-            if (AppManager.ExecuteCommand(UpdateCommandID, new GingerContext(context), null) == true)
+            if (AppManager.ExecuteCommand(UpdateCommandID, new GingerContext(context), (IDbConnection)null) == true)
             {
                 if (AppManager.CheckCommandAvailable(SelectRowCommandID, false) == true)
                 {
@@ -1184,7 +1184,7 @@ namespace GingerCore
         /// <returns>ДА/НЕТ</returns>
         public bool ExecuteRemove(int rowIndex)
         {
-            if (AppManager.ExecuteCommand(DeleteCommandID, new GingerContext(GetContext(rowIndex)), null) == true)
+            if (AppManager.ExecuteCommand(DeleteCommandID, new GingerContext(GetContext(rowIndex)), (IDbConnection)null) == true)
             {
                 DataRow r = GetRow(rowIndex);
                 _rowsList.Remove(r);
@@ -1203,7 +1203,7 @@ namespace GingerCore
         public bool ExecuteRemove(IGingerValuesContext context)
         {
             DataRow r = _table.Rows.Find(context[_table.PrimaryKey[0].ColumnName]);
-            if (AppManager.ExecuteCommand(DeleteCommandID, new GingerContext(context), null) == true)
+            if (AppManager.ExecuteCommand(DeleteCommandID, new GingerContext(context), (IDbConnection)null) == true)
             {
                 if (r != null)
                 {

@@ -436,7 +436,7 @@ namespace GingerCore
                 AppManager.SendConfigurationCommandMissingError(_config.CommandDeleteID, "Delete document procedure");
                 return false;
             }
-            return AppManager.ExecuteCommand(_config.CommandDeleteID, ValuesController.GetContext(), null);
+            return AppManager.ExecuteCommand(_config.CommandDeleteID, ValuesController.GetContext(), (IDbConnection)null);
         }
         /// <summary>
         /// Updating current object. Returns true is succesful

@@ -120,7 +120,7 @@ namespace GingerCore
             return column.Table.PrimaryKey.Contains(column);
         }
 
-        public static object PrimaryKeyValue(DataRow row)
+        public static object PrimaryKeyValue(this DataRow row)
         {
             if (row == null)
                 return null;
@@ -590,7 +590,7 @@ namespace GingerCore
             return res;
         }
 
-        public static void EmptyDataSet(DataSet ds)
+        public static void EmptyDataSet(this DataSet ds)
         {
             for (int i = 0; i < ds.Tables.Count; i++)
                 EmptyDataTable(ds.Tables[i]);
@@ -602,7 +602,7 @@ namespace GingerCore
             }
         }
 
-        public static void EmptyDataTable(DataTable table)
+        public static void EmptyDataTable(this DataTable table)
         {
             table.Rows.Clear();
             table.AcceptChanges();
@@ -1333,7 +1333,7 @@ namespace GingerCore
         #endregion
         #region Export
 
-        public static string TableToCsv(DataTable table, string delimeter, string endLine, bool exportHeaders = true)
+        public static string TableToCsv(this DataTable table, string delimeter, string endLine, bool exportHeaders = true)
         {
             StringBuilder sb = new StringBuilder();
             if (exportHeaders)

@@ -44,7 +44,7 @@ namespace GingerCore
                 {
                     if (!updateFields.ContainsKey(updConfigParameters[i].ColumnSourceName))
                     {
-                        if (updConfigParameters[i].Direction == ParameterDirection.Input)
+                        if (updConfigParameters[i].Direction == ParameterDirectionConfig.input)
                         {
                             updateFields.Add(updConfigParameters[i].ColumnSourceName, updConfigParameters[i]);
                         }

@@ -30,7 +30,9 @@ namespace GingerCore
     {
         single,
         list,
-        table
+        table,
+        unknown,
+        undefined = unknown
     }
 
     public enum DataActionType
@@ -54,7 +56,8 @@ namespace GingerCore
         tableDirectCodeFirst,
         tableDirectDataFirst,
         commandsCodeFirst,
-        commandsDataFirst
+        commandsDataFirst,
+        OutcomeOnly
     }
 
     public enum DataFieldDefineType
@@ -63,12 +66,15 @@ namespace GingerCore
         byConfigDataField,
         byDataColumn,
         byConfigParameter,
-        byPropertyInfo
+        byPropertyInfo,
+        byUnknown = custom,
+        DataMatchesTypeSelectedField = byPropertyInfo
     }
 
     public enum DataFieldEditRule
     {
         valueDirect,// default
+        _default = valueDirect,
         isIdent,
         notionSelect,
         referenceSelect,
@@ -104,14 +110,20 @@ namespace GingerCore
         onStart,
         lazyLoad,
         onActivate = 4,
-        onRequest = 5
+        onRequest = 5,
+        alwaysNew = onRequest,
+        onSelect = onRequest,
+        referenceback = onDemand,
+        useStoredData = onDemand,
+        Async = lazyLoad, Manual = onDemand, Managed = onDemand, AllDataModel = onStart, Full = onStart, Complete = onStart, Startup = onStart, Request = onRequest, ByRequest = onRequest
     }
 
     public enum DataSetReaderSourceType
     {
         fileSelect,
         fileFixed,
-        urlFixed
+        urlFixed,
+        File = fileSelect
     }
 
     public enum DataViewMode
@@ -125,7 +137,8 @@ namespace GingerCore
         notDefined,
         confirmed,
         suggest,
-        suggestOther
+        suggestOther,
+        None = notDefined, Determine = confirmed, Extend = suggest, Rebuild = suggestOther
     }
 
     public enum EntityAction
@@ -133,13 +146,15 @@ namespace GingerCore
         select,
         create,
         dismiss,
-        undefined
+        undefined,
+        New = create, Dismiss = dismiss, Reset = dismiss, Edit = select
     }
 
     public enum ExportType
     {
         fileExport,
-        urlPost
+        urlPost,
+        File = fileExport
     }
 
     public enum GinModUpdatePath
@@ -174,6 +189,9 @@ namespace GingerCore
         gSerial,
         gLink,
         gEnum,
-        gCustom = 100
+        gCustom = 100,
+        gUnknown = gCustom,
+        IntegerNumber = gInt, Compaund = gCompaund, GingerDateTimeValue = gDateTime, Link = gLink,
+        String = gString, text = gString, Alphanumeric = gString, TextBox = gString, FilePath = gString, Mapping = gString, MappingList = gString, Decimal = gDecimal, Money = gDecimal, money = gDecimal, Integer = gInt, Int32 = gInt, Date = gDateTime, DateTime = gDateTime, Boolean = gBool, Base64File = gBytes
     }
 }

@@ -2,7 +2,7 @@ namespace GingerCore
 {
     public enum ImageSource { resource, file }
 
-    public enum InputDialogType { none, add, update, setParams }
+    public enum InputDialogType { none, add, update, setParams, Input = setParams, OkCancel = setParams }
 
     public enum MenuActionType
     {
@@ -19,6 +19,7 @@ namespace GingerCore
         executeDocumentMethod,
         createNewDocument,
         showReferenceBook,
+        createGroup,
         executeComponentOnRows = 14,
         viewDataList,
         openWebBrowser,
@@ -26,7 +27,7 @@ namespace GingerCore
         invokeOwnerMethod
     }
 
-    public enum MessageLevel { info, warning, critical }
+    public enum MessageLevel { info, warning, critical, Error = critical, error = critical, ERROR = critical, Critical = critical, Fail = critical, Failure = critical, MsgErr = critical, Warning = warning, warn = warning, Warn = warning, WARN = warning, MsgWarn = warning, Question = warning, Info = info, Information = info, Hint = info, Normal = info, Success = info }
 
     public enum QuickButtonStyle { none, imageOnly, imageAndText }
 
@@ -36,19 +37,19 @@ namespace GingerCore
 
     public enum StartupItemMethod { executeMenuItem, showMessage }
 
-    public enum StatusClient { none, wait, working, success, error }
+    public enum StatusClient { none, wait, working, success, error, Error = error, Ok = success, Loaded = success, Dest = none, Source = wait, Busy = working, Loading = working }
 
-    public enum StyleFont { normal = 0, bold = 1, italic = 2, strikeout = 4 }
+    public enum StyleFont { normal = 0, bold = 1, italic = 2, strikeout = 4, Regular = normal, Bold = bold, Underline = italic }
 
-    public enum UsingCharType { custom, tab, comma, CR, CRLF, LF }
+    public enum UsingCharType { custom, tab, comma, CR, CRLF, LF, COMA = comma, TAB = tab }
 
     public enum ValueControllerState { editable, view, hidden }
 
-    public enum ValueControllerValueState { notAssigned, original, modified }
+    public enum ValueControllerValueState { notAssigned, original, modified, none = notAssigned }
 
-    public enum VisualElementLocation { main, left, right, bottom, separate }
+    public enum VisualElementLocation { main, left, right, bottom, separate, Top, Auto, Embedded, ToolDocumentsView, Tab = main, tabHeader = main, mdi = main, none = main, LeftPane = left, Left = left, RightUp = right, Bottom = bottom, Console = bottom, AsDialog = separate, CenterScreen = separate, Dialog = separate, SizeToContent = separate }
 
     public enum VisualElementUnique { none, onLocation, any }
 
-    public enum YesNoCancel { cancel, yes, no }
+    public enum YesNoCancel { cancel, yes, no, Cancel = cancel, Yes = yes }
 }

@@ -128,7 +128,7 @@ namespace GingerCore {
 			if (docRowsCIS.Columns.IndexOf(this.ContextCISParentRowID) < 0) {
 				AppManager.SendConfigurationError("Поле '" + this.ContextCISParentRowID + "' не найдено в таблице записей кодов");
 			}
-			if (!AppManager.ExecuteCommand(this.ClearBeforeCommandID, this.Document.ValuesController.GetContext(), null))
+			if (!AppManager.ExecuteCommand(this.ClearBeforeCommandID, this.Document.ValuesController.GetContext(), (IDbConnection)null))
 				return;
 			IDataConnector connector = AppManager.GetDataConnectorOfCommand(this.AddRegistryCommandID);
 			if (connector == null) {
@@ -244,7 +244,7 @@ namespace GingerCore {
 			}
 			DataUtils.EmptyDataTable(docRows);
 			DataUtils.EmptyDataTable(docRowsCIS);
-			this.ExecuteResult = AppManager.ExecuteCommand(this.SetRegisteredDocumentCommandID, this.Document.ValuesController.GetContext(), null);
+			this.ExecuteResult = AppManager.ExecuteCommand(this.SetRegisteredDocumentCommandID, this.Document.ValuesController.GetContext(), (IDbConnection)null);
 			if (AppManager.ConfigManager.Services.Exists(this.StorServiceID)) {
 				IStorService storService = AppManager.GetService(this.StorServiceID) as IStorService;
 				if (storService != null) {

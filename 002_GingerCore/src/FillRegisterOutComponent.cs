@@ -107,7 +107,7 @@ namespace GingerCore {
 			this.ExecuteResult = false;
 			DataTable docRows = AppManager.ExecuteSelectCommand(this.GetDocumentRows, this.Document.ValuesController.GetContext());
 			if (docRows == null) return;
-			if (!AppManager.ExecuteCommand(this.ClearBeforeCommandID, this.Document.ValuesController.GetContext(),null)) return;
+			if (!AppManager.ExecuteCommand(this.ClearBeforeCommandID, this.Document.ValuesController.GetContext(),(IDbConnection)null)) return;
 			StorService storService = AppManager.GetService(this.StorServiceID) as StorService;
 			if (storService == null) return;
 			this.ReloadStorService(storService);
@@ -203,7 +203,7 @@ namespace GingerCore {
 			}
 			DataUtils.EmptyDataTable(docRows);
 			docRows.Dispose();
-			this.ExecuteResult = AppManager.ExecuteCommand(this.SetRegisteredDocumentCommandID, this.Document.ValuesController.GetContext(),null);
+			this.ExecuteResult = AppManager.ExecuteCommand(this.SetRegisteredDocumentCommandID, this.Document.ValuesController.GetContext(),(IDbConnection)null);
 			this.ReloadStorService(storService);
 		}
 		public void SetDocument(IGingerDocument value) {

@@ -28,12 +28,12 @@ namespace GingerCore
         #region Messages & Log
 
         // Send simple message
-        public void SendMessageToLog(string message, string caption, MessageLevel level)
+        public void SendMessageToLog(string message, string caption, MessageLevel level = MessageLevel.info)
         {
             _log.Insert(0, new ErrorInfoItem(message, caption, level));
         }
 
-        public void SendMessage(string message, string caption, MessageLevel level, bool inDevelopeMode = false, bool checkHtml = false)
+        public void SendMessage(string message, string caption, MessageLevel level = MessageLevel.critical, bool inDevelopeMode = false, bool checkHtml = false)
         {
             if (inDevelopeMode && !DevelopeMode) return;
             _log.Insert(0, new ErrorInfoItem(message, caption, level));
@@ -52,7 +52,7 @@ namespace GingerCore
             MessageOccured?.Invoke(this, new MessageEventArgs(message, caption, level, true));
         }
 
-        public void SendMessage(Exception exept, string caption, MessageLevel level)
+        public void SendMessage(Exception exept, string caption, MessageLevel level = MessageLevel.critical)
         {
             if (exept.InnerException == null)
                 SendMessage(exept.Message, caption, level);
@@ -217,7 +217,7 @@ namespace GingerCore
             VisualComponentsManager.ViewMessages(items, VisualElementLocation.bottom);
         }
 
-        public void SendPopupMessage(string message, string caption, MessageLevel level)
+        public void SendPopupMessage(string message, string caption, MessageLevel level = MessageLevel.info)
         {
             MessagePopupOccured?.Invoke(this, new MessageEventArgs(message, caption, level, false));
         }

@@ -466,7 +466,7 @@ namespace GingerCore
 			}
 		}
 
-		public bool ADOGetConnection(int connectorID, out System.Data.IDbConnection result, bool openConnection)
+		public bool ADOGetConnection(int connectorID, out System.Data.IDbConnection result, bool openConnection = true)
 		{
 			result = null;
 			IDataConnector dataConnector = GetDataConnector(connectorID);
@@ -499,7 +499,7 @@ namespace GingerCore
 			return true;
 		}
 
-		public bool ADOGetConnection(GingerCore.Config.ConfigCommand cmd, out System.Data.IDbConnection result, bool openConnection)
+		public bool ADOGetConnection(GingerCore.Config.ConfigCommand cmd, out System.Data.IDbConnection result, bool openConnection = true)
 		{
 			return ADOGetConnection(cmd.DataConnectorID, out result, openConnection);
 		}

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using System.Reflection;
 
-using GingerCore.Inplace;
 using System.Text;
 using GingerCore.Config;
 
@@ -777,7 +776,7 @@ namespace GingerCore
         }
         private bool CheckEditableValueController(ValueController vc)
         {
-            if (vc.State != FillState.fetched)
+            if (vc.State != ValueControllerState.editable)
             {
                 return false;
             }

@@ -455,7 +455,7 @@ namespace GingerCore
 
         #region User Interaction
 
-        public bool Confirm(string msg, MessageLevel level)
+        public bool Confirm(string msg, MessageLevel level = MessageLevel.warning)
         {
             return VisualComponentsManager.ConfirmToContinueDialog(msg, level);
         }
@@ -708,7 +708,7 @@ namespace GingerCore
             object[] items,
             SelectingViewModel selectingModel,
             out object[] selectedObjects,
-            object[] initialSelection)
+            object[] initialSelection = null)
         {
             return VisualComponentsManager.SelectItems(items, selectingModel, out selectedObjects, initialSelection);
         }

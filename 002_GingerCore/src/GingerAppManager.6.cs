@@ -384,7 +384,7 @@ namespace GingerCore
                         IGingerDocumentExecutableComponent docExecutableComponent = (IGingerDocumentExecutableComponent)gingerExecutableComponent;
                         if (docExecutableComponent.LockOnRegistered && doc is IRegisterable && ((IRegisterable)doc).IsRegistered())
                         {
-                            this.SendConfigurationError("Выполнение не допускается для проведенного документа", (object)component);
+                            this.SendConfigurationError("Выполнение не допускается для проведенного документа", component);
                             return;
                         }
                         docExecutableComponent.SetDocument(doc);

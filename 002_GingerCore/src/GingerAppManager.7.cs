@@ -679,14 +679,14 @@ namespace GingerCore
             EditTableDB(connector, it);
         }
 
-        public bool GetHttpResultString(string adress, out string result, GingerContext paramContext, GingerContext headersContext, NetUtils.QueryType queryType = NetUtils.QueryType.GET)
+        public bool GetHttpResultString(string adress, out string result, GingerContext paramContext = null, GingerContext headersContext = null, NetUtils.QueryType queryType = NetUtils.QueryType.GET)
         {
             result = string.Empty;
 
             NetUtils.SetSecurityProtocols();
             var request = WebRequest.CreateHttp(NetUtils.GetAdressWithParams(adress, paramContext));
             request.Method = queryType.ToString();
-            foreach (var hder in headersContext.Keys)
+            foreach (var hder in headersContext?.Keys ?? new string[0])
             {
                 request.Headers.Add(hder, headersContext.GetStringOrEmpty(hder));
             }

@@ -773,7 +773,7 @@ namespace GingerCore
             List<IDataSetReader> result = new List<IDataSetReader>();
             for (int i = 0; i < _readersList.Count; ++i)
             {
-                if (_readersList[i].SourceType == ConvertSourceType.file)
+                if (_readersList[i].SourceType == DataSetReaderSourceType.fileSelect)
                 {
                     result.Add(_readersList[i]);
                 }
@@ -786,7 +786,7 @@ namespace GingerCore
             List<IExporter> result = new List<IExporter>();
             for (int i = 0; i < _writersList.Count; ++i)
             {
-                if (_writersList[i].TypeExport == ConvertSourceType.file)
+                if (_writersList[i].TypeExport == ExportType.fileExport)
                 {
                     result.Add(_writersList[i]);
                 }
@@ -798,7 +798,7 @@ namespace GingerCore
         {
             for (int i = 0; i < _writersList.Count; ++i)
             {
-                if (_writersList[i].TypeExport == ConvertSourceType.file)
+                if (_writersList[i].TypeExport == ExportType.fileExport)
                 {
                     if (_writersList[i].ExportFilter.Contains("*." + fileExtension, StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -813,7 +813,7 @@ namespace GingerCore
         {
             for (int i = 0; i < _writersList.Count; ++i)
             {
-                if (_writersList[i].TypeExport == ConvertSourceType.file)
+                if (_writersList[i].TypeExport == ExportType.fileExport)
                 {
                     if (_writersList[i].ExportFilter.Contains("*." + fileExtension, StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -832,7 +832,7 @@ namespace GingerCore
             string extension = Path.GetExtension(fileName);
             for (int i = 0; i < _writersList.Count; ++i)
             {
-                if (_writersList[i].TypeExport == ConvertSourceType.file)
+                if (_writersList[i].TypeExport == ExportType.fileExport)
                 {
                     if (_writersList[i].ExportFilter.Contains("*" + extension, StringComparison.CurrentCultureIgnoreCase))
                     {

@@ -185,7 +185,7 @@ namespace GingerCore
 
         public string ReplaceContextByValues(string sourceString)
         {    
-            ContextEntry[] entries=ExtractStringEntries(sourceString);
+            StringEntry[] entries=ExtractStringEntries(sourceString);
 
             for (int j = 0; j < entries.Length; j++)
             {
@@ -318,7 +318,7 @@ namespace GingerCore
             }
         }
 
-        public void Join(IGingerValuesContext mergeContext, bool overWrite)
+        public void Join(IGingerValuesContext mergeContext, bool overWrite = true)
         {
             if(mergeContext==null)
             {
@@ -506,9 +506,9 @@ namespace GingerCore
             return key;
         }
 
-        private ContextEntry[] ExtractStringEntries(string value)
+        internal static StringEntry[] ExtractStringEntries(string value)
         {
-            List<ContextEntry> output = new List<ContextEntry>();
+            List<StringEntry> output = new List<StringEntry>();
             bool entryStart = false;
             int startIndex = -1;            
             for (int i = 0; i < value.Length; i++)
@@ -522,7 +522,7 @@ namespace GingerCore
                 {                    
                     if(entryStart)
                     {
-                        ContextEntry newEntry = new ContextEntry();
+                        StringEntry newEntry = new StringEntry();
                         newEntry.Start = startIndex;
                         newEntry.End = i;
                         output.Add(newEntry);
@@ -533,7 +533,7 @@ namespace GingerCore
             }
             for (int i = 0; i < output.Count; i++)
             {
-                ContextEntry currEntry=output[i];
+                StringEntry currEntry=output[i];
                 currEntry.FullEntry = value.Substring(currEntry.Start, currEntry.End + 1- currEntry.Start);
                 currEntry.KeyEntry= currEntry.FullEntry.Substring(1, currEntry.FullEntry.Length-2);                
             }
@@ -556,11 +556,29 @@ namespace GingerCore
         }
     }
 
-    class ContextEntry
+    public class StringEntry
     {
         public string FullEntry;
         public string KeyEntry;
         public int Start;
         public int End;
+        public string ReplaceValue;
+
+        /// Вхождения вида [Key] в строке
+        public static StringEntry[] Extract(string value)
+        {
+            return GingerContext.ExtractStringEntries(value);
+        }
+
+        /// Заменяет вхождения, для которых задано ReplaceValue
+        public static string Replace(string value, StringEntry[] entries)
+        {
+            for (int i = 0; i < entries.Length; i++)
+            {
+                if (entries[i].ReplaceValue != null)
+                    value = value.Replace(entries[i].FullEntry, entries[i].ReplaceValue);
+            }
+            return value;
+        }
     }
 }

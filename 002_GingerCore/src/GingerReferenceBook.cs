@@ -15,7 +15,7 @@ namespace GingerCore
     [ConfigDisplayName("Справочник без фильтра и сортировки")]
     [ConfigDescription("Базовый справочник для контроллеров таблиц со статической фильтрацией (опционально).")]
     public class GingerReferenceBook : IReferenceBookDataTableController, IDataListErrorProducer, IDataControllerListener,
-        GingerCore.Data.IColorFormatEditable, IDataListColorFormatter
+        IColorFormatEditable, IDataListColorFormatter
     {
         //Исходное состояние
         protected GingerCore.Config.ConfigReferenceBook _config;

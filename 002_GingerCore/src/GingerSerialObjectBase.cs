@@ -219,7 +219,7 @@ namespace GingerCore
 			// after it joins the set.
 			foreach (PropertyInfo p in GetType().GetProperties())
 			{
-				IDataField df = GingerAppManager.CreateDataField(p);
+				DataField df = GingerAppManager.CreateDataField(p);
 				ValueController vc = new ValueController(df);
 				result.Add(vc);
 				vc.Value = p.GetValue(this);

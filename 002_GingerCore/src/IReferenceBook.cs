@@ -37,6 +37,10 @@ namespace GingerCore
         void RemoveParentReferenceBook(int configID);
     }
 
+    public interface IGingerTableControllerDataRowsCollection : IGingerDataRowsCollection, ITableControllerBased, IGingerDataRowsArraySelector, IDataListErrorProducer
+    {
+    }
+
     public interface IReferenceBookDataTableController : IReferenceBook, IGingerComponent, IDisposable, IGingerElement, IGingerDataObjectsCollection, IGingerObjectList, IGingerTableControllerDataRowsCollection, IGingerDataRowsCollection, ITableControllerBased, IGingerDataRowsArraySelector, IGingerDataArraySelector, IDataListErrorProducer
     {
         string GetDisplayValueFromRow(DataRow row);

@@ -5,7 +5,7 @@ namespace GingerCore
 {
     public interface IVisualElementManager
     {
-        IVisualGingerElement FindVisualElement(Type componentType, VisualElementLocation location, GingerContext context);
+        IVisualGingerElement FindVisualElement(Type componentType, VisualElementLocation location, GingerContext context = null);
         IVisualGingerComponent FindVisualComponent(int componentID);
         bool FindLocation(object toolWin, out VisualElementLocation location);
         bool Activate(Type componentType, string caption, VisualElementLocation location);

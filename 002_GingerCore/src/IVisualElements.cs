@@ -10,6 +10,14 @@ namespace GingerCore
         void SetFocusToFirst();
     }
 
+    public interface IVisualGingerDataBrowserHelper : IVisualDataBrowserHelper, IVisualGingerElement, IDisposable, IGingerElement, IGingerComponent
+    {
+    }
+
+    public interface IVisualGingerComponent : IVisualGingerTabElement, IVisualGingerElement, IDisposable, IGingerElement, IGingerComponent
+    {
+    }
+
     public interface IVisualDataElement : IVisualGingerElement, IDisposable, IGingerElement
     {
         bool SetDataPresentation(IDataPresentation value);

@@ -782,6 +782,10 @@ namespace GingerCore
         ConfigItem GetConfiguration();
     }
 
+    public interface IChildDataListController : IDataListController, IChildDataController
+    {
+    }
+
     public interface IChildTableController : IDataTableController, IChildDataController, ISourceTableImportable
     {
         string GetParentParameterForInsert();

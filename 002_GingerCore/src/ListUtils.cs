@@ -6,7 +6,7 @@ namespace GingerCore
 {
     public static class ListUtils
     {
-        public static string ToSerializeString(List<string> list, string delimeter)
+        public static string ToSerializeString(this List<string> list, string delimeter)
         {
             StringBuilder result = new StringBuilder();
 
@@ -19,7 +19,7 @@ namespace GingerCore
             return result.ToString();
         }
 
-        public static List<string> FromSerializeString(string serializeString, string delimeter)
+        public static List<string> FromSerializeString(this string serializeString, string delimeter)
         {
             List<string> result = new List<string>();
 

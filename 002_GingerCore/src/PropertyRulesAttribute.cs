@@ -88,7 +88,7 @@ namespace GingerCore
     /// </summary>
     public class PropertyVisibleAttribute : Attribute
     {
-        public PropertyVisibleAttribute(bool visible)
+        public PropertyVisibleAttribute(bool visible = true)
         {
             Value = visible;
         }

@@ -94,6 +94,29 @@ namespace GingerCore
             return false;
         }
 
+        bool startsWithString(int index, string pattern, bool allFields)
+        {
+            IGingerData row = this[index];
+            foreach (DataField c in DataFields)
+            {
+                if (!allFields && !c.DataPropertyName.Equals(DisplayMember, StringComparison.CurrentCultureIgnoreCase))
+                    continue;
+                if (ValueUtils.ValueToString(row.GetValue(c)).StartsWith(pattern, StringComparison.CurrentCultureIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
+
+        public int FindIndex(string pattern, bool contains = false, bool allFields = false)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (contains ? ContainsString(i, pattern, allFields) : startsWithString(i, pattern, allFields))
+                    return i;
+            }
+            return -1;
+        }
+
 
         protected virtual bool getContextRequied()
         { return false; }

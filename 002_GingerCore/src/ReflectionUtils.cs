@@ -73,7 +73,7 @@ namespace GingerCore
             return exists;
         }
 
-        public static bool InterfaceImplemented(Type t, Type interf)
+        public static bool InterfaceImplemented(this Type t, Type interf)
         {
             if (t == null)
             {
@@ -209,7 +209,7 @@ namespace GingerCore
             return result.ToArray();
         }
 
-        public static Type FindTypeInDomain(string typeName, bool qualifiedName, bool skipGlobalAssemblyCache = true)
+        public static Type FindTypeInDomain(string typeName, bool qualifiedName = false, bool skipGlobalAssemblyCache = true)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -294,7 +294,7 @@ namespace GingerCore
             }
         }
 
-        public static void LoadProperties(object inst, DataRow row)
+        public static void LoadProperties(this object inst, DataRow row)
         {
             PropertyInfo[] properties = inst.GetType().GetProperties();
             for (int i = 0; i < properties.Length; i++)
@@ -355,7 +355,7 @@ namespace GingerCore
             }
         }
 
-        public static GingerContext GetPropertiesContext(object inst)
+        public static GingerContext GetPropertiesContext(this object inst)
         {
             GingerContext context = new GingerContext();
             PropertyInfo[] properties = inst.GetType().GetProperties();
@@ -644,7 +644,7 @@ namespace GingerCore
             return Nullable.GetUnderlyingType(t) != null;
         }
 
-        public static bool IsTypeOrSubClass(Type exploredType, Type parentType, Type exceptedType = null)
+        public static bool IsTypeOrSubClass(this Type exploredType, Type parentType, Type exceptedType = null)
         {
             if (exploredType == null)
             {
@@ -760,7 +760,7 @@ namespace GingerCore
             return string.Empty;
         }
 
-        public static void FillXMLNodeChildProperties(XmlNode node, object inst, Type attributeType)
+        public static void FillXMLNodeChildProperties(this XmlNode node, object inst, Type attributeType)
         {
             PropertyInfo[] properties = ExtractPropertiesByAttribute(inst.GetType(), attributeType);
             for (int i = 0; i < properties.Length; i++)
@@ -790,7 +790,7 @@ namespace GingerCore
             return doc;
         }
 
-        public static void SetPropertiesFromXML(object inst, XmlDocument doc, Type attributeType = null)
+        public static void SetPropertiesFromXML(this object inst, XmlDocument doc, Type attributeType = null)
         {
             foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {

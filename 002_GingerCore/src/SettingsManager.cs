@@ -4,6 +4,7 @@ using System.Data;
 using System.Reflection;
 using System.Text;
 using System.Xml;
+using GingerCore.Config;
 
 namespace GingerCore
 {

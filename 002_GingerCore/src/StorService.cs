@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using GingerCore.Config;
-using GingerCore.Controls;
 using GingerCore.Data;
 
 #endregion

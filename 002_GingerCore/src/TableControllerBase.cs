@@ -521,7 +521,7 @@ namespace GingerCore
                     {
                         _dataFieldsAdd = GetDataFieldsFromTable();
                         DataField df = _dataFieldsAdd.Find(this.Config.PrimaryKey);
-                        if (df != null && df.ValueType == DataFieldValueType.Auto) df.Locked = false;
+                        if (df != null && df.IdentificatorType == IdentificatorType.internalAutoincreament) df.Locked = false;
                     }
                     else _dataFieldsAdd = GetDataFieldsFromCommand(insertCommand);
                 }

@@ -11,6 +11,7 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
+using GingerCore.Config;
 
 namespace GingerCore
 {

@@ -49,8 +49,8 @@ namespace GingerCore {
 
 		public void Execute() {
 			this.ExecuteResult = false;
-			if (AppManager.ExecuteCommand(this.UnregisterCommandID, this.Document.ValuesController.GetContext(),null)) {
-				if (AppManager.ExecuteCommand(this.SetUnregisterDocumentCommandID, this.Document.ValuesController.GetContext(),null)) {
+			if (AppManager.ExecuteCommand(this.UnregisterCommandID, this.Document.ValuesController.GetContext(),(System.Data.IDbConnection)null)) {
+				if (AppManager.ExecuteCommand(this.SetUnregisterDocumentCommandID, this.Document.ValuesController.GetContext(),(System.Data.IDbConnection)null)) {
 					this.ExecuteResult = true;
 				}
 			}

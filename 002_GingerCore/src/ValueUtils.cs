@@ -12,7 +12,7 @@ namespace GingerCore
     {
         public static char DEFAULT_DELIMETER = ';';
 
-        public static bool IsNullOrDBNull(object value)
+        public static bool IsNullOrDBNull(this object value)
         {
             if (value == null)
                 return true;
@@ -31,7 +31,7 @@ namespace GingerCore
             return string.IsNullOrWhiteSpace(value.ToString());
         }
 
-        public static bool ValueAsBool(object value, bool defaultValue)
+        public static bool ValueAsBool(this object value, bool defaultValue = false)
         {
             if (value == null)
                 return defaultValue;
@@ -57,7 +57,7 @@ namespace GingerCore
         }
 
 
-        public static int ValueAsInteger(object value, int defaultValue)
+        public static int ValueAsInteger(this object value, int defaultValue = 0)
         {
             if (value == null)
                 return defaultValue;
@@ -88,7 +88,7 @@ namespace GingerCore
         }
 
 
-        public static long ValueAsLong(object value, long defaultValue)
+        public static long ValueAsLong(this object value, long defaultValue = 0)
         {
             if (IsNullOrDBNull(value))
                 return defaultValue;
@@ -136,7 +136,7 @@ namespace GingerCore
             }
         }
 
-        public static decimal ValueAsDecimal(object value, decimal defaultValue)
+        public static decimal ValueAsDecimal(this object value, decimal defaultValue = 0)
         {
             if (value == null)
                 return defaultValue;
@@ -278,7 +278,7 @@ namespace GingerCore
             return long.TryParse(ExtractDigitString(source), out result);
         }
 
-        public static string ValueToString(object value)
+        public static string ValueToString(this object value)
         {
             if (IsNullOrDBNull(value))
                 return string.Empty;
@@ -286,7 +286,7 @@ namespace GingerCore
             return value.ToString();
         }
 
-        public static string ValueToString(object value, string format)
+        public static string ValueToString(this object value, string format)
         {
             if (IsNullOrDBNull(value))
                 return string.Empty;

@@ -1,5 +1,4 @@
 using System;
-using GingerCore.BeanUtils;
 
 namespace GingerCore.Config
 {

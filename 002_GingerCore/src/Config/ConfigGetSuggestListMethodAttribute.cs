@@ -10,7 +10,9 @@ namespace GingerCore.Config
             values,
             fielsOfCommand,
             fieldsOfDataController,
-            fieldsOfDocument
+            fieldsOfDocument,
+            Standard = values,
+            SuggestNativeField = fielsOfCommand
         }
 
         public ConfigGetSuggestListMethodAttribute(SuggestListMethod method, params string[] parameters)

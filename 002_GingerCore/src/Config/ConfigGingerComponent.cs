@@ -1,7 +1,5 @@
 using System;
 using System.Reflection;
-using GingerCore.BeanUtils;
-using GingerCore.Settings;
 
 namespace GingerCore.Config
 {

@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.ScriptEntities;
 
 namespace GingerCore.Config
 {

@@ -412,7 +412,7 @@ namespace GingerCore.Config
                 int parenCfgId = PropertiesSet.GetConfigID();
                 if (parenCfgId > 0 && appManager.ConfigManager.Documents.Exists(parenCfgId))
                 {
-                    DocumentConfig dtc = appManager.ConfigManager.Documents.Find(parenCfgId);
+                    ConfigDocument dtc = appManager.ConfigManager.Documents.Find(parenCfgId);
                     NativeInfoColumn[] nic = appManager.GetNativeInfoColumns(dtc.CommandSelectRowID);
                     string[] names = new string[nic.Length];
                     for (int i = 0; i < nic.Length; i++)

@@ -37,7 +37,7 @@ namespace GingerCore.Data
             ConfigParameter[] param = _configCommand.GetConfigParameters();
             for (int i = 0; i < param.Length; i++)
             {
-                if (param[i].Direction == ConfigParameterDirection.input)
+                if (param[i].Direction == ParameterDirectionConfig.input)
                 {
                     var sourceDef = new ParameterSourceDefaultValue();
                     sourceDef.Field = AppManager.CreateDataField(param[i]);

@@ -152,7 +152,7 @@ namespace GingerCore.Data
 
         public bool LoadDataTable(DataTable table, IGingerValuesContext parameterValues = null)
         {
-            if (Config.Method != CommandMethodType.select)
+            if (Config.Method != CommandMethod.select)
             {
                 AppManager.SendConfigurationError(string.Format("Команда {0} является {1}. Требуется select", Config.DisplayName, this.Config.Method));
                 return false;
@@ -165,6 +165,7 @@ namespace GingerCore.Data
                 {
                     if (command == null)
                         return false;
+                    command.Connection = connection;
                     if (Config.ParametersExists())
                         ResetParameters(command, parameterValues);
                     IDataReader sqlRes = command.ExecuteReader();

@@ -473,7 +473,7 @@ namespace GingerCore.Data
         {
             if (CommandsSet.SelectRowCommand != null)
             {
-                DataTable dt = AppManager.ExecuteSelectCommand(CommandsSet.SelectRowCommand, new Data.GingerContext(KeyFieldName, keyValue));
+                DataTable dt = AppManager.ExecuteSelectCommand(CommandsSet.SelectRowCommand, new GingerContext(KeyFieldName, keyValue));
                 if (dt != null)
                 {
                     DataUtils.AddTableFromOther(Table, dt, false);

@@ -31,7 +31,7 @@ namespace GingerCore.Data
         public ValueControllerSet GetValuesControllerForSelect(IGingerValuesContext defaultValuesContext)
         {
             ValueControllerSet set = new ValueControllerSet(AppManager);
-            Data.DataUtils.RetriveValuesController(set, TableController.CommandsSet.SelectCommand.ID);
+            DataUtils.RetriveValuesController(set, TableController.CommandsSet.SelectCommand.ID);
             return set;
         }
         

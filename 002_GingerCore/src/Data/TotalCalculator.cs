@@ -1,6 +1,6 @@
 namespace GingerCore.Data
 {
-    public enum TotalType { sum, avg, min, max, none };
+    public enum TotalType { sum, avg, min, max, none, OffersCount = sum, AveragePrice = avg, MinPrice = min, MaxPrice = max };
 
     public enum ParameterSourceType
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using GingerCore.Config;
 using GingerCore.Data;
-using GingerCore.Repository;
 using System.Linq;
 using GingerCore.Models;
 

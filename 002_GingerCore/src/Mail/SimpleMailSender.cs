@@ -1,4 +1,3 @@
-using GingerCore.Repository;
 using System;
 using System.Collections.Generic;
 using System.Threading;

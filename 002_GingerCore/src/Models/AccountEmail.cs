@@ -1,4 +1,3 @@
-using GingerCore.Repository;
 
 namespace GingerCore.Models
 {

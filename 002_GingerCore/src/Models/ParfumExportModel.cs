@@ -1,5 +1,4 @@
 using GingerCore.Data;
-using GingerCore.Repository;
 
 namespace GingerCore.Models
 {

@@ -66,7 +66,7 @@ namespace GingerCore.Utils
 
         public PropertiesAccessorSet()
         {
-            List<PropertyInfo> lst = ReflectionUtils.ExtractPropertiesByAttribute(typeof(T), typeof(PropertyIsDataFieldAttribute));
+            PropertyInfo[] lst = ReflectionUtils.ExtractPropertiesByAttribute(typeof(T), typeof(PropertyIsDataFieldAttribute));
             foreach (PropertyInfo pinf in lst)
             {
                 if (!_dict.ContainsKey(pinf.Name))

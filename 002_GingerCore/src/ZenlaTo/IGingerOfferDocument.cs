@@ -7,4 +7,8 @@ namespace GingerCore.ZenlaTo
         IGingerOfferRowsCollection Rows { get; }
 
     }
+
+    public interface IGingerOfferRowsCollection : System.Collections.Generic.IEnumerable<IGingerOfferRow>
+    {
+    }
 }

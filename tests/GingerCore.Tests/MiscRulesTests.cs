@@ -1,0 +1,49 @@
+using System;
+using System.Data;
+using GingerCore.Data;
+using GingerCore.Mail;
+using Xunit;
+
+namespace GingerCore.Tests
+{
+    public class MiscRulesTests
+    {
+        // A context-dependent condition: the template takes the row's values, then MathParser computes it.
+        [Fact]
+        public void ConditionTemplate_IsComputedFromContext()
+        {
+            ConditionChecker checker = new ConditionCheckerDecimalGreat { ConditionTemplate = "([Price]+1)*2-[Price]/2" };
+            GingerContext context = new GingerContext();
+            context.Add("Price", 10);
+            Assert.True(checker.ResetConditionValue(context));
+            Assert.Equal(17m, checker.ConditionValue);
+            Assert.True(checker.Check(17.5m));
+            Assert.False(checker.Check(17m));
+            Assert.Null(new ConditionCheckerDecimal().EvaluateCondition("abc*2"));
+        }
+
+        [Fact]
+        public void TemplateByFieldsDisplayValues_ReplacesKnownFieldsOnly()
+        {
+            ValueControllerSet set = new ValueControllerSet((GingerAppManager)null);
+            DataTable table = new DataTable();
+            ValueController name = new ValueController(table.Columns.Add("Name", typeof(string)));
+            set.Add(name);
+            name.Value = "Иванов";
+            Assert.Equal("Клиент Иванов [Missing]", set.ReplaceTemplateByFieldsDisplayValues("Клиент [Name] [Missing]"));
+        }
+
+        // MailService keeps loaded headers in a TypedDataTable and the scan reads them back.
+        [Fact]
+        public void MailHeaders_SurviveTypedDataTable()
+        {
+            TypedDataTable<MailMessageInfo> table = new TypedDataTable<MailMessageInfo>();
+            table.Add(new MailMessageInfo { UID = 7, FromAdress = "a@b.ru", Date = new DateTime(2024, 5, 1), AttachmentFileNames = "price.xlsx;logo.png" });
+            table.Add(new MailMessageInfo { UID = 8 });
+            MailMessageInfo first = table.GetObject(0);
+            Assert.Equal(new DateTime(2024, 5, 1), first.Date);
+            Assert.Equal(new[] { "price.xlsx", "logo.png" }, first.GetAttachemtFileNames());
+            Assert.Null(table.GetObject(1).Date);
+        }
+    }
+}
