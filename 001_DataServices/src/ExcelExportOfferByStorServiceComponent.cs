@@ -1,7 +1,5 @@
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Services;
-using GingerCore.Values;
 using System;
 using System.Data;
 using System.Linq;

@@ -3,8 +3,6 @@ using System.Data;
 using System.Linq;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Services;
-using GingerCore.Values;
 
 namespace DataServices
 {

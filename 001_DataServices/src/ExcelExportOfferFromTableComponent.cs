@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Services;
 
 namespace DataServices
 {

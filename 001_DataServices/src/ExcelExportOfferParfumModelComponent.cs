@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Services;
-using GingerCore.Values;
 
 namespace DataServices
 {

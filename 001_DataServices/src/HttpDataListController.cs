@@ -14,7 +14,7 @@ using System.Xml;
 namespace DataServices
 {
     [ConfigDisplayName("Запрос HTTP")]
-    public class HttpDataListController : List<GingerDataObjectBase>, IDataListController
+    public class HttpDataListController : List<GingerDataObjectBase>, IDataListController, IGingerDataObjectsCollection
     {
 
         #region DataController members

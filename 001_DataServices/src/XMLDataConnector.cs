@@ -385,7 +385,7 @@ namespace DataServices
         {
             try
             {
-                controller.Table.WriteXml(GetTableFileName(controller.Table));
+                controller.Table.WriteXml(GetTableFileName(controller.Table), XmlWriteMode.WriteSchema);
                 controller.Table.AcceptChanges();
             }
             catch (Exception ex)
@@ -405,7 +405,7 @@ namespace DataServices
 
             try
             {
-                table.WriteXml(fileName);
+                table.WriteXml(fileName, XmlWriteMode.WriteSchema);
                 table.AcceptChanges();
             }
             catch (Exception e)

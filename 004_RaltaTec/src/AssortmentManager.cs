@@ -1,4 +1,5 @@
 using System;
+using GingerCore;
 using System.Collections.Generic;
 using System.Data;
 

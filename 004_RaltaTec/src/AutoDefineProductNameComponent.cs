@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using GingerCore.Config;
 using System.Linq;
-using GingerCore.Api.Ginger3.Data;
 namespace RaltaTec
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Api.Ginger3.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;

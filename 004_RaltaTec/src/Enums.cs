@@ -30,7 +30,14 @@ namespace RaltaTec
         casheMissing,
         loaderMissing,
         allDataMissing,
-        noTableMarked
+        noTableMarked,
+        ok = successfull,
+        LoadOk = successfull,
+        Succes = successfull,
+        NoTemplate = sourceMissing,
+        UnavaliableTemplate = sourceNotExists,
+        NoFile = casheMissing,
+        DifferentTemplate = notAllRequiedMapped
     }
 
     public enum OfferColumnType
@@ -51,7 +58,8 @@ namespace RaltaTec
     {
         none = -1,
         xls,
-        csv
+        csv,
+        xlsx = xls
     }
     
     public enum OfferSourceType // для exportXml()и импорта
@@ -66,6 +74,7 @@ namespace RaltaTec
         externalFileCSV = 15,
         // база данных, подключеной к Core PM
         database = 20,
+        innerFile = internalFile,
     }
 
     public enum MobilePMExportDBFileFormat
@@ -86,6 +95,11 @@ namespace RaltaTec
         ginger4,
         // Portable Ginger PM
         gingerPMPortable,
+        // пакетная выгрузка для Android
+        AndroidBached,
+        ZenlaToDesktop = gingerPM,
+        PC_INSTALLATION = gingerPM,
+        USB = gingerPMPortable,
     }
 
     public enum MobilePMQueryMethod

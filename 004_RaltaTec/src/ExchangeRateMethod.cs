@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.Drawings;
 
 namespace RaltaTec
 {

@@ -1,7 +1,6 @@
 using System;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.UI;
 
 namespace RaltaTec
 {
@@ -406,6 +405,71 @@ namespace RaltaTec
 
 
         #region IOfferRow Members
+
+        /// <summary>
+        /// Дата ввода
+        /// </summary>
+        public DateTime InputDate { get; set; }
+
+        /// <summary>
+        /// Игнорирование не поддерживается (Ignored всегда false)
+        /// </summary>
+        public bool SetIgnored(bool value)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Значение поля по коду сопоставления
+        /// </summary>
+        public object GetValue(int mappingFieldID)
+        {
+            switch (mappingFieldID)
+            {
+                case -1000: return NativeName;
+                case -1001: return NativeID;
+                case -1002: return NativePrice;
+                case -1003: return BarCode;
+                case -1004: return Price;
+                case -1005: return Comment;
+                case -3000: return ProductID;
+            }
+            return null;
+        }
+
+        public object[] GetValues(int[] mappingFieldIDArray)
+        {
+            object[] res = new object[mappingFieldIDArray.Length];
+            for (int i = 0; i < mappingFieldIDArray.Length; i++)
+                res[i] = GetValue(mappingFieldIDArray[i]);
+            return res;
+        }
+
+        public object[] GetValues(string[] dataProperties)
+        {
+            object[] res = new object[dataProperties.Length];
+            for (int i = 0; i < dataProperties.Length; i++)
+                res[i] = base.GetValue(dataProperties[i]);
+            return res;
+        }
+
+        public string GetSerializeString(System.Collections.Generic.List<int> mappingFieldIDList, char splitter)
+        {
+            string[] values = GetStringValues(mappingFieldIDList.ToArray());
+            for (int i = 0; i < values.Length; i++)
+                values[i] = (values[i] ?? string.Empty).Replace(splitter, ' ').Replace('\r', ' ').Replace('\n', ' ');
+            return string.Join(splitter.ToString(), values);
+        }
+
+        public bool ContainsString(string pattern, int[] mappingFieldIDArray)
+        {
+            foreach (string s in GetStringValues(mappingFieldIDArray))
+            {
+                if (!string.IsNullOrEmpty(s) && s.IndexOf(pattern, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                    return true;
+            }
+            return false;
+        }
 
         GingerContext IOfferRow.GetContext()
         {

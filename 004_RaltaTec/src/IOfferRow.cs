@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace RaltaTec
 {
-    public interface IOfferRow : IGingerDataObject
+    public interface IOfferRow : IGingerDataObject, IGingerItem
     {
         string NativeID { get; }
         string NativeName { get; }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using GingerCore;
 using System.Data;
 using RaltaTec.ZenlaToCore;
-using GingerCore.SimpleParsers;
 using GingerCore.Mail;
 using GingerCore.Config;
 using RaltaTec.Models;
-using GingerCore.Tests;
 
 namespace RaltaTec
 {

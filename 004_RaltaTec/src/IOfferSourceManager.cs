@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.Environments;
 
 namespace RaltaTec
 {

@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.DB;
 using System.Collections.Generic;
 
 namespace RaltaTec

@@ -3,7 +3,7 @@ using GingerCore.ZenlaTo;
 
 namespace RaltaTec
 {
-    public interface IZenlaToGingerItem : IGingerItem
+    public interface IZenlaToGingerItem : IGingerItem, IControllable
     {
         int id { get; }
         string name { get; }

@@ -1,6 +1,5 @@
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.UI;
 using System.Data;
 
 namespace RaltaTec

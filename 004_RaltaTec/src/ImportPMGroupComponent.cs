@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.UI;
 using System.Data;
 
 namespace RaltaTec

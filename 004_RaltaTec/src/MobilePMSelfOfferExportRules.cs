@@ -1,5 +1,6 @@
 using GingerCore;
 using GingerCore.Config;
+using Config = GingerCore.Config;
 using System.Xml;
 
 namespace RaltaTec

@@ -1026,7 +1026,7 @@ namespace RaltaTec
 			for (int i = 0; i < this.Rows.FieldsCount; i++)
 			{
 				OfferRowDataField fld = this.Rows.GetField(i);
-				if (fld.IndexType != OfferIndexType.NoIndex)
+				if (fld.IndexType != SearchIndexFieldType.none)
 				{
 					fieldIDs.Add(fld.InternalMappingID);
 				}

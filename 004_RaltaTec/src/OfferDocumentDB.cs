@@ -1039,7 +1039,7 @@ namespace RaltaTec
                 }
             }
 
-            SelectingViewModel ViewModelToSelect = new SelectingViewModel(typeof(IOfferDocument), "PartnerName", "DocumentDate");
+            SelectingViewModel ViewModelToSelect = new SelectingViewModel(typeof(IOfferDocument), "PartnerName", new string[] { "DocumentDate" });
             object[] Selected;
 
             if (AppManager.SelectObjects(Service.OfferDocuments.ToArray(), ViewModelToSelect, out Selected, Sources.ToArray()))

@@ -6,7 +6,6 @@ using System.Data;
 using GingerCore;
 using GingerCore.Config;
 using GingerCore.Data;
-using GingerCore.Data.Uniq;
 
 namespace RaltaTec
 {

@@ -1,6 +1,5 @@
 using System;
 using GingerCore;
-using GingerCore.Entity;
 using System.Data;
 
 namespace RaltaTec

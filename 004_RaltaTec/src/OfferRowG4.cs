@@ -7,7 +7,6 @@
  * change.
  */
 using GingerCore;
-using GingerCore.Boxes;
 using System;
 
 namespace RaltaTec
@@ -426,7 +425,7 @@ namespace RaltaTec
             if (removePId && (this.Document.Service as OfferServiceDB).SetOfferRowNotDefineCommandID != 0)
             {
                 GingerContext ct = new GingerContext("RowID", this.RowID);
-                if (!Document.AppManager.ExecuteCommand((this.Document.Service as OfferServiceDB).SetOfferRowNotDefineCommandID, ct, null))
+                if (!Document.AppManager.ExecuteCommand((this.Document.Service as OfferServiceDB).SetOfferRowNotDefineCommandID, ct))
                 {
                     // The cell still holds the old product, so Defined and ProductID here refer to
                     // the old key being restored.

@@ -8,7 +8,7 @@ using System.Text;
 
 namespace RaltaTec
 {
-    public partial class OfferRowsCollectionDataList : OfferRowsCollection, IChildDataListController
+    public partial class OfferRowsCollectionDataList : OfferRowsCollection, IChildDataListController, IGingerItemsCollection
     {
         #region - Поля класса -
         private GingerCore.Config.ConfigDataListController _config;
@@ -128,6 +128,8 @@ namespace RaltaTec
         {
             get { return false; }
         }
+
+        public ConfigCommandSet CommandsSet { get; private set; }
         #endregion
         #endregion
 
@@ -332,6 +334,51 @@ namespace RaltaTec
             return true;
         }
 
+        public void SetReadOnly()
+        {
+            //не обрабатывается
+        }
+
+        public void SetListenMapped(bool value)
+        {
+            //не обрабатывается
+        }
+
+        public IGingerData Add(GingerContext context)
+        {
+            //не обрабатывается
+            return null;
+        }
+
+        public bool Update(GingerContext context)
+        {
+            //не обрабатывается
+            return false;
+        }
+
+        public bool Delete(GingerContext context)
+        {
+            //не обрабатывается
+            return false;
+        }
+
+        public DataFieldSet GetDataFieldsForImport()
+        {
+            //не обрабатывается
+            return null;
+        }
+
+        public void Import(DataTable sourceTable)
+        {
+            //не обрабатывается
+        }
+
+        public bool SaveData()
+        {
+            //только чтение - сохранять нечего
+            return true;
+        }
+
         public void Release()
         {
             this.Clear();
@@ -365,6 +412,8 @@ namespace RaltaTec
             }
             _config.GetExtendedConfigProperties().Apply(this);
 
+            CommandsSet = new ConfigCommandSet(this);
+            CommandsSet.SelectCommand = AppManager.ConfigManager.Commands.Find(_config.SelectCommandID);
             _dataFields = new DataFieldSet(AppManager);
             DataFieldsSetInit();
             return true;

@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using System.Xml;
+using ExcelDataReader;
 using GingerCore;
 
 namespace RaltaTec {

@@ -1320,7 +1320,7 @@ namespace RaltaTec
             {
                 try
                 {
-                    MailService.SendMail(account, emailTo, "Заказ", GetOrderTabulatedString(doc), null, false);
+                    MailService.SendMail(account, emailTo, "Заказ", GetOrderTabulatedString(doc), (string)null, false);
                 }
                 catch (Exception e)
                 {

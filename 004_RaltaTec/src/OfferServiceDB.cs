@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using GingerCore;
-using GingerCore.FLM;
 using GingerCore.Config;
 using GingerCore.Mail;
 
@@ -871,6 +870,14 @@ namespace RaltaTec
                 return GetTargetFieldsFromTable();
             }
             return GetTargetFieldsFromCommand();
+        }
+
+        /// <summary>
+        /// Заказ выгружается в исходный файл прайс-листа, хранящийся в БД
+        /// </summary>
+        public override bool ExportOrder(IOfferDocument doc, IExporter exporter, string outputFileName)
+        {
+            return ExportOrderNative(doc, exporter, outputFileName);
         }
 
         public override bool SaveNewDocumentTitle(IOfferDocument doc)

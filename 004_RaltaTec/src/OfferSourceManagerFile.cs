@@ -1,3 +1,4 @@
+using GingerCore;
 using GingerCore.Config;
 using System;
 using System.IO;

@@ -2973,7 +2973,7 @@ namespace RaltaTec
             context.Add(FieldNameDetailID, ident.DetailID);
             context.Add(FieldNameParfumIdent, ident.ToString());
             
-            bool execResult = AppManager.ExecuteCommand(UpdateOfferIdentCommand, context, null);
+            bool execResult = AppManager.ExecuteCommand(UpdateOfferIdentCommand, context);
             if (execResult)
             {
 
@@ -3381,7 +3381,7 @@ namespace RaltaTec
                     GingerContext updContext = new GingerContext();
                     updContext.Add(ProductService.KeyFieldName, productID);                    
                     updContext.Add(FieldNameParfumIdent, ident.ToString());
-                    return AppManager.ExecuteCommand(UpdateProductIdentCommand, updContext, null);
+                    return AppManager.ExecuteCommand(UpdateProductIdentCommand, updContext);
                 }
                 errorMessage = "Не удалось получить код товара";
                 return false;

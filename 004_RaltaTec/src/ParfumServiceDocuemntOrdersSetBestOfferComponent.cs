@@ -150,7 +150,7 @@ namespace RaltaTec
             cntxt.Add(FieldNameSelectedPartners, p); // список поставщиков для поиска аналогов
 
             if (AppManager.ExecuteCommand(UpdateTitleCommandID,
-                cntxt, null))
+                cntxt))
             {
                 Document.Refresh();
                 return true;

@@ -37,7 +37,7 @@ namespace RaltaTec
             List<int> lstSearchables = new List<int>();
             for (int i = 0; i < _fieldTemplatesList.Count; i++)
             {
-                if (_fieldTemplatesList[i].IndexType != IndexType.NonIndexed)
+                if (_fieldTemplatesList[i].IndexType != SearchIndexFieldType.none)
                 {
                     lstSearchables.Add(_fieldTemplatesList[i].InternalMappingID);
                 }
@@ -70,7 +70,7 @@ namespace RaltaTec
             {
                 foreach (OfferRowDataField fld in _fieldTemplatesList)
                 {
-                    if (fld.IndexType != IndexType.NonIndexed)
+                    if (fld.IndexType != SearchIndexFieldType.none)
                     {
                         string fldValue = lastResult[i].GetStringValue(fld.InternalMappingID);
                         if (!string.IsNullOrEmpty(fldValue) &&

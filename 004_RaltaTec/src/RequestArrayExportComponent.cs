@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using GingerCore;
 using GingerCore.Config;
-using OfferCore;
 
 namespace RaltaTec
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.Db;
 
 namespace RaltaTec
 {
@@ -341,7 +340,7 @@ namespace RaltaTec
       GingerContext values = new GingerContext(ContextNameRequestDoc, DocumentID);
       values.Add(ContextNameRequestSended, true);
       values.Add(ContextNameLastSendDate, DateTime.Now);
-      if (AppManager.ExecuteCommand(SetDeliveredCommandID, values, null))
+      if (AppManager.ExecuteCommand(SetDeliveredCommandID, values))
       {
         RefreshControllerValues();
       }
@@ -374,7 +373,7 @@ namespace RaltaTec
       values.Add(ContextNameOfferRowID, row.GetRowID());
       values.Add(ContextNameRequestQuant, quantaty);
       values.Add(ContextNameRequestPrice, row.NativePrice);
-      if (AppManager.ExecuteCommand(ImportOrderRowCommnandID, values, null))
+      if (AppManager.ExecuteCommand(ImportOrderRowCommnandID, values))
       {
         this.ReloadChildControllers(false);
         return true;

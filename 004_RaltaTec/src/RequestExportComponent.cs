@@ -4,7 +4,6 @@ using System.IO;
 using GingerCore;
 using GingerCore.Config;
 using GingerCore.Mail;
-using OfferCore;
 
 namespace RaltaTec
 {

@@ -127,7 +127,7 @@ namespace RaltaTec
             //вызовем запись конвертированного прайса
             if (BeforeCommandID != 0 && AppManager.CheckCommandAvailable(BeforeCommandID, true))
             {
-               if (!AppManager.ExecuteCommand(BeforeCommandID, this._executeContext, null))
+               if (!AppManager.ExecuteCommand(BeforeCommandID, this._executeContext))
                 {
                     return false;
                 }
@@ -147,7 +147,7 @@ namespace RaltaTec
             {
                 if (AppManager.CheckCommandAvailable(AfterCommandID, true))
                 {
-                    if (AppManager.ExecuteCommand(AfterCommandID, this._executeContext,null))
+                    if (AppManager.ExecuteCommand(AfterCommandID, this._executeContext))
                     {
                         ShowSuccessMesssage();
                         return true;

@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.DataSource;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using System.Drawing;

@@ -4,7 +4,6 @@ using GingerCore;
 using GingerCore.Config;
 using System.Runtime.CompilerServices;
 using System.Reflection;
-using GingerCore.Environments;
 using OfficeOpenXml;
 
 namespace RaltaTec

@@ -466,6 +466,63 @@ namespace RaltaTec
         }
 
         /// <summary>
+        /// Обновить запись (не поддерживается)
+        /// </summary>
+        /// <returns>Всегда false</returns>
+        public bool Update(GingerContext context)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Список только для чтения: добавление и обновление не разрешены
+        /// </summary>
+        public bool IsReadOnly()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Список и так только для чтения
+        /// </summary>
+        public void SetReadOnly()
+        {
+        }
+
+        /// <summary>
+        /// Загрузить строки командой выборки в контексте документа
+        /// </summary>
+        /// <returns>true в случае успешной загрузки</returns>
+        public bool LoadData()
+        {
+            DataLoaded = false;
+            Clear();
+            DataTable table = AppManager.ExecuteSelectCommand(CommandsSet.SelectCommand, _selectContext);
+            if (table == null)
+            {
+                return false;
+            }
+            foreach (DataRow dataRow in table.Rows)
+            {
+                SelfOfferRow row = new SelfOfferRow(this);
+                row.LoadProperties(dataRow);
+                Add(row);
+            }
+            table.Dispose();
+            DataLoaded = true;
+            RaiseDataSourceChanged();
+            return true;
+        }
+
+        /// <summary>
+        /// Сохранять нечего: строки записывает SelfOfferDBWriter
+        /// </summary>
+        public bool SaveData()
+        {
+            return true;
+        }
+
+        /// <summary>
         /// Список слушателей
         /// </summary>
         private List<IGingerDataObjectsCollection> _listenersList = new List<IGingerDataObjectsCollection>();

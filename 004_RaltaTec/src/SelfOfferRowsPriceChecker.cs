@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GingerCore;
 using GingerCore.Config;
-using OfferCore;
 
 namespace RaltaTec
 {

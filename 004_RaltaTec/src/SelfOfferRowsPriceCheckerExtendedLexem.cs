@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GingerCore;
 using GingerCore.Config;
-using OfferCore;
 
 
 namespace RaltaTec

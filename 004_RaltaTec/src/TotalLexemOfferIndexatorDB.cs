@@ -1,4 +1,5 @@
 using GingerCore;
+using GingerCore.Config;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -1,6 +1,5 @@
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.DataSource;
 using System.IO;
 
 namespace RaltaTec

@@ -86,7 +86,7 @@ namespace RaltaTec.Models
 
             string[] lexems = inputName.Split(StringUtils.TokenizeDelimeters(), System.StringSplitOptions.RemoveEmptyEntries);
 
-            string[] testing = Joiner.Combine(lexems);
+            string[] testing = Joiner.Combine(lexems, false);
 
             for (int i = 0; i < testing.Length; i++)
             {

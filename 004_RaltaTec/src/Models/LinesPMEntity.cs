@@ -1,7 +1,5 @@
 using GingerCore;
-using GingerCore.Actions;
 using GingerCore.Config;
-using GingerCore.DataSource;
 
 namespace RaltaTec.Models
 {

@@ -1,6 +1,5 @@
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.DB;
 
 
 namespace RaltaTec.Models

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.DB;
 
 
 namespace RaltaTec.Models
@@ -196,7 +195,7 @@ namespace RaltaTec.Models
                     var row = DataBaseController.Table.Rows.Find(GetLocalID(i.ItemID));
                     if (row == null)
                     {
-                        if (AppManager.ExecuteCommand(AppendMissingCommandID, new GingerContext(i), null))
+                        if (AppManager.ExecuteCommand(AppendMissingCommandID, new GingerContext(i)))
                         {
                             wasAppended = true;
                         }
@@ -213,7 +212,7 @@ namespace RaltaTec.Models
 
                     if (rows.Length == 0)
                     {
-                        if (AppManager.ExecuteCommand(AppendMissingCommandID, new GingerContext(i), null))
+                        if (AppManager.ExecuteCommand(AppendMissingCommandID, new GingerContext(i)))
                         {
                             wasAppended = true;
                         }

@@ -1,6 +1,4 @@
 using GingerCore;
-using GingerCore.Drawings;
-using GingerCore.Synchronization;
 
 namespace RaltaTec.Models {
     public class ParfumServiceOfferModel {

@@ -88,7 +88,7 @@ namespace RaltaTec.Models
             ctx.Add(FieldNamePackID, defIfo.PackID);
             ctx.Add(FieldNameProductID, defIfo.ItemID);
             // выполняем команду, которая обновит значения PM на диске
-            if (AppManager.ExecuteCommand(this.UpdateValuesPMCommandID, ctx, null)) {
+            if (AppManager.ExecuteCommand(this.UpdateValuesPMCommandID, ctx)) {
                 // с очень большой вероятностью строки порядок строк не поменяется, по этому выполним только обновление требуемой строки
                 ExecuteRefresh(rowIndex);
                 // чтобы сразу отобразились заваливания, найдем загружем объекты в кеш энтитей

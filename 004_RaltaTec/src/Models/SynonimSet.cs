@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.Drawings;
 using System;
 using System.Collections.Generic;
 using System.Text;

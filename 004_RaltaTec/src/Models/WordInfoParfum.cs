@@ -1,5 +1,4 @@
 using GingerCore;
-using GingerCore.Drawings;
 using RaltaTec.ZenlaToCore;
 
 namespace RaltaTec.Models {

@@ -692,7 +692,7 @@ namespace RaltaTec.ZenlaToCore
         /// </summary>
         private void SetParserProperties(NameParser parser)
         {
-            List<PropertyInfo> listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
+            PropertyInfo[] listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
             foreach (PropertyInfo pi in listProperties)
             {
                 DataRow row = _tableParserProperties.Rows.Find(pi.Name);
@@ -709,7 +709,7 @@ namespace RaltaTec.ZenlaToCore
         /// </summary>
         private void SetParserProperties(GingerSplitter parser)
         {
-            List<PropertyInfo> listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
+            PropertyInfo[] listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
             foreach (PropertyInfo pi in listProperties)
             {
                 DataRow row = _tableParserProperties.Rows.Find(pi.Name);
@@ -1181,7 +1181,7 @@ namespace RaltaTec.ZenlaToCore
                 return;
             }
 
-            List<PropertyInfo> listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
+            PropertyInfo[] listProperties = ReflectionUtils.ExtractPropertiesByAttribute(parser.GetType(), typeof(UserPropertyAttribute));
             foreach (PropertyInfo pi in listProperties)
             {
                 object value = pi.GetValue(parser);

@@ -2,7 +2,7 @@ using GingerCore;
 using GingerCore.Config;
 using GingerCore.Data;
 using GingerCore.Models;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -123,7 +123,7 @@ namespace DataServices.Extra.Altetec
         {
             item = new ParfumExportModel();
             GingerContext context;
-            if (AppManager.ExecuteContext(localProductID, out context, new GingerContext(this.LocalProductIDContextName, localProductID)))
+            if (AppManager.ExecuteContext(GetParfumModelExportCommand, out context, new GingerContext(this.LocalProductIDContextName, localProductID)))
             {
                 PropertyInfo[] properties = item.GetType().GetProperties();
                 foreach (PropertyInfo property in properties)

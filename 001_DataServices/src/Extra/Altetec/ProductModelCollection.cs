@@ -1,5 +1,5 @@
 using GingerCore.Config;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -382,7 +382,7 @@ namespace DataServices.Extra.Cysavia
             this.Clear();
 
             string respondText;
-            if(!AppManager.GetHttpResultString(this.SiteUrl, out respondText, new GingerContext(), new GingerContext(HeaderKey, HeaderKeyValue), NetUtils.QueryType.Get))
+            if(!AppManager.GetHttpResultString(this.SiteUrl, out respondText, new GingerContext(), new GingerContext(HeaderKey, HeaderKeyValue), NetUtils.QueryType.GET))
                 return false;
 
             try

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 
 namespace DataServices.Extra.Cysavia
 {

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 using System.Data;
 
 namespace DataServices.Extra.TalbeTia

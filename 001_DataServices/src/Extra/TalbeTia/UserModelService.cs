@@ -8,9 +8,8 @@
 using System;
 using System.Net.Http;
 using GingerCore;
-using GingerCore.ConfigExtensions;
 using GingerCore.Config;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 using Newtonsoft.Json;
 
 namespace DataServices.Extra.TalbeTia

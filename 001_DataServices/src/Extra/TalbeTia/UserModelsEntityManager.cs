@@ -12,11 +12,9 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using GingerCore;
-using GingerCore.ConfigExtensions;
 using GingerCore.Config;
-using GingerCore.NetUtils;
+using static GingerCore.NetUtils;
 using Newtonsoft.Json;
-using GingerCore.ControllersExtensions;
 
 namespace DataServices.Extra.TalbeTia
 {

@@ -1,0 +1,9 @@
+namespace RaltaTec
+{
+    /// <summary>
+    /// Правило выбора цены
+    /// </summary>
+    public interface IPriceRule
+    {
+    }
+}
