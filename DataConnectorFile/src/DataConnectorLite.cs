@@ -230,7 +230,8 @@ namespace DataConnectorFile
             errorMessage = string.Empty;
             try
             {
-                using (IDbConnection connection = GetConnection())
+                // the test must not create a missing file
+                using (IDbConnection connection = new SqliteConnection(_connectionString + "FailIfMissing=True;"))
                     connection.Open();
             }
             catch (Exception ex)

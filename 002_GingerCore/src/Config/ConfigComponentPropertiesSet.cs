@@ -169,6 +169,9 @@ namespace GingerCore.Config
                     continue;
                 }
                 string valueExpression = GetValue(pi.Name);
+                // не заданное значение - значение по умолчанию (как ConfigComponentProperty.GetValue)
+                if (string.IsNullOrEmpty(valueExpression))
+                    valueExpression = Convert.ToString(ReflectionUtils.PropertyDefaultValueConfigurated(pi), System.Globalization.CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(valueExpression))
                 {
                     ReflectionUtils.TrySetPropertyValueFromString(target, pi, valueExpression);
