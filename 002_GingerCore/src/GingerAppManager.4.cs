@@ -1103,7 +1103,7 @@ namespace GingerCore
             return this.ShowVisualComponent(ConfigManager.WelcomeComponentID, VisualElementLocation.main);
         }
 
-        public bool ShowVisualElement(IVisualGingerElement inst, VisualElementLocation container)
+        public bool ShowVisualElement(IVisualGingerElement inst, VisualElementLocation container = VisualElementLocation.main)
         {
             VisualElementLocation loc = container;
             if (inst is IVisualToolWindow)

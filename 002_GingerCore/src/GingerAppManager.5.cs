@@ -467,7 +467,7 @@ namespace GingerCore
             return Confirm(msg, MessageLevel.info);
         }
 
-        public YesNoCancel ConfirmOrCancel(string msg, MessageLevel level)
+        public YesNoCancel ConfirmOrCancel(string msg, MessageLevel level = MessageLevel.warning)
         {
             return VisualComponentsManager.ConfirmActionDialog(msg, level);
         }

@@ -26,7 +26,8 @@ namespace GingerWinForms
             MultiSelect = false
         };
         private readonly ToolStrip _toolStrip = new ToolStrip();
-        private readonly ToolStripTextBox _filterBox = new ToolStripTextBox { ToolTipText = "Фильтр по текущей колонке" };
+        private readonly TextBox _filterBox = new TextBox { Dock = DockStyle.Fill };
+        private readonly Panel _filterPanel = new Panel { Dock = DockStyle.Top, Height = 24, Visible = false };
         private readonly Timer _awaitTimer = new Timer { Interval = 300 };
         private readonly Dictionary<int, IVisualGingerDataBrowserHelper> _helpers = new Dictionary<int, IVisualGingerDataBrowserHelper>();
         private DataField[] _fields;
@@ -36,7 +37,10 @@ namespace GingerWinForms
         public DataBrowserControl(GingerAppManager appManager)
         {
             _appManager = appManager;
+            _filterPanel.Controls.Add(_filterBox);
+            _filterPanel.Controls.Add(new Label { Text = "Фильтр:", Dock = DockStyle.Left, Width = 60, TextAlign = System.Drawing.ContentAlignment.MiddleLeft });
             Controls.Add(_grid);
+            Controls.Add(_filterPanel);
             Controls.Add(_toolStrip);
             _grid.CellValueNeeded += (s, e) => e.Value = _fields[e.ColumnIndex].GetDisplayValue(Collection.GetValue(_fields[e.ColumnIndex], e.RowIndex));
             _grid.CurrentCellChanged += Grid_CurrentCellChanged;
@@ -106,8 +110,7 @@ namespace GingerWinForms
             }
             if (collection is IFilterable filterable && filterable.AllowFilter)
             {
-                _toolStrip.Items.Add(new ToolStripLabel("Фильтр:"));
-                _toolStrip.Items.Add(_filterBox);
+                _filterPanel.Visible = true;
             }
             PropertyInfo pi = collection.GetType().GetProperty(ConfigurationManager.TABLE_HELPERS_PROPERTY_NAME);
             string helpers = pi?.GetValue(collection, null) as string;

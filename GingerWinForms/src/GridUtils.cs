@@ -165,10 +165,19 @@ namespace GingerWinForms
                     c.DefaultCellStyle.Format = sf.Format;
                 lst.Add(new KeyValuePair<DataGridViewColumn, SettingField>(c, sf));
             }
-            // по возрастанию порядка: уже расставленные колонки стоят левее и не сдвигаются
-            lst = lst.OrderBy(p => p.Value.Order).ToList();
-            for (int i = 0; i < lst.Count; i++)
-                lst[i].Key.DisplayIndex = i;
+            // по порядку каждая колонка ставится в конец: Mono принимает индекс за пределами
+            // (при равных индексах упорядочивает по номеру в коллекции), .NET - только Count - 1
+            foreach (var p in lst.OrderBy(p => p.Value.Order))
+            {
+                try
+                {
+                    p.Key.DisplayIndex = grid.Columns.Count;
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    p.Key.DisplayIndex = grid.Columns.Count - 1;
+                }
+            }
             foreach (var p in lst)
             {
                 if (p.Value.Frozen)

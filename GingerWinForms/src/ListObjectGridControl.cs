@@ -17,7 +17,7 @@ namespace GingerWinForms
         protected GingerAppManager _appManager;
         protected bool _ignoreColumnWidthChangeEvent;
         protected ToolStrip toolStrip1;
-        protected Panel BottomPanel;
+        public Panel BottomPanel;
         protected Button btnOK;
         protected Button btnCancel;
 

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+
+[assembly: InternalsVisibleTo("GingerWinForms.Tests")]
 
 namespace GingerWinForms
 {
@@ -37,8 +40,7 @@ namespace GingerWinForms
             set
             {
                 _customAutoComplete = value;
-                if (value)
-                    AutoCompleteMode = AutoCompleteMode.None;
+                AutoCompleteMode = value ? AutoCompleteMode.None : AutoCompleteMode.SuggestAppend;
             }
         }
 
