@@ -187,7 +187,7 @@ namespace DataServices
                     delimBuilder.Clear();
                 }
 
-                if (IsDelimeter(row[i], delimeter, delimBuilder))
+                if (!waitEndStringValue && IsDelimeter(row[i], delimeter, delimBuilder))
                 {
                     string data = tmpBuilder.ToString();
                     result.Add(data.Substring(0, data.Length - delimBuilder.Length));

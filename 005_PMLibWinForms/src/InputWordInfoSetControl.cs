@@ -233,7 +233,7 @@ namespace PMLibWinForms
 				_ignoreQueryChangeEvent = true;
 				if (textBox1.Text.Contains(" "))
 				{
-					string[] array = QueryProducer.Service.GetDefaultParser().Split(textBox1.Text, removeSynonyms: false);
+					string[] array = QueryProducer.Service.GetDefaultParser().Split(textBox1.Text, false);
 					for (int i = 0; i < array.Length; i++)
 					{
 						AddWordInfo(array[i]);
@@ -375,7 +375,7 @@ namespace PMLibWinForms
 			if (Clipboard.ContainsText())
 			{
 				QueryProducer.Clear();
-				string[] array = QueryProducer.Service.GetDefaultParser().Split(Clipboard.GetText(), removeSynonyms: false);
+				string[] array = QueryProducer.Service.GetDefaultParser().Split(Clipboard.GetText(), false);
 				_ignoreQueryChangeEvent = true;
 				try
 				{
@@ -392,11 +392,11 @@ namespace PMLibWinForms
 							// Key words start out selected and all other words unselected.
 							if (wordInfo.IsKey)
 							{
-								wordInfo.SetSelectedSilence(selected: true);
+								wordInfo.SetSelectedSilence(true);
 							}
 							else
 							{
-								wordInfo.SetSelectedSilence(selected: false);
+								wordInfo.SetSelectedSilence(false);
 							}
 							AddWordInfo(wordInfo);
 						}

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using RaltaTec;
 using System.Drawing;
 using System.Data;
-using Amdocs.Ginger.Common;
 
 namespace PMLibWinForms
 {

@@ -263,8 +263,8 @@ namespace PMLibWinForms
                 var item = new MobilePMPublishItem();
                 item.ClientID = id;
                 item.ClientName = em.GetEntityDisplayName(item.ClientID);
-                var value = em.GetItemPropertyValue(item.ClientID, ClientDataPropertyLoginPM);
-                item.ClientLoginPM = ValueUtils.ValueToString(value);
+                var loginValue = em.GetItemPropertyValue(item.ClientID, ClientDataPropertyLoginPM);
+                item.ClientLoginPM = ValueUtils.ValueToString(loginValue);
                 _publishList.Add(item);
             }
 

@@ -43,12 +43,12 @@ namespace PMLibWinForms
             GingerContext context = new GingerContext();
             context.Add(ContextNameLogin, login);
             context.Add(ContextNamePass, pass);
-            AppManager.ExecuteCommand(EditSubscriberPassCommandID, context, null);
+            AppManager.ExecuteCommand(EditSubscriberPassCommandID, context);
         }
 
         protected override void DeleteSubscriber(string login)
         {
-            AppManager.ExecuteCommand(DeleteSubscriberCommandID, new GingerContext(ContextNameLogin, login), null);
+            AppManager.ExecuteCommand(DeleteSubscriberCommandID, new GingerContext(ContextNameLogin, login));
         }
 
         protected override void previewOrder(MobilePMOrderDocument doc, MobilePMSubsribe subs)

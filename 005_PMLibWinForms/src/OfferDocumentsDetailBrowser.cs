@@ -261,7 +261,7 @@ namespace PMLibWinForms
         {
             get
             {
-                return "Прайс -листы";
+                return "Прайс-листы";
             }
         }
 
@@ -307,6 +307,41 @@ namespace PMLibWinForms
         public void Reload()
         {
             ResetList();
+        }
+
+        /// <summary>
+        /// Значения ячеек: активность, наличие заказа, счетчики записей, сумма заказа и поля заголовка документа
+        /// </summary>
+        private void gingerDataGridView1_CellValueNeeded(object sender, DataGridViewCellValueEventArgs e)
+        {
+            if (e.RowIndex < 0 || e.RowIndex >= _lst.Count)
+            {
+                return;
+            }
+            IOfferDocument d = _lst[e.RowIndex];
+            DataGridViewColumn c = gingerDataGridView1.Columns[e.ColumnIndex];
+            if (c.Equals(_colActivity)) { e.Value = !d.Disabled; }
+            else if (c.Equals(_colState)) { e.Value = d.GetOrderExists() ? Properties.Resources.shoppingcart : null; }
+            else if (c.Equals(_colDefinedRowsCount)) { e.Value = GetDefinedRowsCount(d); }
+            else if (c.Equals(_colAllRowsCount)) { e.Value = d.Rows.Count; }
+            else if (c.Equals(_colOrderSum)) { e.Value = d.GetOrderNativeSum(); }
+            else if (!String.IsNullOrEmpty(c.DataPropertyName) && d.ValuesController.Contains(c.DataPropertyName))
+            {
+                e.Value = d.ValuesController[c.DataPropertyName].Value;
+            }
+        }
+
+        private void gingerDataGridView1_CellValuePushed(object sender, DataGridViewCellValueEventArgs e)
+        {
+            if (e.RowIndex < 0 || e.RowIndex >= _lst.Count)
+            {
+                return;
+            }
+            string propName = gingerDataGridView1.Columns[e.ColumnIndex].DataPropertyName;
+            if (!String.IsNullOrEmpty(propName) && _lst[e.RowIndex].ValuesController.Contains(propName))
+            {
+                _lst[e.RowIndex].ValuesController[propName].Value = e.Value;
+            }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 
 using GingerCore;
+using Config = GingerCore.Config;
 using GingerCore.Config;
 
 using RaltaTec;

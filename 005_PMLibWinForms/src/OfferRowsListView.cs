@@ -40,6 +40,9 @@ namespace PMLibWinForms
             if (header.Tag.Equals(OfferServiceBase.DN_PRICE))
                 return row.Price.ToString("### ### ##0.00");
 
+            if (header.Tag.Equals(OfferServiceBase.DN_NATIVE_PRICE))
+                return row.NativePrice.ToString("### ### ##0.00");
+
             if (header.Tag.Equals(OfferServiceBase.DN_ORDER))
                 return row.OrderQuantaty.ToString();
 
@@ -62,6 +65,8 @@ namespace PMLibWinForms
         {
             Columns.Clear();
             Columns.Add("Цена").Tag = OfferServiceBase.DN_PRICE;
+            if (ShowNativePrice)
+                Columns.Add("Цена поставщика").Tag = OfferServiceBase.DN_NATIVE_PRICE;
             if (ShowOrder)
                 Columns.Add("Заказ").Tag = OfferServiceBase.DN_ORDER;
             Columns.Add("Поставщик").Tag = OfferServiceBase.DF_PARTNERNAME;
@@ -77,6 +82,8 @@ namespace PMLibWinForms
         public bool ShowOfferDate { get; set; }
 
         public bool ShowOrder { get; set; }
+
+        public bool ShowNativePrice { get; set; }
 
         public void SetRows(List<IOfferRow> rows)
         {

@@ -5,7 +5,7 @@ using RaltaTec;
 namespace PMLibWinForms
 {
     [ConfigDescription("Сжатый вид прайсов для боковой панели.")]
-    public class OffersJournalComponent : OffersJournal, IVisualGingerComponent
+    public class OffersJournalComponent : OfferDocumentsDetailBrowser, IVisualGingerComponent
     {
         GingerAppManager _appManager;
 

@@ -13,7 +13,6 @@ using System.Linq;
 using GingerCore.Config;
 using System.ComponentModel;
 using RaltaTec.ZenlaToCore;
-using RaltaTec.ZP;
 
 namespace PMLibWinForms
 {
@@ -271,10 +270,10 @@ namespace PMLibWinForms
 
         public void ShowOffersTree()
         {
-            if (Service.AppManager.VisualComponentsManager.Activate(typeof(OffersJournal), Properties.Resources.strOffersList, VisualElementLocation.LeftPane))
+            if (Service.AppManager.VisualComponentsManager.Activate(typeof(OfferDocumentsDetailBrowser), Properties.Resources.strOffersList, VisualElementLocation.LeftPane))
                 return;
 
-            OffersJournal ctrl = new OffersJournal();
+            OfferDocumentsDetailBrowser ctrl = new OfferDocumentsDetailBrowser();
             ctrl.Service = Service as IOfferService;
             Service.AppManager.VisualComponentsManager.Show(ctrl, VisualElementLocation.LeftPane);
         }

@@ -89,7 +89,7 @@ namespace PMLibWinForms
                 return false;
             }
 
-            GingerCore.Config.ConfigItem.ExtendedConfigProperies cfgs = _config.GetExtendedConfigProperties();
+            GingerCore.Config.ConfigComponentPropertiesSet cfgs = _config.GetExtendedConfigProperties();
             cfgs.Apply(this);
 
 

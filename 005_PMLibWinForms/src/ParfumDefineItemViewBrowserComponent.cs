@@ -8,6 +8,7 @@
  */
 using System.Windows.Forms;
 using GingerCore;
+using Config = GingerCore.Config;
 using GingerWinForms.Grids;
 using RaltaTec;
 using RaltaTec.Models;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using GingerCore;
 using GingerCore.Config;
-using GingerCore.DataTables.Viewers;
 using RaltaTec;
 using RaltaTec.Models;
 using PMLibWinForms.CustomControls;

@@ -67,6 +67,15 @@ namespace PMLibWinForms
             return r1.NativeName.CompareTo(r2.NativeName);
         }
 
+        /// <summary>
+        /// Сравнение предложений по названию значения их идентификации (аромата, типа, упаковки) в справочнике адаптера
+        /// </summary>
+        private Comparison<IOfferRow> compareByLocalName(ParfumDataTableAdapter adapter, Func<ParfumServiceLocalIdent, int> localID)
+        {
+            return (r1, r2) => string.Compare(adapter.GetLocalName(localID(getLocalIdent(r1) ?? new ParfumServiceLocalIdent())),
+                adapter.GetLocalName(localID(getLocalIdent(r2) ?? new ParfumServiceLocalIdent())), StringComparison.CurrentCultureIgnoreCase);
+        }
+
         private static int compareOffersByPrice(IOfferRow r1, IOfferRow r2)
         {
             if (r1 == null && r2 == null) return 0;
@@ -108,7 +117,7 @@ namespace PMLibWinForms
             }
             if (column.Equals(colAromat))
             {
-                _rowsList.Sort(this._parfumService.LocalAromatAdapter);
+                _rowsList.Sort(compareByLocalName(this._parfumService.LocalAromatAdapter, i => i.AromatID));
                 _sortColumn = column;
                 return true;
             }
@@ -136,13 +145,13 @@ namespace PMLibWinForms
             }
             else if (column.Equals(colProductType))
             {
-                _rowsList.Sort(this._parfumService.LocalProductTypeAdapter);
+                _rowsList.Sort(compareByLocalName(this._parfumService.LocalProductTypeAdapter, i => i.ProductTypeID));
                 _sortColumn = column;
                 return true;
             }
             else if (column.Equals(colPack))
             {
-                _rowsList.Sort(this._parfumService.LocalPackAdapter);
+                _rowsList.Sort(compareByLocalName(this._parfumService.LocalPackAdapter, i => i.PackID));
                 _sortColumn = column;
                 return true;
             }
@@ -419,7 +428,7 @@ namespace PMLibWinForms
             string initialText = _parfumService.LocalDetailAdapter.GetDisplayText(initialDetailID);
             if (_parfumService.AppManager.ExecuteDialogInput(initialText, "Дополнительные сведения", "Выберите из списка подстановки или добавьте новую запись", out string text, _parfumService.GetOfferIdentDetailStrings()))
             {
-                detailID = _parfumService.LocalDetailAdapter.GetLocalID(text);
+                detailID = _parfumService.LocalDetailAdapter.Append(text);
                 return true;
             }
             else
@@ -535,7 +544,7 @@ namespace PMLibWinForms
         private void setOfferIgnored(int rowIndex)
         {
             IOfferRow offerRow = this._rowsList[rowIndex];
-            if (this._parfumService.OfferService.ExecuteOfferSetIgnored(offerRow))
+            if ((this._parfumService.OfferService as OfferServiceDB)?.ExecuteOfferSetIgnored(offerRow) == true)
             {
                 this.gingerDataGridView1.Rows.RemoveAt(rowIndex);
                 this._rowsList.RemoveAt(rowIndex);
@@ -888,7 +897,7 @@ namespace PMLibWinForms
             }
             else if (col.Equals(colDetail))
             {
-                e.Value = this._parfumService.LocalDetailAdapter.GetLocalName(ident?.DetailID ?? 0);
+                e.Value = this._parfumService.LocalDetailAdapter.GetDisplayText(ident?.DetailID ?? 0);
             }
             else if (col.Equals(colOfferName))
             {
@@ -1137,7 +1146,7 @@ namespace PMLibWinForms
             }
             foreach (IOfferRow selectedOfferRow in selectedOfferRows)
             {
-                this._parfumService.OfferService.ExecuteOfferSetIgnored(selectedOfferRow);
+                (this._parfumService.OfferService as OfferServiceDB)?.ExecuteOfferSetIgnored(selectedOfferRow);
             }
             this.reload();
         }

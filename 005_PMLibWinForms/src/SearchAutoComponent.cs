@@ -135,7 +135,7 @@ namespace PMLibWinForms
                 return false;
             }
 
-            ConfigItem.ExtendedConfigProperies cfgs = _config.GetExtendedConfigProperties();
+            ConfigComponentPropertiesSet cfgs = _config.GetExtendedConfigProperties();
             cfgs.Apply(this);
 
             var offerService = this.AppManager.GetService(this.OfferServiceID) as IOfferService;

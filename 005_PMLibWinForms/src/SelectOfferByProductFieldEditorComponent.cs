@@ -2,7 +2,6 @@ using System;
 using GingerCore;
 using GingerCore.Config;
 using System.Windows.Forms;
-using GingerCore.Extensions;
 using RaltaTec;
 
 namespace PMLibWinForms

@@ -303,7 +303,7 @@ namespace PMLibWinForms
                 AppManager.SendConfigurationError(this, config);
                 return false;
             }
-            ConfigItem.ExtendedConfigProperies cfgs = _config.GetExtendedConfigProperties();
+            ConfigComponentPropertiesSet cfgs = _config.GetExtendedConfigProperties();
             cfgs.Apply(this);
 
 

@@ -7,7 +7,7 @@ using System.Data;
 namespace PMLibWinForms
 {
     [ConfigDescription("Записывает расчетные цены в БД через буферную таблицу")]
-    public class SelfOfferPriceWriterComponent : GingerComponentBase, ISelfOfferExporter
+    public class SelfOfferPriceWriterComponent : GingerComponentBase, ISelfOfferExporterFile
     {
         [Configurable(typeof(ConfigCommand))]
         [ConfigCommandMethod(CommandMethod.ExecuteNonQuery)]
@@ -38,7 +38,7 @@ namespace PMLibWinForms
 
         public bool Export(SelfOfferRowList lst)
         {
-            if (!AppManager.ExecuteCommand(ClearBufferCommand, new GingerContext(), null))
+            if (!AppManager.ExecuteCommand(ClearBufferCommand, new GingerContext()))
                 return false;
 
             // подготовка списка для записи в буферную таблицу
@@ -57,7 +57,7 @@ namespace PMLibWinForms
             
             if (!AppManager.ExecuteInsertCommand(this.PostRowsToBufferCommand, dt))
                 return false;
-            if (!AppManager.ExecuteCommand(UpdatePricesFromBufferCommand, new GingerContext(), null))
+            if (!AppManager.ExecuteCommand(UpdatePricesFromBufferCommand, new GingerContext()))
                 return false;
             if (AppManager.ConfigManager.IsDefinedComponent(ExportComponentID))
             {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using GingerCore.Config;
 using GingerCore;
-using GingerWinForms.PanelSingleItem;
+using Config = GingerCore.Config;
 using RaltaTec;
 
 namespace PMLibWinForms
@@ -43,7 +43,7 @@ namespace PMLibWinForms
         public int BaseProductSelectCommandID { get; set; }
 
         [Config.Configurable(typeof(ConfigGingerComponent))]
-        [Config.SelectType(typePM: typeof(ISelfOfferExporter))]
+        [Config.SelectType(typeof(ISelfOfferExporter))]
         [Config.ConfigDisposable(DisposeMethod.Always)]
         public int ExcelExportComponent { get; set; }
 

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace PMLibWinForms
 {
-    public class SelfOfferXMLExportComponent: GingerComponentBase, ISelfOfferExporter
+    public class SelfOfferXMLExportComponent: GingerComponentBase, ISelfOfferExporterFile
     {
         [Configurable(typeof(ConfigCommand)), ConfigCommandMethod(CommandMethod.ExecuteCommentedSQL)]
         public Int32 SelectCommandID { get; set; }

@@ -69,7 +69,7 @@ namespace PMLibWinForms.CustomControls
             this.btnBackToBrands = new System.Windows.Forms.Button();
             this.btnSkipLine = new System.Windows.Forms.Button();
             this.panelLineFilter = new System.Windows.Forms.Panel();
-            this.nameByWordsViewControlLines = new PMLibWinForms.CustomControls.NameByWordsViewControl();
+            this.nameByWordsViewControlLines = new PMLibWinForms.NameByWordsViewControl();
             this.btnShowAllLines = new System.Windows.Forms.Button();
             this.btnAutoFillLines = new System.Windows.Forms.Button();
             this.tabPageOffers = new System.Windows.Forms.TabPage();
@@ -87,7 +87,7 @@ namespace PMLibWinForms.CustomControls
             this.btnBackToAromat = new System.Windows.Forms.Button();
             this.btnSelectedOffersNext = new System.Windows.Forms.Button();
             this.panelOfferFilter = new System.Windows.Forms.Panel();
-            this.nameByWordsViewControlOffers = new PMLibWinForms.CustomControls.NameByWordsViewControl();
+            this.nameByWordsViewControlOffers = new PMLibWinForms.NameByWordsViewControl();
             this.btnAddMinusOffers = new System.Windows.Forms.Button();
             this.btnSaveLineInPM = new System.Windows.Forms.Button();
             this.btnSwitchToNativeNameWords = new System.Windows.Forms.Button();

@@ -17,7 +17,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using RaltaTec.ZenlaToEngines;
 using System.Drawing;
 using GingerWinForms;
 using GingerWinForms.Grids;
@@ -606,7 +605,7 @@ namespace PMLibWinForms.CustomControls
 
                 // The concentration word is added only when the aromat model collection exists and
                 // the service resolves what GenConcentree returns for the line to a ConcPM.
-                if ((_aromatModelsCollection != null) && _parfumService.TryGetConcentree(_aromatModelsCollection.GenConcentree(line), out conc))
+                if ((_aromatModelsCollection != null) && _parfumService.TryGetLexemConcentree(_aromatModelsCollection.GenConcentree(line), out conc))
                 {
                     WordInfo concWordInfo = new WordInfo(conc.base_name);
                     foreach (string translation in conc.translations)
