@@ -80,7 +80,8 @@ namespace RaltaTec
     public enum MobilePMExportDBFileFormat
     {
         native,
-        zip
+        zip,
+        sqlite3 = native
     }
 
     public enum MobilePMGingerAppType
@@ -121,7 +122,8 @@ namespace RaltaTec
         // не удалось определить партнера
         unkownPartner,
         // не удалось определить документ
-        unkownDocument
+        unkownDocument,
+        NewOfferDB = haveNew, UpdatedToLastDB = haveOld, PresentOffersDB = haveMany, NotDefinePartner = unkownPartner, NotPresentOffersDB = unkownDocument
     }
 
     public enum MappingFieldType

@@ -17,6 +17,7 @@ namespace RaltaTec
 
         public bool CreateDB(string fileName, ErrorMessageHandler errorHandler)
         {
+            AppManager.Settings.ReadUserProperties(OfferServiceID, _creater);
             ExecuteResult = _creater.CreateDB(fileName, errorHandler, null);
             return ExecuteResult;
         }

@@ -4,6 +4,8 @@ namespace RaltaTec
     {
         startWith,
         wholeWord,
-        contains
+        contains,
+        None = wholeWord, LeftAnalysis = startWith, BeginOrEnd = startWith, AnyIncluding = startWith,
+        BothStrongOrPartial = contains, Subsrt = contains, PartOfIncluding = contains
     }
 }

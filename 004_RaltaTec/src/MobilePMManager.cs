@@ -80,14 +80,14 @@ namespace RaltaTec
             }
 
             ErrorMessageHandler handler = new ErrorMessageHandler();
-            if (cc.CreateDB(filename, handler))
+            if (!cc.CreateDB(filename, handler))
             {
                 AppManager.SendMessage(handler.Error, GetDisplayName(), MessageLevel.Error);
                 return false;
             }
             
 
-            MobilePMAccount acc = new MobilePMAccount(user, pass);
+            MobilePMAccount acc = new MobilePMAccount(user, pass, Adress);
             Sender.Account = acc;
             Sender.OutputFileName = filename;
 

@@ -361,7 +361,7 @@ namespace RaltaTec
                 }
             }
 
-            return new MobilePMAccount(user, pass);
+            return new MobilePMAccount(user, pass, adress);
         }
 
 

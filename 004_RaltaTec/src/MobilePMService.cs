@@ -175,7 +175,8 @@ namespace RaltaTec
 
         public bool InitAccount(string user, string pass)
         {
-            _account = new MobilePMAccount(user, pass);
+            string adress = AppManager.ApplicationVariables.GetStringOrEmpty(GingerAppManager.PM_ACCOUNT_ADRESS);
+            _account = string.IsNullOrWhiteSpace(adress) ? new MobilePMAccount(user, pass) : new MobilePMAccount(user, pass, adress);
             _account.WorkstationID = AppManager.WorkstationID;
             _account.WorkstationName = AppManager.WorkstationName;
             string mes, mes2;

@@ -2892,6 +2892,68 @@ namespace RaltaTec
             return null;
         }
 
+        /// <summary>
+        /// Идентификация предложения; если ее нет - создается пустая
+        /// </summary>
+        public ParfumServiceLocalIdent GetIdentOfferCreateMissing(IOfferRow row)
+        {
+            ParfumServiceLocalIdent ident = FindOfferIdent(row);
+            if (ident == null)
+            {
+                ident = new ParfumServiceLocalIdent().SetSaved();
+                _offersIdents[row.GetRowID()] = ident;
+            }
+            return ident;
+        }
+
+        /// <summary>
+        /// Есть измененные и не записанные идентификации предложений
+        /// </summary>
+        public bool HasUnsavedIdents()
+        {
+            foreach (ParfumServiceLocalIdent ident in _offersIdents.Values)
+            {
+                if (ident.IsEdited()) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Записывает измененные идентификации предложений всех прайс-листов
+        /// </summary>
+        public void PostOffersIdents()
+        {
+            foreach (IOfferDocument doc in OfferService.OfferDocuments)
+            {
+                foreach (IOfferRow row in doc.Rows)
+                {
+                    ParfumServiceLocalIdent ident = FindOfferIdent(row);
+                    if (ident != null && ident.IsEdited())
+                    {
+                        PostOfferIdent(row, ident);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Дополняет линии бренда новыми линиями с сайта, возвращает число добавленных
+        /// </summary>
+        public int CheckNewZenlaToBrandLines(BrandPM brand)
+        {
+            List<LinePM> lines = (List<LinePM>)brand.lines;
+            int count = 0;
+            foreach (LinePM line in GetZenlaToLinesList(brand.id))
+            {
+                if (!lines.Exists(l => l.id == line.id))
+                {
+                    lines.Add(line);
+                    count++;
+                }
+            }
+            return count;
+        }
+
         public ParfumServiceLocalIdent GetOfferIdent(IOfferRow row)
         {
             if (LoadOfferIdentRowCommand > 0)
@@ -2957,7 +3019,7 @@ namespace RaltaTec
                     ValueUtils.ValueAsDecimal(result.GetValueOrDBNull(FieldNameVolume), decimal.Zero),
                     ValueUtils.ValueAsInteger(result.GetValueOrDBNull(FieldNameDetailID), 0)
                     );
-                _offersIdents[row.GetRowID()] = ident;
+                _offersIdents[row.GetRowID()] = ident.SetSaved();
                 return true;
             }
             return false;
@@ -2977,7 +3039,7 @@ namespace RaltaTec
             if (execResult)
             {
 
-                _offersIdents[row.GetRowID()] = ident;
+                _offersIdents[row.GetRowID()] = ident.SetSaved();
             }
             return execResult;
         }
@@ -3024,7 +3086,7 @@ namespace RaltaTec
                             ident.DetailID = reader.GetInt32(detailIDIndex);
                         }
 
-                        _offersIdents[reader.GetInt32(rowIDIndex)] = ident;
+                        _offersIdents[reader.GetInt32(rowIDIndex)] = ident.SetSaved();
                     }
                 }
             }
@@ -3070,7 +3132,7 @@ namespace RaltaTec
                             ident.DetailID = reader.GetInt32(detailIDIndex);
                         }
 
-                        _offersIdents[reader.GetInt32(rowIDIndex)] = ident;
+                        _offersIdents[reader.GetInt32(rowIDIndex)] = ident.SetSaved();
                     }
                 }
             }

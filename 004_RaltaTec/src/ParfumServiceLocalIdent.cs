@@ -74,6 +74,33 @@ namespace RaltaTec
         /// </summary>
         public int DetailID { get; set; }
 
+        private string _saved;
+
+        /// <summary>
+        /// Значения совпадают с записанными (прочитанными)
+        /// </summary>
+        public ParfumServiceLocalIdent SetSaved()
+        {
+            _saved = ToString();
+            return this;
+        }
+
+        /// <summary>
+        /// Изменена после чтения или записи
+        /// </summary>
+        public bool IsEdited()
+        {
+            return !ToString().Equals(_saved);
+        }
+
+        /// <summary>
+        /// Заданы тип товара и объем
+        /// </summary>
+        public bool IsSpecificated()
+        {
+            return ProductTypeID > 0 && _volumeCode > 0;
+        }
+
         public bool IsComplete()
         {
             if (AromatID <= 0) { return false; }

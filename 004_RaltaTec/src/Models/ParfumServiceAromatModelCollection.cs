@@ -85,6 +85,13 @@ namespace RaltaTec.Models {
             return ret;
         }
 
+        /// <summary>
+        /// Концентрация из названия линии
+        /// </summary>
+        public string GenConcentree(LinePM line) {
+            return line.SpliteConcentree(out string namePart, out string concPart) ? concPart : null;
+        }
+
         public int GetVaraintsCount(LinePM line) {
             string name = ParfumServiceAromatModel.GetComparedName(line);
             if(this.ContainsKey(name)) {

@@ -16,6 +16,9 @@ namespace RaltaTec.Models
         vol = 9,
         // (11) может образовывать новое название упаковки
         pack = 11,
+        // слово, не образующее ничего
+        stopWord = 13,
+        concentree = conc,
 
     }
 }

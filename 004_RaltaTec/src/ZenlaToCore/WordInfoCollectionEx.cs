@@ -68,6 +68,15 @@ namespace RaltaTec.ZenlaToCore
         /// order. ToExceptionArray takes the selected Excepted entries, so the two never share an
         /// entry.
         /// </summary>
+        public bool IsAnyWordSelected()
+        {
+            foreach (WordInfo info in this)
+            {
+                if (info.Selected) return true;
+            }
+            return false;
+        }
+
         public string[][] ToSelectionArray()
         {
             List<WordInfo> exp = new List<WordInfo>();

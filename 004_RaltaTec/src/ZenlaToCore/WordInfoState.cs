@@ -5,6 +5,9 @@ namespace RaltaTec.ZenlaToCore
         normal,
         requied,
         locked,
-        generated
+        generated,
+        WithoutOutputWord,
+        Initial = normal, Required = requied, Active = requied, Ignored = locked, Disallow = locked, Excepted = locked, Exception = locked,
+        Removed = generated, Unknown = generated, Optional = generated, ByInputLexem = generated
     }
 }
