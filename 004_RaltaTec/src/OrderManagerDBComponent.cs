@@ -6,7 +6,7 @@ using GingerCore.Config;
 
 namespace RaltaTec
 {
-    public class OrderManagerDBComponent : IOrderManager
+    public class OrderManagerDBComponent : IOrderManager, IGingerComponent
     {
         private ConfigGingerComponent _config;
         
