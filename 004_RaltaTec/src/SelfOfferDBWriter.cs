@@ -8,7 +8,7 @@ namespace RaltaTec
 {
     [ConfigDisplayName("Запись своего прайса в БД")]
     [ConfigDescription("Исполняемый компонент для записи сводного предложения в базу данных")]
-    public class SelfOfferDBWriter : GingerComponentBase,ISelfOfferExporter
+    public class SelfOfferDBWriter : GingerComponentBase,ISelfOfferExporter,IGingerExecutableComponent
     {
         private void ShowSuccessMesssage()
         {
