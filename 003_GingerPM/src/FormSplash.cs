@@ -2,7 +2,7 @@
  * The start dialog. It offers the stored configuration sources (User.txt in the home folder; the
  * configuration shipped beside the executable when none is stored yet), loads the chosen one with
  * the loader that fits its source type, reads the settings and then loads assemblies, data
- * connectors, services, reference books, entity managers and data controllers. It closes with OK
+ * connectors, entity managers, services, reference books and data controllers. It closes with OK
  * only once the configuration is loaded.
  */
 using GingerCore;
@@ -171,9 +171,10 @@ namespace GingerPM
                 {
                     return false;
                 }
+                // the services look up their entity managers while they load
+                AppManager.LoadEntityManagers();
                 AppManager.LoadServices();
                 AppManager.LoadReferenceBooks();
-                AppManager.LoadEntityManagers();
                 AppManager.LoadDataControllers();
                 AppManager.AddDataSetReader(new DataServices.XMLDataSetReader());
                 AppManager.AddDataSetReader(new DataServices.PlainTextReader());

@@ -149,6 +149,7 @@ namespace RaltaTec {
             }
             set {
                 SetOrderQuantaty(value);
+                ((OfferServiceBase)Document.Service).SetOfferRowOrdered(this);
             }
         }
         public int SourceRowIndex {

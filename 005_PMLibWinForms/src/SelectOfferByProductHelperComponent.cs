@@ -284,7 +284,7 @@ namespace PMLibWinForms
         {
             if (listView1.SelectedIndices.Count > 0)
             {
-                ResponsableGingerContextEventArgs e = new ResponsableGingerContextEventArgs(new GingerContext(SuggestKey, _lst[listView1.SelectedIndices[0]]));
+                ResponsableGingerContextEventArgs e = new ResponsableGingerContextEventArgs(new GingerContext(SuggestKey, _lst[listView1.SelectedIndices[0]].GetRowID()));
                 OnSuggest?.Invoke(this, e);
                 ResponseEventArgs e2 = new ResponseEventArgs(e.Result, e.Response, e.ResponseLevel);
                 OnGetResponse?.Invoke(this, e2);

@@ -20,7 +20,7 @@ namespace PMLibWinForms.Tests
     // GingerWinForms main window; the price list is imported through the create dialog the way a user maps it.
     public class OfferScreensTests
     {
-        static string Props(params string[] nameValues)
+        internal static string Props(params string[] nameValues)
         {
             StringBuilder sb = new StringBuilder("<Properties>");
             for (int i = 0; i < nameValues.Length; i += 2)
@@ -33,7 +33,7 @@ namespace PMLibWinForms.Tests
             + "</ServiceProperties></ConfigService>"
             + "<ConfigDocument><ID>2</ID><DisplayName>Прайс-лист</DisplayName><ControllerTypeName>RaltaTec.OfferDocument, RaltaTec</ControllerTypeName></ConfigDocument></Configuration>";
 
-        static IEnumerable<Control> All(Control root)
+        internal static IEnumerable<Control> All(Control root)
         {
             return new[] { root }.Concat(root.Controls.Cast<Control>().SelectMany(All));
         }
@@ -60,7 +60,7 @@ namespace PMLibWinForms.Tests
         }
 
         // Program start: configuration, main window, services; then a price list imported through the mapping dialog.
-        static OfferService Start(out GingerMainForm form, out IOfferDocument doc)
+        internal static OfferService Start(out GingerMainForm form, out IOfferDocument doc)
         {
             string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pmwf_" + Guid.NewGuid().ToString("N"))).FullName;
             GingerAppManager app = new GingerAppManager();
