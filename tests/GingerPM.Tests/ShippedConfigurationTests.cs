@@ -1,14 +1,25 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using GingerCore;
 using GingerCore.Config;
 using Xunit;
 
+// the tests open WinForms windows, whose drawing library must not be used from two threads at once
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GingerPM.Tests
 {
-    public class ShippedConfigurationTests
+    public class ShippedConfigurationTests : System.IDisposable
     {
-        static GingerAppManager Load()
+        GingerWinForms.GingerMainForm _main;
+
+        public void Dispose()
+        {
+            _main?.Dispose();
+        }
+
+        GingerAppManager Load()
         {
             string home = Path.Combine(Path.GetTempPath(), "gpm-" + Path.GetRandomFileName());
             Directory.CreateDirectory(home);
@@ -20,6 +31,7 @@ namespace GingerPM.Tests
                 splash.ReadStoredAccount();
                 Assert.True(splash.LoadConfiguration());
             }
+            _main = new GingerWinForms.GingerMainForm { AppManager = app }; // the main window gives the screens their window manager
             return app;
         }
 
@@ -42,6 +54,14 @@ namespace GingerPM.Tests
                 {
                     Assert.True(app.GetDataController(m.ComponentID, new GingerContext()) != null, m.DisplayName);
                 }
+                else if (m.Action == MenuActionType.executeServiceMethod)
+                {
+                    Assert.True(app.GetService(m.ComponentID)?.GetType().GetMethod(m.MethodName) != null, m.DisplayName);
+                }
+                else if (m.Action == MenuActionType.visualComponent)
+                {
+                    Assert.True(app.CreateComponent(m.ComponentID) is IVisualGingerElement, m.DisplayName);
+                }
                 else
                 {
                     Assert.Equal(MenuActionType.createNewDocument, m.Action);
@@ -60,6 +80,40 @@ namespace GingerPM.Tests
             Assert.True(app.ExecuteCommand(12, goods));
             app.ConfigMenuExec(app.ConfigManager.MenuItems.GetItems().Single(m => m.DisplayName == "Товары в CSV"));
             Assert.Equal("ID;Name;Price;Quant\r\n1;Мыло;10;3", File.ReadAllText(Path.Combine(app.HomePath, "Goods.csv")));
+        }
+
+        // A supplier's price list imported through the mapping dialog of the shipped offer service: its rows are
+        // written to the database, read back and found by a word of their name.
+        [Fact]
+        public void Offer_service_imports_a_price_list_into_the_database_and_finds_a_row_by_a_word()
+        {
+            GingerAppManager app = Load();
+            RaltaTec.OfferServiceDB svc = (RaltaTec.OfferServiceDB)app.GetService(410);
+            string xls = Path.Combine(app.HomePath, "supplier.xls");
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", "supplier.xls"), xls);
+            System.Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+            all = c => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form dlg = Application.OpenForms.OfType<PMLibWinForms.FormNewOffersAndMapping>().FirstOrDefault(f => f.Visible);
+                    if (dlg == null)
+                        return;
+                    timer.Stop();
+                    var loader = (RaltaTec.OfferRowsLoaderExcel)all(dlg).OfType<PMLibWinForms.NewOfferAndMappingControl>().Single().Document.LoaderSourceRows;
+                    RaltaTec.OfferSourceColumnMapper m = loader.GetMapper(0) ?? loader.AddMapper(0);
+                    m.SetMappedInfo(m.NativeID, 0);
+                    m.SetMappedInfo(m.NativeName, 1);
+                    m.SetMappedInfo(m.NativePrice, 2);
+                    all(dlg).OfType<Button>().Single(b => b.Text == "Загрузить").PerformClick();
+                };
+                timer.Start();
+                Assert.True(svc.ExecuteNewOfferFromFile(xls, null, false) != null, app.GetLogString());
+            }
+            RaltaTec.IOfferRow found = Assert.Single(svc.SelectWith("клим"));
+            Assert.Equal("Духи Клима 50 мл", found.NativeName);
+            Assert.Equal(1, found.GetRowID());
         }
     }
 }
