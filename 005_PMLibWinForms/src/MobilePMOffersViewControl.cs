@@ -20,8 +20,8 @@ namespace PMLibWinForms
 
         private MobilePMOfferList GetMobilePMOfferList()
         {
-            if(List == null) return null;
-            return List as MobilePMOfferList;
+            if(base.List == null) return null;
+            return base.List as MobilePMOfferList;
         }
 
         private void UpdateOfferDB(MobilePMOffer offer, IOfferDocument doc) 

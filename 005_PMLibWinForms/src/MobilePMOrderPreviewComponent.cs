@@ -5,7 +5,7 @@ using GingerWinForms;
 using RaltaTec;
 namespace PMLibWinForms
 {
-    public class MobilePMOrderPreviewComponent : MobilePMOrderPreviewControl, IMobilePMOrderProcessingComponent
+    public class MobilePMOrderPreviewComponent : MobilePMOrderPreviewControl, IMobilePMOrderProcessingComponent, IVisualGingerComponent
     {
         // Конфигурация компонента представления
         ConfigGingerComponent _config;
@@ -128,7 +128,7 @@ namespace PMLibWinForms
                 if (TargetClientId == 0)
                 {
                     // Вывести предупреждение
-                    AppManager.SendMessage("Логин заказчика '" + _orderDoc.SubscriberID + "' не зарегистрирован! Выполните импорт подписчиков или измените данные вручную.", GetDisplayName());
+                    AppManager.SendMessage("Логин заказчика '" + _orderDoc.SubscriberLogin + "' не зарегистрирован! Выполните импорт подписчиков или измените данные вручную.", GetDisplayName());
                 }
                 else
                 {
@@ -138,7 +138,7 @@ namespace PMLibWinForms
 
             if (!string.IsNullOrWhiteSpace(OrderLoginContextName))
             {
-                validateSubscriberCommandContext.Add(OrderLoginContextName, _orderDoc.SubscriberID);
+                validateSubscriberCommandContext.Add(OrderLoginContextName, _orderDoc.SubscriberLogin);
             }
 
             if (!string.IsNullOrWhiteSpace(OrderDateContextName))

@@ -475,7 +475,7 @@ namespace PMLibWinForms
                 gingerDataGridView1.RowCount = 0;
                 if (MessageBox.Show("Удалить заказ с сайта?", "Подтвердите", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    _orderDoc.ClearOrderRows(null);
+                    _orderDoc.ClearOrderRows(_orderDoc.SubscriberID);
                 }
                 gingerDataGridView1.RowCount = _orderDoc.Rows.Count;
             }
@@ -510,7 +510,7 @@ namespace PMLibWinForms
                 gingerDataGridView1.RowCount = 0;
                 if (MessageBox.Show("Удалить заказ с сайта?", "Подтвердите", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    _orderDoc.ClearOrderRows(null);
+                    _orderDoc.ClearOrderRows(_orderDoc.SubscriberID);
                 }
                 gingerDataGridView1.RowCount = _orderDoc.Rows.Count;
             }
@@ -531,7 +531,7 @@ namespace PMLibWinForms
             if (MessageBox.Show("Удалить заказ?\r\n ИНФОРМАЦИЯ: Он будет автоматически удален при следующей загрузке данных на сайт.", "Подтвердите", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 gingerDataGridView1.RowCount = 0;
-                _orderDoc.ClearOrderRows(null);
+                _orderDoc.ClearOrderRows(_orderDoc.SubscriberID);
                 gingerDataGridView1.RowCount = _orderDoc.Rows.Count;
                 CheckToolStripButtons();
             }

@@ -101,8 +101,12 @@ namespace PMLibWinForms
             if (subs == null || !subs.HaveOrder)
                 return;
             MobilePMOrderDocument doc = new MobilePMOrderDocument(_account);
+            doc.SubscriberLogin = subs.Login;
             if (doc.Load(_account, subs.SubscribeID))
+            {
+                doc.CheckExistance(Service);
                 previewOrder(doc, subs);
+            }
         }
 
         protected virtual string GetPassword(string login)
@@ -146,6 +150,8 @@ namespace PMLibWinForms
                 return;
             comp.Service = Service;
             comp.SetMobilePMOrder(doc);
+            if (comp is MobilePMOrderPreviewControl ctrl)
+                ctrl.OnCancelBtnClick += (s, e) => Service.AppManager.VisualComponentsManager.Close(ctrl);
             Service.AppManager.VisualComponentsManager.Show((IVisualGingerElement)comp, VisualElementLocation.Tab);
         }
 

@@ -256,6 +256,8 @@ namespace GingerWinForms
             Control c = component as Control;
             if (c?.Parent is TabPage page)
             {
+                // Mono moves the focus out of a removed page through the tab control's stale selection: move it first
+                page.Parent.Focus();
                 ((TabControl)page.Parent).TabPages.Remove(page);
                 ReleaseElement(component);
                 page.Dispose();

@@ -306,13 +306,13 @@ namespace OnlineService
             Xml(c, "1", n.Value, new XElement("head", (string)n.Attribute("head")));
         }
 
-        // get_price.php: the price lists other companies publish.
+        // get_price.php: the price lists other companies publish; a link to a file of this service is given as a full address.
         static void PriceLists(Call c)
         {
             if (!Auth(c, true)) return;
             Xml(c, "0", string.Empty, new XElement("data", Load("pricelists.xml").Root.Elements("row")
                 .Where(r => !string.Equals((string)r.Attribute("owner"), c.Login, StringComparison.OrdinalIgnoreCase))
-                .Select(r => new XElement("row", r.Elements()))));
+                .Select(r => new XElement("row", r.Elements().Select(e => e.Name == "link_to_file" && e.Value.StartsWith("/") ? new XElement(e.Name, "http://" + c.H("Host") + e.Value) : e)))));
         }
 
         // get_orders.php: the order of the account or of one of its subscribers, read or cleaned.
