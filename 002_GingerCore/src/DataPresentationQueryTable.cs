@@ -18,7 +18,7 @@ namespace GingerCore
     /// </remarks>
     [ConfigDisplayName("Запрос к БД")]
     [ConfigDescription("Выполняет сконфигурированный запрос к БД. Контроллера нет. Значения из виртуальных полей записываются. Таблица с данными уничтожается при вызове Release."),]
-    public class DataPresentationQueryTable : IGingerDataRowsCollection
+    public class DataPresentationQueryTable : IGingerDataRowsCollection, IDataPresentation, IDataOwner
     {
         //==== CLASS MEMBERS --------------------------------------------------------------------
         protected bool _allowEdit = false;

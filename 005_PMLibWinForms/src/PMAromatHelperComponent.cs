@@ -22,7 +22,7 @@ using PMLibWinForms.Properties;
 namespace PMLibWinForms
 {
 	[ConfigDisplayName("Подсказка Аромат PM")]
-	public class PMAromatHelperComponent : UserControl, IVisualGingerComponent, IVisualGingerDataBrowserHelper
+	public class PMAromatHelperComponent : UserControl, IVisualGingerComponent, IVisualGingerDataBrowserHelper, IHelper
 	{
 		private ConfigGingerComponent _config;	
 
