@@ -19,8 +19,6 @@ namespace GingerCore
 
 		protected override bool GetIsComparer() { return false; }
 
-		protected override bool GetSortable() { return false; }
-
 		protected override bool GetLockFiltering() { return true; }
 	}
 }

@@ -20,19 +20,6 @@ namespace GingerCore
 
 		protected override bool GetIsConditionField() { return true; }
 
-		protected override bool GetIsFinderInList() { return true; }
-
 		protected override bool GetIsQuickFiltering() { return true; }
-
-		public override int FindInList(IGingerDataObjectsCollection collection, string pattern, int startIndex = 0)
-		{
-			for (int i = startIndex; i < collection.Count; i++)
-			{
-				string s = GetDisplayValue(collection.GetValue(this, i));
-				if (s.StartsWith(pattern, StringComparison.CurrentCultureIgnoreCase))
-					return i;
-			}
-			return -1;
-		}
 	}
 }

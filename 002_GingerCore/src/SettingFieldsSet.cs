@@ -7,10 +7,6 @@ namespace GingerCore
     /// </summary>
     public class SettingFieldsSet : Dictionary<string, SettingField>
     {
-        public SettingFieldsSet()
-        {
-        }
-
         public SettingFieldsSet(int ownerID)
         {
             OwnerID = ownerID;

@@ -26,8 +26,6 @@ namespace GingerWinForms
             _grid.Values = values;
         }
 
-        internal ValuesGrid Grid => _grid;
-
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);

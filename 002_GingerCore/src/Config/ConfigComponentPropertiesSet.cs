@@ -29,7 +29,6 @@ namespace GingerCore.Config
         public ConfigComponentPropertiesSet(ConfigItem itemInEdit, string propertyName)
         {
             ConfigItemInEdit = itemInEdit;
-            PropertyName = propertyName;
             if (!string.IsNullOrEmpty(propertyName))
             {
                 Retrieve(itemInEdit.GetExtendedConfigurableType());
@@ -37,8 +36,6 @@ namespace GingerCore.Config
         }
 
         public ConfigItem ConfigItemInEdit { get; }
-
-        public string PropertyName { get; }
 
         public int Count
         {

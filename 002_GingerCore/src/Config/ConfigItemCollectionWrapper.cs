@@ -59,13 +59,6 @@ namespace GingerCore.Config
             return e.Item;
         }
 
-        public ConfigItem ImportItem(GingerContext context)
-        {
-            ConfigItemCollectionWrapperEventArgs e = new ConfigItemCollectionWrapperEventArgs { Context = context };
-            ImportItemEvent?.Invoke(this, e);
-            return e.Item;
-        }
-
         /// <summary>
         /// Редактирование копии элемента из строки конфигурации; null - если изменения не приняты
         /// </summary>

@@ -171,11 +171,6 @@ namespace GingerCore.Data
             FilterChanged?.Invoke(this, new EventArgs());
         }
 
-        public TokenBase[] GetTokens()
-        {
-            return _tokens.ToArray();
-        }
-
         /// <summary>
         /// Добавляет условие; условие того же поля и метода заменяется.
         /// </summary>
@@ -190,15 +185,6 @@ namespace GingerCore.Data
             else
                 _tokens[index] = token;
             InvokeFilterChanged();
-        }
-
-        public void Remove(TokenBase token)
-        {
-            if (_tokens.Remove(token))
-            {
-                token.Builder = null;
-                InvokeFilterChanged();
-            }
         }
 
         public void Clear(bool noChangeEvent = false)
