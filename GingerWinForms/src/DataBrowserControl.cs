@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GingerCore;
@@ -10,7 +12,8 @@ namespace GingerWinForms
     /// <summary>
     /// The data browser: a virtual grid over an IGingerDataObjectsCollection with a quick filter on
     /// the current column, add/edit/delete through the engine's dialogs, the helper components named
-    /// in the collection's TableHelpers property, and a select action when opened for selection.
+    /// in the collection's TableHelpers property, the menu items of the browsed object run on the selected
+    /// rows, and a select action when opened for selection.
     /// </summary>
     internal class DataBrowserControl : UserControl, IVisualGingerDataBrowser, IVisualGingerTabElement
     {
@@ -120,6 +123,13 @@ namespace GingerWinForms
                 {
                     int id = cfg.ID;
                     _toolStrip.Items.Add(cfg.DisplayName, null, (s, e) => ShowHelper(id));
+                }
+            }
+            if (config != null && collection is IGingerDataRowsCollection)
+            {
+                foreach (ConfigMenuItem item in _appManager.ConfigManager.GetMenuItems(ConfigurationManager.GetConfigCategory(config), config.ID, true, _appManager.DevelopeMode))
+                {
+                    _toolStrip.Items.Add(CreateMenuItem(item));
                 }
             }
             collection.ObjectsListChanged += Collection_ObjectsListChanged;
@@ -241,6 +251,39 @@ namespace GingerWinForms
                 filterable.Filtered = true;
             }
             ResetRows();
+        }
+
+        private ToolStripMenuItem CreateMenuItem(ConfigMenuItem item)
+        {
+            ToolStripMenuItem menuItem = new ToolStripMenuItem(item.DisplayName, VisualComponentManagerWinForms.GetImage(_appManager.ConfigManager, item.ConfigBigImageID)) { ToolTipText = item.Description };
+            ConfigMenuItem[] children = _appManager.ConfigManager.GetChildMenuItems(item, _appManager.DevelopeMode);
+            foreach (ConfigMenuItem child in children)
+            {
+                menuItem.DropDownItems.Add(CreateMenuItem(child));
+            }
+            if (children.Length == 0)
+            {
+                menuItem.Click += (s, e) => MenuExec(item);
+            }
+            return menuItem;
+        }
+
+        /// <summary>
+        /// Runs a menu item of the browsed object on the selected rows: on the table controller for a
+        /// controller's view, on the collection for a presentation.
+        /// </summary>
+        private void MenuExec(ConfigMenuItem item)
+        {
+            IGingerDataRowsCollection rows = (IGingerDataRowsCollection)Collection;
+            DataRow[] selected = _grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => rows.GetRow(r.Index)).ToArray();
+            if (Collection is ITableControllerBased based)
+            {
+                _appManager.ConfigMenuExec(item, based.TableController, selected);
+            }
+            else
+            {
+                _appManager.ConfigMenuExec(item, rows, selected);
+            }
         }
 
         private void ShowHelper(int configID)

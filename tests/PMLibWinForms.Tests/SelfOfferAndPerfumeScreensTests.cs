@@ -379,13 +379,13 @@ namespace PMLibWinForms.Tests
 
         // The definer opened from the menu fills type, pack and volume of all rows from their names and saves them; its
         // wizard attaches Dior Sauvage (made a local aromat with its brand and gender) to the Dior row. The same wizard,
-        // run on a row of the offer rows table by the rows component, attaches Gucci Bloom to the Gucci row.
+        // run by the rows component from the menu of the offer rows table on its selected row, attaches Gucci Bloom to the Gucci row.
         [Fact]
         public void Definer_AndRowsWizard_AttachLineTypeAndVolumeToSupplierRows()
         {
             GingerAppManager app = SelfOfferAndPerfumeScreens.Start(Perfume
                 + SelfOfferAndPerfumeScreens.Component(270, "PMLibWinForms.ParfumServiceOffersDefiner, PMLibWinForms") + SelfOfferAndPerfumeScreens.Menu(271, 3, 270)
-                + SelfOfferAndPerfumeScreens.Component(272, "PMLibWinForms.ParfumServiceAromatDefineDataRowsComponent, PMLibWinForms") + SelfOfferAndPerfumeScreens.Menu(273, 14, 272)
+                + SelfOfferAndPerfumeScreens.Component(272, "PMLibWinForms.ParfumServiceAromatDefineDataRowsComponent, PMLibWinForms") + SelfOfferAndPerfumeScreens.Menu(273, 14, 272).Replace("<OwnerCategory>0</OwnerCategory>", "<OwnerCategory>2</OwnerCategory><OwnerObjectID>277</OwnerObjectID>")
                 + SelfOfferAndPerfumeScreens.Command(275, 0, "SELECT RowID, DocID, NativeName FROM OfferRows") + SelfOfferAndPerfumeScreens.Command(276, 5, "SELECT RowID, DocID, NativeName FROM OfferRows WHERE RowID = @RowID", "RowID:Int32")
                 + "<ConfigDataTableController><ID>277</ID><DisplayName>Строки</DisplayName><AssemblyName>GingerCore</AssemblyName><ControllerTypeName>GingerCore.Data.TableControllerCommands</ControllerTypeName>"
                 + "<DataConnectorID>1</DataConnectorID><PrimaryKey>RowID</PrimaryKey><LoadModel>0</LoadModel><CommandSelectID>275</CommandSelectID><CommandSelectRowID>276</CommandSelectRowID></ConfigDataTableController>",
@@ -412,8 +412,11 @@ namespace PMLibWinForms.Tests
                 Assert.Equal(new[] { "31861 Sauvage Dior муж" }, SelfOfferAndPerfumeScreens.Query(app, "SELECT a.PMID, a.Name, b.Name, s.ProductSex FROM PAromats a JOIN PBrands b ON b.BrandID = a.BrandID JOIN PSexes s ON s.SexID = a.SexID"));
                 Assert.Equal("Dior Sauvage муж", grid[grid.Columns["colAromat"].Index, dior].Value);
 
-                IDataTableController offerRows = (IDataTableController)app.GetDataController(277);
-                app.ConfigMenuExec(app.ConfigManager.MenuItems.Find(273), offerRows, new[] { offerRows.Table.Rows.Find(4) });
+                app.ViewDataTableController(277);
+                Control offerRows = (Control)app.VisualComponentsManager.GetActiveTabObject();
+                DataGridView rowsGrid = offerRows.Controls.OfType<DataGridView>().Single();
+                rowsGrid.CurrentCell = rowsGrid.Rows[Array.IndexOf(SelfOfferAndPerfumeScreens.Rows(rowsGrid, 2), "Gucci Bloom EDP 30ml")].Cells[0];
+                offerRows.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "m273").PerformClick();
                 wizard = app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.main).OfType<ParfumServiceOfferWizard>().Single();
                 Assert.Equal("Gucci Bloom EDP 30ml", SelfOfferAndPerfumeScreens.Named<Label>(wizard, "labelDescription").Text);
                 Match(wizard, "Gucci", "Bloom");
