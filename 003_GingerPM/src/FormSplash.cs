@@ -73,10 +73,6 @@ namespace GingerPM
             {
                 _sources.RemoveRange(1, _sources.Count - 1);
             }
-            if (_sources[0].SourceType == ConfigSourceType.zenlatoOnline)
-            {
-                AppManager.ApplicationVariables.AddNotEmpty(GingerAppManager.PM_ACCOUNT_ADRESS, _sources[0].Adress);
-            }
             cmbSources.Items.Clear();
             cmbSources.Items.AddRange(_sources.ToArray());
             cmbSources.SelectedIndex = 0;
@@ -86,6 +82,11 @@ namespace GingerPM
         {
             lblStatus.Text = e.Value;
             Application.DoEvents();
+        }
+
+        private void AppManager_MessageOccured(object sender, MessageEventArgs e)
+        {
+            lblStatus.Text = e.Message;
         }
 
         private DataSet ReadDataSet(ConfigSourceType sourceType, string adress)
@@ -148,6 +149,7 @@ namespace GingerPM
                 return false;
             }
             AppManager.LoadingEvent += AppManager_LoadingEvent;
+            AppManager.MessageOccured += AppManager_MessageOccured;
             try
             {
                 AppManager.ConfigManager.ConfigSourceItem = source;
@@ -189,6 +191,7 @@ namespace GingerPM
             finally
             {
                 AppManager.LoadingEvent -= AppManager_LoadingEvent;
+                AppManager.MessageOccured -= AppManager_MessageOccured;
             }
             _sources.Remove(source);
             _sources.Insert(0, source);

@@ -41,7 +41,6 @@ namespace PMLibWinForms
 
         public string InputName
         {
-            get { return string.Join(" ", clbWords.Items.Cast<string>()); }
             set
             {
                 clbWords.Items.Clear();

@@ -420,8 +420,8 @@ namespace PMLibWinForms
 
         /// <summary>
         /// Free-text input with the known detail strings as suggestions; the text entered is turned
-        /// into an ID by LocalDetailAdapter.GetLocalID. On cancel, detailID is 0 and false is
-        /// returned.
+        /// into an ID by LocalDetailAdapter.Append, which adds a text not known yet. On cancel,
+        /// detailID is 0 and false is returned.
         /// </summary>
         private bool selectDetailID(int initialDetailID, out int detailID)
         {

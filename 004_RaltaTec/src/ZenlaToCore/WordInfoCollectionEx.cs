@@ -63,11 +63,6 @@ namespace RaltaTec.ZenlaToCore
             }            
         }
                
-        /// <summary>
-        /// Returns one array of output words for each selected entry that is not Excepted, in list
-        /// order. ToExceptionArray takes the selected Excepted entries, so the two never share an
-        /// entry.
-        /// </summary>
         public bool IsAnyWordSelected()
         {
             foreach (WordInfo info in this)
@@ -77,6 +72,11 @@ namespace RaltaTec.ZenlaToCore
             return false;
         }
 
+        /// <summary>
+        /// Returns one array of output words for each selected entry that is not Excepted, in list
+        /// order. ToExceptionArray takes the selected Excepted entries, so the two never share an
+        /// entry.
+        /// </summary>
         public string[][] ToSelectionArray()
         {
             List<WordInfo> exp = new List<WordInfo>();
