@@ -8,6 +8,8 @@ using System.Security;
 using GingerCore;
 using GingerCore.Config;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DataServices.Tests
 {
     /// <summary>An application manager with its home in a temp folder, configuration items added
