@@ -1094,6 +1094,10 @@ namespace RaltaTec
         public void RunStartWorkMethods()
         {
             LoadOfferIdents();
+            foreach (IParfumServiceEntity entity in new IParfumServiceEntity[] { EntityBrand, EntityAromat, EntityGender, EntityConcentree, EntityPack, EnityFlanker })
+            {
+                entity?.CheckLocalData();
+            }
         }
 
         public void LoadRequiedData()

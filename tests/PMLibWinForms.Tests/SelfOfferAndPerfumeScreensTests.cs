@@ -341,7 +341,7 @@ namespace PMLibWinForms.Tests
             + SelfOfferAndPerfumeScreens.Props("OfferSeviceID", "7", "BrandsPMDataListID", "190", "GenderPMDataListID", "191", "ConcentreesPMDataListID", "192", "PacksPMDataListID", "193",
                 "FlankerPMDataListID", "194", "LocalAromatAdapterID", "202", "LocalProductTypeAdapterID", "203", "LocalPackAdapterID", "204", "LocalDetailAdapterID", "205",
                 "LoadOfferIdentCommand", "230", "LoadOfferIdentRowCommand", "231", "UpdateOfferIdentCommand", "232", "FieldNameAromatID", "AromatID", "FieldNameProductTypeID", "TypeID",
-                "FieldNamePackID", "PackID", "FieldNameVolume", "Volume", "FieldNameDetailID", "DetailID", "FieldNameParfumIdent", "Ident")
+                "FieldNamePackID", "PackID", "FieldNameVolume", "Volume", "FieldNameDetailID", "DetailID", "FieldNameParfumIdent", "Ident", "BrandEntityID", "334")
             + "</ServiceProperties></ConfigService>"
             + SelfOfferAndPerfumeScreens.LocalTable(240, "PBrands", "PMID INT, Name TEXT", "BrandID")
             + SelfOfferAndPerfumeScreens.LocalTable(245, "PSexes", "PMID INT, Name TEXT, ProductSex TEXT", "SexID", "(1, 1, 'female', 'жен'), (2, 2, 'male', 'муж'), (3, 3, 'unisex', 'унисекс')")
@@ -428,7 +428,7 @@ namespace PMLibWinForms.Tests
         // The catalogue screens: the add form and the batch matcher (listing the service's brands) from the menu; the
         // aromat card as a helper following the aromat in the global context; on the products list the define-info
         // view of the current row after its detection was saved, the card of the row's line and the brands tree; on
-        // the local brands list the service's brands to import.
+        // the local brands list the service's brands to import, one added to the local table by its "<<" button.
         [Fact]
         public void CatalogueScreens_CardDefineInfoBrandsTreeAndBrandImportList()
         {
@@ -452,7 +452,10 @@ namespace PMLibWinForms.Tests
                 + SelfOfferAndPerfumeScreens.Component(330, "PMLibWinForms.PMBrandsBrowserHelperObjectListComponent, PMLibWinForms", "BrandsPMDataListPresentationID", "331")
                 + SelfOfferAndPerfumeScreens.Presentation(331, "RaltaTec.Models.BrandsPMPresentation, RaltaTec", SelfOfferAndPerfumeScreens.Props("ParfumServiceID", "9"))
                 + SelfOfferAndPerfumeScreens.Presentation(332, "GingerCore.DataTableControllerPresentation, GingerCore", SelfOfferAndPerfumeScreens.Props("TableHelpers", "330"), 243)
-                + SelfOfferAndPerfumeScreens.Menu(333, 1, 332), _messages, out GingerMainForm form, _server.Adress);
+                + SelfOfferAndPerfumeScreens.Menu(333, 1, 332)
+                + "<ConfigEntityInfo><ID>334</ID><DisplayName>Бренд PM</DisplayName><EntityManagerTypeName>RaltaTec.Models.BrandPMEntity, RaltaTec</EntityManagerTypeName><EntityManagerProperties>"
+                + SelfOfferAndPerfumeScreens.Props("DataListID", "190", "LocalTableControllerID", "243", "DataBaseFieldName", "PMID", "DataBaseLocalNameFieldName", "Name", "AppendMissingCommandID", "220")
+                + "</EntityManagerProperties></ConfigEntityInfo>", _messages, out GingerMainForm form, _server.Adress);
             using (form)
             {
                 IVisualElementManager vm = app.VisualComponentsManager;
@@ -489,6 +492,9 @@ namespace PMLibWinForms.Tests
                 DataGridView import = SelfOfferAndPerfumeScreens.All(brands).OfType<PMBrandsBrowserHelperObjectListComponent>().Single().Grid;
                 Assert.Equal(new[] { "Chanel,France", "Dior,France", "Gucci,Italy" },
                     SelfOfferAndPerfumeScreens.Rows(import, new[] { "ClearName", "country" }.Select(p => import.Columns.Cast<DataGridViewColumn>().Single(c => c.Visible && c.DataPropertyName == p).Index).ToArray()));
+                import.CurrentCell = import[0, 2];
+                SelfOfferAndPerfumeScreens.Click(import, 0, 2); // "<<": Gucci into the local brands table
+                Assert.Equal(new[] { "252 Gucci" }, SelfOfferAndPerfumeScreens.Query(app, "SELECT PMID, Name FROM PBrands"));
             }
         }
     }
