@@ -69,12 +69,8 @@ namespace GingerPM
             {
                 _sources.Add(new ConfigSourceItem { DisplayName = Application.ProductName, SourceType = ConfigSourceType.fileProject, Adress = Path.Combine(AppManager.BinPath, FILE_CONFIGURATION), HomePath = AppManager.HomePath });
             }
-            if (StartOptions != null && !StartOptions.UseVariouseAccounts)
-            {
-                _sources.RemoveRange(1, _sources.Count - 1);
-            }
             cmbSources.Items.Clear();
-            cmbSources.Items.AddRange(_sources.ToArray());
+            cmbSources.Items.AddRange(StartOptions != null && !StartOptions.UseVariouseAccounts ? _sources.Take(1).ToArray() : _sources.ToArray());
             cmbSources.SelectedIndex = 0;
         }
 
@@ -112,6 +108,7 @@ namespace GingerPM
                 MobilePMAccount account = MobilePMAccount.CreateFromApplicationVaraiables(AppManager);
                 if (account == null)
                 {
+                    lblStatus.Text = MobilePMAccount.LOGIN_FAILED_MESSAGE;
                     return false;
                 }
                 AppManager.SetDevelopeMode(ConfigSourceType.file);
@@ -135,6 +132,10 @@ namespace GingerPM
                 loader = new ConfigurationLoaderFileRuntime();
             }
             loader.SetAppManager(AppManager, source);
+            if (source.SourceType == ConfigSourceType.fileProject)
+            {
+                loader.SetDevelopmentAdress(source.Adress);
+            }
             return loader.Load(File.ReadAllBytes(source.Adress));
         }
 
