@@ -435,7 +435,7 @@ namespace GingerCore
             {
                 return null;
             }
-            if(_controller == null)
+            if(GetTableController() == null)
             {
                 return null;
             }

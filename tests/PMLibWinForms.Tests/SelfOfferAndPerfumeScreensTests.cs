@@ -332,7 +332,7 @@ namespace PMLibWinForms.Tests
             _server = server;
         }
 
-        static readonly string Perfume =
+        internal static readonly string Perfume =
             "<ConfigService><ID>5</ID><DisplayName>ZenlaTo Online</DisplayName><ServiceTypeName>RaltaTec.MobilePMService, RaltaTec</ServiceTypeName></ConfigService>"
             + string.Concat(new[] { "BrandPMCollection", "GenderPMCollection", "ConcPMCollection", "PackPMCollection", "FlankerPMCollection" }.Select((t, i) =>
                 string.Format("<ConfigDataListController><ID>{0}</ID><DisplayName>{1}</DisplayName><ComponentTypeName>RaltaTec.Models.{1}, RaltaTec</ComponentTypeName><ComponentProperties>{2}</ComponentProperties></ConfigDataListController>",

@@ -1109,6 +1109,14 @@ namespace PMLibWinForms.CustomControls
 
     private void btnSaveData_Click(object sender, EventArgs e)
     {
+      if (this._selectedAromatID == 0)
+        return;
+      foreach (Models.ParfumServiceOfferModel offerModel in this._offerModelsList)
+      {
+        offerModel.AromatID = this._selectedAromatID;
+        this.ParfumService.PostOfferIdent(offerModel.OfferRow, offerModel.GetIdent());
+      }
+      this.gingerDataGridViewSelection.Invalidate();
     }
 
     /// <summary>
