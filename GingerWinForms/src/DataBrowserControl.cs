@@ -125,7 +125,7 @@ namespace GingerWinForms
                     _toolStrip.Items.Add(cfg.DisplayName, null, (s, e) => ShowHelper(id));
                 }
             }
-            if (config != null && collection is IGingerDataRowsCollection)
+            if (config != null && (collection is IGingerDataRowsCollection || config is ConfigDataListController))
             {
                 foreach (ConfigMenuItem item in _appManager.ConfigManager.GetMenuItems(ConfigurationManager.GetConfigCategory(config), config.ID, true, _appManager.DevelopeMode))
                 {
@@ -269,11 +269,22 @@ namespace GingerWinForms
         }
 
         /// <summary>
-        /// Runs a menu item of the browsed object on the selected rows: on the table controller for a
+        /// Runs a menu item of the browsed object: an owner method on the collection and a component method with
+        /// the current row's context; a rows component on the selected rows, on the table controller for a
         /// controller's view, on the collection for a presentation.
         /// </summary>
         private void MenuExec(ConfigMenuItem item)
         {
+            if (item.Action == MenuActionType.invokeOwnerMethod)
+            {
+                _appManager.ConfigMenuExec(item, Collection, CurrentContext);
+                return;
+            }
+            if (item.Action == MenuActionType.executeComponentMethod)
+            {
+                _appManager.ConfigMenuExec(item, new GingerContext(CurrentContext));
+                return;
+            }
             IGingerDataRowsCollection rows = (IGingerDataRowsCollection)Collection;
             DataRow[] selected = _grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => rows.GetRow(r.Index)).ToArray();
             if (Collection is ITableControllerBased based)
