@@ -755,7 +755,9 @@ namespace GingerWinForms
             t.Columns.Add("Subject", typeof(string)).Caption = "Тема";
             t.Columns.Add("Body", typeof(string)).Caption = "Текст";
             t.Columns.Add("CopyToSender", typeof(bool)).Caption = "Копию себе";
-            ValueControllerSet values = new ValueControllerSet(new DataFieldSet(t));
+            DataFieldSet fields = new DataFieldSet(t);
+            fields.ParseTable(t);
+            ValueControllerSet values = new ValueControllerSet(fields);
             values.SetValue("Adresses", string.Join("; ", adresses));
             values.SetValue("Subject", subject);
             values.SetValue("Body", body);

@@ -49,7 +49,7 @@ namespace PMLibWinForms.Tests
                 + "</Configuration>";
         }
 
-        static OfferService Start(string supplier, out GingerMainForm form, out string home)
+        internal static OfferService Start(string supplier, out GingerMainForm form, out string home)
         {
             home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pmwf_" + Guid.NewGuid().ToString("N"))).FullName;
             GingerAppManager app = new GingerAppManager();
@@ -66,7 +66,7 @@ namespace PMLibWinForms.Tests
         }
 
         // Runs the action while a timer answers the modal windows it opens, in turn.
-        static void Answering(Action action, params Action<Form>[] answers)
+        internal static void Answering(Action action, params Action<Form>[] answers)
         {
             Queue<Action<Form>> queue = new Queue<Action<Form>>(answers);
             Exception error = null;

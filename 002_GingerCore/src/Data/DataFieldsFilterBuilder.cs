@@ -84,7 +84,7 @@ namespace GingerCore.Data
             foreach (string condition in _quickConditions)
             {
                 string pattern = EscapeLikeValue(condition);
-                parts.Add("(" + string.Join(" OR ", fields.Select(f => f.FieldName + " LIKE '%" + pattern + "%'")) + ")");
+                parts.Add("(" + string.Join(" OR ", fields.Select(f => "Convert(" + f.FieldName + ", 'System.String') LIKE '%" + pattern + "%'")) + ")");
             }
             return string.Join(" AND ", parts);
         }
