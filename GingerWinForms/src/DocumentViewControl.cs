@@ -7,8 +7,8 @@ namespace GingerWinForms
 {
     /// <summary>
     /// The document window: the document's header values on the first tab, each visual child
-    /// component of its ConfigDocument on a tab of its own, and each executable child component as
-    /// a toolbar action.
+    /// component of its ConfigDocument on a tab of its own, and each executable child component and
+    /// each of the document's menu items as a toolbar action.
     /// </summary>
     internal class DocumentViewControl : UserControl, IVisualDocumentElement, IVisualGingerTabElement
     {
@@ -30,6 +30,10 @@ namespace GingerWinForms
             Tabs.TabPages.Add(headerPage);
             _header.ReadOnly = document.IsReadOnly();
             _header.Values = document.ValuesController;
+            foreach (ConfigMenuItem item in appManager.ConfigManager.GetMenuItems(GingerObjectCategory.document, document.ConfigID, true, appManager.DevelopeMode))
+            {
+                _toolStrip.Items.Add(item.DisplayName, null, (s, e) => { appManager.ConfigMenuExec(item, document); RefreshView(); });
+            }
             foreach (ConfigGingerComponent cfg in document.Configuration.GetChildComponentsConfig())
             {
                 int id = cfg.ID;

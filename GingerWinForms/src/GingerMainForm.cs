@@ -185,6 +185,10 @@ namespace GingerWinForms
             foreach (ConfigMenuItem child in children)
             {
                 menuItem.DropDownItems.Add(CreateMenuItem(child));
+                if (child.HaveUserProperties())
+                {
+                    menuItem.DropDownItems.Add("Настройки: " + child.DisplayName + "...", null, (s, e) => { if (child.Action == MenuActionType.viewDataList) AppManager.EditUserPropertiesOfDataList(child.ComponentID); else AppManager.EditUserProperties(child.ComponentID); });
+                }
             }
             if (children.Length == 0)
             {
