@@ -1054,8 +1054,7 @@ namespace RaltaTec
             if (SaveDocumentSource(doc, fileName))
             {
                 //Нужно стыдно использовать метод - ConfirmOfferDocument, так как диалог уже проверил источник и заголовки
-                OfferDocuments.Add(doc);
-                SaveDocumentTitles();
+                SaveNewDocumentTitle(doc);
                 doc.ResetIndex();
             }
             if (showDocument)

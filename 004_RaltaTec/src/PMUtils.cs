@@ -319,7 +319,7 @@ namespace RaltaTec
                 newRow[service.FieldNamePartnerID] = doc.GetPartnerID();
                 newRow[MappingSingle ] = doc.MappingSettings;
                 newRow[MappingMulti] = doc.MappingListSettings;
-                // MailDetect is read from every document without a Contains check, while a missing
+                // MailDetect is read from every document (its configuration holds the field), while a missing
                 // ExRate defaults to 1.
                 newRow[MailDetect] = doc.ValuesController[MailDetect].Value;
                 if(doc.ValuesController.Contains(ExRate))

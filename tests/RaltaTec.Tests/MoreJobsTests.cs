@@ -173,7 +173,7 @@ namespace RaltaTec.Tests
             Assert.True(rows.SetValue(rows.Table.Rows[2], rows.DataFields.Find("OrderQuantaty"), 3m), app.GetLogString());
             Assert.Equal(new[] { 0m, 0m, 3m, 0m }, ((OfferServiceDB)app.GetService(7)).OfferDocuments.SelectMany(d => d.Rows).Select(r => r.OrderQuantaty));
         }
-        // The shared-folder offer service of two workstations: the price list added on one (as the offers journal adds it)
+        // The shared-folder offer service of two workstations: the price list imported from a file on one
         // is read with its rows on the other from the shared folder named in the file SharedFolderFileDirect.
         [Fact]
         public void OfferServiceSF_PriceListAddedOnOneWorkstationIsReadOnAnother()
@@ -193,8 +193,7 @@ namespace RaltaTec.Tests
             OfferService first = workstation();
             string file = OfferServiceTests.WriteXlsx(first.AppManager.HomePath);
             TestVisualManager.Mapping = m => { m.SetMappedInfo(m.NativeID, 0); m.SetMappedInfo(m.NativeName, 1); m.SetMappedInfo(m.NativePrice, 2); };
-            IOfferDocument doc = first.VisualManager.ShowCreateOfferDialog(file, null);
-            Assert.True(first.SaveDocumentSource(doc, file) && first.SaveNewDocumentTitle(doc), first.AppManager.GetLogString());
+            IOfferDocument doc = first.ExecuteNewOfferFromFile(file, null, false);
 
             OfferService second = workstation();
             IOfferDocument stored = Assert.Single(second.OfferDocuments);
