@@ -14,7 +14,7 @@ using RaltaTec.ZenlaToCore;
 
 namespace RaltaTec
 {
-	public abstract class OfferServiceBase : IGingerService
+	public abstract class OfferServiceBase : IGingerService, IDocumentsManager
 	{
 		#region Fields
 

@@ -68,6 +68,14 @@ namespace PMLibWinForms
                 _loaderControl = null;
             tsbUploadSource.Enabled = doc.Service.AllowUpdateSourceOffer;
             tsbDeleteOffer.Enabled = doc.Service.AllowDeleteOffer;
+            GingerAppManager app = doc.Service.AppManager;
+            foreach (GingerCore.Config.ConfigGingerComponent cfg in doc.Configuration?.GetChildComponentsConfig() ?? new GingerCore.Config.ConfigGingerComponent[0])
+            {
+                int id = cfg.ID;
+                toolStrip1.Items.Add(cfg.DisplayName, null, (s, e) => app.ExecuteComponentByDocument(doc.DocumentTypeID, doc.DocumentID, id));
+            }
+            foreach (GingerCore.Config.ConfigMenuItem item in app.ConfigManager.GetMenuItems(GingerObjectCategory.document, doc.DocumentTypeID))
+                toolStrip1.Items.Add(item.DisplayName, null, (s, e) => app.ConfigMenuExec(item, (IGingerDocument)doc));
         }
 
         private void LoaderControl_DocumentUpdated(object sender, EventArgs e)

@@ -11,7 +11,7 @@ namespace RaltaTec.Tests
 {
     // The 004 jobs that work on the database, through the SQLite connector: the database is created at start from the
     // table checks of the configuration and holds two suppliers with a price list each (service #7, documents #8).
-    public class DbJobsTests
+    public partial class DbJobsTests
     {
         static string Table(int id, string name, string script)
         {
