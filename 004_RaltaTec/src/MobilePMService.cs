@@ -169,6 +169,7 @@ namespace RaltaTec
                 ConfigLocator locator = new ConfigLocator(typeof(ConfigService), _config.ID);
                 if (!AppManager.EditUserProperties(locator))
                     return false;
+                AppManager.Settings.ReadUserProperties(_config.ID, this);
             }
             return InitAccount(UserName, UserPass);
         }
