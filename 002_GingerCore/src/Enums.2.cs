@@ -147,7 +147,7 @@ namespace GingerCore
         create,
         dismiss,
         undefined,
-        New = create, Dismiss = dismiss, Reset = dismiss, Edit = select
+        New = select, Dismiss = dismiss, Reset = dismiss, Edit = select
     }
 
     public enum ExportType

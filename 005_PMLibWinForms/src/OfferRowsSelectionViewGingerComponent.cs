@@ -55,7 +55,7 @@ namespace PMLibWinForms
             if (service == null)
                 return false;
 
-            SetService(service as OfferService);
+            SetService(service as IOfferService);
 
             return true;
         }
