@@ -23,7 +23,7 @@ namespace PMLibWinForms.Tests
                     + "</ConfigCommandID><ParameterDataTypeName>System." + p.Split(':')[1] + "</ParameterDataTypeName></ConfigParameter>"));
         }
 
-        static string Item(string kind, int id, string type, params string[] props)
+        internal static string Item(string kind, int id, string type, params string[] props)
         {
             return "<" + kind + "><ID>" + id + "</ID><DisplayName>" + type.Split('.').Last() + "</DisplayName><ComponentTypeName>" + type + ", PMLibWinForms</ComponentTypeName><ComponentProperties>"
                 + Props(props) + "</ComponentProperties></" + kind + ">";
@@ -35,7 +35,7 @@ namespace PMLibWinForms.Tests
         }
 
         // Price lists of two suppliers kept in the SQLite database, their rows defined against the products (goods) list.
-        static readonly string Database = "<Configuration>"
+        internal static readonly string Database = "<Configuration>"
             + "<ConfigGingerComponent><ID>2</ID><DisplayName>Проверка БД</DisplayName><ComponentTypeName>DataConnectorFile.TesterDatabaseLite, DataConnectorFile</ComponentTypeName></ConfigGingerComponent>"
             + "<ConfigDataConnector><ID>1</ID><DisplayName>БД</DisplayName><AssemblyName>DataConnectorFile</AssemblyName><ConnectorTypeName>DataConnectorFile.DataConnectorLite</ConnectorTypeName>"
             + "<ConnectionProperties>&lt;Properties&gt;&lt;FileName&gt;data.db&lt;/FileName&gt;&lt;/Properties&gt;</ConnectionProperties><DatabaseTesterComponentID>2</DatabaseTesterComponentID></ConfigDataConnector>"
@@ -68,14 +68,14 @@ namespace PMLibWinForms.Tests
             + Cmd(106, 5, "SELECT DocID, DocDate, PartnerName FROM OfferDocs WHERE DocID = @DocID", "DocID:Int64");
 
         // Program start over the database with the screens' configuration items.
-        static OfferServiceDB StartDb(out GingerMainForm form, string items)
+        internal static OfferServiceDB StartDb(out GingerMainForm form, string items, string database = null)
         {
             string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pmsel_" + Guid.NewGuid().ToString("N"))).FullName;
             GingerAppManager app = new GingerAppManager();
             app.SetHomePath(home);
             ConfigurationLoaderFileProject loader = new ConfigurationLoaderFileProject();
             loader.SetAppManager(app, new ConfigSourceItem());
-            Assert.True(loader.Load(System.Text.Encoding.UTF8.GetBytes(Database + items + "</Configuration>")));
+            Assert.True(loader.Load(System.Text.Encoding.UTF8.GetBytes((database ?? Database) + items + "</Configuration>")));
             Assert.True(app.CheckDataConnectors(), app.GetLogString());
             app.LoadServices();
             app.LoadEntityManagers();
@@ -88,7 +88,7 @@ namespace PMLibWinForms.Tests
         }
 
         // Runs the modal dialog that open() shows and lets act() work in it once it is visible.
-        static void Modal<T>(Action open, Action<T> act) where T : Form
+        internal static void Modal<T>(Action open, Action<T> act) where T : Form
         {
             Exception error = null;
             using (Timer timer = new Timer { Interval = 100 })
@@ -121,7 +121,7 @@ namespace PMLibWinForms.Tests
         }
 
         // A word of the name pressed: the words pressed are the conditions of the search.
-        static void Word(Control screen, string word)
+        internal static void Word(Control screen, string word)
         {
             All(screen).OfType<WordInfoButton>().Single(b => b.Info.InputWord.Equals(word, StringComparison.OrdinalIgnoreCase)).PerformClick();
         }
