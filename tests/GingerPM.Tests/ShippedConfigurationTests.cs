@@ -115,5 +115,20 @@ namespace GingerPM.Tests
             Assert.Equal("Духи Клима 50 мл", found.NativeName);
             Assert.Equal(1, found.GetRowID());
         }
+
+        // A price list stored by the shipped configuration goes into the ExchangePM data set with its title fields.
+        [Fact]
+        public void Shipped_price_list_goes_into_the_ExchangePM_data_set()
+        {
+            GingerAppManager app = Load();
+            GingerContext title = new GingerContext("DocDate", System.DateTime.Today);
+            title.Add("PartnerName", "Альфа");
+            Assert.True(app.ExecuteCommand(447, title), app.GetLogString());
+            RaltaTec.OfferServiceDB svc = (RaltaTec.OfferServiceDB)app.GetService(410);
+            svc.ReadStoredDocuments();
+
+            System.Data.DataSet set = RaltaTec.PMUtils.CreateExchangeDataSet(svc, new System.Data.DataTable(), null);
+            Assert.Single(set.Tables[RaltaTec.PMUtils.OfferTitlesTableName].Rows);
+        }
     }
 }
