@@ -1038,8 +1038,7 @@ namespace RaltaTec
             if (SaveDocumentSource(doc, fileName))
             {
                 //Нужно стыдно использовать метод - ConfirmOfferDocument, так как диалог уже проверил источник и заголовки
-                OfferDocuments.Add(doc);
-                SaveDocumentTitles();
+                SaveNewDocumentTitle(doc);
                 doc.ResetIndex();
             }
         }

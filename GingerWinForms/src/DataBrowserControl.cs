@@ -11,7 +11,8 @@ namespace GingerWinForms
 {
     /// <summary>
     /// The data browser: a virtual grid over an IGingerDataObjectsCollection with a quick filter on
-    /// the current column, add/edit/delete through the engine's dialogs, the helper components named
+    /// the current column, the fields the collection marks editable in list edited in place and written back through
+    /// its SetValue, add/edit/delete through the engine's dialogs, the helper components named
     /// in the collection's TableHelpers property, the menu items of the browsed object run on the selected
     /// rows, and a select action when opened for selection.
     /// </summary>
@@ -22,7 +23,6 @@ namespace GingerWinForms
         {
             Dock = DockStyle.Fill,
             VirtualMode = true,
-            ReadOnly = true,
             AllowUserToAddRows = false,
             AllowUserToDeleteRows = false,
             SelectionMode = DataGridViewSelectionMode.FullRowSelect,
@@ -45,7 +45,13 @@ namespace GingerWinForms
             Controls.Add(_grid);
             Controls.Add(_filterPanel);
             Controls.Add(_toolStrip);
-            _grid.CellValueNeeded += (s, e) => e.Value = _fields[e.ColumnIndex].GetDisplayValue(Collection.GetValue(_fields[e.ColumnIndex], e.RowIndex));
+            _grid.CellValueNeeded += (s, e) =>
+            {
+                object value = Collection.GetValue(_fields[e.ColumnIndex], e.RowIndex);
+                e.Value = _grid.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn ? value : _fields[e.ColumnIndex].GetDisplayValue(value);
+            };
+            _grid.CellValuePushed += (s, e) => Collection.SetValue(e.Value, e.RowIndex, _fields[e.ColumnIndex].FieldName);
+            _grid.CellContentClick += (s, e) => { if (_grid.CurrentCell is DataGridViewCheckBoxCell) _grid.CommitEdit(DataGridViewDataErrorContexts.Commit); };
             _grid.CurrentCellChanged += Grid_CurrentCellChanged;
             _grid.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) DefaultAction(); };
             _grid.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; DefaultAction(); } };
@@ -88,7 +94,14 @@ namespace GingerWinForms
             _fields = (Fields ?? collection.DataFields ?? collection.GetDataFieldSet(_appManager)).FindAll(df => df.Visible).ToArray();
             foreach (DataField df in _fields)
             {
-                _grid.Columns.Add(df.FieldName, df.Caption);
+                if (df.EditableInList)
+                {
+                    GridUtils.AddColumn(_grid, df);
+                }
+                else
+                {
+                    _grid.Columns[_grid.Columns.Add(df.FieldName, df.Caption)].ReadOnly = true;
+                }
             }
             _grid.MultiSelect = mode == DataBrowserSelectionMode.multi;
             if (mode != DataBrowserSelectionMode.none)

@@ -24,7 +24,8 @@ namespace GingerWinForms
             Controls.Add(Tabs);
             Controls.Add(_toolStrip);
             _toolStrip.Items.Add("Сохранить", null, (s, e) => { document.SaveData(); RefreshView(); });
-            _toolStrip.Items.Add("Обновить", null, (s, e) => { if (appManager.RefreshDocument(document)) RefreshView(); });
+            Action reload = () => { if (appManager.RefreshDocument(document)) RefreshView(); };
+            _toolStrip.Items.Add("Обновить", null, (s, e) => reload());
             TabPage headerPage = new TabPage("Документ");
             headerPage.Controls.Add(_header);
             Tabs.TabPages.Add(headerPage);
@@ -32,14 +33,14 @@ namespace GingerWinForms
             _header.Values = document.ValuesController;
             foreach (ConfigMenuItem item in appManager.ConfigManager.GetMenuItems(GingerObjectCategory.document, document.ConfigID, true, appManager.DevelopeMode))
             {
-                _toolStrip.Items.Add(item.DisplayName, null, (s, e) => { appManager.ConfigMenuExec(item, document); RefreshView(); });
+                _toolStrip.Items.Add(item.DisplayName, null, (s, e) => { appManager.ConfigMenuExec(item, document); reload(); });
             }
             foreach (ConfigGingerComponent cfg in document.Configuration.GetChildComponentsConfig())
             {
                 int id = cfg.ID;
                 if (typeof(IGingerDocumentExecutableComponent).IsAssignableFrom(cfg.GetComponentType()))
                 {
-                    _toolStrip.Items.Add(cfg.DisplayName, null, (s, e) => { appManager.ExecuteComponentByDocument(document.ConfigID, document.DocumentID, id); RefreshView(); });
+                    _toolStrip.Items.Add(cfg.DisplayName, null, (s, e) => { appManager.ExecuteComponentByDocument(document.ConfigID, document.DocumentID, id); reload(); });
                     continue;
                 }
                 IGingerDocumentComponent child = appManager.CreateComponent(id) as IGingerDocumentComponent;

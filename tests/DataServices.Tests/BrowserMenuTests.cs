@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DataServices.Extra.Altetec;
 using DataServices.Extra.Cysavia;
@@ -26,21 +27,28 @@ namespace DataServices.Tests
                 ComponentID = componentID, MethodName = method, ConfigManager = env.AM.ConfigManager });
         }
 
-        // The Yandex reconciliation list's own item shows on the list's view and runs on it: the selected order is marked on the site.
+        // The Yandex reconciliation list's own item shows on the list's view and runs on it: the orders ticked in the
+        // view's selection column are marked on the site.
         [Fact]
         public void YandexListViewShowsAndRunsTheListsMenuItem()
         {
             using (var env = new Env())
-            using (var http = new HttpStub((r, b) => r.HttpMethod == "GET" ? "[{\"id_yan\":111,\"id_zak\":5,\"summa\":100,\"date\":\"2024-03-01\"}]" : "ok"))
+            using (var http = new HttpStub((r, b) => r.HttpMethod == "GET" ? "[{\"id_yan\":111,\"id_zak\":5,\"summa\":100,\"date\":\"2024-03-01\"},{\"id_yan\":112,\"id_zak\":6,\"summa\":50,\"date\":\"2024-03-01\"},{\"id_yan\":113,\"id_zak\":7,\"summa\":70,\"date\":\"2024-03-02\"}]" : "ok"))
             using (var form = new GingerMainForm { AppManager = env.AM })
             {
                 int id = env.ListController<YandexOrderInfoList>(null, new { SiteUrl = http.Url + "orders", HeaderKeyValue = "secret" });
                 Menu(env, GingerObjectCategory.list, id, MenuActionType.invokeOwnerMethod, 0, "MarkSelectedChecked", "Отметить");
                 form.Show();
                 env.AM.ViewDataList(id);
-                ((YandexOrderInfoList)env.AM.GetDataController(id))[0].selected = true;
+                DataGridView grid = ((Control)env.AM.VisualComponentsManager.GetActiveTabObject()).Controls.OfType<DataGridView>().Single();
+                int selected = grid.Columns["selected"].Index;
+                foreach (int row in new[] { 0, 2 })
+                {
+                    grid.CurrentCell = grid[selected, row];
+                    typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(selected, row) });
+                }
                 MenuItem(env.AM, "Отметить").PerformClick();
-                Assert.Equal("id=5", http.Requests.Single(r => r.Method == "POST").Body);
+                Assert.Equal(new[] { "id=5", "id=7" }, http.Requests.Where(r => r.Method == "POST").Select(r => r.Body));
             }
         }
 

@@ -10,7 +10,7 @@ using static PMLibWinForms.Tests.SelfOfferAndPerfumeScreens;
 namespace PMLibWinForms.Tests
 {
     // A request document (its name and an offer code) in the document window: the offer code's field editor and the
-    // document's by-context selector work on the document's name.
+    // document's by-context selector work on the document's name; the window shows and keeps the selector's stored choice.
     public class DocumentEditorContextTests
     {
         [Fact]
@@ -40,14 +40,19 @@ namespace PMLibWinForms.Tests
                     All(f).OfType<Button>().Single(b => b.Text == "Выбрать").PerformClick();
                 };
 
+                Func<string, ToolStripItem> button = text => All(window).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == text);
+                Answering(() => button("Подобрать предложение").PerformClick(), pick("gucci"));
+                Assert.Equal(new[] { "4" }, Query(app, "SELECT OfferRowID FROM Requests WHERE ID = 1"));
+                Assert.Equal(4, doc.ValuesController.GetValue("OfferRowID"));
+                button("Сохранить").PerformClick();
+                Assert.Equal(new[] { "4" }, Query(app, "SELECT OfferRowID FROM Requests WHERE ID = 1"));
+
+                doc.ValuesController.SetValue("OfferRowID", null);
                 DataGridView values = All(window).OfType<DataGridView>().Single(g => g.GetType().Name == "ValuesGrid");
                 int row = values.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "Предложение").Index;
                 Answering(() => typeof(DataGridView).GetMethod("OnCellDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(values, new object[] { new DataGridViewCellEventArgs(1, row) }), pick("bloom"));
                 Assert.Equal(4, doc.ValuesController.GetValue("OfferRowID"));
-
-                Answering(() => All(window).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Text == "Подобрать предложение").PerformClick(), pick("gucci"));
-                Assert.Equal(new[] { "4" }, Query(app, "SELECT OfferRowID FROM Requests WHERE ID = 1"));
             }
         }
     }

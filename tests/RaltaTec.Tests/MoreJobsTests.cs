@@ -193,7 +193,10 @@ namespace RaltaTec.Tests
             OfferService first = workstation();
             string file = OfferServiceTests.WriteXlsx(first.AppManager.HomePath);
             TestVisualManager.Mapping = m => { m.SetMappedInfo(m.NativeID, 0); m.SetMappedInfo(m.NativeName, 1); m.SetMappedInfo(m.NativePrice, 2); };
-            IOfferDocument doc = first.ExecuteNewOfferFromFile(file, null, false);
+            TestVisualManager.SelectedFile = file;
+            first.ExecuteNewOffer();
+            TestVisualManager.SelectedFile = null;
+            IOfferDocument doc = Assert.Single(first.OfferDocuments);
 
             OfferService second = workstation();
             IOfferDocument stored = Assert.Single(second.OfferDocuments);
