@@ -141,6 +141,9 @@ namespace RaltaTec
             string fileName = Path.Combine(SharedFolder, doc.DocumentID.ToString() + ".otxml");
             if (!File.Exists(fileName))
             {
+                // A new price list's mapping is kept by the create dialog before SaveNewDocumentTitle writes its title
+                if (!OfferDocuments.ContainsID(doc))
+                    return false;
                 _appManager.SendMessage("Offer with id '" + doc.DocumentID.ToString() + "' not found!", GetDisplayName(), MessageLevel.error);
                 return false;
             }

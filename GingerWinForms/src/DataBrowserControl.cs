@@ -51,7 +51,7 @@ namespace GingerWinForms
                 e.Value = _grid.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn ? value : _fields[e.ColumnIndex].GetDisplayValue(value);
             };
             _grid.CellValuePushed += (s, e) => Collection.SetValue(e.Value, e.RowIndex, _fields[e.ColumnIndex].FieldName);
-            _grid.CellContentClick += (s, e) => { if (_grid.CurrentCell is DataGridViewCheckBoxCell) _grid.CommitEdit(DataGridViewDataErrorContexts.Commit); };
+            _grid.CellContentClick += (s, e) => { if (_grid.CurrentCell is DataGridViewCheckBoxCell) _grid.EndEdit(); };
             _grid.CurrentCellChanged += Grid_CurrentCellChanged;
             _grid.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) DefaultAction(); };
             _grid.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; DefaultAction(); } };

@@ -197,6 +197,7 @@ namespace RaltaTec.Tests
             first.ExecuteNewOffer();
             TestVisualManager.SelectedFile = null;
             IOfferDocument doc = Assert.Single(first.OfferDocuments);
+            Assert.DoesNotContain("not found", first.AppManager.GetLogString());
 
             OfferService second = workstation();
             IOfferDocument stored = Assert.Single(second.OfferDocuments);
