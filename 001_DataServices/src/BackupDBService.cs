@@ -82,9 +82,10 @@ namespace DataServices
             else
             {
                 _appManager.SendConfigurationError("Configuration is not for service item");
+                return false;
             }
 
-            return false;
+            return true;
         }
         #endregion
         public bool ExecuteBackup()
@@ -133,7 +134,7 @@ namespace DataServices
              fz.Password =psw; 
              fz.CompressionLevel = ICSharpCode.SharpZipLib.Zip.Compression.Deflater.CompressionLevel.BEST_COMPRESSION;
              try{
-                fz.CreateZip(outputFileName,inputFileName,false,String.Empty);
+                fz.CreateZip(outputFileName,inputFileName,true,String.Empty);
              }
              catch (Exception ex)
              {

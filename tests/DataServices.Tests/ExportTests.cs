@@ -119,6 +119,23 @@ namespace DataServices.Tests
         }
 
         [Fact]
+        public void BackupServiceStartsAndArchivesTheSubfoldersWithPassword()
+        {
+            using (var env = new Env())
+            {
+                int id = env.Service<BackupDBService>();
+                env.AM.LoadServices();
+                var backup = (BackupDBService)env.AM.GetService(id);
+                Assert.NotNull(backup);
+                Directory.CreateDirectory(env.Path_("db/old"));
+                File.WriteAllText(env.Path_("db/old/a.txt"), "x");
+                Assert.True(backup.CreateArchiveWithPassword(env.Path_("db"), env.Path_("db.zip"), "pw"), string.Join("; ", env.Messages));
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(env.Path_("db.zip")))
+                    Assert.NotNull(zip.GetEntry("old/a.txt"));
+            }
+        }
+
+        [Fact]
         public void ChosenFileIsStoredIntoTheDocument()
         {
             using (var env = new Env())
