@@ -118,7 +118,7 @@ namespace DataServices
                         result.Append(delim);
                     }
 
-                    result.Append(table.Rows[i][j]);
+                    result.Append(QuoteValue(table.Rows[i][j], delim, lineBreak));
                 }
             }
 
@@ -135,6 +135,19 @@ namespace DataServices
         protected override bool InitInstanceProperties()
         {
             return true;
+        }
+
+        private static string QuoteValue(object value, string delim, string lineBreak)
+        {
+            string text = value == null ? string.Empty : value.ToString();
+            if (text.Contains("\"") || text.Contains("\r") || text.Contains("\n")
+                || (delim.Length > 0 && text.Contains(delim))
+                || (lineBreak.Length > 0 && text.Contains(lineBreak)))
+            {
+                return "\"" + text.Replace("\"", "\"\"") + "\"";
+            }
+
+            return text;
         }
     }
 }

@@ -55,6 +55,17 @@ namespace DataServices.Tests
         }
 
         [Fact]
+        public void CsvExportQuotesAValueHoldingTheDelimiter()
+        {
+            using (var env = new Env())
+            {
+                var c = env.Component<CSVExportComponent>(new { SelectCommandID = env.CsvSelect("Goods", "ProductID\tProductName\r\n1\tМыло; жидкое\r\n"), ExportFileName = "goods.csv", Delimeter = UsingCharType.COMA, EndOfLine = UsingCharType.LF });
+                Env.Run(c.Execute);
+                Assert.Equal("ProductID;ProductName\n1;\"Мыло; жидкое\"", File.ReadAllText(env.Path_("goods.csv")));
+            }
+        }
+
+        [Fact]
         public void HttpLinkIsCalledWithContextValuesAndItsReplyShown()
         {
             using (var env = new Env())
