@@ -684,7 +684,7 @@ namespace DataServices
                     {
                         worksheet.Cells[curRow, rules.ColumnIndexPriceSecond].Value = ValueUtils.ValueAsDecimal(row[rules.FieldNamePriceSecond], 0);
                         worksheet.Cells[curRow, rules.ColumnIndexPriceSecond].Style.Border.BorderAround(ExcelBorderStyle.Hair);
-                        worksheet.Cells[curRow, rules.ColumnIndexPriceSecond].Style.Numberformat.Format = rules.FormatPrice;
+                        worksheet.Cells[curRow, rules.ColumnIndexPriceSecond].Style.Numberformat.Format = rules.FormatPriceSecond;
                     }
                     #endregion
 
