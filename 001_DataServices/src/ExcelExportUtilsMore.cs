@@ -14,7 +14,7 @@ namespace DataServices
         {
             for (int col = 0; col < ws.Dimension.Columns; col++)
             {
-                if (ValueUtils.ValueToString(ws.Cells[0, col].Value).Equals(text)) return col;
+                if (ValueUtils.ValueToString(ws.Cells[1, col + 1].Value).Equals(text)) return col;
             }
             return -1;
         }
