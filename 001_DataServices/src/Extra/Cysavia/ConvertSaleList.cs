@@ -34,12 +34,18 @@ namespace DataServices.Extra.Cysavia
 
             if (AppManager.ExecuteReader(out reader, SelectMappingCommandID, _executeContext))
             {
-                while (reader.Read())
+                try
                 {
-                    _mapper.Add(reader.GetString(0), reader.GetString(1));
+                    while (reader.Read())
+                    {
+                        _mapper.Add(reader.GetString(0), reader.GetString(1));
+                    }
                 }
-                reader.Close();
-                reader.Dispose();
+                finally
+                {
+                    reader.Close();
+                    reader.Dispose();
+                }
 
                 return true;
             }
