@@ -510,6 +510,8 @@ namespace DataServices.Extra.Cysavia
             string[] files = Directory.GetFiles(path);
             this._checkDict.Clear();
             AppManager.WaitBegin("Загрузка файлов WB");
+            try
+            {
             int fileIndex = 1;
             foreach(string f in files)
             {
@@ -525,7 +527,11 @@ namespace DataServices.Extra.Cysavia
                 fileIndex++;
             }
             this.noticeListeners();
-            AppManager.WaitEnd();
+            }
+            finally
+            {
+                AppManager.WaitEnd();
+            }
             this.DataSourceChanged?.Invoke(this, new DataControllerEventArgs(this));
         }
         [ConfigurableMethod("Загрузка файла WB для сверки платежей")]
