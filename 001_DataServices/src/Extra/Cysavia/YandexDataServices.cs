@@ -132,7 +132,7 @@ namespace DataServices.Extra.Cysavia
         public string GetInfoString()
         {
             StringBuilder builder = new StringBuilder();
-            for(int i = 0; i < this._paymentsList.Count; i++)
+            for(int i = 0; i < this.getPaymentList().Count; i++)
             {
                 if(builder.Length > 0)
                     builder.Append("\r\n");
