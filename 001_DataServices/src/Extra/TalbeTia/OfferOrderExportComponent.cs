@@ -39,6 +39,7 @@ namespace DataServices.Extra.TalbeTia
 
             IDataReader reader;
             if (AppManager.ExecuteReader(out reader, SelectRowsCommandID, ((IDataSingleController)Document).ValuesController.GetContext()) ){
+                try {
                 int offerRowIdOrdinal = reader.GetOrdinal(this.FieldOfferRowID);
                 int orderPriceOrdinal = reader.GetOrdinal(this.FieldOrderPrice);
                 int orderQuantOrdinal = reader.GetOrdinal(this.FieldOrderQuant);
@@ -49,8 +50,11 @@ namespace DataServices.Extra.TalbeTia
                         qty = reader.GetInt32(orderQuantOrdinal)
                     });
                 }
-                reader.Close();
-                reader.Dispose();
+                }
+                finally {
+                    reader.Close();
+                    reader.Dispose();
+                }
             }
 
             return JsonConvert.SerializeObject(ret);
