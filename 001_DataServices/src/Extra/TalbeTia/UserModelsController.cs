@@ -91,9 +91,13 @@ namespace DataServices.Extra.TalbeTia
             else {
                 try {
                     UserQueryResult o = Newtonsoft.Json.JsonConvert.DeserializeObject<UserQueryResult>(result);
+                    if (o.error != 0) {
+                        AppManager.SendMessage("Ошибка выполнения запроса: " + o.text, GetDisplayName(), MessageLevel.Error);
+                        return false;
+                    }
                     this.AddRange(o.userlist);
-                    // After every successful parse, an extra entry with id 0 and an empty email is
-                    // added after the server's accounts.
+                    // After every successful parse of a reply without error, an extra entry with id 0
+                    // and an empty email is added after the server's accounts.
                     this.Add(new UserModel()
                     {
                       id = 0,
@@ -109,8 +113,8 @@ namespace DataServices.Extra.TalbeTia
             }
 
             // Only the success path and the empty-response path reach this call, so listeners hear
-            // about the cleared or refilled list. A failed request or parse returns earlier and
-            // skips it.
+            // about the cleared or refilled list. A failed request or parse, or an error reply,
+            // returns earlier and skips it.
             noticeListenersCollectionChanged();
             return DataLoaded;
         }
