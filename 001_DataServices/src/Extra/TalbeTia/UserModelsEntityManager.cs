@@ -132,7 +132,7 @@ namespace DataServices.Extra.TalbeTia
         public object FindEntityObjectIDWithDisplayValue(string displayValue, bool ignoreCase = true)
         {
             foreach (UserModel a in this._dict.Values) {
-                if (this._formatter.GetDisplayValue(a).Equals(displayValue)) {
+                if (string.Equals(this._formatter.GetDisplayValue(a), displayValue, ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture)) {
                     return a.id;
                 }
             }
