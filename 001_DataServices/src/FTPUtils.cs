@@ -88,15 +88,16 @@ namespace DataServices
             reqFTP.UsePassive = true;
             try
             {
-                FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
-                StreamReader reader = new StreamReader(response.GetResponseStream());
-
-                while (!reader.EndOfStream)
+                using (FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    folders.Add(reader.ReadLine());
+                    while (!reader.EndOfStream)
+                    {
+                        folders.Add(reader.ReadLine());
+                    }
+                    reader.Close();
+                    response.Close();
                 }
-                reader.Close();
-                response.Close();
             }
 
             catch (Exception ex)
