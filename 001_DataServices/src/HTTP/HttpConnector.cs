@@ -13,6 +13,8 @@ namespace DataServices.HTTP
     {
         public static readonly HttpClient HttpClient = new HttpClient();
 
+        private static readonly object HeadersLock = new object();
+
         public enum ContentType
         {
             text,
@@ -74,9 +76,9 @@ namespace DataServices.HTTP
                 if (argIndex > 0)
                     builder.Append("&");
                 
-                builder.Append(key);
+                builder.Append(Uri.EscapeDataString(key));
                 builder.Append("=");
-                builder.Append(ValueUtils.ValueToString(paramContext[key]));
+                builder.Append(Uri.EscapeDataString(ValueUtils.ValueToString(paramContext[key]) ?? string.Empty));
                 argIndex++;
             }
             
@@ -85,14 +87,20 @@ namespace DataServices.HTTP
 
         private void appendHeaderFromContext(GingerContext context)
         {
-            foreach (var key in context.Keys)
+            lock (HeadersLock)
             {
-                var retVal = ValueUtils.ValueToString(context[key]);
-                
-                if (HttpClient.DefaultRequestHeaders.Contains(key) && String.IsNullOrWhiteSpace(retVal))
-                    HttpClient.DefaultRequestHeaders.Remove(key);
-                else if (String.IsNullOrWhiteSpace(retVal) == false )
-                    HttpClient.DefaultRequestHeaders.Add(key, retVal);
+                foreach (var key in context.Keys)
+                {
+                    var retVal = ValueUtils.ValueToString(context[key]);
+                    
+                    if (HttpClient.DefaultRequestHeaders.Contains(key) && String.IsNullOrWhiteSpace(retVal))
+                        HttpClient.DefaultRequestHeaders.Remove(key);
+                    else if (String.IsNullOrWhiteSpace(retVal) == false )
+                    {
+                        HttpClient.DefaultRequestHeaders.Remove(key);
+                        HttpClient.DefaultRequestHeaders.Add(key, retVal);
+                    }
+                }
             }
         }
 
