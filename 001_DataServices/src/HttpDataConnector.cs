@@ -400,7 +400,7 @@ namespace DataServices
             if (selectCommand.Syntax == CommandSyntaxType.XMLGenericFileSource)
             {
                 XmlDocument xmlDoc;
-                if (this.GetResponseXML(selectCommand, out xmlDoc))
+                if (this.GetResponseXML(selectCommand, out xmlDoc, context))
                 {                  
                     XmlNode rootNode = XMLUtils.FindFirstChild(xmlDoc, this.XMLRootNodeName);
                     if (rootNode != null)
@@ -617,6 +617,8 @@ namespace DataServices
                         return null;
                     }
                 }
+                else
+                    return null;
                 return table;
                 
             }
