@@ -296,7 +296,7 @@ namespace DataServices
 
             Dictionary<int, DataField> parsedFields = new Dictionary<int, DataField>();
 
-            if (CSVFirstRowIsCaption)
+            if (CSVFirstRowIsCaption && str.Length > 0)
             {
                 i = 1;
                 string[] flds = str[0].Split(new string[] { strDelim }, StringSplitOptions.None);
@@ -659,7 +659,7 @@ namespace DataServices
             if(item is GingerDataObjectBase)
             {
                 var x = (GingerDataObjectBase)item;
-                return IndexOf(x);
+                return base.IndexOf(x);
             }
             throw new InvalidCastException("Элемент не является GingerDataObjectBase");
         }
