@@ -278,7 +278,7 @@ namespace DataServices
             int startList = 0;
 
             Dictionary<int, DataField> rowFields = new Dictionary<int, DataField>();
-            if (CSVFirstRowIsCaption)
+            if (CSVFirstRowIsCaption && rows.Length > 0)
             {
                 startList = 1;
 
