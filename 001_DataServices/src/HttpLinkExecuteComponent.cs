@@ -70,7 +70,7 @@ namespace DataServices
             }
             try
             {
-                if (Link.Contains("["))
+                if (LinkHasEntries && Link.Contains("["))
                 {
                     content = HttpUtils.GetLinkContent(ExecuteContext.ReplaceContextByValues(Link), "utf-8", cred);
                 }
