@@ -96,6 +96,10 @@ namespace DataServices
             }
             catch (System.Net.WebException exc)
             {
+                if (exc.Response == null)
+                {
+                    throw;
+                }
                 Stream stream = exc.Response.GetResponseStream();
                 Encoding encode = Encoding.GetEncoding(codePageName);
                 string htmlInfo = new StreamReader(stream, encode).ReadToEnd();
