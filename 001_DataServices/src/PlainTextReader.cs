@@ -32,7 +32,7 @@ namespace DataServices
         public static DataTable Read(string[] lines, char delimeter, bool firstRowIsHeader)
         {
             DataTable result = new DataTable();
-            if (firstRowIsHeader)
+            if (firstRowIsHeader && lines.Length > 0)
             {
                 string[] strs = lines[0].Split(delimeter);
                 for (int ii = 0; ii < strs.Length; ii++)
@@ -82,7 +82,7 @@ namespace DataServices
         {
             DataSet result = new DataSet("PlainText");
             if (!CanRead(SourceString)) return result;
-            DataTable tbl = Read(File.ReadAllLines(SourceString, Encoding.GetEncoding(65001)), '\t', true);
+            DataTable tbl = Read(File.ReadAllLines(SourceString, Encoding.GetEncoding(CodePage != 0 ? CodePage : 65001)), '\t', true);
             tbl.TableName = "Table1";
             result.Tables.Add(tbl);
             return result;
