@@ -14,7 +14,10 @@ namespace DataServices
     {
         private string GetLocalRootFolderName()
         {
-            return DomainName.Replace('.', '_');
+            string domain = DomainName;
+            int protocolEnd = domain.IndexOf("://");
+            if (protocolEnd >= 0) domain = domain.Substring(protocolEnd + 3);
+            return domain.Replace('.', '_');
         }
 
         private string GetLocalCommandFileName(ConfigCommand cc)
@@ -152,7 +155,8 @@ namespace DataServices
 
         public override bool TestConnection()
         {
-            Ping pingSender = new Ping();
+            using (Ping pingSender = new Ping())
+            {
             PingOptions options = new PingOptions ();
 
             // Use the default Ttl value which is 128,
@@ -169,11 +173,15 @@ namespace DataServices
                 return true;
             }
             return false;
+            }
         }
 
         public override bool TestConnection(out string errorMessage)
         {
-            Ping pingSender = new Ping();
+            try
+            {
+            using (Ping pingSender = new Ping())
+            {
             PingOptions options = new PingOptions ();
 
             // Use the default Ttl value which is 128,
@@ -193,6 +201,13 @@ namespace DataServices
 
             errorMessage = "Ping test to " + DomainName + " failed";
             return false;
+            }
+            }
+            catch (Exception e)
+            {
+                errorMessage = "Ping test to " + DomainName + " failed: " + e.Message;
+                return false;
+            }
         }
 
         public override bool FillTable(ConfigCommand selectCommand, DataTable table, GingerContext context)
