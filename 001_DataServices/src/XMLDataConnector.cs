@@ -280,8 +280,9 @@ namespace DataServices
                 {
                     dtSchema.ReadXml(fileName);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    SendMessage(ex.Message, MessageLevel.Error);
                     dtSchema.Dispose();
                     return new NativeInfoColumn[] { };
                 }
