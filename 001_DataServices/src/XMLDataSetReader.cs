@@ -25,10 +25,7 @@ namespace DataServices
 
         public DataSet Read() {
             var retVal = new DataSet("XML");
-            try {
-                retVal.ReadXml(SourceString);
-            } catch {
-            }
+            retVal.ReadXml(SourceString);
 
             return retVal;
         }
