@@ -52,6 +52,9 @@ namespace GingerCore {
 			if (string.IsNullOrEmpty(keyField)) {
 				return;
 			}
+			if (!ValuesController.Contains(keyField)) {
+				return;
+			}
 			ValueController vc = ValuesController[keyField];
 			if (vc.Field.Editable) {
 				vc.Value = value;
