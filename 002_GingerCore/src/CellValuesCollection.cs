@@ -35,7 +35,7 @@ namespace GingerCore {
 	public class CellValuesCollection : Dictionary<CellAdress, object> {
 		public new void Add(CellAdress adress, object value) {
 			foreach (CellAdress ca in this.Keys) {
-				if (ca.RowIndex == adress.RowIndex && ca.ColumnIndex == adress.ColumnIndex) {
+				if (ca.TableIndex == adress.TableIndex && ca.RowIndex == adress.RowIndex && ca.ColumnIndex == adress.ColumnIndex) {
 					
 					this[ca] = value;
 					return;

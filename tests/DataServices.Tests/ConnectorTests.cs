@@ -146,5 +146,28 @@ namespace DataServices.Tests
                 }
             }
         }
+
+        // An order into a supplier file of two sheets: the same cell on each sheet gets its own quantity.
+        [Fact]
+        public void ExporterFillsTheSameCellOnTwoSheetsOfTheTemplate()
+        {
+            using (var env = new Env())
+            {
+                var xls = new HSSFWorkbook();
+                xls.CreateSheet("Духи");
+                xls.CreateSheet("Вода");
+                var bytes = new MemoryStream();
+                xls.Write(bytes);
+                var values = new CellValuesCollection();
+                values.Add(new CellAdress { TableIndex = 0, RowIndex = 1, ColumnIndex = 3 }, "2");
+                values.Add(new CellAdress { TableIndex = 1, RowIndex = 1, ColumnIndex = 3 }, "5");
+                new ExcelConvertWriter().Export(values, bytes.ToArray(), env.Path_("out.xlsx"));
+                using (var p = new ExcelPackage(new FileInfo(env.Path_("out.xlsx"))))
+                {
+                    Assert.Equal("2", p.Workbook.Worksheets[1].Cells[2, 4].Text);
+                    Assert.Equal("5", p.Workbook.Worksheets[2].Cells[2, 4].Text);
+                }
+            }
+        }
     }
 }
