@@ -68,8 +68,10 @@ namespace GingerCore
                 return;
 
             AppManager.WaitBegin(GetDisplayName());
-            AppManager.ExecuteCommand(ExecuteCommandID, rows);
+            bool executed = AppManager.ExecuteCommand(ExecuteCommandID, rows);
             AppManager.WaitEnd();
+            if (!executed)
+                return;
             ExecuteResult = true; 
             if (CloseDocumentAfter)
                 AppManager.CloseDocument(Document);
