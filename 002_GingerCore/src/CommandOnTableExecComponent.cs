@@ -60,7 +60,6 @@ namespace GingerCore
             if (_controller.Table.Rows.Count==0)
             {
                 AppManager.SendMessage("No data to execute", GetDisplayName(), MessageLevel.warning);
-                this.Release();
                 return;
             }
 
@@ -80,8 +79,12 @@ namespace GingerCore
                 AppManager.SendProgressStep(i);
             }
             AppManager.SendProgressEnd();
-            ExecuteResult = true;
-            if (!String.IsNullOrEmpty(MessageComplete))
+            ExecuteResult = (errCount == 0);
+            if (errCount > 0)
+            {
+                AppManager.SendMessage(String.Format("{0} of {1} rows failed", errCount, _controller.Table.Rows.Count), GetDisplayName(), MessageLevel.warning);
+            }
+            else if (!String.IsNullOrEmpty(MessageComplete))
             {
                 AppManager.SendMessage(MessageComplete, GetDisplayName(), MessageLevel.info);
             }
