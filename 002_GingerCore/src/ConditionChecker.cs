@@ -34,6 +34,7 @@ namespace GingerCore
 
         private void SetConditionTemplate(string value)
         {
+            _conditionIsSet = false;
             if (string.IsNullOrEmpty(value))
             {
                 _conditionTemplate = string.Empty;
@@ -42,10 +43,7 @@ namespace GingerCore
             else
             {
                 _conditionTemplate = value;
-                if (_conditionTemplate.Contains("["))
-                {
-                    _conditionIsContexDependant = true;
-                }
+                _conditionIsContexDependant = _conditionTemplate.Contains("[");
             }
         }
 
@@ -285,7 +283,7 @@ namespace GingerCore
                 return true;
             }
 
-            if (ReflectionUtils.IsIntegerDataType(value.GetType()))
+            if (value is int)
             {
                 res = (int)value;
                 return true;

@@ -22,6 +22,20 @@ namespace GingerCore.Tests
             Assert.Null(new ConditionCheckerDecimal().EvaluateCondition("abc*2"));
         }
 
+        // SQLite gives integer columns as Int64; a template changed from a context-dependent one to a plain one is taken anew.
+        [Fact]
+        public void IntegerCondition_ChecksLongValuesAndTakesTheChangedTemplate()
+        {
+            ConditionChecker checker = new ConditionCheckerIntegerGreat { ConditionTemplate = "[Limit]" };
+            checker.ConditionTemplate = "5";
+            Assert.True(checker.ResetConditionValue());
+            Assert.True(checker.Check(7L));
+            Assert.False(checker.Check((short)3));
+            checker.ConditionTemplate = "10";
+            Assert.True(checker.ResetConditionValue());
+            Assert.False(checker.Check(7L));
+        }
+
         [Fact]
         public void TemplateByFieldsDisplayValues_ReplacesKnownFieldsOnly()
         {
