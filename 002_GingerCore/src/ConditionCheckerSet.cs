@@ -85,7 +85,7 @@ namespace GingerCore
             if (!_dict.ContainsKey(dataPropertyName)) return false;
             foreach (ConditionChecker checker in _dict[dataPropertyName])
             {
-                if (!context.Contains(dataPropertyName)) 
+                if (!context.Contains(checker.CheckValueDataProperty)) 
                     return false;
 
                 if (checker.ContextRequied)
