@@ -162,7 +162,7 @@ namespace GingerCore.Config
             {
                 return false;
             }
-            if (!Locked)
+            if (Locked)
             {
                 return false;
             }
