@@ -20,7 +20,7 @@ namespace GingerCore.Config
 
         private string GetAssemblyName()
         {
-            Type controllerType = Type.GetType(ControllerTypeName);
+            Type controllerType = string.IsNullOrEmpty(ControllerTypeName) ? null : Type.GetType(ControllerTypeName);
             if (controllerType == null)
             {
                 return String.Empty;
