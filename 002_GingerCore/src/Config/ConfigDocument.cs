@@ -40,7 +40,7 @@ namespace GingerCore.Config
         [PropertyDescription("Контроллеры таблиц с интерфейсом IChildTableController. Загружаются и обновляются вместе с документом.")]
         public string ChildTableControllers { get; set; }
 
-        [Configurable(typeof(ConfigDataTableController))]
+        [Configurable(typeof(ConfigDataListController))]
         [SelectType(typeof(IChildTableController))]
         [PropertyDisplayName("Дочерние списки")]
         [PropertyDescription("Контроллеры списков с интерфейсом IChildDataListController. Загружаются и обновляются вместе с документом.")]
