@@ -59,7 +59,7 @@ namespace GingerCore.Config
 
         public ConfigInEditItem GetConfig(string dataPropertyName)
         {
-            return this[IndexOf(dataPropertyName)];
+            return GetByName(dataPropertyName);
         }
     }
 
