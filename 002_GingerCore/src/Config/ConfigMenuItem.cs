@@ -33,6 +33,8 @@ namespace GingerCore.Config
                 return typeof(ConfigDataListController);
             if (Action == MenuActionType.executeDocumentMethod)
                 return typeof(ConfigDocument);
+            if (Action == MenuActionType.viewDocument)
+                return typeof(ConfigDocument);
 
             return typeof(ConfigItem);
         }
