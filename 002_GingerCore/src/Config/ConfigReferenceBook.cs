@@ -187,7 +187,7 @@ namespace GingerCore.Config
                
         public override bool Validate()
         {
-            return ConfigManager.Entities.Exists(this.EntityInfoID);
+            return this.EntityInfoID == 0 || ConfigManager.Entities.Exists(this.EntityInfoID);
         }
 
         public override string GetDevelopmentName()
