@@ -26,6 +26,13 @@ namespace GingerCore.Tests
     <DataFieldProperties>&lt;Properties&gt;&lt;ImageDictionary&gt;1=500;2=501&lt;/ImageDictionary&gt;&lt;NotFoundImage&gt;7&lt;/NotFoundImage&gt;&lt;/Properties&gt;</DataFieldProperties></ConfigDataField>
 </Configuration>";
 
+        // A parent configuration holding a list controller and the structure checks of a table.
+        const string ParentXml = @"<Configuration>
+  <ConfigDataListController><ID>40</ID><DisplayName>Список</DisplayName></ConfigDataListController>
+  <ConfigTableCheck><ID>41</ID><DisplayName>Goods</DisplayName><DataConnectorID>1</DataConnectorID><TableName>Goods</TableName></ConfigTableCheck>
+  <ConfigColumnCheck><ID>42</ID><DisplayName>Price</DisplayName><ConfigTableCheckID>41</ConfigTableCheckID><ColumnName>Price</ColumnName></ConfigColumnCheck>
+</Configuration>";
+
         static GingerAppManager Load(string xml)
         {
             GingerAppManager app = new GingerAppManager();
@@ -156,6 +163,20 @@ namespace GingerCore.Tests
             Assert.Equal(100, back.MenuItems.Find(102).ParentMenuItemID);
             Assert.Equal(cm.Components.Find(20).ComponentProperties, back.Components.Find(20).ComponentProperties);
             Assert.Equal(CommandMethod.builkPost, back.Commands.Find(11).Method);
+        }
+
+        // A parent configuration (the ParentConfigurationSourceItemSettings the start reads) adds the items the configuration lacks.
+        [Fact]
+        public void ParentConfiguration_AddsItsListControllersAndStructureChecks()
+        {
+            ConfigurationManager parent = Load(ParentXml).ConfigManager;
+            ConfigurationManager cm = Load(ConfigXml).ConfigManager;
+            cm.ReadParentConfigDataSet(parent.ExportConfigDataSet());
+
+            Assert.Equal("Выборка", cm.Commands.Find(10).DisplayName);
+            Assert.Equal("Список", cm.DataListControllers.Find(40).DisplayName);
+            Assert.Equal("Goods", cm.TableCheckers.Find(41).TableName);
+            Assert.Equal("Price", cm.ColumnCheckers.Find(42).ColumnName);
         }
 
         [Fact]

@@ -322,6 +322,9 @@ namespace GingerCore.Config
             ScriptSteps.Merge(sourceManager.ScriptSteps, replace);
             MenuItems.Merge(sourceManager.MenuItems, replace);
             InPlaceEditors.Merge(sourceManager.InPlaceEditors, replace);
+            DataListControllers.Merge(sourceManager.DataListControllers, replace);
+            TableCheckers.Merge(sourceManager.TableCheckers, replace);
+            ColumnCheckers.Merge(sourceManager.ColumnCheckers, replace);
         }
         public int NewID()
         {
@@ -524,7 +527,8 @@ namespace GingerCore.Config
                     }
                     else if (prop.PropertyType.IsEnum)
                     {
-                        OneOfCondtionMeet = propertiesContext.EnumContains(propertyName, prop.PropertyType , val);
+                        if (propertiesContext.EnumContains(propertyName, prop.PropertyType , val))
+                            OneOfCondtionMeet = true;
                     }
                     else
                     {
@@ -642,6 +646,8 @@ namespace GingerCore.Config
                     if (!string.IsNullOrEmpty(valueExpression))
                     {
                         object value = GetDefaultValueOfType(pinfo[i].PropertyType, valueExpression);
+                        if (ReflectionUtils.IsNumericDataType(pinfo[i].PropertyType) && !pinfo[i].PropertyType.IsInstanceOfType(value))
+                            value = Convert.ChangeType(value, pinfo[i].PropertyType);
                         pinfo[i].SetValue(component, value, null);
                     }
                 }
