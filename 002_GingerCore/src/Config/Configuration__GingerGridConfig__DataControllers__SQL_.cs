@@ -165,6 +165,11 @@ namespace GingerCore.Config
             {
                 if (ReflectionUtils.IsIntegerDataType(targetType))
                 {
+                    if (targetType.Equals(typeof(long)))
+                    {
+                        long.TryParse(this.PropertyValue, out long valLong);
+                        return valLong;
+                    }
                     if (int.TryParse(this.PropertyValue, out int valInt))
                     {
                         return valInt;
@@ -182,7 +187,7 @@ namespace GingerCore.Config
                     }
                     else
                     {
-                        return 0;
+                        return 0d;
                     }
                 }
             }
