@@ -14,6 +14,7 @@ namespace GingerCore.Config
         /// <returns></returns>
         private GingerValueType GetGingerDataType()
         {
+            if (_nativeType != null) return ConfigurationManager.GetGingerTypeOfType(_nativeType);
             if (string.IsNullOrEmpty(DataType)) return GingerValueType.gString;
             Type t = Type.GetType(GetDataTypeName());
             if (t != null) return ConfigurationManager.GetGingerTypeOfType(t);
