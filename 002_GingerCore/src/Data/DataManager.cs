@@ -160,6 +160,8 @@ namespace GingerCore.Data
         {
             if (connection != null)
             {
+                if (connection.State == ConnectionState.Open)
+                    return true;
                 try
                 {
                     connection.Open();
