@@ -106,9 +106,9 @@ namespace GingerCore.Data
             }
 
             // ExtendedProperties is a Hashtable, whose Add throws on an existing key;
-            // ReleaseMapping clears the key on the column at columnIndex in the selected source
+            // the key is first cleared on the column at columnIndex in the target source
             // table.
-            ReleaseMapping(columnIndex);
+            table.Columns[columnIndex].ExtendedProperties.Remove(mapProperty);
             table.Columns[columnIndex].ExtendedProperties.Add(mapProperty, dataPropertyName);
 
             return true;
