@@ -144,6 +144,7 @@ namespace GingerCore.Data
         {
             if (_dict.Keys.Count == 0) return;
             if (Enable == false) return;
+            if (CalculatedView == null) return;
 
             //init sum, min, max
             foreach (DataColumn key in _dict.Keys)
