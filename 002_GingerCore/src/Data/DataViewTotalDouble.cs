@@ -8,6 +8,7 @@ namespace GingerCore.Data
         private Double min = 0;
         private Double max = 0;
         private bool hasValue = false;
+        private int count = 0;
 
         protected void SetValue(Double value)
         {
@@ -15,12 +16,13 @@ namespace GingerCore.Data
             if (!hasValue || value < min) min = value;
             if (!hasValue || value > max) max = value;
             hasValue = true;
+            count++;
         }
 
         public override string GetTotalString(TotalType total, string format)
         {
             if (View.Count == 0) return string.Empty;
-            if (total == TotalType.avg) return ((sum * 1.0D) / View.Count).ToString(format);
+            if (total == TotalType.avg) return count == 0 ? string.Empty : ((sum * 1.0D) / count).ToString(format);
             if (total == TotalType.max) return max.ToString(format);
             if (total == TotalType.min) return min.ToString(format);
 
@@ -45,6 +47,7 @@ namespace GingerCore.Data
             min = 0;
             max = 0;
             hasValue = false;
+            count = 0;
         }
     }
 }
