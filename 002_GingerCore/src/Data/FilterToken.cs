@@ -108,7 +108,7 @@ namespace GingerCore.Data
             else sb.AppendFormat(_act.NativeString, _expression == null ? null : _expression.Replace("'", "''"));            
             string result = sb.ToString();
             if (result.Contains("'NULL'"))
-                result = "Isnull(" + _column.ColumnName + ", 'Null Column') = 'Null Column'";
+                result = "Isnull(" + _column.ColumnName + ", 'Null Column') " + (_act.NativeString.TrimStart().StartsWith("<>") ? "<>" : "=") + " 'Null Column'";
             return result;
         }
 
@@ -280,7 +280,9 @@ namespace GingerCore.Data
             StringBuilder sb = new StringBuilder();
             sb.Append(_column.ColumnName);
             sb.Append(" ");
-            sb.AppendFormat(_act.DisplayString, _expression);
+            sb.Append(_act.DisplayString);
+            sb.Append(" ");
+            sb.Append(_expression);
             return sb.ToString();
         }
 
@@ -429,7 +431,7 @@ namespace GingerCore.Data
             string[] tokens = serializeString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string token in tokens)
             {
-                string[] properties = token.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] properties = token.Split(new char[] { '|' }, StringSplitOptions.None);
                 if (properties.Length == 4)
                 {
                     int index = table.Columns.IndexOf(properties[0]);
