@@ -196,7 +196,7 @@ namespace GingerCore.Data
             for (int i = 0; i < Count; i++)
             {
                 if (GetKey(i) == null)
-                    return -1;
+                    continue;
                 if (GetKey(i).Equals(key))
                     return i;
             }
@@ -232,6 +232,7 @@ namespace GingerCore.Data
                         _controller.AppManager.SendMessage(ex, _controller.GetDisplayName(), MessageLevel.critical);
                         return false;
                     }
+                    RecalcTotal();
                     return true;
                 }
             }
