@@ -41,7 +41,7 @@ namespace GingerCore.Data
 
         public object this[string key]
         {
-            get { return Row[key]; }
+            get { return GetValue(key); }
         }
 
         public bool Contains(string dataPropertyName)
