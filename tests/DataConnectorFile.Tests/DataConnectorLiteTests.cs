@@ -77,6 +77,32 @@ public class DataConnectorLiteTests : IDisposable
     }
 
     [Fact]
+    public void TableControllerImportSavesTheImportedRows()
+    {
+        Assert.True(_app.CheckDataConnectors(), _app.GetLogString());
+        string[] columns = { "ID:System.Int64", "Name:System.String", "Price:System.Decimal", "Quant:System.Int32" };
+        for (int i = 0; i < columns.Length; i++)
+        {
+            string[] nameType = columns[i].Split(':');
+            _app.ConfigManager.DataFields.Add(new ConfigDataField { ID = 71 + i, DisplayName = nameType[0], ColumnName = nameType[0], DataTypeName = nameType[1], AutoIncreament = i == 0, ConfigManager = _app.ConfigManager });
+        }
+        _app.ConfigManager.DataTableControllers.Add(new ConfigDataTableController { ID = 70, DisplayName = "Товары", ControllerTypeName = typeof(GingerCore.Data.TableController).AssemblyQualifiedName, DataConnectorID = 1, PrimaryKey = "ID", LoadModel = DataLoadModel.onStart, CommandSelectID = 10, CommandInsertID = 12, DataFieldsID = "71,72,73,74", ConfigManager = _app.ConfigManager });
+        GingerCore.Data.TableController tc = (GingerCore.Data.TableController)_app.GetDataController(70, (GingerContext)null);
+        Assert.True(tc.LoadData(), _app.GetLogString());
+        DataTable source = new DataTable();
+        source.Columns.Add("Name");
+        source.Columns.Add("Price", typeof(decimal));
+        source.Columns.Add("Quant", typeof(int));
+        source.Rows.Add("Rose", 10.5m, 2);
+        source.Rows.Add("Lily", 3m, 4);
+
+        tc.Import(source);
+
+        Assert.Equal(2, _app.ExecuteSelectCommand(10, new GingerContext()).Rows.Count);
+        Assert.Equal(2, tc.Table.Rows.Count);
+    }
+
+    [Fact]
     public void BulkPostScalarReaderAndUpsert()
     {
         Assert.True(_app.CheckDataConnectors(), _app.GetLogString());

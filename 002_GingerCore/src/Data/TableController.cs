@@ -311,6 +311,11 @@ namespace GingerCore.Data
                 }
             }
 
+            if (!SaveData())
+            {
+                ErrorSaveData?.Invoke(this, new EventArgs());
+                return;
+            }
             LoadData();
         }
 
@@ -881,9 +886,9 @@ namespace GingerCore.Data
 
         protected virtual void ResetDataFields()
         {
-            _valuesControllerForAdd.Clear();
+            _valuesControllerForAdd?.Clear();
             _valuesControllerForAdd = null;
-            _valuesControllerForEdit.Clear();
+            _valuesControllerForEdit?.Clear();
             _valuesControllerForEdit = null;
 
             DataFields.ParseTable(Table);
