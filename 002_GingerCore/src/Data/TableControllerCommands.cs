@@ -138,6 +138,7 @@ namespace GingerCore.Data
                 DataUtils.EmptyDataTable(Table);
                 Table.Columns.Clear();
                 Table.Dispose();
+                Table = null;
             }
             try
             {
