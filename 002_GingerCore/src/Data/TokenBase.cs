@@ -275,7 +275,11 @@ namespace GingerCore.Data
 		public static TokenBase Clone(TokenBase token)
 		{
 			TokenBase res = Create(token.Field);
-			res.SetSelectedMethod(token.GetSelectedMethod().Type);
+			FilteringMethod selected = token.GetSelectedMethod();
+			if (selected != null)
+			{ res.SetSelectedMethod(selected.Type); }
+			else
+			{ res._selectedMethodIndex = -1; }
 			res._checkValue = token._checkValue;
 			return res;
 		}
