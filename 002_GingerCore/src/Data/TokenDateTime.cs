@@ -11,7 +11,7 @@ namespace GingerCore.Data
 
         public override bool CheckValue(object checkedValue)
         {
-            if(checkedValue == null)
+            if(ValueUtils.IsNullOrDBNull(checkedValue))
             {
                 return false;
             }
