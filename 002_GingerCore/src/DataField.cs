@@ -259,7 +259,7 @@ namespace GingerCore
             {
                 Config.ValueExpression = parameter.ValueExpression;
                 Config.ValueCalculatorClassName = parameter.ValueCalculatorClassName;
-                Config.Calculated = GetIsCustomCalculated();
+                Config.Calculated = Type.GetType(Config.ValueCalculatorClassName, false) != null;
                 Type type = Type.GetType(Config.ValueCalculatorClassName);
                 if (ReflectionUtils.InterfaceImplemented(type, typeof(IValueCalculator)))
                 {  
@@ -613,7 +613,7 @@ namespace GingerCore
                                                                             return false;
                                                                         return Config.LockForFilter; }
         protected virtual bool              GetLockSorting()        {   if (Config == null)
-                                                                            return GetSortable();
+                                                                            return !GetSortable();
                                                                         return !GetSortable() || Config.LockForSort; }
         protected virtual bool              GetLockColorFormatting()         {   return false; }
         protected virtual bool              GetLockColorFormattingCondition()         { return false; }
@@ -746,7 +746,7 @@ namespace GingerCore
                     return defValue;
             }
             else if (DefinitionType == DataFieldDefineType.byDataColumn)
-                return Column.DataType;
+                return ConfigurationManager.GetDefaultValueOfType(Column.DataType, string.Empty);
             else
                 return ConfigurationManager.GetDefaultValueOfType(DataType, string.Empty);
         }
