@@ -180,7 +180,7 @@ namespace GingerCore
 
         public override int Compare(DataRow x, DataRow y)
         {
-            if (string.IsNullOrEmpty(DisplayFieldName))
+            if (string.IsNullOrEmpty(DisplayFieldName) || x.Table.Columns.IndexOf(DisplayFieldName) < 0 || y.Table.Columns.IndexOf(DisplayFieldName) < 0)
                 return base.Compare(x, y);
             return ValueUtils.ValueToString(x[DisplayFieldName]).CompareTo(ValueUtils.ValueToString(y[DisplayFieldName]));
         }
