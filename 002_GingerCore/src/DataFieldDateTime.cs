@@ -39,6 +39,8 @@ namespace GingerCore
         protected override DataField GetClone()
         {
             DataFieldDateTime r = MemberwiseClone() as DataFieldDateTime;
+            r._formatter = new DateTimeFormatter();
+            r._formatter.OnlyDate = _onlyDate;
             r.FieldSet = null;
             return r;
         }
