@@ -68,7 +68,7 @@ namespace GingerCore
 
         private bool GetIsEntity()
         {
-            if (EntityID == 0)
+            if (EntityID == 0 && (this.Config == null || this.Config.ConfigEntityID == 0))
                 return false;
             if (EntityManager == null)
                 return false;
