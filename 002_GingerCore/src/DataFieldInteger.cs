@@ -405,8 +405,8 @@ namespace GingerCore
 		public override int Compare(DataRow x, DataRow y)
 		{
 			if(IsLong)
-				return x.Field<long>(FieldName).CompareTo(y.Field<long>(FieldName));
-			return x.Field<int>(FieldName).CompareTo(y.Field<int>(FieldName));
+				return Nullable.Compare(x.Field<long?>(FieldName), y.Field<long?>(FieldName));
+			return Nullable.Compare(x.Field<int?>(FieldName), y.Field<int?>(FieldName));
 		}
 
 		public override int Compare(IGingerData x, IGingerData y)
