@@ -98,7 +98,7 @@ namespace GingerCore {
 		}
 		public override int Compare(DataRow x, DataRow y) {
 			if (InsureStorService()) {
-				return _storService.GetProductRemains(new GingerDataRowContext(x)).CompareTo(_storService.GetProductRemains(new GingerDataRowContext(y)));
+				return _storService.GetProductRemains(new GingerDataRowContext(x), StorID).CompareTo(_storService.GetProductRemains(new GingerDataRowContext(y), StorID));
 			}
 			return 0;
 		}
