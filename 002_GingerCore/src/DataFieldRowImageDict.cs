@@ -136,7 +136,7 @@ namespace GingerCore
         {
             if (_resDict == null)
             {
-                _resDict = new ConfigItemsDictionary<ConfigImageResource>();
+                GetDictionary();
             }
             _resDict[key] = resrs;
         }
