@@ -101,7 +101,7 @@ namespace GingerCore
 
         public DataFieldSet Clone()
         {
-            DataFieldSet clone = new DataFieldSet(AppManager);
+            DataFieldSet clone = AppManager != null ? new DataFieldSet(AppManager) : new DataFieldSet(new DataTable());
             foreach (DataField df in this)
             {
                 clone.Add(df.Clone());
