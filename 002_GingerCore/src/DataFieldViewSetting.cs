@@ -52,7 +52,7 @@ namespace GingerCore
             DataFieldDisplayItem[] ary = GetSecondaries();
             foreach(DataFieldDisplayItem df in ary)
             {
-                df.Order = _customOrder;
+                df._customOrder = _customOrder;
             }
         }
 
@@ -75,6 +75,10 @@ namespace GingerCore
             while ((int)di.Field.SecondaryOrder != 0)
             {
                 di = di.PrevItem;
+                if (di == null)
+                {
+                    return null;
+                }
             }
             return di;
         }
@@ -312,11 +316,11 @@ namespace GingerCore
                 {
                     if (item2.Field.SecondaryOrder == DataFieldSecondaryOrder.before)
                     {
-                        rs = -1;
+                        rs = 1;
                     }
                     else if (item2.Field.SecondaryOrder == DataFieldSecondaryOrder.after)
                     {
-                        rs = 1;
+                        rs = -1;
                     }
                 }
             }
@@ -437,7 +441,7 @@ namespace GingerCore
                 int order = 0;
                 for (int i = 0; i < ary.Length; ++i)
                 {
-                    if (GetItem(ary[i], false) != null)
+                    if (this.Any(di => di.Field.DataPropertyName.Equals(ary[i], StringComparison.CurrentCultureIgnoreCase)))
                     {
                         SetOrder(ary[i], order);
                         order += 100;
