@@ -49,7 +49,12 @@ namespace GingerCore
             if (string.IsNullOrWhiteSpace(this.FormatterType))
                 return null;
             if (_formatter == null)
-                _formatter = Type.GetType(this.FormatterType, false).GetConstructor(new Type[] { }).Invoke(null) as IGingerFormatter;
+            {
+                var type = Type.GetType(this.FormatterType, false);
+                var ctor = type == null ? null : type.GetConstructor(new Type[] { });
+                if (ctor != null)
+                    _formatter = ctor.Invoke(null) as IGingerFormatter;
+            }
             return _formatter;
         }
 
