@@ -371,6 +371,8 @@ namespace GingerCore
             }
 
             IDataReader  reader = AppManager.ExecuteReader(this._config.SelectCommandID, new GingerContext());
+            try
+            {
 
             if (UseApplicationWait)
             {
@@ -421,13 +423,17 @@ namespace GingerCore
                 }
 
             }
-            reader.Close();
-            reader.Dispose();
             dictionaryDataFieldsToOrd.Clear();
             DataLoaded = true;
+            }
+            finally
+            {
+            reader.Close();
+            reader.Dispose();
             if (UseApplicationWait)
             {
                 AppManager.WaitEnd();
+            }
             }
             RaiseDataSourceChanged();
             return DataLoaded;
