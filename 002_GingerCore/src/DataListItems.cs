@@ -49,7 +49,7 @@ namespace GingerCore {
             try {
                 long k = Convert.ToInt64(key);
                 result = Find(k);
-                return true;
+                return result != null;
             } catch {
                 result = default(T);
                 return false;
