@@ -237,6 +237,8 @@ namespace GingerCore {
 
         public void Dispose() {
             this.Clear();
+            if (IsIndexed)
+                clearIndex();
         }
 
         public virtual DataFieldSet GetDataFieldsForAdd() {
@@ -313,6 +315,8 @@ namespace GingerCore {
 
         public void Release() {
             this.Clear();
+            if (IsIndexed)
+                clearIndex();
         }
 
         public void RemoveListenCollection(IGingerDataObjectsCollection collection) {
