@@ -156,7 +156,7 @@ namespace GingerCore
 
         public void Remove(IDataController controller)
         {
-            if(_controllers.ContainsKey(controller) && _controllers[controller].Count > 0)
+            if(!_controllers.ContainsKey(controller))
             {
                 return;
             }
@@ -168,6 +168,16 @@ namespace GingerCore
                     _listeners[lstnr].Remove(controller);
                 }
             }
+            _controllers.Remove(controller);
+            controller.DataSourceChanged -= Controller_DataSourceChanged;
+            if (ReflectionUtils.InterfaceImplemented(controller.GetType(), typeof(IDataTableController)))
+            {
+                IDataTableController tableController = (IDataTableController)controller;
+                tableController.AddData -= TableController_AddData;
+                tableController.UpdateData -= TableController_UpdateData;
+                tableController.DeleteData -= TableController_DeleteData;
+            }
+            controller.SetListenMapped(false);
         }
 
         public IDataController[] GetControllers(IDataControllerListener listener)
