@@ -167,6 +167,7 @@ namespace GingerCore.DataObjects
         {
             if (_dict.Keys.Count == 0) return;
             if (!Enable) return;
+            if (CalculatedView == null) return;
 
             //заполняем первичными значениями
             foreach (DataField df in _dict.Keys)
