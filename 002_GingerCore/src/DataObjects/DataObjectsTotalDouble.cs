@@ -7,15 +7,17 @@ namespace GingerCore.DataObjects
         private double sum;
         private double min;
         private double max;
+        private bool hasValue;
 
         protected void SetValue(double value)
         {
             this.sum += value;
-            if (value < this.min)
+            if (!this.hasValue || value < this.min)
                 this.min = value;
-            if (value <= this.max)
+            if (this.hasValue && value <= this.max)
                 return;
             this.max = value;
+            this.hasValue = true;
         }
 
         public override string GetTotalString(DataObjectsTotalType total, string format)
@@ -46,6 +48,7 @@ namespace GingerCore.DataObjects
             this.sum = 0.0;
             this.min = 0.0;
             this.max = 0.0;
+            this.hasValue = false;
         }
     }
 }
