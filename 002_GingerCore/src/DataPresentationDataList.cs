@@ -509,9 +509,13 @@ namespace GingerCore
 
         public int IndexOf(object key)
         {
+            if (string.IsNullOrEmpty(this._listController.KeyFieldName))
+            {
+                return -1;
+            }
             for(int i=0; i<this.Count; i++)
             {
-                if(this[i].GetValue(_listController.DataFields.Find(_listController.KeyFieldName)).Equals(key))
+                if(object.Equals(this[i].GetValue(_listController.DataFields.Find(_listController.KeyFieldName)), key))
                 {
                     return i;
                 }
@@ -530,8 +534,11 @@ namespace GingerCore
         public void Release()
         {
             this.Clear();
-            _listController.DataSourceChanged -= ListController_DataSourceChanged;
-            _listController.RemoveListenCollection(this);
+            if (_listController != null)
+            {
+                _listController.DataSourceChanged -= ListController_DataSourceChanged;
+                _listController.RemoveListenCollection(this);
+            }
             this.AppManager = null;
         }
 
@@ -546,7 +553,23 @@ namespace GingerCore
             {
                 return false;
             }
-            return _listController.SetValue(value, rowIndex, dataProperty);
+            return _listController.SetValue(value, GetControllerIndex(rowIndex), dataProperty);
+        }
+
+        private int GetControllerIndex(int rowIndex)
+        {
+            if (rowIndex < 0 || rowIndex >= this.Count)
+            {
+                return rowIndex;
+            }
+            for (int i = 0; i < _listController.Count; i++)
+            {
+                if (object.ReferenceEquals(_listController.GetItem(i), this[rowIndex]))
+                {
+                    return i;
+                }
+            }
+            return rowIndex;
         }
 
         public int[] GetAcceptableReferenceBooksID()
