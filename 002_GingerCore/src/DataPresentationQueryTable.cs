@@ -129,6 +129,8 @@ namespace GingerCore
             {
                 return false;
             }
+            try
+            {
             DataLoaded = true;
             Dictionary<DataField, int> reals = new Dictionary<DataField, int>();
             List<DataField> virts = new List<DataField>();
@@ -176,7 +178,11 @@ namespace GingerCore
                     }
                 }
             }
-            dr.Dispose();
+            }
+            finally
+            {
+                dr.Dispose();
+            }
             _table.AcceptChanges();
             ResetList();
             return true;
@@ -844,6 +850,7 @@ namespace GingerCore
         /// <param name="context">Контекст</param>
         public virtual void SetSelectContext(IGingerValuesContext context)
         {
+            _rowsList.Clear();
             _table.Rows.Clear();
             _table.AcceptChanges();
             RaiseListChanged();
@@ -947,6 +954,10 @@ namespace GingerCore
             if ((string.IsNullOrWhiteSpace(sort)) && (_currentSortField != null) && (_currentSortField.LockSorting == false))
             {
                 _rowsList.Sort(_currentSortField);
+                if (SortDescendant)
+                {
+                    _rowsList.Reverse();
+                }
             }
             RaiseListChanged();
             _total.Calculate();
