@@ -53,6 +53,8 @@ namespace GingerCore
             {
                 return false;
             }
+            try
+            {
             DataLoaded = true;
             Dictionary<DataField, int> reals = new Dictionary<DataField, int>();
             List<DataField> virts = new List<DataField>();
@@ -100,7 +102,11 @@ namespace GingerCore
                     }
                 }
             }
-            dr.Dispose();
+            }
+            finally
+            {
+                dr.Dispose();
+            }
             _table.AcceptChanges();
             ResetList();
             return DataLoaded;
