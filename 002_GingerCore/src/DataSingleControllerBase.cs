@@ -338,7 +338,7 @@ namespace GingerCore
         {
             LoadDataBefore();
             bool loadData = (DataLoaded == false);
-            if (!RefreshControllerValues() && loadData)
+            if (!RefreshControllerValues())
                 return false;
             if (loadData)
             {
