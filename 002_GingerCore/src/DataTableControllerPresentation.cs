@@ -49,7 +49,7 @@ namespace GingerCore
             {
                 DataFields[i].Editable = false;
                 DataFields[i].EditableInList = false;
-                if (inEdits.Contains(DataFields[i].FieldName))
+                if (UseInEdits && inEdits.Contains(DataFields[i].FieldName))
                 {
                     ConfigInEditItem cItem=inEdits.GetConfig(DataFields[i].FieldName);
                     DataFields[i].Editor = AppManager.GetInplaceEditor(cItem.ID);
@@ -127,7 +127,7 @@ namespace GingerCore
 
         protected virtual bool GetAllowImport()
         {
-            return GetAllowAdd();
+            return !NotImportable && GetAllowAdd();
         }
 
         /// <summary>
