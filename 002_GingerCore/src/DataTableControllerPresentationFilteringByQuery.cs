@@ -77,6 +77,7 @@ namespace GingerCore
             _extKeysSet.Clear();
             IDataReader rd;
             if (AppManager.ExecuteReader(out rd, ArrayKeySelectCommandID, _extKeysSelectContext))
+            using (rd)
             {
                 int ordinal = rd.GetOrdinal(ArraKeyFieldName);
                 while (rd.Read())
