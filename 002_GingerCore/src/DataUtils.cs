@@ -94,7 +94,7 @@ namespace GingerCore
             DataRow row = tbl.NewRow();
             for (int i = 0; i < tbl.Columns.Count; i++)
             {
-                if (context.Contains(tbl.Columns[i].ColumnName))
+                if (context.Contains(tbl.Columns[i].ColumnName) && string.IsNullOrEmpty(tbl.Columns[i].Expression))
                 {
                     row[i] = context[tbl.Columns[i].ColumnName];
                 }
