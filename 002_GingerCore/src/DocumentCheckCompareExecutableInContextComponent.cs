@@ -38,7 +38,7 @@ namespace GingerCore
             {
                 _currentCaption = string.Empty;
             }
-            if (Document.ValuesController[SelectParamName].ValueAsInteger() == 0)
+            if (!Document.ValuesController.Contains(SelectParamName) || Document.ValuesController[SelectParamName].ValueAsInteger() == 0)
             {
                 AppManager.SendMessage("Для получения баланса должен быть указан контрагент", GetDisplayName(), MessageLevel.warning, false, false);
             }
