@@ -256,7 +256,7 @@ namespace GingerCore
             }
             else
             {
-                AppManager.SendConfigurationError(this, configItem);
+                value.SendConfigurationError(this, configItem);
                 return false;
             }
             _config.GetExtendedConfigProperties().Apply(this);
