@@ -167,6 +167,7 @@ namespace GingerCore
             }
             cmp.SetDocument(this);
             cmp.Execute();
+            _readOnlyChecked = false;
             return cmp.ExecuteResult;
         }
 
@@ -240,6 +241,7 @@ namespace GingerCore
             }
             cmp.SetDocument(this);
             cmp.Execute();
+            _readOnlyChecked = false;
             return cmp.ExecuteResult;
         }
 
