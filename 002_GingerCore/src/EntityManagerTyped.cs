@@ -48,7 +48,7 @@ namespace GingerCore
             foreach (IGingerData item in this.Controller.GetItems())
             {
                 var itm = item as IGingerItem;
-                if (itm != null && itm.ItemName.Equals(displayValue, StringComparison.CurrentCultureIgnoreCase))
+                if (itm != null && itm.ItemName.Equals(displayValue, ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture))
                     return itm.ItemID;
             }
             return null;
@@ -94,7 +94,7 @@ namespace GingerCore
             for (int index = 0; index < this.Controller.Count; index++)
             {
                 var item = this.Controller.GetItem(index) as IGingerItem;
-                if (item.GetValue(propertyName).Equals(propertyValue))
+                if (item != null && object.Equals(item.GetValue(propertyName), propertyValue))
                     listItems.Add(new CompaundItem(item, null));
             }
             return listItems.ToArray();
