@@ -124,9 +124,11 @@ namespace GingerCore {
 				return;
 			if (docRowsCIS.Columns.IndexOf(this.ContextCIS) < 0) {
 				AppManager.SendConfigurationError("Поле '" + this.ContextCIS + "' не найдено в таблице записей кодов");
+				return;
 			}
 			if (docRowsCIS.Columns.IndexOf(this.ContextCISParentRowID) < 0) {
 				AppManager.SendConfigurationError("Поле '" + this.ContextCISParentRowID + "' не найдено в таблице записей кодов");
+				return;
 			}
 			if (!AppManager.ExecuteCommand(this.ClearBeforeCommandID, this.Document.ValuesController.GetContext(), (IDbConnection)null))
 				return;
