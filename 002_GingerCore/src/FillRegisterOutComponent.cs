@@ -112,12 +112,17 @@ namespace GingerCore {
 			if (storService == null) return;
 			this.ReloadStorService(storService);
 			List<string> tmpProductNames = new List<string>();
+			Dictionary<int, int> tmpProductTotals = new Dictionary<int, int>();
 			
 			for (int i = 0; i < docRows.Rows.Count; i++) {
                 int productId = ValueUtils.ValueAsInteger(docRows.Rows[i][this.ContextProductID], 0);
                 int quantaty = ValueUtils.ValueAsInteger(docRows.Rows[i][this.ContextQuantaty], 0);
-				if (storService.GetProductRemains(productId) < quantaty) {
-					tmpProductNames.Add(docRows.Rows[i][this.ContextProductName].ToString() + " выписано: " + quantaty.ToString() + " шт., в наличии: " 
+				int productTotal;
+				tmpProductTotals.TryGetValue(productId, out productTotal);
+				productTotal += quantaty;
+				tmpProductTotals[productId] = productTotal;
+				if (storService.GetProductRemains(productId) < productTotal) {
+					tmpProductNames.Add(docRows.Rows[i][this.ContextProductName].ToString() + " выписано: " + productTotal.ToString() + " шт., в наличии: " 
 						+ storService.GetProductRemains(productId).ToString() + "шт.");
 				}
 			}
@@ -147,6 +152,7 @@ namespace GingerCore {
 								if (regId == 0) {
 									AppManager.SendMessage("Не удалось определить свободный элемент", this.GetDisplayName(), MessageLevel.critical, false, false);
 									transaction.Rollback();
+									this.ReloadStorService(storService);
 									transConnection.Close();
 									transConnection.Dispose();
 									DataUtils.EmptyDataTable(docRows);
@@ -159,6 +165,7 @@ namespace GingerCore {
 								if (!AppManager.ExecuteCommand(this.AddRegistryCommandID, context, transaction)) {
 									AppManager.SendMessage("Не удалось записать свободный элемент", this.GetDisplayName(), MessageLevel.critical, false, false);
 									transaction.Rollback();
+									this.ReloadStorService(storService);
 									transConnection.Close();
 									transConnection.Dispose();
 									DataUtils.EmptyDataTable(docRows);
