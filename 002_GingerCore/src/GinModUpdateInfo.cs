@@ -63,6 +63,16 @@ namespace GingerCore
             return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
         }
 
+        private static int CompareVersions(string a, string b)
+        {
+            Version va, vb;
+            if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+            {
+                return va.CompareTo(vb);
+            }
+            return String.Compare(a, b);
+        }
+
         private string GetTargetTemporaryFielName()
         {
             string tmpDir = GetTempDir();
@@ -121,7 +131,7 @@ namespace GingerCore
                         SelectedForDownload = true;
                     }
                 }
-                if(String.Compare(TargetVersion, FileVersion) < 0)
+                if(CompareVersions(TargetVersion, FileVersion) < 0)
                 {
                     SelectedForDownload = true;
                 }
