@@ -272,7 +272,7 @@ namespace GingerCore
                 RuntimeProgressEnd?.Invoke(this, new EventArgs());
                 if (_busyErrorsCount > 0)
                 {
-                    ShowLastErrors(_busyErrorsCount + 1);
+                    ShowLastErrors(_busyErrorsCount);
                 }
                 _busyErrorsCount = 0;
             }
@@ -710,7 +710,7 @@ namespace GingerCore
         public IChildTableController GetDataTableControllerChild(int configID, IDataSingleController parentController)
         {
             ConfigDataTableController config = ConfigManager.DataTableControllers.Find(configID);
-            if (config == null) SendConfigurationError("Unkown configuration with ID #" + configID.ToString());
+            if (config == null) { SendConfigurationError("Unkown configuration with ID #" + configID.ToString()); return null; }
             IChildTableController tc = Factory.CreateDataTableController(config) as IChildTableController;
             if (tc == null) return null;
             tc.ParentController = parentController;
@@ -724,7 +724,7 @@ namespace GingerCore
         public IChildDataListController GetDataListControllerChild(int configID, IDataSingleController parentController)
         {
             ConfigDataListController config = ConfigManager.DataListControllers.Find(configID);
-            if (config == null) SendConfigurationError("Unkown configuration with ID #" + configID.ToString());
+            if (config == null) { SendConfigurationError("Unkown configuration with ID #" + configID.ToString()); return null; }
             IChildDataListController tc = Factory.CreateDataListController(config) as IChildDataListController;
             if (tc == null) return null;
             tc.ParentController = parentController;
