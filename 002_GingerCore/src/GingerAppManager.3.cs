@@ -64,9 +64,10 @@ namespace GingerCore
 				object obj = VisualComponentsManager.ExecuteValuesDialog(valuesControllerForCommandParameters, gingerDocument.GetDisplayName(), gingerDocument.GetDescription(), InputDialogType.add) ? ExecuteScalar(createDocumentScalarCommandID, valuesControllerForCommandParameters.GetContext()) : null;
 				if (!ValueUtils.IsNullOrDBNull(obj))
 				{
-					gingerDocument.SetDocumentID(obj);
-					gingerDocument.LoadData();
-					return gingerDocument;
+					if (gingerDocument.SetDocumentID(obj) && gingerDocument.LoadData())
+					{
+						return gingerDocument;
+					}
 				}
 			}
 			return null;
@@ -370,6 +371,10 @@ namespace GingerCore
 				return;
 			}
 			IGingerDocument gingerDocument = DocumentCreateEmpty(configReferenceBook.CardID);
+			if (gingerDocument == null)
+			{
+				return;
+			}
 			CompaundItem selectedItem;
 			if (gingerDocument.SetAppManager(this, configDocument) && SelectCompaundItem(result, out selectedItem, null, null) && gingerDocument.SetDocumentID(selectedItem.Key) && gingerDocument.LoadData())
 			{
@@ -484,7 +489,7 @@ namespace GingerCore
 			{
 				return false;
 			}
-			if (result.State == System.Data.ConnectionState.Closed)
+			if (openConnection && result.State == System.Data.ConnectionState.Closed)
 			{
 				try
 				{
@@ -544,31 +549,37 @@ namespace GingerCore
 			{
 				WaitBegin("Загрузка данных " + cmdConfig.DisplayName);
 			}
-			while (dataReader.Read())
+			try
 			{
-				System.Data.DataRow dataRow = table.NewRow();
-				foreach (System.Data.DataColumn key in dictionary.Keys)
+				while (dataReader.Read())
 				{
-					dataRow[key] = dataReader.GetValue(dictionary[key]);
-				}
-				table.Rows.Add(dataRow);
-				if (useWaitUpdate)
-				{
-					num++;
-					num2++;
-					if (num >= 1000)
+					System.Data.DataRow dataRow = table.NewRow();
+					foreach (System.Data.DataColumn key in dictionary.Keys)
 					{
-						num = 0;
-						WaitUpdate(cmdConfig.DisplayName + " загружено записей:" + num2);
+						dataRow[key] = dataReader.GetValue(dictionary[key]);
+					}
+					table.Rows.Add(dataRow);
+					if (useWaitUpdate)
+					{
+						num++;
+						num2++;
+						if (num >= 1000)
+						{
+							num = 0;
+							WaitUpdate(cmdConfig.DisplayName + " загружено записей:" + num2);
+						}
 					}
 				}
+				table.AcceptChanges();
 			}
-			table.AcceptChanges();
-			dataReader.Close();
-			dataReader.Dispose();
-			if (useWaitUpdate)
+			finally
 			{
-				WaitEnd();
+				dataReader.Close();
+				dataReader.Dispose();
+				if (useWaitUpdate)
+				{
+					WaitEnd();
+				}
 			}
 			return true;
 		}
@@ -636,30 +647,36 @@ namespace GingerCore
 					}
 				}
 			}
-			while (dataReader.Read())
+			try
 			{
-				object value = dataReader.GetValue(primaryKeyOrdinal);
-				System.Data.DataRow dataRow = table.Rows.Find(value);
-				if (dataRow == null)
+				while (dataReader.Read())
 				{
-					dataRow = table.NewRow();
-					dataRow[primaryKeyColumn] = value;
+					object value = dataReader.GetValue(primaryKeyOrdinal);
+					System.Data.DataRow dataRow = table.Rows.Find(value);
+					if (dataRow == null)
+					{
+						dataRow = table.NewRow();
+						dataRow[primaryKeyColumn] = value;
+					}
+					foreach (System.Data.DataColumn key in dictionary.Keys)
+					{
+						dataRow[key] = dataReader.GetValue(dictionary[key]);
+					}
+					if (dataRow.RowState == System.Data.DataRowState.Detached)
+					{
+						table.Rows.Add(dataRow);
+					}
+					dataRow.AcceptChanges();
 				}
-				foreach (System.Data.DataColumn key in dictionary.Keys)
-				{
-					dataRow[key] = dataReader.GetValue(dictionary[key]);
-				}
-				if (dataRow.RowState == System.Data.DataRowState.Detached)
-				{
-					table.Rows.Add(dataRow);
-				}
-				dataRow.AcceptChanges();
 			}
-			dataReader.Close();
-			dataReader.Dispose();
-			foreach (System.Data.DataColumn item in list)
+			finally
 			{
-				item.ReadOnly = true;
+				dataReader.Close();
+				dataReader.Dispose();
+				foreach (System.Data.DataColumn item in list)
+				{
+					item.ReadOnly = true;
+				}
 			}
 			return true;
 		}
@@ -913,6 +930,11 @@ namespace GingerCore
 				return false;
 			}
 			IDataConnector dataConnector = GetDataConnector(configCommand);
+			if (dataConnector == null)
+			{
+				SendConfigurationError("Data connector with id #" + configCommand.DataConnectorID + " not found");
+				return false;
+			}
 			if (useTransaction)
 			{
 				using (System.Data.IDbConnection connection = dataConnector.GetConnection())
@@ -924,6 +946,7 @@ namespace GingerCore
 					catch (System.Exception ex)
 					{
 						SendMessage(ex, dataConnector.GetDisplayName(), MessageLevel.critical);
+						return false;
 					}
 					using (System.Data.IDbTransaction dbTransaction = connection.BeginTransaction())
 					{
@@ -990,6 +1013,10 @@ namespace GingerCore
 		{
 			if (useTransaction)
 			{
+				if (!CheckCommandAvailable(cmdInfo.ID, true))
+				{
+					return false;
+				}
 				IDataConnector dataConnector = GetDataConnector(cmdInfo);
 
 				using (System.Data.IDbConnection connection = dataConnector.GetConnection())
