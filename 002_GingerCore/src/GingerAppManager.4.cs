@@ -359,6 +359,11 @@ namespace GingerCore
         {
             IDataConnector connector = GetDataConnector(selectRowCommand);
 
+            if (connector == null)
+            {
+                return false;
+            }
+
             return connector.RefreshRow(row, selectRowCommand);
         }
 
@@ -463,7 +468,13 @@ namespace GingerCore
                 return new GingerContext();
             }
 
-            DataTable table = GetDataConnector(cmdInfo.DataConnectorID).SelectTable(cmdInfo, selectContext);
+            IDataConnector connector = GetDataConnector(cmdInfo.DataConnectorID);
+            if (connector == null)
+            {
+                return new GingerContext();
+            }
+
+            DataTable table = connector.SelectTable(cmdInfo, selectContext);
             if (table == null)
             {
                 return new GingerContext();
@@ -618,11 +629,17 @@ namespace GingerCore
                     return new string[0];
                 }
 
-                while (reader.Read())
+                try
                 {
-                    strList.Add(reader[0].ToString());
+                    while (reader.Read())
+                    {
+                        strList.Add(reader[0].ToString());
+                    }
                 }
-                reader.Close();
+                finally
+                {
+                    reader.Close();
+                }
                 result = strList.ToArray();
             }
             else
@@ -700,12 +717,22 @@ namespace GingerCore
                 List<Object> objectList = new List<Object>();
 
                 IDataReader reader = connector.CreateReader(cmd, context);
-                while (reader.Read())
+                if (reader == null)
                 {
-                    objectList.Add(reader[0]);
+                    return new object[0];
                 }
-                result = objectList.ToArray();
-                reader.Close();
+                try
+                {
+                    while (reader.Read())
+                    {
+                        objectList.Add(reader[0]);
+                    }
+                    result = objectList.ToArray();
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
             else
             {
@@ -743,7 +770,16 @@ namespace GingerCore
         {
             List<CompaundItem> resultList = new List<CompaundItem>();
 
-            IDataReader reader = GetDataConnector(selectCommand).CreateReader(selectCommand, context);
+            IDataConnector connector = GetDataConnector(selectCommand);
+            if (connector == null)
+            {
+                return new CompaundItem[0];
+            }
+            IDataReader reader = connector.CreateReader(selectCommand, context);
+            if (reader == null)
+            {
+                return new CompaundItem[0];
+            }
             while (reader.Read())
             {
                 if (!ValueUtils.IsNullOrDBNull(reader[0]))
@@ -1126,16 +1162,17 @@ namespace GingerCore
                 return false;
             }
 
+            bool shown = false;
             if (ReflectionUtils.InterfaceImplemented(comp.GetType(), typeof(IVisualGingerElement)))
             {
-                this.VisualComponentsManager.Show((IVisualGingerElement)comp, container);
+                shown = this.VisualComponentsManager.Show((IVisualGingerElement)comp, container);
             }
             else
             {
                 this.SendMessage("Component is not visual", "Error type", MessageLevel.critical);
             }
 
-            return true;
+            return shown;
         }
         public bool ShowHelperComponent(int componentID)
         {
@@ -1175,6 +1212,10 @@ namespace GingerCore
         public bool VisualComponentExists(int componentID, VisualElementLocation location)
         {
             var conf = ConfigManager.Components.Find(componentID);
+            if (conf == null)
+            {
+                return false;
+            }
 
             Type t = this.Factory.CreateType(conf.ComponentTypeName, conf.AssemblyName);
             if (t == null)
