@@ -328,6 +328,10 @@ namespace GingerCore
                     }
                 }
             }
+            if (context != null)
+            {
+                valueControllers.SetContextValues(context);
+            }
             return valueControllers;
         }
 
@@ -518,6 +522,7 @@ namespace GingerCore
             if (cfgRefBook == null)
             {
                 SendConfigurationError(string.Format("Unkown reference book configuration with id #{0}", referenceBookID));
+                return false;
             }
             IReferenceBook book = GetReferenceBook(referenceBookID);
             if (book == null)
@@ -980,6 +985,10 @@ namespace GingerCore
         public IDataPresentation GetDataPresentation(int configID, IGingerValuesContext selectContext = null)
         {
             IDataPresentation presentation = CreateDataPresentation(configID);
+            if (presentation == null)
+            {
+                return null;
+            }
             if (presentation.ContextRequied)
             {
                 if (selectContext != null)
