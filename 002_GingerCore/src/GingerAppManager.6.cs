@@ -340,7 +340,7 @@ namespace GingerCore
                         {
                             if (item.ScriptAfter <= 0)
                                 return;
-                            this.ExecuteScript(item.ScriptAfter, (GingerContext)null);
+                            this.ExecuteScript(item.ScriptAfter, new GingerContext(context));
                         }
                     }
                 }
@@ -475,9 +475,9 @@ namespace GingerCore
                     }
                     else
                     {
-                        ((IGingerExecutableComponent)component).ExecuteContext.Join(context, true);
+                        (component as IGingerExecutableComponent)?.ExecuteContext.Join(context, true);
                         string execCaption;
-                        if (!this.ExecuteMethod((object)component, method, item.ParamValues, this.ApplicationContext, out execCaption))
+                        if (!this.ExecuteMethod((object)component, method, item.ParamValues, context, out execCaption))
                             this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                     }
                 }
@@ -500,7 +500,10 @@ namespace GingerCore
         public void ConfigMenuExec(ConfigMenuItem item, IDataTableController controller, DataRow[] selectedRows)
         {
             if (item.Action != MenuActionType.executeComponentOnRows)
+            {
                 this.SendConfigurationError("Menu is not component method executing");
+                return;
+            }
             IGingerComponent component = this.CreateComponent(item.ComponentID);
             if (component == null)
                 return;
@@ -531,7 +534,10 @@ namespace GingerCore
         public void ConfigMenuExec(ConfigMenuItem item, IGingerDataRowsCollection collection, DataRow[] selectedRows)
         {
             if (item.Action != MenuActionType.executeComponentOnRows)
+            {
                 this.SendConfigurationError("Menu is not component method executing");
+                return;
+            }
             IGingerComponent component = this.CreateComponent(item.ComponentID);
             if (component == null)
                 return;
@@ -712,7 +718,7 @@ namespace GingerCore
             int configID1;
             if (!int.TryParse(configID, out configID1) || !this._dataControllersDict.ContainsKey(configID1))
                 return;
-            (this._dataControllersDict[configID1] as IDataTableController).LoadData();
+            (this._dataControllersDict[configID1] as IDataTableController)?.LoadData();
         }
 
         [ScriptableMethod("Обновляет данные в интерфейсе приложения контроллера с configID как параметр")]

@@ -77,6 +77,24 @@ namespace GingerCore.Tests
             Assert.Equal(20, comp.ConfigID);
         }
 
+        public class Greeter : GingerComponentBase
+        {
+            protected override bool InitInstanceProperties() => true;
+            public void Greet(string name) => AppManager.SendMessage("Привет, " + name, "Greeter", MessageLevel.info);
+        }
+
+        // A component method run from a menu with a given context (a browser's current row) takes its [..] parameters from that context.
+        [Fact]
+        public void MenuComponentMethod_TakesParametersFromTheGivenContext()
+        {
+            GingerAppManager app = Load(ConfigXml);
+            app.ConfigManager.Components.Add(new ConfigGingerComponent { ID = 21, DisplayName = "Greeter", ComponentTypeName = typeof(Greeter).AssemblyQualifiedName, ConfigManager = app.ConfigManager });
+
+            app.ConfigMenuExec(new ConfigMenuItem { Action = MenuActionType.executeComponentMethod, ComponentID = 21, MethodName = "Greet", ParamValues = "[Name]" }, new GingerContext("Name", "Анна"));
+
+            Assert.Contains("Привет, Анна", app.GetLogString());
+        }
+
         [Fact]
         public void DataFieldFromConfig_GetsImageDictionary()
         {
