@@ -776,7 +776,7 @@ namespace GingerCore
             {
                 request.Headers.Add(hder, headersContext.GetStringOrEmpty(hder));
             }
-            byte[] rContent = Encoding.ASCII.GetBytes(paramContent);
+            byte[] rContent = Encoding.UTF8.GetBytes(paramContent);
 
             string uriString = HttpUtility.UrlEncode(paramName) + "=" + HttpUtility.UrlEncode(rContent);
             byte[] bytes = Encoding.ASCII.GetBytes(uriString);
