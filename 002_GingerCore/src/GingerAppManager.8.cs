@@ -211,14 +211,20 @@ namespace GingerCore
 			if (screen == null)
 				return new NativeInfoColumn[0];
 			if (!screen.SetAppManager(this, configPresentation))
+			{
+				screen.Dispose();
 				return new NativeInfoColumn[0];
+			}
 			var refType = Type.GetType(configPresentation.DataPresentationTypeName);
 			if (refType != null)
 			{
 				var refMethod = refType.GetMethod("GetNativeInfoColumns");
 				if (refMethod != null)
 				{
-					return refMethod.Invoke(screen, null) as NativeInfoColumn[];
+					var screenColumns = refMethod.Invoke(screen, null) as NativeInfoColumn[];
+					screen.Release();
+					screen.Dispose();
+					return screenColumns;
 				}
 			}
 			// else if columns not defined by component then we'are getting default screen columns
@@ -367,7 +373,7 @@ namespace GingerCore
 				ConfigTableCheck configTC = null;
 				foreach (var tc in ConfigManager.TableCheckers)
 				{
-					if (tc.TableName.Equals(tableName, StringComparison.CurrentCultureIgnoreCase))
+					if (tc.DataConnectorID == connector.ConfigID && tc.TableName.Equals(tableName, StringComparison.CurrentCultureIgnoreCase))
 					{
 						configTC = tc;
 						exists = true;

@@ -176,6 +176,20 @@ public class DataConnectorLiteTests : IDisposable
         Assert.Contains("ALTER TABLE Goods ADD COLUMN Quant INT", _app.GetLogString());
     }
 
+    // Filling the structure checks from a second database with a table of the same name makes checks of its own.
+    [Fact]
+    public void TableChecksFilledFromASecondDatabaseAreItsOwn()
+    {
+        _app.ConfigManager.DataConnectors.Add(new ConfigDataConnector { ID = 50, DisplayName = "Склад", AssemblyName = "DataConnectorFile", ConnectorTypeName = "DataConnectorFile.DataConnectorLite", ConnectionProperties = "<Properties><FileName>store.db</FileName></Properties>", ConfigManager = _app.ConfigManager });
+        DataConnectorLite store = (DataConnectorLite)_app.GetDataConnector(50);
+        Assert.True(store.ExecuteSQLText("CREATE TABLE Goods (ID INTEGER PRIMARY KEY, Weight NUMERIC)"), _app.GetLogString());
+
+        _app.FillTableCheckers(store);
+
+        Assert.Contains(_app.ConfigManager.TableCheckers, tc => tc.DataConnectorID == 50 && tc.TableName == "Goods");
+        Assert.DoesNotContain(_app.ConfigManager.ColumnCheckers, cc => cc.ConfigTableCheckID == 3 && cc.ColumnName == "Weight");
+    }
+
     [Fact]
     public void VacuumShrinksTheFileNamedForBackup()
     {
