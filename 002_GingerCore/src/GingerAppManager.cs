@@ -535,6 +535,10 @@ namespace GingerCore
                 return true;
             }
             IDatabaseTester tester = CreateComponent(connector.DatabaseTesterComponentID) as IDatabaseTester;
+            if (tester == null)
+            {
+                return true;
+            }
             if (tester.CheckExistance(connector.ID) == false)
             {
                 return tester.CreateDatabase(connector.ID, createScript);
@@ -680,7 +684,8 @@ namespace GingerCore
                         IDataController oldVersion = _dataControllersDict[controllerConfig.ID];
                         ListenersManager.Remove(oldVersion);
                         _dataControllersDict.Remove(controllerConfig.ID);
-                        oldVersion.Release();                        
+                        oldVersion.Release();
+                        oldVersion.Dispose();
                     }
                     _dataControllersDict.Add(controller.ConfigID, controller);
                     if (controller.DataLoaded == false)
@@ -830,6 +835,10 @@ namespace GingerCore
         public IExporter GetFileExporterByFileName(string fileName)
         {
             string extension = Path.GetExtension(fileName);
+            if (string.IsNullOrEmpty(extension))
+            {
+                return null;
+            }
             for (int i = 0; i < _writersList.Count; ++i)
             {
                 if (_writersList[i].TypeExport == ExportType.fileExport)
@@ -1016,7 +1025,7 @@ namespace GingerCore
             {
                 return false;
             }
-            return true;
+            return _globalEntityContext.Contains(manager);
         }
 
         public bool GlobalContextEntityExist(IEntityManager entity)
