@@ -208,7 +208,7 @@ namespace GingerCore
             {
                 // Create new DataColumn, set DataType 
                 // and ColumnName and add to DataTable.    
-                DataColumn column = new DataColumn(key, _dict[key].GetType());                  
+                DataColumn column = new DataColumn(key, _dict[key] == null ? typeof(object) : _dict[key].GetType());                  
                 // Add the Column to the DataColumnCollection.
                 table.Columns.Add(column);
             }
@@ -216,7 +216,7 @@ namespace GingerCore
             DataRow row= table.NewRow();
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                row[i] = this[table.Columns[i].ColumnName];
+                row[i] = this[table.Columns[i].ColumnName] ?? System.DBNull.Value;
             }
             table.Rows.Add(row);
             table.AcceptChanges();
@@ -470,10 +470,10 @@ namespace GingerCore
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(xmlText);
-            System.Xml.XmlNodeList uds = doc.ChildNodes;
+            System.Xml.XmlNodeList uds = doc.DocumentElement.ChildNodes;
             foreach (System.Xml.XmlNode node in uds)
             {
-                if (!Contains(node.Name) || overWrite)
+                if (node.NodeType == System.Xml.XmlNodeType.Element && (!Contains(node.Name) || overWrite))
                 {
                     Add(node.Name, node.InnerText);
                 }
