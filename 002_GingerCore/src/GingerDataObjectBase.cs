@@ -20,7 +20,7 @@ namespace GingerCore
             {
                 return null;
             }
-            return this.Values[this.DataFields.IndexOf(df)];
+            return this.Values[this.DataFields.IndexOf(DataFields.Find(df.FieldName))];
         }
         public object GetValue(string fieldName)
         {
