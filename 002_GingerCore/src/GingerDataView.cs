@@ -478,6 +478,7 @@ namespace GingerCore
             DataFields.RetrieveDataTable(table, true);
             this._filterBuilder = new DataFieldsFilterBuilder(this);
             this._filterBuilder.SetDataFields(this.DataFields);
+            this._filterBuilder.FilterChanged += _filterBuilder_FilterChanged;
         }
 
         protected void SetTableController(IDataTableController controller, DataFieldSet dfs = null)
