@@ -27,7 +27,7 @@ namespace GingerCore
             for (int i = 0; i < this._controller.Count; i++)
             {
                 var item = this._controller.GetItem(i);
-                if(item !=null && displayValue.Equals(ValueUtils.ValueToString(item.GetValue(this._nameField))))
+                if(item !=null && string.Equals(displayValue, ValueUtils.ValueToString(item.GetValue(this._nameField)), ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                     return item.GetValue(this._keyField);
             }
             return null;
@@ -42,11 +42,12 @@ namespace GingerCore
         }
         public string GetEntityDisplayName(object keyValue)
         {
+            if (keyValue == null) return string.Empty;
             if (this._dict.ContainsKey(keyValue)) return this._dict[keyValue];
             for (int i = 0; i < this._controller.Count; i++)
             {
                 var obj = this._controller.GetItem(i);
-                if (obj != null && obj.GetValue(this._keyField).Equals(keyValue))
+                if (obj != null && object.Equals(obj.GetValue(this._keyField), keyValue))
                 {
                     var name = ValueUtils.ValueToString(obj.GetValue(this._nameField));
                     this._dict.Add(keyValue, name);
@@ -75,7 +76,7 @@ namespace GingerCore
             var list = new List<CompaundItem>();
             for (int i = 0; i < this._controller.Count; i++)
             {
-                if (this._controller.GetItem(i).GetValue(dataField).Equals(propertyValue))
+                if (object.Equals(this._controller.GetItem(i).GetValue(dataField), propertyValue))
                 {
                     list.Add(new CompaundItem(this._controller.GetItem(i), this._keyField, this._nameField));
                 }
