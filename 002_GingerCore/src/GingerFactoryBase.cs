@@ -177,7 +177,7 @@ namespace GingerCore
                 String.Empty, 
                 out Type t))
             {
-                IGingerService service = t.GetConstructor(new Type[] { }).Invoke(null) as IGingerService;
+                IGingerService service = ProduceObject(t, out object o) ? o as IGingerService : null;
                 if(service != null)
                 {
                     return service;
