@@ -100,7 +100,7 @@ namespace GingerCore
         {
             if (Contains(key))
             {
-                return _indexDict[key];
+                return new List<T>(_indexDict[key]);
             }
             return new List<T>();
         }
@@ -147,7 +147,7 @@ namespace GingerCore
                 _indexDict[key] = new List<T>(hset);
                 return;
             }
-            _indexDict.Add(key, valuesList);
+            _indexDict.Add(key, new List<T>(valuesList));
         }
     }
 }
