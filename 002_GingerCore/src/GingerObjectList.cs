@@ -155,21 +155,21 @@ namespace GingerCore
             List<T> removeList = new List<T>();
             removeList.AddRange(ToArray());
 
-            this._keys.Clear();
-            this._names.Clear();
+            this.RebuildIndexes();
 
             for (int i = 0; i < table.Rows.Count; i++)
             {
-                if (this._keys.ContainsKey(table.Rows[i].ToString()))
-                {
-                    ReflectionUtils.LoadProperties(this[i], table.Rows[i]);
-                    removeList.Remove(this[i]);
-                    continue;
-                }
-
                 T obj = new T();
 
                 obj.SetID(table.Rows[i][iidcol]);
+
+                T existing;
+                if (this._keys.TryGetValue(obj.ObjectID, out existing))
+                {
+                    ReflectionUtils.LoadProperties(existing, table.Rows[i]);
+                    removeList.Remove(existing);
+                    continue;
+                }
 
                 ReflectionUtils.LoadProperties(obj, table.Rows[i]);
                 base.Add(obj);
