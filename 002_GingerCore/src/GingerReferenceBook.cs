@@ -505,7 +505,7 @@ namespace GingerCore
             for (int i = 0; i < this.TableController.Table.Rows.Count; i++)
             {
                 DataRow row = this.TableController.Table.Rows[i];
-                ci[i] = new CompaundItem(row[key], row[this.DisplayMember].ToString());
+                ci[i] = new CompaundItem(row[key], GetDisplayValueFromRow(row));
                 if (string.IsNullOrEmpty(notion))
                 {
                     ci[i].Notion = key;
