@@ -107,7 +107,7 @@ namespace GingerCore
             else
             {
                 IReferenceBook parentRef = GetParent();
-                if (parentRef.IsChild)
+                if (parentRef != null && parentRef.IsChild)
                 {
                     IReferenceBookChild currentParent = parentRef as IReferenceBookChild;
                     if (currentParent != null)
@@ -126,6 +126,7 @@ namespace GingerCore
                                 sb.Append(l[i].KeyValue.ToString());
                                 sb.Append("'");
                             }
+                            if (sb.Length == 0) sb.Append("1 = 0");
                         }
                         else
                         {
