@@ -116,7 +116,9 @@ namespace GingerCore
             }
             set
             {
+                this._selectedKeysList.Clear();
                 this._selectedKeysList.AddRange(ValueUtils.StringToIntArray(value, this.Delimeter, false));
+                if (this.SelectionArrayChanged != null) this.SelectionArrayChanged(this, new EventArgs());
             }
         }
 
