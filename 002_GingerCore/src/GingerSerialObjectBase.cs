@@ -111,9 +111,10 @@ namespace GingerCore
 			{
 				// Each property becomes an element named after it, holding its ToString() text;
 				// for example, a property Port with value 8080 gives <Port>8080</Port> inside
-				// <Properties>. Read-only properties are written as well.
+				// <Properties>. Read-only properties are written as well; a null value gives an empty element.
 				XmlNode x = result.CreateNode(XmlNodeType.Element, p.Name, string.Empty);
-				x.InnerText = p.GetValue(this).ToString();
+				object v = p.GetValue(this);
+				x.InnerText = v == null ? string.Empty : v.ToString();
 				xml.AppendChild(x);
 			}
 			return result.OuterXml;
