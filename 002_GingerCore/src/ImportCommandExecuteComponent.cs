@@ -106,20 +106,27 @@ namespace GingerCore
             catch (Exception exc)
             {
                 AppManager.SendMessage(exc, cnn.GetDisplayName(), MessageLevel.critical);
+                conn.Dispose();
                 return false;
             }
             List<DataRow> deleteRows = new List<DataRow>();
-            for (int i = 0; i < tbl.Rows.Count; i++)
+            try
             {
-                object val;
-                bool re = AppManager.ExecuteScalar(CheckExistanceCommandID, new GingerContext(tbl.Rows[i]), conn, out val);
-                if (re)
+                for (int i = 0; i < tbl.Rows.Count; i++)
                 {
-                    if (ValueUtils.ValueAsInteger(val, 0) != 0) deleteRows.Add(tbl.Rows[i]);
+                    object val;
+                    bool re = AppManager.ExecuteScalar(CheckExistanceCommandID, new GingerContext(tbl.Rows[i]), conn, out val);
+                    if (re)
+                    {
+                        if (ValueUtils.ValueAsInteger(val, 0) != 0) deleteRows.Add(tbl.Rows[i]);
+                    }
                 }
             }
-            conn.Close();
-            conn.Dispose();
+            finally
+            {
+                conn.Close();
+                conn.Dispose();
+            }
             foreach (DataRow dr in deleteRows) dr.Delete();
             deleteRows.Clear();
             tbl.AcceptChanges();
@@ -207,6 +214,7 @@ namespace GingerCore
                         {
                             DataUtils.EmptyDataTable(tbl);
                             tbl.Dispose();
+                            AppManager.WaitEnd();
                             return;
                         }
                     }
