@@ -25,6 +25,7 @@ namespace GingerCore
             GingerAppManager am = semanticService.AppManager;
             IDataReader reader;
             if (am.ExecuteReader( out reader, readerCommandID, new GingerContext(fieldId, MaxRowID)))
+            using (reader)
             {
                 int idOrd = reader.GetOrdinal(fieldId);
                 int[] fieldOrds = new int[fieldNames.Length];
@@ -35,7 +36,7 @@ namespace GingerCore
                     int rowID = reader.GetInt32(idOrd);
                     foreach (int fieldOrd in fieldOrds)
                     {
-                        string[] lexems = semanticService.Split(reader.GetString(fieldOrd), true);
+                        string[] lexems = semanticService.Split(reader.IsDBNull(fieldOrd) ? string.Empty : reader.GetString(fieldOrd), true);
                         Add(lexems, rowID);
                     }
                     if (rowID > MaxRowID)
@@ -52,6 +53,7 @@ namespace GingerCore
             Clear();
             IDataReader reader;
             if (am.ExecuteReader( out reader, readerCommandID, new GingerContext()))
+            using (reader)
             {
                 int idOrd = reader.GetOrdinal(fieldId);
                 int[] fieldOrds = new int[fieldNames.Length];
@@ -62,7 +64,7 @@ namespace GingerCore
                     int rowID = reader.GetInt32(idOrd);
                     foreach (int fieldOrd in fieldOrds)
                     {
-                        string[] lexems = semanticService.Split(reader.GetString(fieldOrd), true);
+                        string[] lexems = semanticService.Split(reader.IsDBNull(fieldOrd) ? string.Empty : reader.GetString(fieldOrd), true);
                         Add(lexems, rowID);
                     }
                     if (rowID > MaxRowID)
