@@ -13,6 +13,8 @@ namespace GingerCore
 
         ConfigGingerComponent _config;
 
+        IDataTableController _subscribedController;
+
         public int ConfigID
         {
             get { return _config.ID; }
@@ -50,6 +52,11 @@ namespace GingerCore
 
         public void Release()
         {
+            if (_subscribedController != null)
+            {
+                _subscribedController.DataSourceChanged -= Controller_DataSourceChanged;
+                _subscribedController = null;
+            }
             Clear();
             if (AppManager != null)
                 AppManager = null;
@@ -102,7 +109,10 @@ namespace GingerCore
                 if (ctrl != null)
                 {
                     Load(semanticService, ctrl.Table, _controllerConfig.PrimaryKey, _indexFieldNames.ToArray());
+                    if (_subscribedController != null)
+                        _subscribedController.DataSourceChanged -= Controller_DataSourceChanged;
                     ctrl.DataSourceChanged += Controller_DataSourceChanged;
+                    _subscribedController = ctrl;
                     return;
                 }
             }
