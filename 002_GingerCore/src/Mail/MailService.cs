@@ -101,7 +101,7 @@ namespace GingerCore.Mail
             {
                 if (AdressBook == null)
                     AdressBook = _appManager.GetService(PartnerServiceID) as IAdressBook;
-                for (int r = 0; r < res.Length; r++)
+                for (int r = 0; AdressBook != null && r < res.Length; r++)
                     if (res[r].FromAdress != null)
                     {
                         var partnerID = AdressBook.GetPartnerIDByEMail(res[r].FromAdress.Trim());
@@ -370,15 +370,23 @@ namespace GingerCore.Mail
             else 
             {  //отправляем по smtp
                 MailMessage mail = new MailMessage(account.Email, adress, subject, body);
-                if (copyToSender)
-                    mail.CC.Add(account.Email);
-                if (!string.IsNullOrEmpty(fileName))
-                    mail.Attachments.Add(new System.Net.Mail.Attachment(fileName));
-                SmtpClient client = new SmtpClient(account.SmtpServer,account.SmtpPort);
-                client.Credentials = new System.Net.NetworkCredential(account.UserID, account.Password);
-                client.EnableSsl = account.UseSSL;
-                client.Send(mail);
-                mail.Dispose();
+                SmtpClient client = null;
+                try
+                {
+                    if (copyToSender)
+                        mail.CC.Add(account.Email);
+                    if (!string.IsNullOrEmpty(fileName))
+                        mail.Attachments.Add(new System.Net.Mail.Attachment(fileName));
+                    client = new SmtpClient(account.SmtpServer,account.SmtpPort);
+                    client.Credentials = new System.Net.NetworkCredential(account.UserID, account.Password);
+                    client.EnableSsl = account.UseSSL;
+                    client.Send(mail);
+                }
+                finally
+                {
+                    mail.Dispose();
+                    if (client != null) client.Dispose();
+                }
             }
         }
 
@@ -401,18 +409,26 @@ namespace GingerCore.Mail
             else
             {  //отправляем по smtp
                 MailMessage mail = new MailMessage(account.Email, adress, subject, body);
-                if (copyToSender)
-                    mail.CC.Add(account.Email);
-                if (fileNames != null)
+                SmtpClient client = null;
+                try
                 {
-                    foreach (string str in fileNames)
-                        mail.Attachments.Add(new System.Net.Mail.Attachment(str));
+                    if (copyToSender)
+                        mail.CC.Add(account.Email);
+                    if (fileNames != null)
+                    {
+                        foreach (string str in fileNames)
+                            mail.Attachments.Add(new System.Net.Mail.Attachment(str));
+                    }
+                    client = new SmtpClient(account.SmtpServer, account.SmtpPort);
+                    client.Credentials = new System.Net.NetworkCredential(account.UserID, account.Password);
+                    client.EnableSsl = account.UseSSL;
+                    client.Send(mail);
                 }
-                SmtpClient client = new SmtpClient(account.SmtpServer, account.SmtpPort);
-                client.Credentials = new System.Net.NetworkCredential(account.UserID, account.Password);
-                client.EnableSsl = account.UseSSL;
-                client.Send(mail);
-                mail.Dispose();
+                finally
+                {
+                    mail.Dispose();
+                    if (client != null) client.Dispose();
+                }
             }
         }
 
