@@ -27,6 +27,7 @@ namespace GingerCore.Mail
                 SendPotionFailed?.Invoke(this, new EventArgs());
                 return false;
             }
+            Recipients[Recipients.Keys[0]] = true;
             SendPotionSuccess?.Invoke(this, new EventArgs());
             SendAll?.Invoke(this, new EventArgs());
             return true;
