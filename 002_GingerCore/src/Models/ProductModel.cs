@@ -66,8 +66,14 @@ namespace GingerCore.Models
                     {
                         return ProductName;
                     }
-
-
+                case "Stor":
+                    {
+                        return Stor;
+                    }
+                case "SalePrice":
+                    {
+                        return SalePrice;
+                    }
             }
             return null;
         }
