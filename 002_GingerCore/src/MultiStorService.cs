@@ -348,30 +348,37 @@ namespace GingerCore
                 return;
             }
 
-            while (dr.Read())
+            try
             {
-                // Columns are read by ordinal with typed getters, so the command must return this
-                // order: record code as long, invoice row code as int, product code as int, unit
-                // price as decimal, warehouse code as int. Other types make the getter fail.
-                long recID = dr.GetInt64(0);
-                int invoiceID = dr.GetInt32(1);
-                int productID = dr.GetInt32(2);
-                decimal price = dr.GetDecimal(3);
-                int storID = dr.GetInt32(4);
+                while (dr.Read())
+                {
+                    // Columns are read by ordinal with typed getters, so the command must return this
+                    // order: record code as long, invoice row code as int, product code as int, unit
+                    // price as decimal, warehouse code as int. Other types make the getter fail.
+                    long recID = dr.GetInt64(0);
+                    int invoiceID = dr.GetInt32(1);
+                    int productID = dr.GetInt32(2);
+                    decimal price = dr.GetDecimal(3);
+                    int storID = dr.GetInt32(4);
          
 
-                // The first row of a product creates its StorList; later rows, from any warehouse,
-                // are added to that same entry, so one entry holds all warehouses of a product.
-                if (_remainsList.ContainsKey(productID))
-                {
-                    _remainsList[productID].Add(storID, invoiceID, price, recID);
-                }
-                else
-                {
-                    _remainsList.Add(productID, new StorList(storID, invoiceID, price, recID));
+                    // The first row of a product creates its StorList; later rows, from any warehouse,
+                    // are added to that same entry, so one entry holds all warehouses of a product.
+                    if (_remainsList.ContainsKey(productID))
+                    {
+                        _remainsList[productID].Add(storID, invoiceID, price, recID);
+                    }
+                    else
+                    {
+                        _remainsList.Add(productID, new StorList(storID, invoiceID, price, recID));
+                    }
                 }
             }
-            
+            finally
+            {
+                dr.Dispose();
+            }
+
             // Stamped only after every row has been read; IsActual compares the database's date
             // against this moment.
             _lastCheckDate = DateTime.Now;
@@ -393,20 +400,33 @@ namespace GingerCore
             // выборка команды
             //
             System.Data.IDataReader dr = AppManager.ExecuteReader(selectCommandID, context);
-
-            // перемещаемся по строкам 
-            //
-            while (dr.Read())
+            if (dr == null)
             {
-                // Same column layout and types as Load; the caller's context is passed to the
-                // command as given.
-                long recID = dr.GetInt64(0);
-                int invoiceID = dr.GetInt32(1);
-                int productID = dr.GetInt32(2);
-                decimal price = dr.GetDecimal(3);
-                int storID = dr.GetInt32(4);
+                AppManager.SendMessage("Не удалось прочитать данные о товарах на складах.", 
+                                        GetDisplayName(), MessageLevel.critical, false, false);
+                return;
+            }
 
-                list.Add(new RegistryRow(recID, invoiceID, productID, price, storID));
+            try
+            {
+                // перемещаемся по строкам 
+                //
+                while (dr.Read())
+                {
+                    // Same column layout and types as Load; the caller's context is passed to the
+                    // command as given.
+                    long recID = dr.GetInt64(0);
+                    int invoiceID = dr.GetInt32(1);
+                    int productID = dr.GetInt32(2);
+                    decimal price = dr.GetDecimal(3);
+                    int storID = dr.GetInt32(4);
+
+                    list.Add(new RegistryRow(recID, invoiceID, productID, price, storID));
+                }
+            }
+            finally
+            {
+                dr.Dispose();
             }
 
             // Without this sort, a product whose rows were interleaved with other products would
@@ -461,28 +481,41 @@ namespace GingerCore
             // выборка команды
             //
             System.Data.IDataReader dr = AppManager.ExecuteReader(SelectProductRegisterFreeCommandID, new GingerContext(ContextNameProductID,productID));
-
-            // перемещаемся по строкам 
-            //
-            while (dr.Read())
+            if (dr == null)
             {
-                // The product code column is not read; every row is filed under the productID
-                // argument, which the command received as its filter parameter.
-                long recID = dr.GetInt64(0);
-                int invoiceID = dr.GetInt32(1);
-                decimal price = dr.GetDecimal(3);
-                int storID = dr.GetInt32(4);
+                AppManager.SendMessage("Не удалось прочитать данные о товарах на складах.", 
+                                        GetDisplayName(), MessageLevel.critical, false, false);
+                return;
+            }
 
-                // добавляем в список
+            try
+            {
+                // перемещаемся по строкам 
                 //
-                if (_remainsList.ContainsKey(productID))
+                while (dr.Read())
                 {
-                    _remainsList[productID].Add(storID, invoiceID, price, recID);
+                    // The product code column is not read; every row is filed under the productID
+                    // argument, which the command received as its filter parameter.
+                    long recID = dr.GetInt64(0);
+                    int invoiceID = dr.GetInt32(1);
+                    decimal price = dr.GetDecimal(3);
+                    int storID = dr.GetInt32(4);
+
+                    // добавляем в список
+                    //
+                    if (_remainsList.ContainsKey(productID))
+                    {
+                        _remainsList[productID].Add(storID, invoiceID, price, recID);
+                    }
+                    else
+                    {
+                        _remainsList.Add(productID, new StorList(storID, invoiceID, price, recID));
+                    }
                 }
-                else
-                {
-                    _remainsList.Add(productID, new StorList(storID, invoiceID, price, recID));
-                }
+            }
+            finally
+            {
+                dr.Dispose();
             }
         }
 
@@ -562,7 +595,7 @@ namespace GingerCore
         {
             List<ConfigTestingResult> list = new List<ConfigTestingResult>();
 
-            if (!AppManager.CheckCommandAvailable(ActualityCheckDateCommand, false))
+            if (!appManager.CheckCommandAvailable(ActualityCheckDateCommand, false))
             {
                 // The only check concerns the optional date command, and its absence is a warning
                 // rather than an error.
