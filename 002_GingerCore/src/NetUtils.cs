@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -96,7 +97,7 @@ namespace GingerCore
         /// </summary>
         public static void SetSecurityProtocols()
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         /// <summary>
@@ -167,9 +168,9 @@ namespace GingerCore
                 {
                     rez.Append("&");
                 }
-                rez.Append(key);
+                rez.Append(Uri.EscapeDataString(key));
                 rez.Append("=");
-                rez.Append(context.GetStringOrEmpty(key));
+                rez.Append(Uri.EscapeDataString(context.GetStringOrEmpty(key)));
                 i++;
             }
             return rez.ToString();
