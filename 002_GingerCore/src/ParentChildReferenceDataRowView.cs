@@ -493,7 +493,7 @@ namespace GingerCore
                 return false;
             }
 
-            int parentIndex = this.IndexOf(parentRef);
+            int parentIndex = _referenceItemsList.IndexOf(parentRef);
 
             if (!this.IsExpanded(parentIndex))
             {
