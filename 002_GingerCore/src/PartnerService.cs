@@ -196,6 +196,8 @@ namespace GingerCore
                 return false;
             }
 
+            if (!string.Equals(adress, row[FieldNameEmail].ToString(), StringComparison.CurrentCultureIgnoreCase)) { return false; }
+
             row[FieldNameEmail] = string.Empty;
             return _controller.SaveData();
         }
