@@ -167,6 +167,7 @@ namespace GingerCore
                 }
             /// значит ставки нет и надо добавлять
             base.Add(rule);
+            _sorted = false;
         }
 
         private bool _sorted = false;
@@ -197,7 +198,7 @@ namespace GingerCore
                 return Calculate(price * -1.0m, order) * -1.0m;
             for (int indexRule = 0; indexRule < Count; indexRule++)
             {/// находим правило которое подходит для расчета новой цены
-                if (price >= this[indexRule].MinPrice && price <= this[indexRule].MaxPrice)
+                if (price >= this[indexRule].MinPrice && (indexRule == Count - 1 || price < this[indexRule + 1].MinPrice))
                 {/// далее новая цена расчитывается или с учетом множителя или без
                     switch (order)
                     {

@@ -36,6 +36,18 @@ namespace GingerCore.Tests
             Assert.False(checker.Check(7L));
         }
 
+        // Markup rules from 0 (x1) and from 1.00 (x2): a price between 0.99 and 1.00 takes the first rule,
+        // and a rule from 0.50 (x3) added after a calculation is sorted in before the next one.
+        [Fact]
+        public void PriceMarkup_FractionalPriceAndRuleAddedLater_TakeTheirRule()
+        {
+            PriceMarkupCollection rules = new PriceMarkupCollection();
+            rules.Add(100, 2m, 0m);
+            Assert.Equal(0.995m, rules.Calculate(0.995m, PriceMarkupCollection.CalculateFirst.Koefficient));
+            rules.Add(50, 3m, 0m);
+            Assert.Equal(1.8m, rules.Calculate(0.6m, PriceMarkupCollection.CalculateFirst.Koefficient));
+        }
+
         [Fact]
         public void TemplateByFieldsDisplayValues_ReplacesKnownFieldsOnly()
         {
