@@ -276,10 +276,16 @@ namespace GingerCore
                 reader.Dispose();
                 return false;
             }
-            while (reader.Read())
-                ReadRow(reader, indexSetID, indexSetName, indexMinPrice, indexKoef, indexExtra);
-            reader.Close();
-            reader.Dispose();
+            try
+            {
+                while (reader.Read())
+                    ReadRow(reader, indexSetID, indexSetName, indexMinPrice, indexKoef, indexExtra);
+            }
+            finally
+            {
+                reader.Close();
+                reader.Dispose();
+            }
             #endregion
             return true;
         }
@@ -292,7 +298,6 @@ namespace GingerCore
                              string intMinPriceField,
                              string decKoefField, string decExtraField)
         {
-            Remove(ruleID);
             #region Вычитка
             IDataReader reader;
             if (!AppManager.ExecuteReader(out reader, configCommandID, new GingerContext(ContextRuleID, ruleID)))
@@ -318,6 +323,7 @@ namespace GingerCore
                 reader.Dispose();
                 return false;
             }
+            Remove(ruleID);
             while (reader.Read())
                 ReadRow(reader, ruleID, ruleName, indexMinPrice, indexKoef, indexExtra);
             reader.Close();
