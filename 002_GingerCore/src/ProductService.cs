@@ -247,7 +247,9 @@ namespace GingerCore
         /// </summary>
         public void Change(DataRow row)
         {
+            string oldName = GetProductNameFromDataRow(row);
             _controller.ExecuteDialogEdit(row);
+            if (GetProductNameFromDataRow(row) != oldName) ResetIndex();
         }
 
         public DataRow SelectDialog(object initalKey = null)
@@ -329,6 +331,7 @@ namespace GingerCore
             string[] tokens = AddionalFieldNames.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < tokens.Length; i++)
             {
+                tokens[i] = tokens[i].Trim();
                 int index = _controller.Table.Columns.IndexOf(tokens[i]);
                 if (index >= 0)
                 {
