@@ -426,7 +426,7 @@ namespace GingerCore
                     }
                     else
                     {
-                        if(IsValidAnyFieldFromBegin(i, pattern))
+                        if(IsValidContains(i, pattern))
                         {
                             return i;
                         }
@@ -436,7 +436,7 @@ namespace GingerCore
                 {
                     if(allFields)
                     {
-                        if (IsValidContains(i, pattern))
+                        if (IsValidAnyFieldFromBegin(i, pattern))
                         {
                             return i;
                         }
