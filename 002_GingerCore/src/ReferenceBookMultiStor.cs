@@ -337,6 +337,7 @@ namespace GingerCore
             catch (Exception e)
             {
                 AppManager.SendMessage(e, GetDisplayName(), MessageLevel.critical);
+                return false;
             }
 
             return true;
