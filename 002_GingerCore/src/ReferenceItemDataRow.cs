@@ -64,7 +64,8 @@ namespace GingerCore
 
         public override bool Equals(object obj)
         {
-            return _row.Equals(obj);
+            ReferenceItemDataRow other = obj as ReferenceItemDataRow;
+            return _row.Equals(other != null ? other._row : obj);
         }
 
         public int CompareTo(IReferenceItem other)
