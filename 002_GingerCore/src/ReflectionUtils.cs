@@ -784,7 +784,7 @@ namespace GingerCore
             for (int i = 0; i < properties.Length; i++)
             {
                 XmlNode propertyNode = doc.CreateNode(XmlNodeType.Element, properties[i].Name, string.Empty);
-                propertyNode.InnerText = properties[i].GetValue(inst).ToString();
+                propertyNode.InnerText = Convert.ToString(properties[i].GetValue(inst));
                 root.AppendChild(propertyNode);
             }
             return doc;
@@ -1043,7 +1043,7 @@ namespace GingerCore
                 }
                 else if (IsIntegerDataType(property.PropertyType))
                 {
-                    values.Add((int)property.GetValue(item));
+                    values.Add(Convert.ToInt32(property.GetValue(item)));
                 }
                 else
                 {
@@ -1065,7 +1065,7 @@ namespace GingerCore
                 PropertyInfo property = item.GetType().GetProperty(propertyName);
                 if (property != null)
                 {
-                    property.SetValue(item, values[i]);
+                    property.SetValue(item, IsIntegerDataType(property.PropertyType) ? Convert.ChangeType(values[i], property.PropertyType) : values[i]);
                 }
             }
         }
