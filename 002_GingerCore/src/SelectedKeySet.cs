@@ -25,7 +25,7 @@ namespace GingerCore
             {
                 foreach(char c in value)
                 {
-                    if (char.IsLetterOrDigit(c))
+                    if (c != Delimeter)
                         continue;
                     return;
                 }
