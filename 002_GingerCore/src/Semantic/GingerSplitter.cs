@@ -176,7 +176,15 @@ namespace GingerCore.Semantic
             for (int i = 0; i < checkLexems.Length; i++)
             {
                 preIndex = index;
-                index = IndexOfString(checkLexems[i], lexems);
+                index = -1;
+                for (int j = preIndex + 1; j < lexems.Length; j++)
+                {
+                    if (lexems[j].Equals(checkLexems[i], StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        index = j;
+                        break;
+                    }
+                }
                 if (index < 0)
                 {
                     return false;
@@ -246,7 +254,7 @@ namespace GingerCore.Semantic
                 else if (separateLetterFromDigitAfter && char.IsDigit(pr) != char.IsDigit(after))
                 {
                     //separate digits if they are not separated by decimal separator
-                    if (IsDecimalSeparator(after, true))
+                    if (IsDecimalSeparator(after, ignoreLocaleForDecimalSeparator))
                     {
                         //шагаем еще на одну во избежания постановки разделителя
                         i += 2;
