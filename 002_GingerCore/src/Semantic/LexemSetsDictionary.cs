@@ -6,6 +6,10 @@ namespace GingerCore.Semantic
 {
     public class LexemSetsDictionary : SortedDictionary<string, LexemSet>
     {
+        public LexemSetsDictionary() : base(StringComparer.CurrentCultureIgnoreCase)
+        {
+        }
+
         private void AddToIndex(LexemSet ls)
         {
             foreach (string s in ls)
