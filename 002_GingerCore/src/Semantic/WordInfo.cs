@@ -163,6 +163,8 @@ namespace GingerCore.Semantic
             rslt.SynonimID = this.SynonimID;
             rslt.RememberSelection(this.IsKey);
             rslt.WordCategory = this.WordCategory;
+            rslt.Behaviour = this.Behaviour;
+            rslt.NotPresent = this.NotPresent;
             return rslt;
         }
 
@@ -177,6 +179,8 @@ namespace GingerCore.Semantic
             target.SynonimID = this.SynonimID;
             target.RememberSelection(this.IsKey);
             target.WordCategory = this.WordCategory;
+            target.Behaviour = this.Behaviour;
+            target.NotPresent = this.NotPresent;
         }
 
         public void Delete()
