@@ -258,6 +258,7 @@ namespace GingerCore.Semantic
             for (int i = 0; i < lst.Count; i++)
             {
                 lst[i].SelectionChanged += WordInfo_SelectionChanged;
+                lst[i].ContentChanged += Wi_ContentChanged;
             }
         }
 
