@@ -87,6 +87,15 @@ namespace GingerCore.Semantic
             return false;
         }
 
+        private int indexOfIgnoreCase(string item)
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                if (this[i].Equals(item, StringComparison.CurrentCultureIgnoreCase)) { return i; }
+            }
+            return -1;
+        }
+
         public int Check(string[] inputLexems)
         {
             int c = 0;
@@ -129,6 +138,7 @@ namespace GingerCore.Semantic
         public new void Clear()
         {
             base.Clear();
+            _modified = true;
             raiseCollectionChangedEvent();
         }
 
@@ -140,7 +150,8 @@ namespace GingerCore.Semantic
         {
             if (Contains(value))
             {
-                base.Remove(value);
+                base.RemoveAt(indexOfIgnoreCase(value));
+                _modified = true;
                 raiseCollectionChangedEvent();
                 raiseWordRemoved(value);
             }
@@ -151,6 +162,7 @@ namespace GingerCore.Semantic
             if (index >= 0 && index < this.Count)
             {
                 base.RemoveAt(index);
+                _modified = true;
                 raiseCollectionChangedEvent();
             }
         }
