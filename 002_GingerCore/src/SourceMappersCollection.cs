@@ -384,7 +384,7 @@ namespace GingerCore
 
         public static bool ReadSettings(SourceMappersCollection collection, XmlDocument doc, string elementPrefix)
         {
-            foreach (XmlNode child in doc.ChildNodes)
+            foreach (XmlNode child in (doc.DocumentElement ?? (XmlNode)doc).ChildNodes)
             {
                 if (child.Name.Equals(elementPrefix + collection.SourceTableIndex.ToString()))
                 {
