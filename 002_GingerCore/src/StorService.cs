@@ -78,25 +78,26 @@ namespace GingerCore
         this._remainsList[key].Clear();
       }
       this._remainsList.Clear();
-      var reader = this.AppManager.ExecuteReader(this.SelectRegisterFreeCommandID, new GingerContext());
-        
-      if (reader == null) 
+      using (var reader = this.AppManager.ExecuteReader(this.SelectRegisterFreeCommandID, new GingerContext()))
       {
-        AppManager.SendMessage("Не удалось прочитать данные о товарах на складе.", GetDisplayName(), MessageLevel.critical, false, false);
-        return;
-      }
+        if (reader == null) 
+        {
+          AppManager.SendMessage("Не удалось прочитать данные о товарах на складе.", GetDisplayName(), MessageLevel.critical, false, false);
+          return;
+        }
 
-      while (reader.Read())
-      {
-        var registryID = reader.GetInt64(0);
-        var rowID = reader.GetInt32(1);
-        var productID = reader.GetInt32(2);
-        var price = reader.GetDecimal(3);
+        while (reader.Read())
+        {
+          var registryID = reader.GetInt64(0);
+          var rowID = reader.GetInt32(1);
+          var productID = reader.GetInt32(2);
+          var price = reader.GetDecimal(3);
 
-        if (this._remainsList.ContainsKey(productID))
-          this._remainsList[productID].Add(rowID, price, registryID);
-        else
-          this._remainsList.Add(productID, new PartyList(rowID, price, registryID));
+          if (this._remainsList.ContainsKey(productID))
+            this._remainsList[productID].Add(rowID, price, registryID);
+          else
+            this._remainsList.Add(productID, new PartyList(rowID, price, registryID));
+        }
       }
 
       this._lastCheckDate = DateTime.Now;
@@ -113,16 +114,19 @@ namespace GingerCore
       
       var rows = new List<RegistryRow>();
 
-      var reader = this.AppManager.ExecuteReader(selectCommandID, context);
-      while (reader.Read())
+      using (var reader = this.AppManager.ExecuteReader(selectCommandID, context))
       {
-        var row = new RegistryRow(
-          reader.GetInt64(0), // рег
-          reader.GetInt32(1), // regr
-          reader.GetInt32(2), // prod
-          reader.GetDecimal(3)// price
-          );
-        rows.Add(row);
+        if (reader == null) return;
+        while (reader.Read())
+        {
+          var row = new RegistryRow(
+            reader.GetInt64(0), // рег
+            reader.GetInt32(1), // regr
+            reader.GetInt32(2), // prod
+            reader.GetDecimal(3)// price
+            );
+          rows.Add(row);
+        }
       }
 
       rows.Sort(registry_comparer);
@@ -154,17 +158,20 @@ namespace GingerCore
     public void LoadProduct(int productID)
     {
       this._remainsList.RemoveProductIfExists(productID);
-      var reader = this.AppManager.ExecuteReader(SelectProductRegisterFreeCommandID, new GingerContext(this.ContextNameProductID, productID));
-      while (reader.Read())
+      using (var reader = this.AppManager.ExecuteReader(SelectProductRegisterFreeCommandID, new GingerContext(this.ContextNameProductID, productID)))
       {
-        var registryID = reader.GetInt64(0);
-        var rowID = reader.GetInt32(1);
-        var price = reader.GetDecimal(3);
+        if (reader == null) return;
+        while (reader.Read())
+        {
+          var registryID = reader.GetInt64(0);
+          var rowID = reader.GetInt32(1);
+          var price = reader.GetDecimal(3);
 
-        if (this._remainsList.ContainsKey(productID))
-          this._remainsList[productID].Add(rowID, price, registryID);
-        else
-          this._remainsList.Add(productID, new PartyList(rowID, price, registryID));
+          if (this._remainsList.ContainsKey(productID))
+            this._remainsList[productID].Add(rowID, price, registryID);
+          else
+            this._remainsList.Add(productID, new PartyList(rowID, price, registryID));
+        }
       }
     }
 
