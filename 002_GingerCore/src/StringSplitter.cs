@@ -118,7 +118,7 @@ namespace GingerCore
                 cellBuilder.Append(row[i]);
                 if (row[i].Equals('\"')) inQuote = !inQuote;
                 if (inQuote) delimiterBuilder.Clear();
-                if (IsDelimeter(row[i], delim, delimiterBuilder))
+                if (!inQuote && IsDelimeter(row[i], delim, delimiterBuilder))
                 {
                     string fullCell = cellBuilder.ToString();
                     cells.Add(fullCell.Substring(0, fullCell.Length - delimiterBuilder.Length));
