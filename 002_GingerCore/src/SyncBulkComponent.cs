@@ -33,6 +33,7 @@ namespace GingerCore
         public bool ExecuteResult { get; private set; }
         public void Execute()
         {
+            ExecuteResult = false;
             AppManager.WaitBegin("Выполнение");
             if (ClearTargetCommandID > 0)
             {
@@ -73,6 +74,7 @@ namespace GingerCore
                 AppManager.ReloadDataTableController(reloadControllers[i], false);
             }
             AppManager.WaitEnd();
+            ExecuteResult = true;
             AppManager.SendMessage(GetDisplayName() + " completed", GetDisplayName(), MessageLevel.info, false, false);
         }
 
