@@ -376,6 +376,7 @@ namespace GingerCore
                 if (!AppManager.GetDataConnector(this.Config.DataConnectorID).ExecuteCommand(this.Config.GetDeleteCommand(),
                     new GingerContext(row), false)) return false;
                 row.Delete();
+                row.AcceptChanges();
                 RaiseDataDeleted(keyValue);
                 return true;
             }
@@ -434,6 +435,7 @@ namespace GingerCore
             //now create the table. use either configuration and/or
             if (this.DataSourcePriority) Table = CreateTableBySource(fieldInfos);
             else Table = CreateTableByConfig(fieldInfos);
+            if (Table == null) return false;
             CheckTable();
             DataUtils.SetTableController(Table, this);
             return true;
