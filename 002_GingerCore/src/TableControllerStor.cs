@@ -440,7 +440,7 @@ namespace GingerCore
         price += this[key].GetSumma();
       }
 
-      return q == 0 ? price : price / q;
+      return q == 0 ? 0.0M : price / q;
     }
 
     public decimal GetPriceMid(int storID)
