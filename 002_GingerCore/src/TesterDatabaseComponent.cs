@@ -116,12 +116,12 @@ namespace GingerCore
 					result = false;
 					if (!string.IsNullOrWhiteSpace(cc.CreateScript))
 					{
-						// The trimmed script is appended with "; " when the untrimmed script does
+						// The trimmed script is appended with "; " when the trimmed script does
 						// not end with ";", and with " " when it does: "ALTER TABLE T ADD C INT"
 						// becomes "ALTER TABLE T ADD C INT; ".
 						string s = cc.CreateScript.Trim();
 						script.Append(s);
-						if (!cc.CreateScript.EndsWith(";"))
+						if (!s.EndsWith(";"))
 						{
 							script.Append("; ");
 						}
