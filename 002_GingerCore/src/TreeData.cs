@@ -60,7 +60,7 @@ namespace GingerCore
             int result = Level;
             foreach (TreeData<T> item in Childs)
             {
-                if (result < item.Level) result = item.Level;
+                if (result < item.Deep) result = item.Deep;
             }
             return result;
         }
@@ -88,7 +88,7 @@ namespace GingerCore
                 node = null;
                 return false;
             }
-            int loopStart = 0;
+            int loopStart = 1;
             for (int i = 0; i < Childs.Count; i++)
             {
                 if (Childs[i].NodeAt(localIndex - loopStart, out TreeData<T> child))
