@@ -86,7 +86,7 @@ namespace   GingerCore
 		/// <summary>
 		///    <c>IGingerExecutableComponent</c> - Результат выполнения.
 		/// </summary>
-		public bool ExecuteResult { get; private set; }
+		public bool ExecuteResult { get; protected set; }
 		/// <summary>
 		///    <c>IGingerExecutableComponent</c> - Исполняет компонент.
 		/// </summary>

@@ -20,7 +20,8 @@ namespace   GingerCore
 		public override void Execute()
 		{
 			// Without an insert command the method returns before the base Execute, so
-			// ExecuteResult is not reset.
+			// ExecuteResult is cleared here first.
+			ExecuteResult = false;
 			GingerCore.Config.ConfigCommand c = AppManager.ConfigManager.Commands.Find(InsertCommandID);
 			if (c == null)
 			{
