@@ -29,6 +29,22 @@ namespace DataServices.Tests
             }
         }
 
+        // The grid reads and edits a list's cells by property name, the read-only ones included.
+        [Fact]
+        public void AltetecProductListCellsAreReadAndWrittenByPropertyName()
+        {
+            using (var env = new Env())
+            using (var http = new HttpStub((r, b) => "[{\"ProductID\":5,\"ProductName\":\"Духи\"}]"))
+            {
+                var c = (ProductModelCollection)env.AM.GetDataController(env.ListController<ProductModelCollection>(null, new { Url = http.Url + "tovarlist/" }), new GingerContext());
+                Assert.True(c.LoadData(), Join(env));
+                Assert.NotNull(c.DataFields);
+                Assert.Equal("Духи", c.GetValue(0, "ProductName"));
+                Assert.True(c.SetValue("Мыло", 0, "ProductName"));
+                Assert.Equal(("Мыло", "Мыло"), (c[0].ProductName, c.GetValue(0, "ItemName")));
+            }
+        }
+
         [Fact]
         public void AltetecNewSyncPullsProductsAfterTheLastKnownID()
         {

@@ -16,7 +16,8 @@ namespace GingerCore.Utils
         public CashedPropertyAccessor(PropertyInfo propertyInfo)
         {
             getter = CreateGetter(propertyInfo);
-            settter = CreateSetter(propertyInfo);
+            if (propertyInfo.CanWrite)
+                settter = CreateSetter(propertyInfo);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -56,7 +57,7 @@ namespace GingerCore.Utils
 
         public void Set(T instance, object value)
         {
-            settter(instance, value);
+            settter?.Invoke(instance, value);
         }
     }
 
@@ -78,7 +79,7 @@ namespace GingerCore.Utils
         {
             foreach (string propName in propertyNames)
             {
-                PropertyInfo pinf = typeof(T).GetProperty(propName, BindingFlags.IgnoreCase);
+                PropertyInfo pinf = typeof(T).GetProperty(propName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
                 if (pinf != null && !_dict.ContainsKey(propName))
                     _dict[propName] = new CashedPropertyAccessor<T>(pinf);
             }
