@@ -70,6 +70,8 @@ namespace GingerCore
 
         private void SetValueWithoutEvent(object value)
         {
+            object previousValue = _value;
+
             if (value is CompaundItem)
             {
                 _value = (value as CompaundItem).Key;
@@ -126,7 +128,7 @@ namespace GingerCore
             else
                 if (ValueState == ValueControllerValueState.original)
                 {
-                    _originalValue = _value;
+                    _originalValue = previousValue;
                     ValueState = ValueControllerValueState.modified;
                 }
         }

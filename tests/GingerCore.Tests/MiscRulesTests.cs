@@ -59,6 +59,18 @@ namespace GingerCore.Tests
             Assert.Equal("Клиент Иванов [Missing]", set.ReplaceTemplateByFieldsDisplayValues("Клиент [Name] [Missing]"));
         }
 
+        // An edit after the first value is taken back by RejectChanges.
+        [Fact]
+        public void RejectChanges_RestoresTheFirstValue()
+        {
+            DataTable table = new DataTable();
+            ValueController name = new ValueController(table.Columns.Add("Name", typeof(string)));
+            name.Value = "Иванов";
+            name.Value = "Петров";
+            name.RejectChanges();
+            Assert.Equal("Иванов", name.Value);
+        }
+
         // MailService keeps loaded headers in a TypedDataTable and the scan reads them back.
         [Fact]
         public void MailHeaders_SurviveTypedDataTable()
