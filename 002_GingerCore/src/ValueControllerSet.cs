@@ -332,6 +332,9 @@ namespace GingerCore
 
             _ignoreValueChangedEvent = true;
 
+            try
+            {
+
             for (int i = 0; i < _list.Count; i++)
             {
                 if (context.Contains(_list[i].DataPropertyName))
@@ -342,8 +345,11 @@ namespace GingerCore
             }
 
             CalculateValuesVirtualFields();
-
-            _ignoreValueChangedEvent = false;
+            }
+            finally
+            {
+                _ignoreValueChangedEvent = false;
+            }
         }
 
         public void SetRowValues(DataRow row)
