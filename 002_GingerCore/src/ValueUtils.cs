@@ -151,7 +151,7 @@ namespace GingerCore
             else if ((value is string))
             {
                 decimal result;
-                if (Decimal.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out result))
+                if (Decimal.TryParse(value.ToString(), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out result))
                     return result;
                 else if (Decimal.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.CurrentCulture.NumberFormat, out result))
                     return result;
@@ -183,7 +183,7 @@ namespace GingerCore
             else if ((value is string))
             {
                 float result;
-                if (Single.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out result))
+                if (Single.TryParse(value.ToString(), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out result))
                     return result;
                 else if (Single.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.CurrentCulture.NumberFormat, out result))
                     return result;
@@ -215,7 +215,7 @@ namespace GingerCore
             else if ((value is string))
             {
                 double result;
-                if (Double.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out result))
+                if (Double.TryParse(value.ToString(), NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out result))
                     return result;
                 else if (Double.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.CurrentCulture.NumberFormat, out result))
                     return result;

@@ -48,6 +48,25 @@ namespace GingerCore.Tests
             Assert.Equal(1.8m, rules.Calculate(0.6m, PriceMarkupCollection.CalculateFirst.Koefficient));
         }
 
+        // A number written with the decimal comma of the current culture keeps its value.
+        [Fact]
+        public void DecimalCommaString_IsReadInCurrentCulture()
+        {
+            System.Globalization.CultureInfo saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+                Assert.Equal(1.5m, ValueUtils.ValueAsDecimal("1,5", 0m));
+                Assert.Equal(1.5d, ValueUtils.ValueAsDouble("1,5", 0d));
+                Assert.Equal(1.5f, ValueUtils.ValueAsFloat("1,5", 0f));
+                Assert.Equal(2.5m, ValueUtils.ValueAsDecimal("2.5", 0m));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
         [Fact]
         public void TemplateByFieldsDisplayValues_ReplacesKnownFieldsOnly()
         {
