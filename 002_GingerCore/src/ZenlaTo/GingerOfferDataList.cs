@@ -390,6 +390,8 @@ namespace GingerCore.ZenlaTo
             IDataReader dr;
             if (AppManager.ExecuteReader(out dr, this.CommandsSet.SelectCommand.ID, this.SelectContext))
             {
+                try
+                {
                 Dictionary<DataField, int> dict = new Dictionary<DataField, int>();
                 foreach (DataField df in DataFields)
                 {
@@ -411,8 +413,12 @@ namespace GingerCore.ZenlaTo
                         this.Add(row);
                     }
                 }
+                }
+                finally
+                {
                 dr.Close();
                 dr.Dispose();
+                }
                 DataLoaded = true;
                 if (DataSourceChanged != null)
                 {
@@ -441,6 +447,10 @@ namespace GingerCore.ZenlaTo
             DataUtils.EmptyDataTable(dt);
             dt.Dispose();
             DataLoaded = true;
+            if (DataSourceChanged != null)
+            {
+                DataSourceChanged(this, new DataControllerEventArgs(this));
+            }
         }
 
         private void AppendRows(DataTable tmp)
@@ -465,6 +475,10 @@ namespace GingerCore.ZenlaTo
 
         private IGingerData AppendFirstow(DataTable tmp)
         {
+            if (tmp.Rows.Count == 0)
+            {
+                return null;
+            }
 
             GingerOfferRow item = NewOffer();
             foreach (DataField df in DataFields)
