@@ -390,6 +390,7 @@ namespace GingerCore.ZenlaTo
                     {
 
                     }
+                    return true;
                 }
             }
             return false;
