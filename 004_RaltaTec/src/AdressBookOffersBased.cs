@@ -143,6 +143,8 @@ namespace RaltaTec
             if (offer == null)
                 return false;
             OfferMailDetector detector = offer.GetDetector();
+            if (!string.Equals(detector.MailAdress, adress, System.StringComparison.CurrentCultureIgnoreCase))
+                return false;
             detector.MailAdress = string.Empty;
             offer.UpdateMailDetectSettings(detector.GetSerializeString());
             return true;

@@ -86,6 +86,24 @@ namespace RaltaTec.Tests
             Assert.Equal(xlsx.Rows.Select(r => r.NativeName + r.NativePrice), stored.Rows.Select(r => r.NativeName + r.NativePrice));
         }
     
+        // The price lists' own address book (the mail browser's when no partner service is configured): removing an
+        // address that is not the supplier's stored one keeps the stored one; removing the stored one clears it.
+        [Fact]
+        public void AdressBook_RemovingAnotherAdressKeepsTheStoredOne()
+        {
+            string home = TestApp.NewHome();
+            OfferService svc = Start(home);
+            IOfferDocument doc = ImportNew(svc, WriteXlsx(home));
+            AdressBookOffersBased book = new AdressBookOffersBased(svc);
+            Assert.True(book.AddEmailForPartner(doc.DocumentID, "prices@supplier.test"));
+
+            book.RemoveEmailFromPartner(doc.DocumentID, "old@supplier.test");
+            Assert.Equal("prices@supplier.test", new AdressBookOffersBased(Start(home)).GetPartnerOrderMail(doc.DocumentID));
+
+            Assert.True(book.RemoveEmailFromPartner(doc.DocumentID, "Prices@supplier.test"));
+            Assert.Equal(string.Empty, new AdressBookOffersBased(Start(home)).GetPartnerOrderMail(doc.DocumentID));
+        }
+
         [Fact]
         public void BasketToOrder_ExportedIntoSupplierFileAndOrderList_KeptAfterRestart()
         {
