@@ -38,9 +38,9 @@ namespace RaltaTec
         {
             _dict.Clear();
             _loadExecuted = true;
+            IDataReader dr = null;
             try
             {
-                IDataReader dr;
                 bool selectResult = AppManager.ExecuteReader(out dr, SelectSourceCommandID, selectContext);
                 if (selectResult)
                 {
@@ -70,6 +70,7 @@ namespace RaltaTec
             }
             catch (Exception e)
             {
+                if (dr != null) dr.Dispose();
                 AppManager.SendMessage(e, GetDisplayName());
                 return false;
             }
