@@ -30,7 +30,7 @@ namespace RaltaTec
         {
             _stop = false;
             string pName = row.NativeName;
-            if (pName.Contains("'"))
+            if (string.IsNullOrEmpty(pName) || pName.Contains("'"))
             {
                 return false;
             }
