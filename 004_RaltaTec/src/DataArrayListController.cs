@@ -94,6 +94,15 @@ namespace RaltaTec
                         DataFields.Add(vc.Field.Clone());
                     }
                 }
+                for (int i = 0; i < List.Count; i++)
+                {
+                    object[] row = List[i];
+                    if (row.Length < DataFields.Count)
+                    {
+                        Array.Resize(ref row, DataFields.Count);
+                        List[i] = row;
+                    }
+                }
             }
             object[] values = new object[DataFields.Count];
             foreach (ValueController vc in vcs)
