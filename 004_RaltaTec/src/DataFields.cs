@@ -293,6 +293,10 @@ namespace RaltaTec
             {
                 return 0;
             }
+            if (OfferPriceField == null)
+            {
+                return 0;
+            }
 
             decimal comparedPrice = ValueUtils.ValueAsDecimal(
                 ComparedPriceField.GetValue(context), 0);
