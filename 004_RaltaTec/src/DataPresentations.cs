@@ -62,7 +62,7 @@ namespace RaltaTec
       }
       if (!DataFields.Contains(ORDER))
       {
-        DataField df = GingerAppManager.CreateDataField(ORDER, typeof(int), "Заказ");
+        DataField df = GingerAppManager.CreateDataField(ORDER, typeof(decimal), "Заказ");
         DataFields.Add(df);
         this._orderColumnField = df;
       }
@@ -414,6 +414,7 @@ namespace RaltaTec
         {
           ctx.Add(_comparePriceField.FieldName, GetDefineFieldValue(_comparePriceField, row));
         }
+        ctx.Add(_orderColumnField.FieldName, GetDefineFieldValue(_orderColumnField, row));
         ctx.Add(_offerCountField.FieldName, GetDefineFieldValue(_offerCountField, row));
         ctx.Add(_midPriceField.FieldName, GetDefineFieldValue(_midPriceField, row));
         ctx.Add(_priceFirstField.FieldName, GetDefineFieldValue(_priceFirstField, row));
