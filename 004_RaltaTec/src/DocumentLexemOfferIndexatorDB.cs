@@ -77,14 +77,20 @@ namespace RaltaTec
             IDataReader dr; 
             if (AppManager.ExecuteReader(out dr, SelectOffersCommandID, Document.ValuesController.GetContext()))
             {
-                int rowIDIndex = dr.GetOrdinal(FieldOfferRowID);
-                int nameIndex = dr.GetOrdinal(FieldNativeName);
-                while (dr.Read())
+                try
                 {
-                    _rowLIst.Add(new OfferRecord() { OfferRowID = dr.GetInt32(rowIDIndex), NativeName = dr.GetString(nameIndex) });
+                    int rowIDIndex = dr.GetOrdinal(FieldOfferRowID);
+                    int nameIndex = dr.GetOrdinal(FieldNativeName);
+                    while (dr.Read())
+                    {
+                        _rowLIst.Add(new OfferRecord() { OfferRowID = dr.GetInt32(rowIDIndex), NativeName = dr.GetString(nameIndex) });
+                    }
                 }
-                dr.Close();
-                dr.Dispose();
+                finally
+                {
+                    dr.Close();
+                    dr.Dispose();
+                }
                 return true;
             }
             return false;
@@ -111,8 +117,8 @@ namespace RaltaTec
                     AppManager.SendProgressStep(i);
                 }
                 AppManager.SendProgressEnd();
+                ExecuteResult = true;
             }
-            ExecuteResult = true;
         }
         /// <summary>
         /// Запрос подтверждения перед выполнением ExecuteAll
