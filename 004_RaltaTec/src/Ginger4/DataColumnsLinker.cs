@@ -107,7 +107,7 @@ namespace RaltaTec.Ginger4
             DataColumnsLinker nl = new DataColumnsLinker(targetColumn);
             nl.SourceColumn = sourceColumn;
             nl.AllowChange = false;
-            nl.Requied = true;
+            nl.Requied = requied;
             _lst.Add(nl);
             RebuildIndex();
 
