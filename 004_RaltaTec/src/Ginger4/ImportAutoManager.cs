@@ -1003,7 +1003,7 @@ namespace RaltaTec.Ginger4 {
 
       PexecuteTransfer();
 
-      _macrosList.Add("ExecuteTransfere()");
+      _macrosList.Add("ExecuteTransfere();");
 
       return true;
     }
@@ -1044,7 +1044,9 @@ namespace RaltaTec.Ginger4 {
       string[] steps = script.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
       for (int i = 0; i < steps.Length; ++i) {
         try {
-          PexecuteScriptStep(steps[i].Trim());
+          if (!PexecuteScriptStep(steps[i].Trim())) {
+            throw new Exception("Step execution failed");
+          }
         } catch (Exception exc) {
           errorStep = i + 1;
 
@@ -1112,6 +1114,8 @@ namespace RaltaTec.Ginger4 {
         PraiseErrorOccuredEvent("Dataset have no tables");
         return false;
       }
+
+      SourceDataSet = dataSet;
 
       if (dataSet.Tables.Count == 1) {
         // Just take first
