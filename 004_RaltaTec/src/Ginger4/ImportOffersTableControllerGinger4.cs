@@ -174,9 +174,9 @@ namespace RaltaTec.Ginger4
             {
                 if (String.IsNullOrEmpty(dp[i].ValueCalculatorClassName))
                     continue;
-                var cvTemp = Type.GetType(dp[i].ValueCalculatorClassName)
-                    .GetConstructor(new Type[] { })
-                    .Invoke(null) as IValueCalculator;
+                var cvType = Type.GetType(dp[i].ValueCalculatorClassName);
+                var cvCtor = cvType == null ? null : cvType.GetConstructor(new Type[] { });
+                var cvTemp = cvCtor == null ? null : cvCtor.Invoke(null) as IValueCalculator;
 
                 if (cvTemp == null)
                 {
