@@ -41,7 +41,7 @@ namespace RaltaTec.Ginger4
 
                 if (char.IsDigit(letter1) != char.IsDigit(letter2))
                 {
-                    if (IsDecimalSeparator(letter2))
+                    if (IsDecimalSeparator(letter2) && !(i + 2 < temp.Length && char.IsLetter(temp[i + 2])))
                         i += 2;
                     else
                     {
