@@ -185,9 +185,9 @@ namespace RaltaTec
                     AppManager.WaitEnd();
                     connection.Close();
                     connection.Dispose();
+                    ExecuteResult = true;
+                    AppManager.SendPopupMessage("Перезапустите программу!", GetDisplayName(), MessageLevel.Information);
                 }
-                ExecuteResult = true;
-                AppManager.SendPopupMessage("Перезапустите программу!", GetDisplayName(), MessageLevel.Information);
             }
             _productNamesDict.Clear();
         }
@@ -201,6 +201,7 @@ namespace RaltaTec
             if (_offerService == null)
             {
                 AppManager.SendPopupMessage("Сервис предложений недоступен", GetDisplayName(), MessageLevel.Warning);
+                return false;
             }
             if (!AppManager.CheckCommandAvailable(SelectOfferRowsCommandID, true))
                 return false;
