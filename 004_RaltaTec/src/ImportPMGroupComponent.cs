@@ -286,7 +286,6 @@ namespace RaltaTec
                 return;
 
             ImportLines(entityID);
-            ExecuteResult = true;
         }
 
         #endregion
