@@ -123,12 +123,12 @@ namespace RaltaTec
             if (!string.IsNullOrWhiteSpace(UserID))
             {
                 sb.Append("?Login=");
-                sb.Append(UserID);
+                sb.Append(Uri.EscapeDataString(UserID));
             }
             if (!string.IsNullOrWhiteSpace(Pass))
             {
-                sb.Append("&Password=");
-                sb.Append(Pass);
+                sb.Append(string.IsNullOrWhiteSpace(UserID) ? "?Password=" : "&Password=");
+                sb.Append(Uri.EscapeDataString(Pass));
             }
             return sb.ToString();
         }
