@@ -485,6 +485,8 @@ namespace DataServices.Extra.Cysavia
             string[] files = Directory.GetFiles(folder);
             this._checkDict.Clear();
             this.AppManager.WaitBegin("Загрузка файлов Яндекса");
+            try
+            {
             int ind = 1;
             foreach(string file in files)
             {
@@ -498,7 +500,11 @@ namespace DataServices.Extra.Cysavia
                 ind++;
             }
             noticeListeners();
-            this.AppManager.WaitEnd();
+            }
+            finally
+            {
+                this.AppManager.WaitEnd();
+            }
             this.DataSourceChanged?.Invoke(this, new DataControllerEventArgs(this));
         }
 
