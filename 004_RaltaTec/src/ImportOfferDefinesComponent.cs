@@ -94,18 +94,24 @@ namespace RaltaTec
             IDataReader dr;
             if (AppManager.ExecuteReader(out dr, SelectOfferRowsCommandID, doc.ValuesController.GetContext(), connection))
             {
-                int nameNum = DataUtils.IndexOfFieldInReader(_offerService.FieldNameNativeName, dr);
-                int pkNum = DataUtils.IndexOfFieldInReader(_offerService.FieldNameRowID, dr);
-                if (nameNum >= 0 && pkNum >= 0)
+                try
                 {
-                    while (dr.Read())
+                    int nameNum = DataUtils.IndexOfFieldInReader(_offerService.FieldNameNativeName, dr);
+                    int pkNum = DataUtils.IndexOfFieldInReader(_offerService.FieldNameRowID, dr);
+                    if (nameNum >= 0 && pkNum >= 0)
                     {
-                        defineRows[dr.GetString(nameNum)] = dr.GetInt64(pkNum);
-                    }
+                        while (dr.Read())
+                        {
+                            defineRows[dr.GetString(nameNum)] = dr.GetInt64(pkNum);
+                        }
 
+                    }
                 }
-                dr.Close();
-                dr.Dispose();
+                finally
+                {
+                    dr.Close();
+                    dr.Dispose();
+                }
             }
             //обновление  по данным
             foreach (DataRow row in sourceTable.Rows)

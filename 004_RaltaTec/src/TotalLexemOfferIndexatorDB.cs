@@ -20,14 +20,20 @@ namespace RaltaTec
             _rowLIst.Clear();
             if (AppManager.ExecuteReader(out IDataReader reader, SelectOffersCommandID, ExecuteContext))
             {
-                int iRowID = reader.GetOrdinal(FieldOfferRowID);
-                int iNativeName = reader.GetOrdinal(FieldNativeName);
-                while (reader.Read())
+                try
                 {
-                    _rowLIst.Add(new OfferRecord() { OfferRowID = reader.GetInt32(iRowID), NativeName = reader.GetString(iNativeName) });
+                    int iRowID = reader.GetOrdinal(FieldOfferRowID);
+                    int iNativeName = reader.GetOrdinal(FieldNativeName);
+                    while (reader.Read())
+                    {
+                        _rowLIst.Add(new OfferRecord() { OfferRowID = reader.GetInt32(iRowID), NativeName = reader.GetString(iNativeName) });
+                    }
                 }
-                reader.Close();
-                reader.Dispose();
+                finally
+                {
+                    reader.Close();
+                    reader.Dispose();
+                }
                 return true;
             }
             return false;
@@ -164,11 +170,11 @@ namespace RaltaTec
                     transLex.Commit();
                     transLex.Dispose();
                     AppManager.WaitEnd();
+                    ExecuteResult = true;
                 }
                 connection.Close();
                 connection.Dispose();
             }
-            ExecuteResult = true;
         }
 
         /// <summary>
