@@ -85,7 +85,7 @@ namespace RaltaTec
                 Stop = true;
                 return false;
             }
-            if( _dict.ContainsKey(row.NativeName) )
+            if( row.NativeName != null && _dict.ContainsKey(row.NativeName) )
             {
                 if (_dict[row.NativeName].Count == 1)
                 {
