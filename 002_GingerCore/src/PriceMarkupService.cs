@@ -324,10 +324,16 @@ namespace GingerCore
                 return false;
             }
             Remove(ruleID);
-            while (reader.Read())
-                ReadRow(reader, ruleID, ruleName, indexMinPrice, indexKoef, indexExtra);
-            reader.Close();
-            reader.Dispose();
+            try
+            {
+                while (reader.Read())
+                    ReadRow(reader, ruleID, ruleName, indexMinPrice, indexKoef, indexExtra);
+            }
+            finally
+            {
+                reader.Close();
+                reader.Dispose();
+            }
             #endregion
             return true;
         }
