@@ -898,7 +898,7 @@ namespace GingerCore
                 VisualComponentsManager.ShowWaitEnd();
                 if (_busyErrorsCount > 0)
                 {
-                    ShowLastErrors(_busyErrorsCount + 1);
+                    ShowLastErrors(_busyErrorsCount);
                 }
                 _busyErrorsCount = 0;
             }
