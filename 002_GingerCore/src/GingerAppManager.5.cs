@@ -849,7 +849,12 @@ namespace GingerCore
                 return false;
             }
 
-            return GetDataConnector(refreshRowCommand.DataConnectorID).RefreshRow(row, refreshRowCommand);
+            IDataConnector connector = GetDataConnector(refreshRowCommand.DataConnectorID);
+            if (connector == null)
+            {
+                return false;
+            }
+            return connector.RefreshRow(row, refreshRowCommand);
         }
 
         public bool RefreshDataRow(IDataTableController controller, object keyValue)
