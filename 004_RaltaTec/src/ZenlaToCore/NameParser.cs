@@ -175,7 +175,7 @@ namespace RaltaTec.ZenlaToCore
                 else if (separateLetterFromDigitAfter && (Char.IsDigit(f) != Char.IsDigit(s)))
                 {
                     //if it is separator for digits - no separation
-                    if (IsDecimalSeparator(s, true)) { i += 2; }
+                    if (IsDecimalSeparator(s, ignoreLocaleForDecimalSeparator)) { i += 2; }
                     else { resultStr = resultStr.Insert(i + 1, delim); i += 2; }
                 }
                 else if (separateUpperLetter && Char.IsLetter(f) && Char.IsLetter(s) && Char.IsLower(f) && Char.IsUpper(s))
