@@ -53,7 +53,15 @@ namespace RaltaTec.ZenlaToCore
         }
         public override int GetHashCode()
         {
-            return _lst.GetHashCode();
+            unchecked
+            {
+                int hash = _lst.Count;
+                foreach (string s in _lst)
+                {
+                    hash = hash * 31 + (s == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(s));
+                }
+                return hash;
+            }
         }
         public override string ToString()
         {
