@@ -101,13 +101,18 @@ namespace RaltaTec.ZenlaToCore
         public new void Clear()
         {
             base.Clear();
+            _modified = true;
             this.raiseCollectionChangedEvent();
         }
         public new void Remove(string value)
         {
             if (this.Contains(value))
             {
-                base.Remove(value);
+                for (int i = 0; i < base.Count; i++)
+                {
+                    if (this[i].Equals(value, StringComparison.CurrentCultureIgnoreCase)) { base.RemoveAt(i); break; }
+                }
+                _modified = true;
                 this.raiseCollectionChangedEvent();
                 this.raiseWordRemoved(value);
             }
@@ -117,6 +122,7 @@ namespace RaltaTec.ZenlaToCore
             if (index >= 0 && index < this.Count)
             {
                 base.RemoveAt(index);
+                _modified = true;
                 this.raiseCollectionChangedEvent();
             }
         }
