@@ -168,7 +168,7 @@ namespace RaltaTec.ZenlaToCore
 
         /// <summary>
         /// Copies the data fields into a new instance with its own output word collection.
-        /// Behaviour and NotPresent keep their defaults, and no event handlers are carried over.
+        /// No event handlers are carried over.
         /// </summary>
         public WordInfo Clone()
         {
@@ -180,6 +180,8 @@ namespace RaltaTec.ZenlaToCore
             info.SynonimID = SynonimID;
             info.RememberSelection(IsKey);
             info.WordCategory = WordCategory;
+            info.Behaviour = Behaviour;
+            info.NotPresent = NotPresent;
 
             return info;
         }
@@ -199,6 +201,8 @@ namespace RaltaTec.ZenlaToCore
             target.SynonimID = SynonimID;
             target.RememberSelection(IsKey);
             target.WordCategory = WordCategory;
+            target.Behaviour = Behaviour;
+            target.NotPresent = NotPresent;
         }
 
         /// <summary>
