@@ -8,11 +8,12 @@ namespace GingerCore.Data
         private Decimal min = 0;
         private Decimal max = 0;
         private bool hasValue = false;
+        private int count = 0;
 
         public override string GetTotalString(TotalType total, string format)
         {
             if (View.Count == 0) return string.Empty;
-            if (total == TotalType.avg) return ((Double)sum / View.Count).ToString(format);
+            if (total == TotalType.avg) return count == 0 ? string.Empty : ((Double)sum / count).ToString(format);
             if (total == TotalType.max) return max.ToString(format);
             if (total == TotalType.min) return min.ToString(format);
             if (string.IsNullOrWhiteSpace(format) && Field != null)
@@ -31,6 +32,7 @@ namespace GingerCore.Data
             if (!hasValue || value < min) min = value;
             if (!hasValue || value > max) max = value;
             hasValue = true;
+            count++;
         }
 
         public override void SetZero()
@@ -39,6 +41,7 @@ namespace GingerCore.Data
             min = 0;
             max = 0;
             hasValue = false;
+            count = 0;
         }
     }
 }

@@ -8,11 +8,12 @@ namespace GingerCore.Data
         private Single min = 0;
         private Single max = 0;
         private bool hasValue = false;
+        private int count = 0;
 
         public override string GetTotalString(TotalType total, string format)
         {
             if (View.Count == 0) return string.Empty;
-            if (total == TotalType.avg) return ((sum * 1.0D) / View.Count).ToString(format);
+            if (total == TotalType.avg) return count == 0 ? string.Empty : ((sum * 1.0D) / count).ToString(format);
             if (total == TotalType.max) return max.ToString(format);
             if (total == TotalType.min) return min.ToString(format);
 
@@ -32,6 +33,7 @@ namespace GingerCore.Data
             if (!hasValue || value < min) min = value;
             if (!hasValue || value > max) max = value;
             hasValue = true;
+            count++;
         }
 
         public override void SetZero()
@@ -40,6 +42,7 @@ namespace GingerCore.Data
             min = 0f;
             max = 0f;
             hasValue = false;
+            count = 0;
         }
     }
 }

@@ -8,11 +8,12 @@ namespace GingerCore.Data
         private Int32 min = 0;
         private Int32 max = 0;
         private bool hasValue = false;
+        private int count = 0;
 
         public override string GetTotalString(TotalType total, string format)
         {
             if (View.Count == 0) return string.Empty;
-            if (total == TotalType.avg) return ((sum * 1.0) / View.Count).ToString(format);
+            if (total == TotalType.avg) return count == 0 ? string.Empty : ((sum * 1.0) / count).ToString(format);
             if (total == TotalType.max) return max.ToString(format);
             if (total == TotalType.min) return min.ToString(format);
             return sum.ToString(format);
@@ -27,6 +28,7 @@ namespace GingerCore.Data
             if (!hasValue || value < min) min = value;
             if (!hasValue || value > max) max = value;
             hasValue = true;
+            count++;
         }
 
         public override void SetZero()
@@ -35,6 +37,7 @@ namespace GingerCore.Data
             min = 0;
             max = 0;
             hasValue = false;
+            count = 0;
         }
     }
 }
