@@ -8,12 +8,13 @@ namespace GingerCore.DataObjects
         private decimal sum;
         private decimal min;
         private decimal max;
+        private int count;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
                 return string.Empty;
             if (total == DataObjectsTotalType.avg)
-                return ((double)this.sum / (double)this.View.Count).ToString(format);
+                return this.count == 0 ? string.Empty : ((double)this.sum / (double)this.count).ToString(format);
             if (total == DataObjectsTotalType.max)
                 return this.max.ToString(format);
             if (total == DataObjectsTotalType.min)
@@ -29,6 +30,7 @@ namespace GingerCore.DataObjects
                 return;
             decimal num = ValueUtils.ValueAsDecimal(((IGingerObjectList)this.View).GetValue(this.Field, rowIndex), Decimal.Zero);
             this.sum += num;
+            this.count++;
             if (num < this.min)
                 this.min = num;
             if (num <= this.max)
@@ -41,6 +43,7 @@ namespace GingerCore.DataObjects
             this.sum = new Decimal();
             this.min = new Decimal();
             this.max = new Decimal();
+            this.count = 0;
         }
     }
 }

@@ -8,10 +8,12 @@ namespace GingerCore.DataObjects
         private double min;
         private double max;
         private bool hasValue;
+        private int count;
 
         protected void SetValue(double value)
         {
             this.sum += value;
+            this.count++;
             if (!this.hasValue || value < this.min)
                 this.min = value;
             if (this.hasValue && value <= this.max)
@@ -25,7 +27,7 @@ namespace GingerCore.DataObjects
             if (this.View.Count == 0)
                 return string.Empty;
             if (total == DataObjectsTotalType.avg)
-                return ((double)this.sum / (double)this.View.Count).ToString(format);
+                return this.count == 0 ? string.Empty : ((double)this.sum / (double)this.count).ToString(format);
             if (total == DataObjectsTotalType.max)
                 return this.max.ToString(format);
             if (total == DataObjectsTotalType.min)
@@ -49,6 +51,7 @@ namespace GingerCore.DataObjects
             this.min = 0.0;
             this.max = 0.0;
             this.hasValue = false;
+            this.count = 0;
         }
     }
 }

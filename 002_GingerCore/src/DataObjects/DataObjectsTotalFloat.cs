@@ -7,12 +7,13 @@ namespace GingerCore.DataObjects
         private float sum;
         private float min;
         private float max;
+        private int count;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
                 return string.Empty;
             if (total == DataObjectsTotalType.avg)
-                return ((double)this.sum / (double)this.View.Count).ToString(format);
+                return this.count == 0 ? string.Empty : ((double)this.sum / (double)this.count).ToString(format);
             if (total == DataObjectsTotalType.max)
                 return this.max.ToString(format);
             if (total == DataObjectsTotalType.min)
@@ -28,6 +29,7 @@ namespace GingerCore.DataObjects
                 return;
             float num = (float)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
             this.sum += num;
+            this.count++;
             if ((double)num < (double)this.min)
                 this.min = num;
             if ((double)num <= (double)this.max)
@@ -40,6 +42,7 @@ namespace GingerCore.DataObjects
             this.sum = 0.0f;
             this.min = 0.0f;
             this.max = 0.0f;
+            this.count = 0;
         }
     }
 }

@@ -7,12 +7,13 @@ namespace GingerCore.DataObjects
         private int sum;
         private int min;
         private int max;
+        private int count;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
                 return string.Empty;
             if (total == DataObjectsTotalType.avg)
-                return ((double)this.sum / (double)this.View.Count).ToString(format);
+                return this.count == 0 ? string.Empty : ((double)this.sum / (double)this.count).ToString(format);
             if (total == DataObjectsTotalType.max)
                 return this.max.ToString(format);
             if (total == DataObjectsTotalType.min)
@@ -26,6 +27,7 @@ namespace GingerCore.DataObjects
                 return;
             int num = (int)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
             this.sum += num;
+            this.count++;
             if (num < this.min)
                 this.min = num;
             if (num <= this.max)
@@ -38,6 +40,7 @@ namespace GingerCore.DataObjects
             this.sum = 0;
             this.min = 0;
             this.max = 0;
+            this.count = 0;
         }
     }
 }
