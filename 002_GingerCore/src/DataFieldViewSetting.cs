@@ -460,7 +460,7 @@ namespace GingerCore
             int order = 0;
             for (int i = 0; i < ary.Length; ++i)
             {
-                if (GetItem(ary[i], false) != null)
+                if (this.Any(di => di.Field.DataPropertyName.Equals(ary[i], StringComparison.CurrentCultureIgnoreCase)))
                 {
                     SetOrder(ary[i], order);
                     order += 100;
