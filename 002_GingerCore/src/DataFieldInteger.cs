@@ -216,7 +216,7 @@ namespace GingerCore
 				return;
 			}
 
-			_formatter = (t.GetConstructor(new Type[] { }).Invoke(null) as IGingerFormatter);
+			_formatter = (t.GetConstructor(new Type[] { })?.Invoke(null) as IGingerFormatter);
 			if (_formatter != null)
 				_isFormattable = true;
 		}
