@@ -9,6 +9,7 @@ namespace GingerCore.DataObjects
         private decimal min;
         private decimal max;
         private int count;
+        private bool hasValue;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
@@ -31,11 +32,12 @@ namespace GingerCore.DataObjects
             decimal num = ValueUtils.ValueAsDecimal(((IGingerObjectList)this.View).GetValue(this.Field, rowIndex), Decimal.Zero);
             this.sum += num;
             this.count++;
-            if (num < this.min)
+            if (!this.hasValue || num < this.min)
                 this.min = num;
-            if (num <= this.max)
+            if (this.hasValue && num <= this.max)
                 return;
             this.max = num;
+            this.hasValue = true;
         }
 
         public override void SetZero()
@@ -44,6 +46,7 @@ namespace GingerCore.DataObjects
             this.min = new Decimal();
             this.max = new Decimal();
             this.count = 0;
+            this.hasValue = false;
         }
     }
 }

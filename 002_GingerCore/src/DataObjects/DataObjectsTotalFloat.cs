@@ -8,6 +8,7 @@ namespace GingerCore.DataObjects
         private float min;
         private float max;
         private int count;
+        private bool hasValue;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
@@ -30,11 +31,12 @@ namespace GingerCore.DataObjects
             float num = (float)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
             this.sum += num;
             this.count++;
-            if ((double)num < (double)this.min)
+            if (!this.hasValue || (double)num < (double)this.min)
                 this.min = num;
-            if ((double)num <= (double)this.max)
+            if (this.hasValue && (double)num <= (double)this.max)
                 return;
             this.max = num;
+            this.hasValue = true;
         }
 
         public override void SetZero()
@@ -43,6 +45,7 @@ namespace GingerCore.DataObjects
             this.min = 0.0f;
             this.max = 0.0f;
             this.count = 0;
+            this.hasValue = false;
         }
     }
 }

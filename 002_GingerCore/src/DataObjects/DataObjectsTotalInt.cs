@@ -8,6 +8,7 @@ namespace GingerCore.DataObjects
         private int min;
         private int max;
         private int count;
+        private bool hasValue;
         public override string GetTotalString(DataObjectsTotalType total, string format)
         {
             if (this.View.Count == 0)
@@ -28,11 +29,12 @@ namespace GingerCore.DataObjects
             int num = (int)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
             this.sum += num;
             this.count++;
-            if (num < this.min)
+            if (!this.hasValue || num < this.min)
                 this.min = num;
-            if (num <= this.max)
+            if (this.hasValue && num <= this.max)
                 return;
             this.max = num;
+            this.hasValue = true;
         }
 
         public override void SetZero()
@@ -41,6 +43,7 @@ namespace GingerCore.DataObjects
             this.min = 0;
             this.max = 0;
             this.count = 0;
+            this.hasValue = false;
         }
     }
 }
