@@ -23,7 +23,7 @@ namespace GingerCore.Data
         {
             if (Ignore(rowIndex)) return;
 
-            Int32 value = (Int32)View[rowIndex].Row[Column];
+            Int32 value = ValueUtils.ValueAsInteger(View[rowIndex].Row[Column], 0);
             sum += value;
             if (!hasValue || value < min) min = value;
             if (!hasValue || value > max) max = value;

@@ -26,7 +26,7 @@ namespace GingerCore.DataObjects
         {
             if (this.Ignore(rowIndex))
                 return;
-            int num = (int)((IGingerObjectList)this.View).GetValue(this.Field, rowIndex);
+            int num = ValueUtils.ValueAsInteger(((IGingerObjectList)this.View).GetValue(this.Field, rowIndex), 0);
             this.sum += num;
             this.count++;
             if (!this.hasValue || num < this.min)
