@@ -61,7 +61,7 @@ namespace GingerCore
         {
 		    foreach (var item in _dict.Values)
 		    {
-			    if (item.ItemName.Equals(displayValue, StringComparison.CurrentCultureIgnoreCase))
+			    if (item.ItemName.Equals(displayValue, ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture))
 			    {
 				    return item.ItemID;
 			    }
