@@ -933,6 +933,10 @@ namespace GingerCore
             if ((string.IsNullOrWhiteSpace(sort)) && (_currentSortField != null) && (_currentSortField.LockSorting == false))
             {
                 _rowsList.Sort(_currentSortField);
+                if (SortDescendant)
+                {
+                    _rowsList.Reverse();
+                }
             }
         }
         /// <summary>
