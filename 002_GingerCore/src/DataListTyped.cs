@@ -57,7 +57,7 @@ namespace GingerCore {
             string key = getKeyFieldName();
             if (string.IsNullOrWhiteSpace(key))
                 return;
-            PropertyInfo p = typeof(T).GetProperty(key, BindingFlags.IgnoreCase);
+            PropertyInfo p = typeof(T).GetProperty(key, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
             if (p != null) {
                 _keyIndex = new DataListTypedIndexKey<T>(p);
                 foreach (T obj in this)
