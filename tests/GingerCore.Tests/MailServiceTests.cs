@@ -8,6 +8,8 @@ using GingerCore.Mail;
 using MimeKit;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GingerCore.Tests
 {
     // MailService created from the configuration with its producer named by type, against the local IMAP/SMTP servers.
