@@ -95,8 +95,6 @@ namespace DataServices
                     {
                         folders.Add(reader.ReadLine());
                     }
-                    reader.Close();
-                    response.Close();
                 }
             }
 

@@ -267,7 +267,7 @@ namespace GingerCore
             return sb.ToString();
         }
 
-        private DataFieldDisplayItem GetItem(string fieldName, bool onlyMain = false)
+        private DataFieldDisplayItem GetItem(string dataProperty, bool onlyMain = false)
         {
             foreach (DataFieldDisplayItem di in this)
             {
@@ -275,7 +275,7 @@ namespace GingerCore
                 {
                     continue;
                 }
-                if (di.Field.FieldName.Equals(fieldName, StringComparison.CurrentCultureIgnoreCase))
+                if (di.Field.DataPropertyName.Equals(dataProperty, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return di;
                 }
@@ -441,7 +441,7 @@ namespace GingerCore
                 int order = 0;
                 for (int i = 0; i < ary.Length; ++i)
                 {
-                    if (this.Any(di => di.Field.DataPropertyName.Equals(ary[i], StringComparison.CurrentCultureIgnoreCase)))
+                    if (GetItem(ary[i], false) != null)
                     {
                         SetOrder(ary[i], order);
                         order += 100;
@@ -460,7 +460,7 @@ namespace GingerCore
             int order = 0;
             for (int i = 0; i < ary.Length; ++i)
             {
-                if (this.Any(di => di.Field.DataPropertyName.Equals(ary[i], StringComparison.CurrentCultureIgnoreCase)))
+                if (GetItem(ary[i], false) != null)
                 {
                     SetOrder(ary[i], order);
                     order += 100;

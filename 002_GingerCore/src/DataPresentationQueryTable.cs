@@ -946,23 +946,7 @@ namespace GingerCore
         {
             _rowsList.Clear();
             RaiseListChanged();
-            string sort = GetSortString();
-            if (Filtered)
-            {
-                _rowsList.AddRange(_table.Select(_filterEngine.GetFilterString(), sort));
-            }
-            else
-            {
-                _rowsList.AddRange(_table.Select(string.Empty, sort));
-            }
-            if ((string.IsNullOrWhiteSpace(sort)) && (_currentSortField != null) && (_currentSortField.LockSorting == false))
-            {
-                _rowsList.Sort(_currentSortField);
-                if (SortDescendant)
-                {
-                    _rowsList.Reverse();
-                }
-            }
+            updateList();
             RaiseListChanged();
             _total.Calculate();
         }

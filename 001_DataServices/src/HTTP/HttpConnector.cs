@@ -93,13 +93,9 @@ namespace DataServices.HTTP
                 {
                     var retVal = ValueUtils.ValueToString(context[key]);
                     
-                    if (HttpClient.DefaultRequestHeaders.Contains(key) && String.IsNullOrWhiteSpace(retVal))
-                        HttpClient.DefaultRequestHeaders.Remove(key);
-                    else if (String.IsNullOrWhiteSpace(retVal) == false )
-                    {
-                        HttpClient.DefaultRequestHeaders.Remove(key);
+                    HttpClient.DefaultRequestHeaders.Remove(key);
+                    if (String.IsNullOrWhiteSpace(retVal) == false )
                         HttpClient.DefaultRequestHeaders.Add(key, retVal);
-                    }
                 }
             }
         }

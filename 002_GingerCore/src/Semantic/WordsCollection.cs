@@ -77,14 +77,7 @@ namespace GingerCore.Semantic
         /// <returns></returns>
         public new bool Contains(string item)
         {
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Equals(item, StringComparison.CurrentCultureIgnoreCase))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return indexOfIgnoreCase(item) >= 0;
         }
 
         private int indexOfIgnoreCase(string item)
@@ -148,9 +141,10 @@ namespace GingerCore.Semantic
         /// <param name="value"></param>
         public new void Remove(string value)
         {
-            if (Contains(value))
+            int index = indexOfIgnoreCase(value);
+            if (index >= 0)
             {
-                base.RemoveAt(indexOfIgnoreCase(value));
+                base.RemoveAt(index);
                 _modified = true;
                 raiseCollectionChangedEvent();
                 raiseWordRemoved(value);
