@@ -352,7 +352,11 @@ namespace RaltaTec
             {
                 AppManager.SendMessage(exc, GetDisplayName(), MessageLevel.Error);
                 File.Copy(shadowFile, _dbFileName);
-            }  
+                return;
+            }
+            ExecuteResult = true;
+            AppManager.SendMessage("База данных успешно перезаписана копией из архива. \r\nПредыдущая версия сохранена под именем " + Path.GetFileName(shadowFile) + " в  домашней папке", GetDisplayName(), MessageLevel.Info);
+            AppManager.Restart();
         }
 
         public void CreateNew()
