@@ -38,6 +38,7 @@ namespace RaltaTec
             string errorMsg;
             if (!account.GetConfigAddedFile(tmpFile, out errorMsg))
             {
+                File.Delete(tmpFile);
                 AppManager.SendMessage(errorMsg, GetDisplayName(), MessageLevel.Error, false, false);
                 return;
             }
