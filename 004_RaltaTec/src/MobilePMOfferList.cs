@@ -113,6 +113,7 @@ namespace RaltaTec
             r = MobilePMUtils.GetDataNode(document, out dataNode, out error);
             if (!r)
             {
+                this.RaiseListChangedEvent();
                 return false;
             }
             // анализируем полученный список прайс-листов
