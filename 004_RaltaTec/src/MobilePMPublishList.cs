@@ -45,7 +45,11 @@ namespace RaltaTec
         {
             foreach (var item in this) item.SetSubscribe(null);
             var account = MobilePMAccount.CreateFromApplicationVaraiables(appManager);
-            if (account == null) return;
+            if (account == null)
+            {
+                ObjectsListChanged?.Invoke(this, new EventArgs());
+                return;
+            }
             var manager = account.GetSubscribers(false);
             foreach (var item in this)
                 item.SetSubscribe(manager.Find(item.ClientLoginPM));
