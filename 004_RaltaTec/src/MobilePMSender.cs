@@ -43,11 +43,14 @@ namespace RaltaTec
             {
                 _status = StatusClient.Dest;
             }
-            if (File.Exists(_outputFile))
+            else if (File.Exists(_outputFile))
             {
                 _status = StatusClient.Source;
             }
-            _status = StatusClient.Dest;
+            else
+            {
+                _status = StatusClient.Dest;
+            }
         }
 
         private void RaiseStatusChangedEvent()
@@ -136,7 +139,6 @@ namespace RaltaTec
 
                     Directory.CreateDirectory(exportSQLiteFolder);
                     File.Copy(OutputFileName, Path.Combine(exportSQLiteFolder, Path.GetFileName(OutputFileName)));
-                    OutputFileName = zipFile;
                     ZipFile.CreateFromDirectory(exportSQLiteFolder, zipFile);
                 }
                 catch (Exception err)
@@ -146,7 +148,7 @@ namespace RaltaTec
                     RaiseStatusChangedEvent();
                     return;
                 }
-                OutputFileName = zipFile;
+                _outputFile = zipFile;
             }
             // The whole file is read into memory, and sendBytes keeps its raw length for
             // comparison with the byte count the server reports.
@@ -162,37 +164,37 @@ namespace RaltaTec
 
             byte[] buffer = System.Text.Encoding.ASCII.GetBytes(str1);
 
-            HttpWebRequest myWebRequest = WebRequest.CreateHttp(Account.Adress + adressEnd);
-
-            myWebRequest.Method = "POST";
-            myWebRequest.ContentType = "application/x-www-form-urlencoded";
-            myWebRequest.ContentLength = buffer.Length;
-            myWebRequest.Date = DateTime.Now;
-            // Login and password go in custom headers. file_format tells the server whether the
-            // body is a zip archive (1) or the raw database (0).
-            myWebRequest.Headers.Add("password", Account.Pass);
-            myWebRequest.Headers.Add("login", Account.UserID);
-            if (format == MobilePMExportDBFileFormat.zip)
-            {
-                myWebRequest.Headers.Add("file_format", "1");
-            }
-            else
-            {
-                myWebRequest.Headers.Add("file_format", "0");
-            }
-
-            if (!string.IsNullOrWhiteSpace(subscribersList))
-            {
-                myWebRequest.Headers.Add("subscribers", subscribersList);
-            }
-
-            using (Stream newStream = myWebRequest.GetRequestStream())
-            {
-                newStream.Write(buffer, 0, buffer.Length);
-            }
-
             try
             {
+                HttpWebRequest myWebRequest = WebRequest.CreateHttp(Account.Adress + adressEnd);
+
+                myWebRequest.Method = "POST";
+                myWebRequest.ContentType = "application/x-www-form-urlencoded";
+                myWebRequest.ContentLength = buffer.Length;
+                myWebRequest.Date = DateTime.Now;
+                // Login and password go in custom headers. file_format tells the server whether the
+                // body is a zip archive (1) or the raw database (0).
+                myWebRequest.Headers.Add("password", Account.Pass);
+                myWebRequest.Headers.Add("login", Account.UserID);
+                if (format == MobilePMExportDBFileFormat.zip)
+                {
+                    myWebRequest.Headers.Add("file_format", "1");
+                }
+                else
+                {
+                    myWebRequest.Headers.Add("file_format", "0");
+                }
+
+                if (!string.IsNullOrWhiteSpace(subscribersList))
+                {
+                    myWebRequest.Headers.Add("subscribers", subscribersList);
+                }
+
+                using (Stream newStream = myWebRequest.GetRequestStream())
+                {
+                    newStream.Write(buffer, 0, buffer.Length);
+                }
+
                 WebResponse wr = myWebRequest.GetResponse();
                 using (Stream receiveStream = wr.GetResponseStream())
                 {
