@@ -39,10 +39,12 @@ namespace RaltaTec
             string strResp = string.Empty;
             try
             {
-                WebResponse response = query.GetResponse();
-                using (Stream s = response.GetResponseStream())
-                    using (StreamReader reader = new StreamReader(s)) strResp = reader.ReadToEnd();
-                response.Close();
+                using (WebResponse response = query.GetResponse())
+                {
+                    using (Stream s = response.GetResponseStream())
+                        using (StreamReader reader = new StreamReader(s)) strResp = reader.ReadToEnd();
+                    response.Close();
+                }
             }
             catch (Exception ex)
             {
