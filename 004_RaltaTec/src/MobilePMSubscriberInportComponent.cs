@@ -79,7 +79,7 @@ namespace RaltaTec
                         {
                             if (!AppManager.ExecuteCommand(ImportCommand, ReflectionUtils.GetPropertiesContext(item), conn))
                             {
-                                break;
+                                return;
                             }
                         }
                     }
