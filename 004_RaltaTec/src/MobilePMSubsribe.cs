@@ -48,8 +48,8 @@ namespace RaltaTec
             if (obj is MobilePMSubsribe)
             {
                 MobilePMSubsribe s = (MobilePMSubsribe)obj;
-                if (this.SubscribeID.Equals(s.SubscribeID)
-                    && this.Login.Equals(s.Login, StringComparison.CurrentCultureIgnoreCase)
+                if (string.Equals(this.SubscribeID, s.SubscribeID)
+                    && string.Equals(this.Login, s.Login, StringComparison.CurrentCultureIgnoreCase)
                     && string.Equals(this.Password, s.Password))
                     return true;
             }
