@@ -59,6 +59,8 @@ namespace RaltaTec
                         s.Dispose();
                         return false;
                     }
+                    error = wex.Message;
+                    return false;
                 }
                 catch
                 {
@@ -349,6 +351,10 @@ namespace RaltaTec
                     {
                         b = false;
                     }
+                }
+                else
+                {
+                    error = string.Format(error_reply_missing_node, "error");
                 }
                 XmlNode msg;
                 if (XMLUtils.FindDocumentSingleNode(doc, "msg", out msg) && (!b))
