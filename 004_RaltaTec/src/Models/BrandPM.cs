@@ -102,6 +102,7 @@ namespace RaltaTec.Models
                 case "country": return country;
                 case "ClearName": return ClearName;
                 case "Synonims": return Synonims;
+                case "Excepts": return Excepts;
                 default: return null;
             }
         }
@@ -330,7 +331,7 @@ namespace RaltaTec.Models
         protected virtual bool setConfig(ConfigItem config)
         {
             _config = config as ConfigDataPresentation;
-            if (_config == null) { AppManager.SendConfigurationError(this, _config); return false; }
+            if (_config == null) { AppManager.SendConfigurationError(this, config); return false; }
 
             _config.GetExtendedConfigProperties().Apply(this);
 
