@@ -22,7 +22,7 @@ namespace RaltaTec.Models
 
         public DefineInfoProductDataList(ParfumService ps)
         {
-            
+            ParfumService = ps;
         }
 
         /// <summary>
