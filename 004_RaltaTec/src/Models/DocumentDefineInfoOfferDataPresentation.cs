@@ -152,11 +152,17 @@ namespace RaltaTec.Models
         public void ExecuteDetectAllExceptLine()
         {
             base.AppManager.WaitBegin("Идет сопоставление..");
-            foreach (var r in _defineList)
+            try
             {
-                _defineList.ParfumService.ResetDefineInfoExceptLine(r.ItemName, r);
+                foreach (var r in _defineList)
+                {
+                    _defineList.ParfumService.ResetDefineInfoExceptLine(r.ItemName, r);
+                }
             }
-            base.AppManager.WaitEnd();
+            finally
+            {
+                base.AppManager.WaitEnd();
+            }
             RaiseListChanged();
         }
 
