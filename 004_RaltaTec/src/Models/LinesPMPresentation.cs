@@ -78,7 +78,7 @@ namespace RaltaTec.Models
             _config = config as ConfigDataPresentation;
             if (_config == null)
             {
-                AppManager.SendConfigurationError(this, _config);
+                AppManager.SendConfigurationError(this, config);
                 return false;
             }
             _config.GetExtendedConfigProperties().Apply(this);
