@@ -170,7 +170,7 @@ namespace RaltaTec.Models
             }
             if (!String.IsNullOrWhiteSpace(DataBaseSynonimsFieldName))
             {
-                UseLocalSynonims = AppManager.CheckColumnExistance(checkController, DataBaseSynonimsFieldName);
+                UseLocalSynonims = UseLocalSynonims && AppManager.CheckColumnExistance(checkController, DataBaseSynonimsFieldName);
             }
             else
             {
@@ -254,7 +254,7 @@ namespace RaltaTec.Models
         public void ResetData(IDataController controller)
         {
             _dataKeyDict.Clear();
-            _dataKeyDict.Clear();
+            _dataNameDict.Clear();
             _dataSynonimsDict.Clear();
 
             if (_dataController == null)
@@ -267,12 +267,13 @@ namespace RaltaTec.Models
             foreach (DataRow row in _dataController.Table.Rows)
             {
 
-                if (!ValueUtils.TryObjectToLong(row[DataBaseFieldName], out var serviceKey))
+                var keyValue = String.IsNullOrWhiteSpace(DataBaseFieldName) ? row[_dataController.Table.PrimaryKey[0]] : row[DataBaseFieldName];
+                if (!ValueUtils.TryObjectToLong(keyValue, out var serviceKey))
                 {
                     continue;
                 }
 
-                _dataKeyDict[serviceKey] = row[DataBaseFieldName];
+                _dataKeyDict[serviceKey] = keyValue;
 
                 if (UseLocalName)
                 {
@@ -299,8 +300,8 @@ namespace RaltaTec.Models
             }
 
 
-            UseLocalID = true;
-            UseLocalName = true;
+            UseLocalID = !String.IsNullOrWhiteSpace(DataBaseFieldName) && AppManager.CheckColumnExistance(_dataController, DataBaseFieldName);
+            UseLocalName = !String.IsNullOrWhiteSpace(DataBaseLocalNameFieldName) && AppManager.CheckColumnExistance(_dataController, DataBaseLocalNameFieldName);
         }
 
         private static char[] delimeter = new char[] { '\n' };
