@@ -120,7 +120,7 @@ namespace RaltaTec.Models
                 }
                 if (!key.Contains(' '))
                 {
-                    return false;
+                    continue;
                 }
                 if (keyLexems == null)
                 {
