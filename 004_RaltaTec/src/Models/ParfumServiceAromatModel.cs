@@ -30,6 +30,9 @@ namespace RaltaTec.Models {
             else if(linePM.line.EndsWith("eau de toilette", StringComparison.CurrentCultureIgnoreCase)) {
                 ret = ParfumServiceAromatModelConcentree.edt;
             }
+            else if(linePM.line.EndsWith("hair mist", StringComparison.CurrentCultureIgnoreCase)) {
+                ret = ParfumServiceAromatModelConcentree.hair;
+            }
             return ret;
         }
         #endregion
