@@ -7,7 +7,15 @@ namespace RaltaTec.Models {
     public class LineNameComparer : IComparer<LinePM> {
 
         public int Compare(LinePM x, LinePM y) {
-            return x.line.CompareTo(y.line);
+            int result = x.line.CompareTo(y.line);
+            if(result != 0 || ReferenceEquals(x, y)) {
+                return result;
+            }
+            result = x.YearNum.CompareTo(y.YearNum);
+            if(result != 0) {
+                return result;
+            }
+            return x.id.CompareTo(y.id);
         }
     }
 
