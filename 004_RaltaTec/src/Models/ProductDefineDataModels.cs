@@ -410,7 +410,7 @@ namespace RaltaTec.Models
             DataRow row = GetRow(rowIndex);
             if (row == null) return DefineState.None;
             long rowID = ValueUtils.ValueAsLong(row[FieldNameRowID], 0);
-            long currVal = ValueUtils.ValueAsLong(row[FieldNameGenderID], 0);
+            long currVal = ValueUtils.ValueAsLong(row[FieldNameGenderID], -1);
             long calcVal = 0;
             if (rowID == 0) return DefineState.None;
             calcVal = FindDefineInfo(rowID)?.GenderID ?? -1;
