@@ -78,7 +78,7 @@ namespace RaltaTec
 			}
 			if (ReflectionUtils.IsIntegerDataType(value.GetType()))
 			{
-				this.DocumentID = (int)value;
+				this.DocumentID = Convert.ToInt32(value);
 			}
 			int val;
 			if (Int32.TryParse(value.ToString(), out val))
@@ -776,8 +776,12 @@ namespace RaltaTec
 		/// <returns></returns>
 		public bool SaveData()
 		{
-			this.NotSaved = false;
-			return this._service.SaveDocumentTitle(this);
+			bool saved = this._service.SaveDocumentTitle(this);
+			if (saved)
+			{
+				this.NotSaved = false;
+			}
+			return saved;
 		}
 
 		/// <summary>
@@ -988,6 +992,7 @@ namespace RaltaTec
 					sb.Append(".");
 					sb.Append(ext[i]);
 				}
+				result.AttachmentTemplate = sb.ToString();
 			}
 		}
 		/// <summary>
@@ -1127,9 +1132,9 @@ namespace RaltaTec
             }
             else if (this._vset.Contains(OfferServiceBase.DF_PARTNERNAME))
             {
-                DataField fld = this.ValuesController[OfferServiceBase.DF_PARTNERNAME].Field;
+                DataField fld = this.ValuesController[OfferServiceBase.DF_PARTNERNAME].Field.Clone();
                 fld.Requied = true;
-                result.Add(fld.Clone());
+                result.Add(fld);
             }
 			if (this.ValuesController.Contains("ExRate"))
 			{
@@ -1140,9 +1145,9 @@ namespace RaltaTec
 			}
 			if (this.ValuesController.Contains(OfferServiceBase.DN_COMMENT))
 			{
-				DataField fld = this.ValuesController[OfferServiceBase.DN_COMMENT].Field;
+				DataField fld = this.ValuesController[OfferServiceBase.DN_COMMENT].Field.Clone();
 				fld.Requied = false;
-				result.Add(fld.Clone());
+				result.Add(fld);
 			}
 			return result.ToArray();
 
