@@ -118,7 +118,8 @@ namespace RaltaTec
             {
                 if (ValuesController.Contains("ExRate"))
                 {
-                    _priceFactor = decimal.One / ValuesController["ExRate"].ValueAsDecimal();
+                    decimal rate = ValuesController["ExRate"].ValueAsDecimal();
+                    _priceFactor = rate == decimal.Zero ? decimal.One : decimal.One / rate;
                 }
                 else
                 {
@@ -671,6 +672,7 @@ namespace RaltaTec
         /// </remarks>
         public void ReloadOfferRows()
         {
+            GetService();
             ClearIndex();//сброс индексов
             Rows.Clear();
             _service.LoadDocumentRowsFromDB(this);
@@ -770,7 +772,7 @@ namespace RaltaTec
                 {
                     result.ReadArray(this);
                 }
-                else if (string.IsNullOrEmpty(MappingSettings))
+                else if (!string.IsNullOrEmpty(MappingSettings))
                 {
                     result.ReadSingle(this);
                 }
