@@ -77,7 +77,7 @@ namespace RaltaTec
                 if (_columnsList[i].Index == idx)
                 {
                     _columnsList[i] = new OfferColumn(idx);
-                    return;
+                    break;
                 }
             }
 
