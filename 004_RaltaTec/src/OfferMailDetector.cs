@@ -220,7 +220,7 @@ namespace RaltaTec
             #endregion
             #region Обработка вложений
             bool selectAttachment = SelectAttachemntDefault(info);
-            if (selectAttachment && !string.IsNullOrEmpty(SelectedFileName) && !Document.HasMapper(SelectedFileName))
+            if (selectAttachment && !string.IsNullOrEmpty(info.FileNameToExport) && !Document.HasMapper(info.FileNameToExport))
             {
                 info.Comment = "Нет разметки.";
                 return false;
