@@ -460,6 +460,7 @@ namespace RaltaTec
       {
         this._matrix = this._service.GetMatrix(false);
       }
+      this._dict.Clear();
       PerfomSelection();
     }
 
