@@ -180,7 +180,7 @@ namespace RaltaTec
                     if (!Service.OfferDocuments.IsLexemExistsInActiveDocuments(info.OutputWords.ToArray()))
                     {
                         RaiseLexemMissingEvent(info.InputWord);
-                        return;
+                        continue;
                     }
                     info.Excepted = excepted;
                     info.Behaviour = InputLexemBehaviour.wholeWord;
@@ -216,9 +216,10 @@ namespace RaltaTec
             info.OutputWords.AddRange(foundLexemsFullNames);
             info.Excepted = excepted;
             _lstWordInfo.Add(info);
-            info.SetSelectedSilence(true);
+            info.SetSelectedSilence(foundLexemsFullNames.Length > 0);
             RaiseChangedEvent();
             info.SelectionChanged += Info_SelectionChanged;
+            info.Deleting += Info_Deleting;
             return info;
         }
 
