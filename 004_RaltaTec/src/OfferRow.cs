@@ -57,13 +57,14 @@ namespace RaltaTec
                 return false;
             }
             StringBuilder sb = new StringBuilder();
+            int lastSeparator = cell.Value.LastIndexOfAny(new[] { '.', ',' });
             for(int i = 0; i < cell.Value.Length; i++)
             {
                 if (char.IsDigit(cell.Value[i]))
                 {
                     sb.Append(cell.Value[i]);
                 }
-                if(cell.Value[i].Equals('.') || cell.Value[i].Equals(','))
+                if(i == lastSeparator)
                 {
                     sb.Append(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 }
