@@ -476,7 +476,10 @@ namespace RaltaTec
             // runs, the cell becomes 27 and the row is indexed under "27"; had the command failed,
             // the row would be back under "15".
             cells[_productIDIndex] = productID;
-            Document.Rows.IndexProductID.AddKey(this.ProductID.ToString(), this);
+            if (this.Defined)
+            {
+                Document.Rows.IndexProductID.AddKey(this.ProductID.ToString(), this);
+            }
 
             return true;
         }
