@@ -19,6 +19,7 @@ namespace RaltaTec
         public void ReadString(string internalFormatString, char[] splitChars, int[] sortedFieldsID)
         {
             cells = internalFormatString.Split(splitChars);
+            _fieldIDToOrderDict.Clear();
             for (int i = 0; i < sortedFieldsID.Length; i++)
             {
                 if (cells.Length <= i)
