@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace RaltaTec
 {
@@ -36,9 +37,30 @@ namespace RaltaTec
             }
         }
 
+        private static string[] SplitRow(string sourceRow)
+        {
+            List<string> result = new List<string>();
+            bool inQuotes = false;
+            int start = 0;
+            for (int i = 0; i < sourceRow.Length; i++)
+            {
+                if (sourceRow[i] == '"' && (inQuotes || i == start || sourceRow[i - 1] == '"'))
+                {
+                    inQuotes = !inQuotes;
+                }
+                else if (sourceRow[i] == ';' && !inQuotes)
+                {
+                    result.Add(sourceRow.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            result.Add(sourceRow.Substring(start));
+            return result.ToArray();
+        }
+
         public OfferRowStringBased(IOfferDocument doc, string sourceRow) : base(doc)
         {
-            cells = sourceRow.Split(';');
+            cells = SplitRow(sourceRow);
             for (int i = 0; i < cells.Length; i++)
             {
                 if (cells[i].StartsWith("\""))
@@ -55,7 +77,7 @@ namespace RaltaTec
 
         public OfferRowStringBased(OfferRowsCollection collection, string sourceRow) : base(collection)
         {
-            cells = sourceRow.Split(';');
+            cells = SplitRow(sourceRow);
             for (int i = 0; i < cells.Length; i++)
             {
                 if (cells[i].StartsWith("\""))
