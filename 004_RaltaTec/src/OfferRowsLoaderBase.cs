@@ -11,7 +11,7 @@ namespace RaltaTec
     /// <summary>
     /// Collection of loaded rows
     /// </summary>
-    public OfferRowsCollection Rows {get; private set;}
+    public OfferRowsCollection Rows {get; protected set;}
 
     /// <summary>
     /// Parent document that created this loader
@@ -21,6 +21,7 @@ namespace RaltaTec
     public OfferRowsLoaderBase(IOfferDocument doc)
     {
       Document = doc;
+      Rows = doc.Rows;
     }
 
     /// <summary>
