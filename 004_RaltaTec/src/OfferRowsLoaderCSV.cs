@@ -65,6 +65,13 @@ namespace RaltaTec
 
                 string fileName = Document.GetSourcePath();
 
+                if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                {
+                    DataSet emptySet = _mappingDataSet;
+                    _mappingDataSet = null;
+                    return emptySet;
+                }
+
                 using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(1251)))
                 {
                     while (sr.Peek() >= 0)
