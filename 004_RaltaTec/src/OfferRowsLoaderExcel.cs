@@ -94,6 +94,8 @@ namespace RaltaTec {
                 return OfferLoadResult.allDataMissing;
             if (missingCount == _mappersList.Count)
                 return OfferLoadResult.notAllRequiedMapped;
+            if (incompletedCount + missingCount == _mappersList.Count)
+                return OfferLoadResult.allDataMissing;
             return OfferLoadResult.successfull;
         }
 
@@ -113,6 +115,8 @@ namespace RaltaTec {
             if (!System.IO.File.Exists(fileName))
                 return OfferLoadResult.sourceMissing;
             DataSet ds = LoadExcelDataSet(fileName, FileCodePages.WINDOWS_1251);
+            if (ds == null)
+                return OfferLoadResult.errorDuringLoad;
             OfferLoadResult res = LoadDataSet(ds, collection);
             if (res == OfferLoadResult.successfull) {
                 if (_sampleDataSet != null) {
