@@ -115,10 +115,8 @@ namespace RaltaTec
             ConfigOfferRowField field = GetConfigOfferRowField(dataPropertyName);
             if (field == null)
                 return;
-            if (field.Caption.Equals(dataPropertyName, StringComparison.CurrentCultureIgnoreCase))
+            if (!ifNotSet || field.Caption.Equals(dataPropertyName, StringComparison.CurrentCultureIgnoreCase))
             {
-                if (!ifNotSet)
-                    return;
                 field.Caption = caption;
             }
         }
@@ -907,7 +905,7 @@ namespace RaltaTec
                 }
             }
             document.DocumentDate = DateTime.Now;
-            document.SourceFileName = Path.GetFileName(inputFileName);
+            document.SourceFileName = document.ExtendedSource ? inputFileName : Path.GetFileName(inputFileName);
             SaveDocumentTitles();
 
             LoadDocumentRowsAndOrder(document);
@@ -1262,6 +1260,11 @@ namespace RaltaTec
             }
 
             IDataTableController partnersController = GetParnersController();
+            if (partnersController == null)
+            {
+                _appManager.SendMessage("Partners entity not defined!", GetDisplayName());
+                return false;
+            }
 
             if (!doc.ValuesController.Contains("PartnerID"))
             {
@@ -1313,6 +1316,8 @@ namespace RaltaTec
                         return false;
                     }
                 }
+                else
+                    return false;
             }
             else
             {
