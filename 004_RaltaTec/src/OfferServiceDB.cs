@@ -1505,14 +1505,13 @@ namespace RaltaTec
                     AppManager.SendPopupMessage(document.GetTitleString() + " - OK", GetDisplayName(), MessageLevel.Info);
                     return true;
                 }
-
-                if (notOpenDialog)
-                {
-                    AppManager.SendPopupMessage(document.GetTitleString() + " - Не удалось автоматически обновить", GetDisplayName(), MessageLevel.Warning);
-                    return false;
-                }
             }
             
+            if (notOpenDialog)
+            {
+                AppManager.SendPopupMessage(document.GetTitleString() + " - Не удалось автоматически обновить", GetDisplayName(), MessageLevel.Warning);
+                return false;
+            }
             return UpdateExistOfferDocumentSourceInDialog(document, tmpFileName);
         }
         
@@ -1606,6 +1605,12 @@ namespace RaltaTec
                         return doc;
                     }
                 }
+            }
+            else
+            {
+                doc.LoadData();
+                AddOfferToList(doc, true);
+                return doc;
             }
             return null;
         }
