@@ -135,6 +135,7 @@ namespace RaltaTec
             }
             catch(Exception ex)
             {
+                AppManager.WaitEnd();
                 AppManager.SendMessage(ex, GetDisplayName(), MessageLevel.Fail);
                 return;
             }
