@@ -94,7 +94,7 @@ namespace RaltaTec
                 }
                 string fileDirect = Path.Combine(GetDataPath(), SharedFolderFileDirect);
                 if (File.Exists(fileDirect))
-                    SharedFolder = File.ReadAllText(fileDirect);
+                    SharedFolder = File.ReadAllText(fileDirect).Trim();
                 else
                 {
                     _appManager.SendMessage("Configuration file for access shared folder '" + fileDirect + "' not found!", GetDisplayName(), 
