@@ -36,6 +36,18 @@ namespace RaltaTec
         #region IOfferSourceManager members
         public bool SaveSource(string fileName, IOfferDocument document)
         {
+            // копируем новый файл во временный до удаления старых
+            string tempFileName;
+            try
+            {
+                tempFileName = Path.GetTempFileName();
+                File.Copy(fileName, tempFileName, true);
+            }
+            catch (Exception e)
+            {
+                this.AppManager.SendMessage(e, this.GetDisplayName(), MessageLevel.Error);
+                return false;
+            }
             // удаление старых
             try
             {
@@ -56,7 +68,7 @@ namespace RaltaTec
             // копируем его в папку
             try
             {
-                File.Copy(fileName, destFileName);
+                File.Move(tempFileName, destFileName);
             }
             catch (Exception e)
             {
@@ -112,7 +124,7 @@ namespace RaltaTec
                 dstFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), sourceFileName);
                 try
                 {
-                    File.Copy(srcFileName, dstFileName);
+                    File.Copy(srcFileName, dstFileName, true);
                 }
                 catch (Exception e)
                 {
