@@ -31,6 +31,7 @@ namespace RaltaTec
             List<IOfferDocument> docList = new List<IOfferDocument>();
             detectedMailList.QuickCheckAndLoadOffersNoEvents(_service, dateTake, docList);
             AppManager.SendMessage("Обновлено предложений - " + docList.Count.ToString(), GetDisplayName(), MessageLevel.Information);
+            ExecuteResult = true;
         }
 
         #region dependency injection
