@@ -218,6 +218,10 @@ namespace RaltaTec
             AppManager.ExecuteInplaceEdit(SetRequestToOrderRowCommandID, oid, rowID);
           }
         }
+        else
+        {
+          AppManager.SendMessage("Не удалось добавить запись в запрос", GetDisplayName(), MessageLevel.Error);
+        }
       }
         
       conn.Close();
