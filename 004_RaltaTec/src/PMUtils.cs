@@ -376,8 +376,13 @@ namespace RaltaTec
 
             try
             {
-                using (OfficeOpenXml.ExcelPackage pack = new OfficeOpenXml.ExcelPackage(new FileInfo(fileName)))
+                DataSet data = ReadDataSetFromExcelBytes(File.ReadAllBytes(fileName));
+                using (OfficeOpenXml.ExcelPackage pack = new OfficeOpenXml.ExcelPackage())
                 {
+                    foreach (DataTable table in data.Tables)
+                    {
+                        pack.Workbook.Worksheets.Add(table.TableName).Cells["A1"].LoadFromDataTable(table, false);
+                    }
                     string newFileName = Path.ChangeExtension(fileName, ".xlsx");
                     pack.SaveAs(new FileInfo(newFileName));
                     return true;
