@@ -64,7 +64,7 @@ namespace RaltaTec
 
         public override object GetDefaultValue(GingerAppManager appManager)
         {
-            if (_pmService == null && FieldSet != null)
+            if (_pmService == null && appManager != null)
             {
                 _pmService = appManager.GetService(PMServiceID) as MobilePMService;
             }
@@ -137,7 +137,7 @@ namespace RaltaTec
 
         public override object GetDefaultValue(GingerAppManager appManager)
         {
-            if (_pmService == null && FieldSet != null)
+            if (_pmService == null && appManager != null)
             {
                 _pmService = appManager.GetService(PMServiceID) as MobilePMService;
             }
