@@ -104,9 +104,9 @@ namespace RaltaTec
             {
                 //is quantatu field checking requered?
                 if (CheckQuantatyField) { 
-                    if (ValueUtils.ValueAsInteger(row[FieldNameQuant],0) == 0)
+                    if (ValueUtils.ValueAsInteger(row[FieldNameQuant],0) <= 0)
                     {
-                        // not set quantaty value
+                        // not set or not positive quantaty value
                         removeRows.Add(row);
                         continue;
                     }
