@@ -149,6 +149,8 @@ namespace RaltaTec
                     }
                 }
             }
+
+            ExecuteResult = true;
         }
 
         /// <summary>
