@@ -223,35 +223,42 @@ namespace RaltaTec
                     if (AppManager.ExecuteReader(out reader, GetRowsIDCommandID,
                         Document.ValuesController.GetContext()))
                     {
-                        while (reader.Read())
+                        try
                         {
-                            // id строки
-                            int docID = reader.GetInt32(0);
-
-                            // анализируемый идеинтификатор строки
-                            if (ParfumServiceLocalIdent
-                                .TryParse(reader.GetString(1), out ParfumServiceLocalIdent docIdent))
+                            while (reader.Read())
                             {
-                                IOfferRow item = _parfumService.BestOfferWithIdent(docIdent,
-                                    todaysOfferDocuments);
+                                // id строки
+                                int docID = reader.GetInt32(0);
 
-                                if (item == null)
+                                // анализируемый идеинтификатор строки
+                                if (ParfumServiceLocalIdent
+                                    .TryParse(reader.GetString(1), out ParfumServiceLocalIdent docIdent))
                                 {
-                                    item = _parfumService.BestOfferWithIdent(docIdent,
-                                   titleOfferDocumenets);
-                                }
+                                    IOfferRow item = _parfumService.BestOfferWithIdent(docIdent,
+                                        todaysOfferDocuments);
 
-                                if (item != null)
-                                {
-                                    AppManager.ExecuteInplaceEdit(SetBestOfferCommandID,
-                                         docID, item.GetRowID());
+                                    if (item == null)
+                                    {
+                                        item = _parfumService.BestOfferWithIdent(docIdent,
+                                       titleOfferDocumenets);
+                                    }
+
+                                    if (item != null)
+                                    {
+                                        AppManager.ExecuteInplaceEdit(SetBestOfferCommandID,
+                                             docID, item.GetRowID());
+                                    }
                                 }
                             }
                         }
-                        reader.Dispose();
+                        finally
+                        {
+                            reader.Dispose();
+                        }
                     }
                     else { return; }
                 }
+                else { return; }
 
             }
             else { return; }
