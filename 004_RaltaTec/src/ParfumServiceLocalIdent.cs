@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Collections.Generic;
 using GingerCore;
 
 namespace RaltaTec
@@ -203,6 +204,25 @@ namespace RaltaTec
             return ret;
         }
 
+        static string[] splitIdent(string s)
+        {
+            List<string> list = new List<string>();
+            bool neg = false;
+            foreach (string p in s.Split('-'))
+            {
+                if (p.Length == 0)
+                {
+                    if (neg) { list.Add(""); }
+                    neg = true;
+                    continue;
+                }
+                list.Add(neg ? "-" + p : p);
+                neg = false;
+            }
+            if (neg) { list.Add(""); }
+            return list.ToArray();
+        }
+
         /// <summary>
         /// Пытается прочитать запись AromatID-ProductTypeID-PackID-Volume-DetailID
         /// в объект
@@ -212,8 +232,7 @@ namespace RaltaTec
         public static bool TryParse(string identString, out ParfumServiceLocalIdent result)
         {
             result = new ParfumServiceLocalIdent();
-            string[] tokens = identString.Split(new string[] { "-" },
-                StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = splitIdent(identString);
             if (tokens.Length != 5) { return false; }
 
             if (int.TryParse(tokens[0], out int tradeCode))
