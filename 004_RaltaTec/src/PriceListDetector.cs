@@ -286,7 +286,7 @@ namespace RaltaTec
             // the 10th and earlier.
             DateTime setDate = (DateTime)partRow[CurrentOfferDate];
 
-            if (info.Date != null && info.Date <= setDate)
+            if (info.Date != null && info.Date < setDate.Date.AddDays(1))
             {
                 info.RejectReason = "В базе документ такой же или новее";
                 return;
