@@ -230,7 +230,12 @@ namespace RaltaTec
             values.Add(ContextNameOfferRowID, row.GetRowID());
             values.Add(ContextNameRequestQuant, 1);
             values.Add(ContextNameRequestPrice, row.NativePrice);
-            AppManager.ExecuteCommand(rowCmd, values);
+            if (!AppManager.ExecuteCommand(rowCmd, values))
+            {
+              conn.Close();
+              conn.Dispose();
+              return false;
+            }
 
             conn.Close();
             conn.Dispose();            
