@@ -76,6 +76,7 @@ namespace RaltaTec
                 catch (Exception ex)
                 {
                     AppManager.SendMessage(ex, GetDisplayName(), MessageLevel.warning);
+                    rd.Dispose();
                     return; 
                 }
 
@@ -331,6 +332,7 @@ namespace RaltaTec
                 catch (Exception ex)
                 {
                     AppManager.SendPopupMessage(ex.Message, GetDisplayName(), MessageLevel.warning);
+                    rd.Dispose();
                     return;
                 }
 
