@@ -99,7 +99,7 @@ namespace RaltaTec
                 return false;
             }
             //сформируем таблицы для записи
-            DataTable dt = lst.ToDataTableEx("SelfPrice", "OfferRowID",OnlyDefinedRows);
+            DataTable dt = lst.ToDataTableEx(SelfPriceFieldName, OfferRowIDFieldName,OnlyDefinedRows);
             if (dt == null)
             {
                 return false;
