@@ -178,6 +178,7 @@ namespace RaltaTec
                 }
                 AppManager.WaitEnd();
             }
+            CheckSelfOfferListByExceptProducts();
             _selfOfferList.SetExRate(GetExRate());
             _selfOfferList.SetRound(GetRound(), MidpointRounding.AwayFromZero);
         }
@@ -524,7 +525,7 @@ namespace RaltaTec
                     {
                         tester.CheckRow(Rows[i]);
                     }
-                    if (_innerCounter == 99)
+                    if (_innerCounter >= 99)
                     {
                         _innerCounter = 0;
                         AppManager.SendProgressStep(i);
