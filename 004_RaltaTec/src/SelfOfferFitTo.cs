@@ -52,7 +52,7 @@ namespace RaltaTec
             selectedOffer = null;
             int findex = FitPriceIndex - 1;
             if (!FitTo) findex = 0;
-            if (findex < 0) findex = 1;
+            if (findex < 0) findex = 0;
             if (availableOffers.Count == 0) return false;
             OfferServiceBase.SortOfferRowsByPrice(availableOffers);
             if (availableOffers.Count <= findex)
