@@ -118,43 +118,52 @@ namespace RaltaTec
                 }
             }
             AppManager.WaitBegin("Создание файла выгрузки");
-            // Открываем запрос
-            DataTable table = AppManager.ExecuteSelectCommand(SelectCommandID, Document.ValuesController.GetContext());
-            if (table == null)
+            DataTable table = null;
+            try
+            {
+                // Открываем запрос
+                table = AppManager.ExecuteSelectCommand(SelectCommandID, Document.ValuesController.GetContext());
+                if (table == null)
+                {
+                    AppManager.WaitEnd();
+                    return;
+                }
+                // Обеспечим наличие полей
+                if (table.Columns.IndexOf(FieldNameQuant) < 0)
+                {
+                    table.Columns.Add(FieldNameQuant, typeof(int)).DefaultValue = 0;
+                }
+                if (table.Columns.IndexOf(FieldNamePrice) < 0)
+                {
+                    table.Columns.Add(FieldNamePrice, typeof(string)).DefaultValue = "0";
+                }
+                if (table.Columns.IndexOf(FieldNameCurrency) < 0)
+                {
+                    table.Columns.Add(FieldNameCurrency, typeof(string)).DefaultValue = CurrencyName;
+                }
+
+                // Перебираем строки
+                AppManager.WaitUpdate("Запись цен");
+                for (int i = 0; i < table.Rows.Count; i++)
+                {
+                    table.Rows[i][FieldNameQuant] = 0;
+                    table.Rows[i][FieldNameCurrency] = CurrencyName;
+                    int id = ValueUtils.ValueAsInteger(table.Rows[i][FieldNameProductID], 0);
+                    // Найден ли в запросе
+                    if (id != 0 && offerDic.ContainsKey(id))
+                    {
+                        table.Rows[i][FieldNameQuant] = 999;
+                        table.Rows[i][FieldNamePrice] = offerDic[id].Price.ToString(CultureInfo.InvariantCulture);
+                    }
+                }
+                table.AcceptChanges();
+                AppManager.WaitEnd();
+            }
+            catch
             {
                 AppManager.WaitEnd();
-                return;
+                throw;
             }
-            // Обеспечим наличие полей
-            if (table.Columns.IndexOf(FieldNameQuant) < 0)
-            {
-                table.Columns.Add(FieldNameQuant, typeof(int)).DefaultValue = 0;
-            }
-            if (table.Columns.IndexOf(FieldNamePrice) < 0)
-            {
-                table.Columns.Add(FieldNamePrice, typeof(string)).DefaultValue = "0";
-            }
-            if (table.Columns.IndexOf(FieldNameCurrency) < 0)
-            {
-                table.Columns.Add(FieldNameCurrency, typeof(string)).DefaultValue = CurrencyName;
-            }
-
-            // Перебираем строки
-            AppManager.WaitUpdate("Запись цен");
-            for (int i = 0; i < table.Rows.Count; i++)
-            {
-                table.Rows[i][FieldNameQuant] = 0;
-                table.Rows[i][FieldNameCurrency] = CurrencyName;
-                int id = ValueUtils.ValueAsInteger(table.Rows[i][FieldNameProductID], 0);
-                // Найден ли в запросе
-                if (id != 0 && offerDic.ContainsKey(id))
-                {
-                    table.Rows[i][FieldNameQuant] = 999;
-                    table.Rows[i][FieldNamePrice] = offerDic[id].Price.ToString(CultureInfo.InvariantCulture);
-                }
-            }
-            table.AcceptChanges();
-            AppManager.WaitEnd();
             // Выводим файл
             string csv = table.TableToCsv(";", "\r\n", true);
             if (AppManager.SelectFileNameToSave("CSV|*.csv", out string fileName))
@@ -221,52 +230,61 @@ namespace RaltaTec
                 }
             }
             AppManager.WaitBegin("Создание файла выгрузки");
-            // Открываем запрос
-            DataTable table = ((IDataTableController)AppManager.GetDataController(TableControllerID)).Table.Copy();
-            if (table == null)
+            DataTable table = null;
+            try
+            {
+                // Открываем запрос
+                table = ((IDataTableController)AppManager.GetDataController(TableControllerID)).Table.Copy();
+                if (table == null)
+                {
+                    AppManager.WaitEnd();
+                    return;
+                }
+                // Обеспечим наличие полей
+                if (table.Columns.IndexOf(FieldNameQuant) < 0)
+                {
+                    table.Columns.Add(FieldNameQuant, typeof(int)).DefaultValue = 0;
+                }
+                if (table.Columns.IndexOf(FieldNamePrice) < 0)
+                {
+                    table.Columns.Add(FieldNamePrice, typeof(string)).DefaultValue = "0";
+                }
+                if (table.Columns.IndexOf(FieldNameCurrency) < 0)
+                {
+                    table.Columns.Add(FieldNameCurrency, typeof(string)).DefaultValue = CurrencyName;
+                }
+
+                // Перебираем строки
+                AppManager.WaitUpdate("Запись цен");
+                for (int i = 0; i < table.Rows.Count; i++)
+                {
+                    table.Rows[i][FieldNameQuant] = 0;
+                    table.Rows[i][FieldNameCurrency] = CurrencyName;
+                    int id = ValueUtils.ValueAsInteger(table.Rows[i][FieldNameProductID], 0);
+                    // Найден ли в запросе
+                    if (id != 0)
+                    {
+                        if (offerDic.ContainsKey(id))
+                        {
+                            table.Rows[i][FieldNameQuant] = 999;
+                            table.Rows[i][FieldNamePrice] = offerDic[id].Price.ToString(CultureInfo.InvariantCulture);
+                        }
+                        else
+                        {
+                            table.Rows[i][FieldNameQuant] = 0;
+                            table.Rows[i][FieldNamePrice] = "0";
+                        }
+
+                    }
+                }
+                table.AcceptChanges();
+                AppManager.WaitEnd();
+            }
+            catch
             {
                 AppManager.WaitEnd();
-                return;
+                throw;
             }
-            // Обеспечим наличие полей
-            if (table.Columns.IndexOf(FieldNameQuant) < 0)
-            {
-                table.Columns.Add(FieldNameQuant, typeof(int)).DefaultValue = 0;
-            }
-            if (table.Columns.IndexOf(FieldNamePrice) < 0)
-            {
-                table.Columns.Add(FieldNamePrice, typeof(string)).DefaultValue = "0";
-            }
-            if (table.Columns.IndexOf(FieldNameCurrency) < 0)
-            {
-                table.Columns.Add(FieldNameCurrency, typeof(string)).DefaultValue = CurrencyName;
-            }
-
-            // Перебираем строки
-            AppManager.WaitUpdate("Запись цен");
-            for (int i = 0; i < table.Rows.Count; i++)
-            {
-                table.Rows[i][FieldNameQuant] = 0;
-                table.Rows[i][FieldNameCurrency] = CurrencyName;
-                int id = ValueUtils.ValueAsInteger(table.Rows[i][FieldNameProductID], 0);
-                // Найден ли в запросе
-                if (id != 0)
-                {
-                    if (offerDic.ContainsKey(id))
-                    {
-                        table.Rows[i][FieldNameQuant] = 999;
-                        table.Rows[i][FieldNamePrice] = offerDic[id].Price.ToString(CultureInfo.InvariantCulture);
-                    }
-                    else
-                    {
-                        table.Rows[i][FieldNameQuant] = 0;
-                        table.Rows[i][FieldNamePrice] = "0";
-                    }
-
-                }
-            }
-            table.AcceptChanges();
-            AppManager.WaitEnd();
             // Выводим файл
             string csv = table.TableToCsv(";", "\r\n", true);
             if (AppManager.SelectFileNameToSave("CSV|*.csv", out string fileName))
