@@ -31,7 +31,7 @@ namespace RaltaTec
 
         public decimal GetVirtualPrice(SelfOfferRow row)
         {            
-            return RounderPrice.Round(GetRealPrice(row) * 100 / DiscountVirtual, VirtualRoundLimit, MidpointRounding.AwayFromZero);
+            return RounderPrice.Round(GetRealPriceRaw(row) * 100 / (100 - DiscountVirtual), VirtualRoundLimit, MidpointRounding.AwayFromZero);
 
         }
 
