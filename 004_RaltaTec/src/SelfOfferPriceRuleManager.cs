@@ -64,7 +64,7 @@ namespace RaltaTec
                     continue;
                 }
 
-                ISelfOfferPriceRule rule = t.GetConstructor(new Type[] { }).Invoke(null) as ISelfOfferPriceRule;
+                ISelfOfferPriceRule rule = t.GetConstructor(new Type[] { })?.Invoke(null) as ISelfOfferPriceRule;
                 if (rule == null)
                 {
                     this.AppManager.SendMessage("Не удается создать правило типа " + 
