@@ -100,7 +100,7 @@ namespace RaltaTec
                 }
 
                 //Добавляем в индекс по ID продукта
-                _productIDDict.Add(this[i].ProductID, this[i]);
+                _productIDDict[this[i].ProductID] = this[i];
             }
             _indexCreated = true;
         }
@@ -319,6 +319,7 @@ namespace RaltaTec
 
             //Стираем все данные
             Clear();
+            ClearIndexes();
 
             //Получаем поле группы из справочника продуктов
             DataField groupDataField = null;
@@ -459,6 +460,7 @@ namespace RaltaTec
         public void Calculate(IOfferDocument[] docs, ISelfOfferPriceRule rule,ISelfOfferPriceRule alterRule = null)
         {
             Clear();
+            ClearIndexes();
 
             //Получаем поле группы из справочника продуктов
             DataField groupDataField = null;
@@ -595,6 +597,7 @@ namespace RaltaTec
         public void CalculateWithParfumService(ParfumService pservice, IOfferDocument[] docs, ISelfOfferPriceRule rule, ISelfOfferPriceRule alterRule = null)
         {
             Clear();
+            ClearIndexes();
 
             //Запоминаем массив документов.
             _currentDocArray = docs;
@@ -1280,7 +1283,7 @@ namespace RaltaTec
                     {
                         checker.CheckRow(this[i]);
                     }
-                    if (percent == 99)
+                    if (percent >= 99)
                     {
                         percent = 0;
                         appManager.SendProgressStep(i);
