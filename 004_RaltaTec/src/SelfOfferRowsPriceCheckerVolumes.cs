@@ -95,7 +95,8 @@ namespace RaltaTec
                 return;
             }
             list.Sort(compare_row_by_price);
-            decimal volume = 0;
+            decimal volume = ExtractVolume(list[0].Lexems, volumeLexems);
+            _checkedRows.Add(list[0]);
             for (int i = 1; i < list.Count; i++)
             {
                 decimal rowVolume = ExtractVolume(list[i].Lexems, volumeLexems);
@@ -145,7 +146,7 @@ namespace RaltaTec
             {
                 if (ExtractVolume(sameList[i + 1]) < ExtractVolume(sameList[i]))
                 {
-                    row.OwnerList.SuspiciouseDictionary.AddSuspiciouse(sameList[i], ConfigID, sameList[i + 1]);
+                    row.OwnerList.SuspiciouseDictionary.AddSuspiciouse(sameList[i + 1], ConfigID, sameList[i]);
                     retValue = false;
                 }
             }
