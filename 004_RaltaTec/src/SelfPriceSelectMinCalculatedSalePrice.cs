@@ -40,8 +40,11 @@ namespace RaltaTec
             price = 0;
             selectedOffer = null;
             _ownerList = ownerList;
+            if (availableOffers.Count == 0)
+                return false;
             availableOffers.Sort(new Comparison<IOfferRow>(compareOfferRows));
             selectedOffer = availableOffers[0];            
+            price = selectedOffer.Price;
             return true;
         }
 
