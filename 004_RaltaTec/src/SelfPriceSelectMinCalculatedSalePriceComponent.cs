@@ -39,6 +39,8 @@ namespace RaltaTec
             price = 0;
             selectedOffer = null;
             _ownerList = ownerList;
+            if (availableOffers.Count == 0)
+                return false;
             availableOffers.Sort(new Comparison<IOfferRow>(compareOfferRows));
             price = availableOffers[0].Price;
             selectedOffer = availableOffers[0];
