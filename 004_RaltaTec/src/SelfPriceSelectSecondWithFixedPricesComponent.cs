@@ -28,13 +28,19 @@ namespace RaltaTec
             IDataReader reader;            
             if (AppManager.ExecuteReader(out reader, SelectFixPriceCommandID, new GingerContext()))
             {
-                int ordProductID = reader.GetOrdinal(FieldProductID);
-                int ordFixedPrice = reader.GetOrdinal(FieldFixedPrice);
-                while (reader.Read())
+                try
                 {
-                    _fixedDict.Add(reader.GetInt32(ordProductID), reader.GetDecimal(ordFixedPrice));
+                    int ordProductID = reader.GetOrdinal(FieldProductID);
+                    int ordFixedPrice = reader.GetOrdinal(FieldFixedPrice);
+                    while (reader.Read())
+                    {
+                        _fixedDict.Add(reader.GetInt32(ordProductID), reader.GetDecimal(ordFixedPrice));
+                    }
                 }
-                reader.Close();
+                finally
+                {
+                    reader.Close();
+                }
                 return true;
             }
             return false;
