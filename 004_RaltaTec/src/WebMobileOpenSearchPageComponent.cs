@@ -29,6 +29,7 @@ namespace RaltaTec
             catch (Exception e)
             {
                 AppManager.SendMessage(e, GetDisplayName(), MessageLevel.Error);
+                return;
             }
             ExecuteResult = true;
         }
