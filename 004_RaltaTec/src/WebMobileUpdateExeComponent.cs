@@ -50,6 +50,11 @@ namespace RaltaTec
                 return;
             }
 
+            if (string.IsNullOrWhiteSpace(FileNameToExecute))
+            {
+                AppManager.SendConfigurationError("Не указано имя файла");
+                return;
+            }
             string downloadFileName = Path.Combine(downloadPath, FileNameToExecute);
             AppManager.WaitBegin("Загрузка файла");
             bool bDone = DownloadLinkDirectly(downloadFileName);
