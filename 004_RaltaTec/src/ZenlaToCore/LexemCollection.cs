@@ -246,8 +246,8 @@ namespace RaltaTec.ZenlaToCore
 
 		public bool Remove(Lexem item)
 		{
-			//if value is present in index - remove it
-			if (_dict.ContainsKey(item.Value)) { _dict.Remove(item.Value); }
+			//if lexem is present in index - remove it
+			removeFromDict(item);
 			//remove from list
 			return _lst.Remove(item);
 		}
