@@ -235,7 +235,11 @@ namespace RaltaTec.ZenlaToCore
             for (int i = 0; i < checkLexems.Length; i++)
             {
                 pIndex = lIndex;
-                lIndex = IndexOfString(checkLexems[i], lexems);
+                lIndex = -1;
+                for (int j = pIndex + 1; j < lexems.Length; j++)
+                {
+                    if (lexems[j].Equals(checkLexems[i], StringComparison.CurrentCultureIgnoreCase)) { lIndex = j; break; }
+                }
                 if (lIndex < 0) { return false; }
                 if (lIndex <= pIndex) { return false; }
             }
