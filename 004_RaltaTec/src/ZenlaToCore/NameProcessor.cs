@@ -234,11 +234,11 @@ namespace RaltaTec.ZenlaToCore
                     {
                         //Mark as present
                         _wordInfosList[i].NotPresent = false;
-                        //In autokeys mode the word info stays deselected
+                        //In autokeys mode the word info is selected when it meets the minimum length
                         if (autoKeys)
                         {
                             if (_wordInfosList[i].OutputWords[j].Length < MinMeansLength) break;
-                            _wordInfosList[i].SetSelectedSilence(false);
+                            _wordInfosList[i].SetSelectedSilence(true);
                             break;
                         }
                         //if autokeys is not set - selection follows the lexem Key state
