@@ -315,7 +315,7 @@ namespace RaltaTec.ZenlaToCore
                 {
                     return result;
                 }
-                return 0;
+                return 0L;
             }
 
             if (dataType.Equals(typeof(Decimal)))
@@ -325,7 +325,7 @@ namespace RaltaTec.ZenlaToCore
                 {
                     return result;
                 }
-                return 0;
+                return 0m;
             }
 
             if (dataType.Equals(typeof(Single)))
