@@ -517,6 +517,11 @@ namespace RaltaTec.ZenlaToCore
 
             for (int i = 0; i < _tableLexemCombinations.Rows.Count; i++)
             {
+                if (_tableLexemCombinations.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
+
                 // Each row's text is split on spaces with empty entries removed, so "hard  disk
                 // drive" becomes [hard, disk, drive] before it reaches the manager.
                 _lexemCombinationsManager.Add(_tableLexemCombinations.Rows[i][_lexemCombinationColumn].ToString().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
@@ -630,9 +635,10 @@ namespace RaltaTec.ZenlaToCore
         /// </summary>
         private void keyDisable(string value)
         {
-            if (_keysDictionary.ContainsKey(value))
+            string lexem = value.Trim();
+            if (_keysDictionary.ContainsKey(lexem))
             {
-                _keysDictionary[value][COLUMN_SELECTED] = false;
+                _keysDictionary[lexem][COLUMN_SELECTED] = false;
             }
         }
 
@@ -863,6 +869,11 @@ namespace RaltaTec.ZenlaToCore
             // Prepare Joiner
             for (int i = 0; i < TableCombinations.Rows.Count; i++)
             {
+                if (TableCombinations.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
+
                 // Column 0 is the Combination column, the only column in that table. Each
                 // combination is tokenized by the configured splitter rather than split on spaces.
                 semSrv.Joiner.Add(semSrv.Splitter.Tokenize(TableCombinations.Rows[i][0].ToString()));
@@ -871,6 +882,11 @@ namespace RaltaTec.ZenlaToCore
             // Prepare Synonims
             for (int i = 0; i < TableSynonims.Rows.Count; i++)
             {
+                if (TableSynonims.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
+
                 // The lexem text is split on the word-info dictionary's delimiter; when Add
                 // returns null, nothing more is set for that row.
                 string[] values = TableSynonims.Rows[i][COLUMN_SYNONIMS].ToString().Split(new char[] { WordInfoDictiionary.DELIMETER });
@@ -1107,6 +1123,11 @@ namespace RaltaTec.ZenlaToCore
             List<string> list = new List<string>();
             for (int i = 0; i < _wordsInfoProducer.Table.Rows.Count; i++)
             {
+                if (_wordsInfoProducer.Table.Rows[i].RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
+
                 string category = _wordsInfoProducer.Table.Rows[i][COLUMN_CATEGORY].ToString();
                 if (!string.IsNullOrEmpty(category))
                 {
