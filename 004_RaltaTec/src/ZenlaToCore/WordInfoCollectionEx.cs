@@ -120,6 +120,7 @@ namespace RaltaTec.ZenlaToCore
             this.AddRange(wordInfos);
             for (int i = 0; i < this.Count; i++)
             {
+                this[i].SelectionChanged -= new EventHandler(WordInfo_SelectionChanged);
                 this[i].SelectionChanged += new EventHandler(WordInfo_SelectionChanged);
             }
         }
