@@ -90,8 +90,8 @@ namespace RaltaTec.ZenlaToCore
                         noAnyWord = false;
                         if (lhResultHolder == null)
                         {
-                            lhResultHolder = _dictWordLexemDataRowHolder[currInSearch];
-                            lhResultHolder.SynonimsList.Clear();
+                            lhResultHolder = new LexemDataRowHolder(new Lexem(currInSearch));
+                            lhResultHolder.SynonimsList.Add(_dictWordLexemDataRowHolder[currInSearch]);
                         }
                         else
                             lhResultHolder.SynonimsList.Add(_dictWordLexemDataRowHolder[currInSearch]);
@@ -212,6 +212,7 @@ namespace RaltaTec.ZenlaToCore
             if (_dataTable == null)
             {
                 _keyColumn = null;
+                return;
             }
             if (Table.PrimaryKey.Length == 0)
             {
@@ -434,7 +435,8 @@ namespace RaltaTec.ZenlaToCore
                 {
                     if (_dictWordLexemDataRowHolder.ContainsKey(pharses[i].DisplayValue))
                     {
-                        _dictWordLexemDataRowHolder[pharses[i].DisplayValue].RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
+                        if (!_dictWordLexemDataRowHolder[pharses[i].DisplayValue].RowsDictionary.ContainsKey(indexedRow[_keyColumn]))
+                            _dictWordLexemDataRowHolder[pharses[i].DisplayValue].RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
                     }
                     else
                     {
