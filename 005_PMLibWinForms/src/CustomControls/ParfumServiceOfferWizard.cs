@@ -444,8 +444,8 @@ namespace PMLibWinForms.CustomControls
             _linesList.Clear();
             resetLinesGrid();
 
-            // With no brand, the grid stays empty.
-            if (_selectedBrand == null)
+            // With no brand or no offer name, the grid stays empty.
+            if (_selectedBrand == null || _nativeName == null)
             {
                 return;
             }
@@ -948,7 +948,7 @@ namespace PMLibWinForms.CustomControls
         private void setSelectedOffers()
         {
             _selectedOffersList.Clear();
-            List<FlankerPM> extractedNameFlankers = extractFlankers(_nativeName);
+            List<FlankerPM> extractedNameFlankers = extractFlankers(_nativeName ?? string.Empty);
 
             string[][] selectionLexems = _offersWordInfoCollection.ToSelectionArray();
             string[][] exceptionLexems = _offersWordInfoCollection.ToExceptionArray();
@@ -1139,7 +1139,8 @@ namespace PMLibWinForms.CustomControls
 
         public void SetOffer(IOfferRow row)
         {
-            // Only the offer's name is used; the row itself is not kept.
+            // The row is kept as the main offer, and its name is matched.
+            _mainOffer = row;
             setNativeName(row.NativeName);
         }
 
@@ -1187,6 +1188,7 @@ namespace PMLibWinForms.CustomControls
 
             _brandsList.Clear();
             _brandsList.AddRange(_parfumService.BrandsPM);
+            resetBrandsGrid();
 
             VisualStyler visualStyler = VisualStyler.TryGetVisualStyler(AppManager);
             if (visualStyler != null)
