@@ -374,6 +374,8 @@ namespace PMLibWinForms.CustomControls
     private void setNativeName(string name)
     {
       this._nativeName = name;
+      this._nativeWordsCollection.Clear();
+      this._exceptWordsCollection.Clear();
       string[] words = StringUtils.Tokenize(this._nativeName, StringUtils.TokenizeDelimeters());
       // Each combined unit becomes one chip and is added to the collection before it is classified
       // and translated.
@@ -550,6 +552,7 @@ namespace PMLibWinForms.CustomControls
     private void setSelectedAromat(Models.LinePM line)
     {
       this._selectedLine = line;
+      this._exceptWordsCollection.Clear();
       if (line != null)
       {
         this._selectedAromatID = ParfumService.LocalAromatAdapter.GetLocalID(line);
