@@ -364,6 +364,7 @@ namespace PMLibWinForms
 		{
 			wordInfoSetCtrl1.Clear();
 			QueryProducer.Clear();
+			ResetWordInfoSetWidth();
 		}
 
 		/// <summary>
@@ -374,6 +375,7 @@ namespace PMLibWinForms
 		{
 			if (Clipboard.ContainsText())
 			{
+				wordInfoSetCtrl1.Clear();
 				QueryProducer.Clear();
 				string[] array = QueryProducer.Service.GetDefaultParser().Split(Clipboard.GetText(), false);
 				_ignoreQueryChangeEvent = true;
@@ -579,6 +581,7 @@ namespace PMLibWinForms
 			this.virtualButtonModeExcept.TabIndex = 1;
 			this.virtualButtonModeExcept.UseChecking = false;
 			this.virtualButtonModeExcept.Visible = false;
+			this.virtualButtonModeExcept.Click += new System.EventHandler(this.virtualButtonModeExcept_Click);
 			// 
 			// wordInfoSetCtrl1
 			// 
