@@ -271,6 +271,7 @@ namespace PMLibWinForms
                 lblTotal.Text = string.Empty;
                 labelRecieveDate.Text = string.Empty;
                 gingerDataGridView1.RowCount = 0;
+                btnOk.Enabled = false;
             }
             else
             {
@@ -444,6 +445,7 @@ namespace PMLibWinForms
             gingerDataGridView1.RowCount = 0;
             _orderDoc.RemoveRowsNotExistsOffer();
             gingerDataGridView1.RowCount = _orderDoc.Rows.Count;
+            lblTotal.Text = string.Format(Resources.strTotalFormat, _orderDoc.Rows.Total.ToString(NumberFormatInfo.CurrentInfo));
             CheckToolStripButtons();
         }
 
