@@ -248,7 +248,12 @@ namespace PMLibWinForms
             var field = Document.ValuesController[FieldNameSelectedClients].Field as DataFieldStringEntityIDCollection;
 
             IEntityManager em = AppManager.GetEntityManager(field.GetSelectorEntityID());
-            if (em == null) return;
+            if (em == null)
+            {
+                _publishList = new MobilePMPublishList();
+                List = _publishList;
+                return;
+            }
 
             var clientIDs = field.GetItems(Document.ValuesController[FieldNameSelectedClients].Value);
 
