@@ -207,9 +207,9 @@ namespace PMLibWinForms
             if (Service == null)
                 return false;
 
-            if (ImportComponentID > 0)
+            var cc = ImportComponentID > 0 ? AppManager.ConfigManager.Components.Find(ImportComponentID) : null;
+            if (cc != null)
             {
-                var cc = AppManager.ConfigManager.Components.Find(ImportComponentID);
                 var btn = new ToolStripButton(cc.DisplayName, Properties.Resources.down_alt);
                 btn.ToolTipText = cc.Description;
                 btn.DisplayStyle = ToolStripItemDisplayStyle.Image;
