@@ -23,6 +23,7 @@ namespace PMLibWinForms
         /// </summary>
         private bool _showDetail;
         private WordInfoStyler _styler = new WordInfoStyler();
+        private bool _showDetailButtonVisible;
 
         private bool GetShowDetail()
         {
@@ -109,6 +110,7 @@ namespace PMLibWinForms
         public NameByWordsViewControl()
         {
             InitializeComponent();
+            _showDetailButtonVisible = panel1.Visible;
         }
 
         public bool DrawAsLabel { get; set; }
@@ -135,10 +137,11 @@ namespace PMLibWinForms
         {
             get
             {
-                return panel1.Visible;
+                return _showDetailButtonVisible;
             }
             set
             {
+                _showDetailButtonVisible = value;
                 panel1.Visible = value;
             }
         }
