@@ -412,6 +412,7 @@ namespace PMLibWinForms
                 // Toggles the row's checked state inside the list. The checkbox column is
                 // read-only, so this is the only way its value changes.
                 _detectList.ChangeSelected(e.RowIndex);
+                virtualDataGridView1.InvalidateRow(e.RowIndex);
             }
             else if (column.Equals(_colMailAttachmentCount))
             {
@@ -951,6 +952,10 @@ namespace PMLibWinForms
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (_selectedFont != null))
+            {
+                _selectedFont.Dispose();
             }
             base.Dispose(disposing);
         }
