@@ -42,6 +42,9 @@ namespace PMLibWinForms {
       if (value.Equals(_service)) {
         return;
       }
+      if (_service != null) {
+        _service.SelectedOfferRowsChanged -= Service_SelectedOfferRowsChanged;
+      }
       _service = value;
 
       // On a later call with a different service the width handler is already attached, and this
