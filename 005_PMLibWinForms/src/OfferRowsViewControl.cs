@@ -259,7 +259,7 @@ namespace PMLibWinForms
             // The count is the document's full row count, not the filtered count; the sum comes
             // from GetOrderNativeSum, e.g. 12345.6 shows as 12 345.60.
             decimal dec = _document.GetOrderNativeSum();
-            lblTotalInfo.Text = "Число записей: " + _document.Rows.Count.ToString("### ### ###") + ". Сумма заказа: " + dec.ToString("### ### ##0.00") + ".";
+            lblTotalInfo.Text = "Число записей: " + _document.Rows.Count.ToString("### ### ##0") + ". Сумма заказа: " + dec.ToString("### ### ##0.00") + ".";
         }
 
         void SetDocument(IOfferDocument doc) {
@@ -275,6 +275,7 @@ namespace PMLibWinForms
             // _ignoreColumnWidthChange still set, so later width changes are not saved while no
             // document is assigned.
             if (_document == null) {
+                SetOfferRows(null);
                 return;
             }
             // Configured columns are added before Reset fills the rows; the sale-price column
@@ -602,7 +603,7 @@ namespace PMLibWinForms
         /// skipped while the flag is raised during column rebuilds.
         /// </summary>
         private void dataGridView1_ColumnWidthChanged(object sender, DataGridViewColumnEventArgs e) {
-            if (_ignoreColumnWidthChange)
+            if (_ignoreColumnWidthChange || _document == null)
             {
                 return;
             }
@@ -692,7 +693,7 @@ namespace PMLibWinForms
         {
             // When the service marks new items, the text of new rows is drawn dark red; indexes
             // outside the displayed list are skipped.
-            if (!_document.Service.HaveIsNewMarker || e.RowIndex < 0 || e.RowIndex >= _displayRowsList.Count)
+            if (e.RowIndex < 0 || e.RowIndex >= _displayRowsList.Count || !_document.Service.HaveIsNewMarker)
             {
                 return;
             }
@@ -778,6 +779,7 @@ namespace PMLibWinForms
             if (confRes == YesNoCancel.Yes)
             {
                 _document.Service.ClearOrderDocument(_document, false);
+                ResetTotalSum();
             }
             _document.AppManager.ShowDocument(reqDoc);
         }
