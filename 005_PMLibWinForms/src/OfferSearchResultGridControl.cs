@@ -817,18 +817,17 @@ namespace PMLibWinForms
                 return;
             }
 
-            SaveFileDialog sfd = new SaveFileDialog();
-            sfd.Filter = exp.ExportFilter;
-            sfd.DefaultExt = ".xlsx";
-
-            if (sfd.ShowDialog() == DialogResult.OK)
+            using (SaveFileDialog sfd = new SaveFileDialog())
             {
-                if (row.Document.Service.ExportOfferRows(ResultList, exp, "Results", sfd.FileName))
+                sfd.Filter = exp.ExportFilter;
+                sfd.DefaultExt = ".xlsx";
+
+                if (sfd.ShowDialog() == DialogResult.OK)
                 {
-                    System.Diagnostics.Process proc = new System.Diagnostics.Process();
-                    proc.StartInfo = new System.Diagnostics.ProcessStartInfo(sfd.FileName);
-                    proc.StartInfo.UseShellExecute = true;
-                    proc.Start();
+                    if (row.Document.Service.ExportOfferRows(ResultList, exp, "Results", sfd.FileName))
+                    {
+                        ShellUtils.OpenFile(sfd.FileName);
+                    }
                 }
             }
         }
