@@ -113,6 +113,7 @@ namespace PMLibWinForms
                     else
                     {
                         selrowCtx.Remove(_service.FieldNameRowID);
+                        selrowCtx.Add("RowID", selRow.GetRowID());
                         ExecuteContext.Join(selrowCtx, true);
                     }
 
