@@ -306,6 +306,11 @@ namespace PMLibWinForms
       }
       // The as-cast gives null when the ID resolves to a service of another type.
       SetService(_appManager.GetService(OfferServiceID) as OfferService);
+      if (_service == null)
+      {
+        _appManager.SendConfigurationError(this, config);
+        return false;
+      }
       // Columns are built before the list sets RowCount, so rows are requested against the final
       // column set.
       ResetColumns();
@@ -500,41 +505,59 @@ namespace PMLibWinForms
       // Progress is sized by all documents, but a step, with i as its position, is sent only for
       // documents read from source in this pass.
       _service.AppManager.SendProgressStart("Загрузка", _docList.Count, false);
-      for (int i = 0; i < _docList.Count; ++i)
-        if (!_docList[i].Disabled)
-        {
-          // Documents whose rows are already loaded are only re-indexed, and only when word search
-          // is on and either index is missing.
-          if (_docList[i].Rows.Count > 0)
+      try
+      {
+        for (int i = 0; i < _docList.Count; ++i)
+          if (!_docList[i].Disabled)
           {
-            if (checkBoxEnableIndexes.Checked)
-              if (!_docList[i].IndexArticul.IndexCreated || !_docList[i].IndexLexem.IndexCreated)
-              {
-                _service.AppManager.WaitBegin("Восстановление индексов " + _docList[i].PartnerName);
-                _docList[i].ResetIndex();
-                _service.AppManager.WaitEnd();
-              }
-          }
-          else
-          {
-            _service.AppManager.WaitBegin("Загрузка " + _docList[i].PartnerName);
-            OfferLoadResult result;
-            // A failed read is skipped without a message; the row is still repainted so its
-            // loaded-rows count updates.
-            if (Service.TryReadDocumentRows(_docList[i], out result))
+            // Documents whose rows are already loaded are only re-indexed, and only when word search
+            // is on and either index is missing.
+            if (_docList[i].Rows.Count > 0)
             {
               if (checkBoxEnableIndexes.Checked)
-              {
-                _docList[i].ResetIndex();
-              }
+                if (!_docList[i].IndexArticul.IndexCreated || !_docList[i].IndexLexem.IndexCreated)
+                {
+                  _service.AppManager.WaitBegin("Восстановление индексов " + _docList[i].PartnerName);
+                  try
+                  {
+                    _docList[i].ResetIndex();
+                  }
+                  finally
+                  {
+                    _service.AppManager.WaitEnd();
+                  }
+                }
             }
-            _service.AppManager.WaitEnd();
-            gingerDataGridView1.InvalidateRow(i);
-            _service.AppManager.SendProgressStep(i);
+            else
+            {
+              _service.AppManager.WaitBegin("Загрузка " + _docList[i].PartnerName);
+              try
+              {
+                OfferLoadResult result;
+                // A failed read is skipped without a message; the row is still repainted so its
+                // loaded-rows count updates.
+                if (Service.TryReadDocumentRows(_docList[i], out result))
+                {
+                  if (checkBoxEnableIndexes.Checked)
+                  {
+                    _docList[i].ResetIndex();
+                  }
+                }
+              }
+              finally
+              {
+                _service.AppManager.WaitEnd();
+              }
+              gingerDataGridView1.InvalidateRow(i);
+              _service.AppManager.SendProgressStep(i);
 
+            }
           }
-        }
-      _service.AppManager.SendProgressEnd();
+      }
+      finally
+      {
+        _service.AppManager.SendProgressEnd();
+      }
       // Word search opens only with indexes enabled, while articul search always opens.
       if (checkBoxEnableIndexes.Checked)
         _service.ShowSearch();
