@@ -555,7 +555,10 @@ namespace PMLibWinForms
                     if (!write)
                     {
                         if (MessageBox.Show("Не удалось создать файл заказа. Продлжить без вложения?", "Ошибка", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK)
+                        {
+                            dlg.Dispose();
                             return false;
+                        }
                         fileToSend = string.Empty;
                     }
                 }
@@ -626,6 +629,7 @@ namespace PMLibWinForms
                     if (!write)
                     {
                         Service.AppManager.SendMessage("Не удалось создать файл заказа. Продлжить без вложения?", "Ошибка", MessageLevel.Warning, false, false);
+                        dlg.Dispose();
                         return false;
                     }
                 }
@@ -690,6 +694,7 @@ namespace PMLibWinForms
             else
                 row.Document.AppManager.SendPopupMessage("Заказ НЕ БЫЛ отправлен", Service.GetDisplayName(), MessageLevel.Warning);
 
+            dlg.Dispose();
             return mailSended;
         }
 
@@ -959,9 +964,11 @@ namespace PMLibWinForms
             if (form.ShowDialog() == DialogResult.OK)
             {
                 brand = ctrl.SelectedItem as RaltaTec.Models.BrandPM;
+                form.Dispose();
                 return true;
             }
 
+            form.Dispose();
             brand = null;
             return false;
         }
@@ -980,9 +987,11 @@ namespace PMLibWinForms
             if (form.ShowDialog() == DialogResult.OK)
             {
                 line = ctrl.SelectedItem as RaltaTec.Models.LinePM;
+                form.Dispose();
                 return true;
             }
 
+            form.Dispose();
             line = null;
             return false;
         }
