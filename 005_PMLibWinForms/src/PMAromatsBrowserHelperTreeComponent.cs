@@ -94,6 +94,11 @@ namespace PMLibWinForms
 
 
             _parfumService = AppManager.GetService(this.ParfumServiceID) as ParfumService;
+            if (_parfumService == null)
+            {
+                AppManager.SendConfigurationError(this, config);
+                return false;
+            }
             ImageKeyDataPropertyName = "sex";
             _imageDict.Clear();
             foreach (var sexParfum in _parfumService.GendersPM)
