@@ -245,6 +245,12 @@ namespace PMLibWinForms
 
             _linesPMPresentation = AppManager.CreateDataPresentation(LinesPMPresentationID) as LinesPMPresentation;
 
+            if (_linesPMPresentation == null)
+            {
+                AppManager.SendConfigurationError(this, config);
+                return false;
+            }
+
             SetList(_linesPMPresentation);
 
             resetColumns();
@@ -266,7 +272,12 @@ namespace PMLibWinForms
                     return;
                 }
 
-                e.Value = _imageDict[linePM.sex];
+                System.Drawing.Image image = null;
+                if (linePM.sex != null)
+                {
+                    _imageDict.TryGetValue(linePM.sex, out image);
+                }
+                e.Value = image;
                 return;
             }
         }
