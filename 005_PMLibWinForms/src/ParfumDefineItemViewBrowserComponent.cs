@@ -60,6 +60,10 @@ namespace PMLibWinForms
 
         public void Release()
         {
+            if (_parentDataBrowser != null)
+            {
+                _parentDataBrowser.PositionChanged -= ParentDataBrowser_PositionChanged;
+            }
         }
 
         /// <summary>
@@ -93,6 +97,10 @@ namespace PMLibWinForms
         /// </summary>
         public bool SetDataBrowser(IVisualGingerDataBrowser browser)
         {
+            if (_parentDataBrowser != null)
+            {
+                _parentDataBrowser.PositionChanged -= ParentDataBrowser_PositionChanged;
+            }
             _parentDataBrowser = browser;
             if (_parentDataBrowser.Collection == null)
             {
