@@ -88,6 +88,7 @@ namespace PMLibWinForms
 
         private void setParfumService(ParfumService value)
         {
+            this._wordsCollection.SelectionChanged -= this._wordsCollection_SelectionChanged;
             _aromatsList.Clear();
             _brandsList.Clear();
 
@@ -247,6 +248,8 @@ namespace PMLibWinForms
         {
             // The grid is read-only, so a tick is toggled only by changing the ID set that
             // CellValueNeeded reads.
+            if (e.RowIndex < 0)
+                return;
             if (e.ColumnIndex == 0)
             {
                 //select/deselect
