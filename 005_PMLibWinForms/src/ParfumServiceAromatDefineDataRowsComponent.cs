@@ -207,6 +207,12 @@ namespace PMLibWinForms
 		{
 			if (AppManager != null)
 			{
+				GingerContext context = new();
+				context.Add("ConfigID", ConfigID);
+				if (AppManager.VisualComponentsManager.FindVisualElement(typeof(ParfumServiceOfferWizard), VisualElementLocation.ToolDocumentsView, context) is ParfumServiceOfferWizard wizardOfferRow)
+				{
+					wizardOfferRow.OnModelApply -= new System.EventHandler(WizardOfferRow_OnModelApply);
+				}
 				AppManager = null;
 			}
 		}
