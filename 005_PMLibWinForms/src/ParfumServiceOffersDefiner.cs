@@ -193,8 +193,9 @@ namespace PMLibWinForms
 
         /// <summary>
         /// Rebuilds _rowsList from rows, then re-sorts and refreshes the grid. The two toggles are
-        /// exclusive in the UI, so at most one check runs per row. A row with no ident passes both
-        /// checks, because null?.IsComplete() == true and null?.IsEdited() == false are both false.
+        /// exclusive in the UI, so at most one check runs per row. A row with no ident passes the
+        /// not-completed check, because null?.IsComplete() == true is false, and is skipped by the
+        /// edited check, because null?.IsEdited() != true is true.
         /// </summary>
         private void fillOfferList(IEnumerable<IOfferRow> rows)
         {
@@ -212,7 +213,7 @@ namespace PMLibWinForms
                     }
                     if (this.EditedOnly)
                     {
-                        if (this.getLocalIdent(row)?.IsEdited() == false)
+                        if (this.getLocalIdent(row)?.IsEdited() != true)
                         {
                             continue;
                         }
