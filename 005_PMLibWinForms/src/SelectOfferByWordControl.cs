@@ -74,6 +74,7 @@ namespace PMLibWinForms
     /// </summary>
     private bool _checkPreview;
     private bool _disableDialogEvents;
+    private System.Drawing.Font _boldFont;
 
     private IContainer components;
     private Panel panel1;
@@ -261,7 +262,7 @@ namespace PMLibWinForms
       listView1.Columns.Add("Прайс");
       listView1.Columns.Add("Поставщик");
       listView1.Columns.Add("Дата");
-      // Only an OfferServiceDB, or a type derived from it, is used for the key-word check. So only
+      // Only for an OfferServiceDB, or a type derived from it, is the key-word check optional. So only
       // then is the toggle user-controlled and restored from settings; for other services it is
       // shown checked and locked.
       if (ReflectionUtils.IsTypeOrSubClass(_service.GetType(), typeof(OfferServiceDB)))
@@ -360,7 +361,7 @@ namespace PMLibWinForms
     private void ViewWordInfoSetGridResult()
     {
       // если активно уже есть состояние  просмтра правил результата в таблице, то простое не сделать его повторно
-      if (!splitContainer1.Panel1Collapsed && pnlControlHoler.Controls.Count == 1 && pnlControlHoler.Controls[0] is WordInfoSetGridControl && ((WordInfoSetGridControl)pnlControlHoler.Controls[0]).WordInfos.Equals(_resultRowWordInfoCollection))
+      if (!splitContainer1.Panel2Collapsed && pnlControlHoler.Controls.Count == 1 && pnlControlHoler.Controls[0] is WordInfoSetGridControl && ((WordInfoSetGridControl)pnlControlHoler.Controls[0]).WordInfos.Equals(_resultRowWordInfoCollection))
         return;
       WordInfoSetGridControl g = new WordInfoSetGridControl();
       g.ResetWordInfoColumns(true);
@@ -576,7 +577,7 @@ namespace PMLibWinForms
           // Walking backwards keeps RemoveAt from shifting rows not yet visited.
           for (int i = _list.Count - 1; i >= 0; i--)
           {
-            if (((OfferServiceDB)Service).HasOuterRequiedLexem(_list[i], _wordInfoCollection))
+            if (((OfferServiceBase)Service).HasOuterRequiedLexem(_list[i], _wordInfoCollection))
             {
               _list.RemoveAt(i);
             }
@@ -735,7 +736,11 @@ namespace PMLibWinForms
       {
         if (_selectedPartnersIDList.Contains(_list[e.ItemIndex].Document.GetPartnerID()))
         {
-          e.Item.Font = new System.Drawing.Font(listView1.Font, System.Drawing.FontStyle.Bold);
+          if (_boldFont == null)
+          {
+            _boldFont = new System.Drawing.Font(listView1.Font, System.Drawing.FontStyle.Bold);
+          }
+          e.Item.Font = _boldFont;
         }
       }
     }
@@ -1061,6 +1066,11 @@ namespace PMLibWinForms
       if (disposing && components != null)
       {
         components.Dispose();
+      }
+      if (disposing && _boldFont != null)
+      {
+        _boldFont.Dispose();
+        _boldFont = null;
       }
       base.Dispose(disposing);
     }
