@@ -112,8 +112,14 @@ namespace PMLibWinForms
             }
             writerComponent.ExecuteContext.Join((this.Document as IDataSingleController).ValuesController.GetContext(), true);
             AppManager.WaitBegin("Запись новых данных...");
-            writerComponent.Export(this.List as SelfOfferRowList);
-            AppManager.WaitEnd();
+            try
+            {
+                writerComponent.Export(this.List as SelfOfferRowList);
+            }
+            finally
+            {
+                AppManager.WaitEnd();
+            }
             // перечитываем все для очистки удаленных
             this.Document.Reload();
         }
