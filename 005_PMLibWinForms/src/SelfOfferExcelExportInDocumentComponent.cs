@@ -11,6 +11,7 @@ namespace PMLibWinForms
     public class SelfOfferExcelExportInDocumentComponent : SelfOfferExcelExportComponent, IGingerDocumentExecutableComponent
     {
         GingerContext _executeContext = new GingerContext();
+        bool _fileSaved = false;
 
         /// <summary>
         /// Сохранить данные согласно выбранному конфигурацией в выгрузку
@@ -30,6 +31,7 @@ namespace PMLibWinForms
             DataUtils.EmptyDataTable(dt);
 
             dt.Dispose();
+            _fileSaved = res;
             return res;
         }
 
@@ -66,8 +68,9 @@ namespace PMLibWinForms
         public void Execute()
         {
             ExecuteResult = false;
+            _fileSaved = false;
             this.Create();
-            ExecuteResult = true;
+            ExecuteResult = _fileSaved;
         }
 
         public void SetDocument(IGingerDocument value)
