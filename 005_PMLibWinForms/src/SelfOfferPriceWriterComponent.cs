@@ -65,8 +65,14 @@ namespace PMLibWinForms
                 if (component == null)
                     return false;
                 AppManager.WaitBegin("Выполняется " + component.GetDisplayName());
-                component.Execute();
-                AppManager.WaitEnd();
+                try
+                {
+                    component.Execute();
+                }
+                finally
+                {
+                    AppManager.WaitEnd();
+                }
                 return component.ExecuteResult;
             }
             return true;
