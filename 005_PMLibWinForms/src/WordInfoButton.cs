@@ -10,12 +10,14 @@ namespace PMLibWinForms {
     public class WordInfoButton : Button, IWordInfoControl {
 
         private Font _defaultFont;
+        private Font _styledFont;
 
         private WordInfo _info;
         private WordInfoStyler _styler;
         private void SetWordInfo(WordInfo value)
         {
-            _defaultFont = Font;
+            if (_defaultFont == null)
+                _defaultFont = Font;
             _info = value;
             if (_info == null) {
                 Text = string.Empty;
@@ -62,15 +64,20 @@ namespace PMLibWinForms {
 
             Text = txtContainer;
 
+            Font oldStyledFont = _styledFont;
             if (Info.OutputWords.Count > 1) {
-                Font = new Font(_defaultFont, GetFontStyle(_styler.ItalicManualInput));
+                _styledFont = new Font(_defaultFont, GetFontStyle(_styler.ItalicManualInput));
+                Font = _styledFont;
             }
             else if (Info.State == WordInfoState.Optional) {
-                Font = new Font(_defaultFont, FontStyle.Italic);
+                _styledFont = new Font(_defaultFont, FontStyle.Italic);
+                Font = _styledFont;
             }
             else {
+                _styledFont = null;
                 Font = _defaultFont;
             }
+            oldStyledFont?.Dispose();
 
             if (_info.Selected) {
                 if (_info.Excepted) {
@@ -109,6 +116,8 @@ namespace PMLibWinForms {
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
+            if (Info == null)
+                return;
             Info.SetSelectedWithEvent(!Info.Selected);
             ResetInfo();
         }
