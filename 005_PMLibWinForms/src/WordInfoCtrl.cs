@@ -151,7 +151,11 @@ namespace PMLibWinForms
         private void pnlCheckBox_Click(object sender, EventArgs e)
         {
             // The selection is flipped before it is read below, so the border and the repainted
-            // glyph show the new state. Info must be non-null here.
+            // glyph show the new state. With no word, the click is ignored.
+            if (Info == null)
+            {
+                return;
+            }
             Info.SetSelectedWithEvent(!Info.Selected);
             
             pnlCheckBox.Invalidate();
@@ -235,9 +239,9 @@ namespace PMLibWinForms
         private void PnlCheckBox_Paint(object sender, PaintEventArgs e)
         {
             var glyphSize = CheckBoxRenderer.GetGlyphSize(e.Graphics, CheckBoxState.UncheckedNormal);
-            // This centres the glyph in the clip rectangle. For the 25x26 panel and a 13-pixel
+            // This centres the glyph in the panel. For the 25x26 panel and a 13-pixel
             // glyph, that gives (6,7).
-            Point p = new Point(e.ClipRectangle.Width / 2 - glyphSize.Width / 2, e.ClipRectangle.Height / 2 - glyphSize.Height / 2);
+            Point p = new Point(pnlCheckBox.ClientSize.Width / 2 - glyphSize.Width / 2, pnlCheckBox.ClientSize.Height / 2 - glyphSize.Height / 2);
             CheckBoxRenderer.DrawCheckBox(e.Graphics, p, GetCheckBoxState());
         }
 
