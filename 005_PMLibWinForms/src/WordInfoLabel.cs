@@ -13,6 +13,8 @@ namespace PMLibWinForms
 
         private Font _defaultFont;
 
+        private Font _boldFont;
+
         private void SetWordInfo(WordInfo info)
         {
             if (this._defaultFont == null)
@@ -23,6 +25,7 @@ namespace PMLibWinForms
             if (this._info == null)
             {
                 Text = string.Empty;
+                BorderStyle = BorderStyle.None;
             }
             else
             {
@@ -56,7 +59,11 @@ namespace PMLibWinForms
             }
             if (this.Info.OutputWords.Count > 1)
             {
-                Font = new Font(this._defaultFont, FontStyle.Bold);
+                if (this._boldFont == null)
+                {
+                    this._boldFont = new Font(this._defaultFont, FontStyle.Bold);
+                }
+                Font = this._boldFont;
             }
             else
             {
