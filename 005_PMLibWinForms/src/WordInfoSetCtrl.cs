@@ -180,8 +180,8 @@ namespace PMLibWinForms
                 // Compares by reference equality of the control unless Equals is overridden.
                 if (flowLayoutPanel1.Controls[i].Equals(ctrl))
                 {
-                    // Clears the tooltips of every remaining label too, not only the removed one.
-                    toolTip1.RemoveAll();
+                    // Clears the tooltip of the removed control only.
+                    toolTip1.SetToolTip(flowLayoutPanel1.Controls[i], null);
 
                     // The info is read before Dispose so the event can still carry it.
                     WordInfo info = ctrl.Info;
