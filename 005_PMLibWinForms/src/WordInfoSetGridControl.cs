@@ -24,7 +24,10 @@ namespace PMLibWinForms
             }
             _collection = collection;
             if (_collection == null)
+            {
+                ResetList();
                 return;
+            }
 
             _collection.CollectionChanged += WodInfoCollection_CollectionChanged;
             _collection.ContentChanged += WordInfoCollection_ContentChanged;
@@ -91,6 +94,7 @@ namespace PMLibWinForms
             }
 
             RowCount = _collection.Count;
+            Invalidate();
         }
 
         public event EventHandler<WordInfoEventArgs> EditWordInfo;
