@@ -23,6 +23,8 @@ namespace PMLibWinForms
 
         void DrawText(Graphics g, Rectangle parentRect)
         {           
+            if (_info == null)
+                return;
             SizeF sz = g.MeasureString(_info.InputWord, this.Font);
             var rz = parentRect;
             rz.X += this.Margin.Left;
@@ -39,7 +41,7 @@ namespace PMLibWinForms
 
         protected override PushButtonState GetState()
         {
-            if (_info.Selected)
+            if (_info != null && _info.Selected)
                 return PushButtonState.Pressed;
            
             return base.GetState();
@@ -89,8 +91,8 @@ namespace PMLibWinForms
             base.OnPaint(e);
             PushButtonState state = GetState();
 
-            ButtonRenderer.DrawButton(e.Graphics, e.ClipRectangle, false, state);
-            DrawText(e.Graphics, e.ClipRectangle);
+            ButtonRenderer.DrawButton(e.Graphics, this.ClientRectangle, false, state);
+            DrawText(e.Graphics, this.ClientRectangle);
         }
 
         public DialogResult DialogResult { get; set; }
