@@ -290,7 +290,12 @@ namespace RaltaTec.Models
         {
             var item = Find(id);
             if (item != null)
+            {
+                foreach (var key in new List<string>(_namesIndex.Keys))
+                    if (_namesIndex[key] == item)
+                        _namesIndex.Remove(key);
                 AddToExtended(item);
+            }
         }
 
         public string[] GetTestingLexems(string inputName)
@@ -442,7 +447,12 @@ namespace RaltaTec.Models
         {
             var item = Find(id);
             if (item != null)
+            {
+                foreach (var key in new List<string>(_namesDict.Keys))
+                    if (_namesDict[key] == item)
+                        _namesDict.Remove(key);
                 AddToExtended(item);
+            }
         }
 
         public string[] GetTestingLexems(string inputName)

@@ -73,6 +73,9 @@ namespace RaltaTec.Models
             FlankerPM item = base.Find(id);
             if (item != null)
             {
+                foreach (string key in new List<string>(_namesDict.Keys))
+                    if (_namesDict[key] == item)
+                        _namesDict.Remove(key);
                 AddToExtended(item);
             }
         }
