@@ -344,5 +344,20 @@ namespace RaltaTec.Tests
             Assert.True(parfum.ResetZenlaToLine(chance));
             Assert.Empty(chance.exceptions);
         }
+
+        [Fact]
+        public void RestoreLocal_ArchiveOfOneDatabase_ReportsSuccess()
+        {
+            GingerAppManager app = Start(Connector + Component(30, "MobilePMBackupComponent", "DataConnectorID", "5", "ServicePM", "7"));
+            string file = Assert.IsType<DataConnectorFile.DataConnectorLite>(app.GetDataConnector(5)).GetFileNameDB();
+            string dir = Directory.CreateDirectory(Path.Combine(app.HomePath, "copy")).FullName;
+            File.Copy(file, Path.Combine(dir, "data.db"));
+            string local = Path.Combine(app.HomePath, "local.zip");
+            System.IO.Compression.ZipFile.CreateFromDirectory(dir, local);
+            TestApp.ConfirmingUi.Files.Enqueue(local);
+            MobilePMBackupComponent backup = Assert.IsType<MobilePMBackupComponent>(app.CreateComponent(30));
+            backup.RestoreLocal();
+            Assert.True(backup.ExecuteResult, string.Join("; ", _messages));
+        }
     }
 }
