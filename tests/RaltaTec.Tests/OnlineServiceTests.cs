@@ -359,5 +359,15 @@ namespace RaltaTec.Tests
             backup.RestoreLocal();
             Assert.True(backup.ExecuteResult, string.Join("; ", _messages));
         }
+
+        [Fact]
+        public void Upload_ServerUnreachable_EndsWithErrorStatus()
+        {
+            string file = Path.Combine(Directory.CreateDirectory(TestApp.NewHome()).FullName, "export.sqlite");
+            File.WriteAllText(file, "db");
+            MobilePMSender sender = new MobilePMSender { Account = new MobilePMAccount("demo", "demo123", "http://127.0.0.1:1"), OutputFileName = file };
+            sender.Upload();
+            Assert.Equal(StatusClient.Error, sender.GetStatus());
+        }
     }
 }
