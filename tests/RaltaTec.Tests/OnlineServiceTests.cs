@@ -369,5 +369,22 @@ namespace RaltaTec.Tests
             sender.Upload();
             Assert.Equal(StatusClient.Error, sender.GetStatus());
         }
+
+        [Fact]
+        public void Catalogue_PackSynonymDeleted_NoLongerFindsThePack()
+        {
+            GingerAppManager app = Start("<ConfigDataListController><ID>63</ID><DisplayName>PackPMCollection</DisplayName><ComponentTypeName>RaltaTec.Models.PackPMCollection, RaltaTec</ComponentTypeName><ComponentProperties>"
+                + TestApp.Props("ParfumServiceID", "9") + "</ComponentProperties></ConfigDataListController><ConfigService><ID>9</ID><DisplayName>Парфюмерия</DisplayName><ServiceTypeName>RaltaTec.ParfumService, RaltaTec</ServiceTypeName><ServiceProperties>"
+                + TestApp.Props("PacksPMDataListID", "63") + "</ServiceProperties></ConfigService>");
+            ParfumService parfum = Assert.IsType<ParfumService>(app.GetService(9));
+            parfum.RestartPacks();
+            Models.PackPM tester = parfum.PacksPM.Find(1);
+            Assert.True(parfum.AppendSynonim(tester, "пробник"));
+            Assert.True(parfum.ResetZenlaToPack(tester));
+            Assert.Same(tester, parfum.PacksPM.IndexNames["пробник"]);
+            Assert.True(parfum.DeleteSynonim(tester, "пробник"));
+            Assert.True(parfum.ResetZenlaToPack(tester));
+            Assert.False(parfum.PacksPM.IndexNames.ContainsKey("пробник"));
+        }
     }
 }
