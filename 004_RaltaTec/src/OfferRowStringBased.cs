@@ -37,7 +37,7 @@ namespace RaltaTec
             }
         }
 
-        private static string[] SplitRow(string sourceRow)
+        internal static string[] SplitRow(string sourceRow, char separator = ';')
         {
             List<string> result = new List<string>();
             bool inQuotes = false;
@@ -48,7 +48,7 @@ namespace RaltaTec
                 {
                     inQuotes = !inQuotes;
                 }
-                else if (sourceRow[i] == ';' && !inQuotes)
+                else if (sourceRow[i] == separator && !inQuotes)
                 {
                     result.Add(sourceRow.Substring(start, i - start));
                     start = i + 1;

@@ -167,7 +167,7 @@ namespace RaltaTec
 
         public static void AddStringToTable(DataTable tbl, string sourceRow, char[] separator)
         {
-            string[] cells = sourceRow.Split(separator);
+            string[] cells = OfferRowStringBased.SplitRow(sourceRow, separator[0]);
             for (int i = 0; i < cells.Length; i++)
             {
                 if (cells[i].StartsWith("\""))
