@@ -216,5 +216,17 @@ namespace RaltaTec.Tests
             Assert.Equal(new[] { "True chanel chance edt 100ml _chanel_chance_edt_100_ml_ 5400.5", "True dior sauvage edp 60 ml _dior_sauvage_edp_60_ml_ 4200", "True gucci bloom edp 30ml _gucci_bloom_edp_30_ml_ 3100" }, rows);
             }
         }
+
+        // A CSV field in quotes keeps its semicolon; a lone inch mark inside a plain field does not open quotes.
+        [Fact]
+        public void ImportPriceList_CsvQuotedFieldWithSemicolon_KeepsColumns()
+        {
+            string home = TestApp.NewHome();
+            OfferService svc = Start(home);
+            string csv = Path.Combine(home, "supplier3.csv");
+            File.WriteAllText(csv, "Код;Товар;Цена\r\nB-8;\"Духи Клима; 50 мл\";990\r\nB-9;Зеркало 12\" круглое;450\r\n", System.Text.Encoding.GetEncoding(1251));
+            IOfferDocument csvDoc = ImportNew(svc, csv);
+            Assert.Equal(new[] { "Духи Клима; 50 мл 990", "Зеркало 12\" круглое 450" }, csvDoc.Rows.Select(r => r.NativeName + " " + r.NativePrice));
+        }
     }
 }
