@@ -447,5 +447,25 @@ namespace RaltaTec.Tests
             Assert.Equal(new[] { "1 1;2" }, Rows(app, "SELECT SelfOfferID, SelectedPartners FROM Requests"));
             Assert.Equal(new[] { "3", "2", "" }, Rows(app, "SELECT OfferRowID FROM RequestItems ORDER BY RowID"));
         }
+
+        [Fact]
+        public void DBLight_UpdateFromStoredSource_KeepsSource()
+        {
+            string home = TestApp.NewHome();
+            GingerAppManager app = Start(Service(OfferServiceDBTests.Config, "OfferServiceDBLight", "PostRowsComponentID", "90", "SourceManagerComponentID", "91")
+                + "<ConfigGingerComponent><ID>90</ID><DisplayName>Запись строк</DisplayName><ComponentTypeName>GingerCore.UpsetFromDataTableComponent, GingerCore</ComponentTypeName><ComponentProperties>"
+                + TestApp.Props("InsertCommandID", "92", "UpdateCommandID", "93", "CheckExistanceCommandID", "94", "KeyValueField", "RowID") + "</ComponentProperties></ConfigGingerComponent>"
+                + Command(92, 4, "INSERT INTO OfferRows (DocID, NativeID, NativeName, NativePrice, SourceTableIndex, SourceRowIndex) VALUES (@DocID, @NativeID, @NativeName, @NativePrice, @SourceTableIndex, @SourceRowIndex)",
+                    "DocID:Int32", "NativeID:String", "NativeName:String", "NativePrice:Decimal", "SourceTableIndex:Int32", "SourceRowIndex:Int32")
+                + Command(93, 4, "UPDATE OfferRows SET NativeName = @NativeName, NativePrice = @NativePrice WHERE RowID = @RowID", "RowID:Int32", "NativeName:String", "NativePrice:Decimal")
+                + Command(94, 7, "SELECT IFNULL((SELECT RowID FROM OfferRows WHERE DocID = @DocID AND NativeID = @NativeID), 0)", "DocID:Int32", "NativeID:String")
+                + Component(91, "OfferSourceManagerFile", "SourcePath", "Sources"), home);
+            OfferServiceDBLight svc = (OfferServiceDBLight)app.GetService(7);
+            IOfferDocument doc = Import(svc);
+            // the list is loaded again from its file in the folder
+            string stored = Path.Combine(home, "Sources", doc.DocumentID + ".xls");
+            Assert.True(svc.UpdateDocumentFromFile(doc, stored), app.GetLogString());
+            Assert.Equal(File.ReadAllBytes(Path.Combine(home, "supplier.xls")), File.ReadAllBytes(stored));
+        }
     }
 }
