@@ -105,76 +105,83 @@ namespace RaltaTec
             string cmdLexOfferFormat = "INSERT INTO LexemOfferRelations (LexemID, OfferRowID, LexemPosition) VALUES ({0}, {1}, {2})";
             if (AppManager.ADOGetConnection(DataConnectorID, out IDbConnection connection, true))
             {
-                AppManager.WaitBegin("Удаление существующих индексов");
-                if (AppManager.ExecuteCommand(DeleteAllIndexCommandID, ExecuteContext, connection))
+                IDbTransaction transLex = null;
+                try
                 {
-                    LoadLexems(connection);
-                    IDataConnector dataConnector = AppManager.GetDataConnector(DataConnectorID);
-                    AppManager.WaitUpdate("Индексирование");
-                    int count = 0;
-                    List<LexemOfferRelation> relations = new List<LexemOfferRelation>(_rowLIst.Count * 12);
-                    for (int i = 0; i < _rowLIst.Count; i++)
+                    AppManager.WaitBegin("Удаление существующих индексов");
+                    if (AppManager.ExecuteCommand(DeleteAllIndexCommandID, ExecuteContext, connection))
                     {
-                        AppendRowToIndexList(_rowLIst[i].OfferRowID, _rowLIst[i].NativeName, relations, connection);
-                        count++;
-                        if (count == 100)
+                        LoadLexems(connection);
+                        IDataConnector dataConnector = AppManager.GetDataConnector(DataConnectorID);
+                        AppManager.WaitUpdate("Индексирование");
+                        int count = 0;
+                        List<LexemOfferRelation> relations = new List<LexemOfferRelation>(_rowLIst.Count * 12);
+                        for (int i = 0; i < _rowLIst.Count; i++)
                         {
-                            count = 0;
-                            AppManager.WaitUpdate($"Обработано {i + 1} из {_rowLIst.Count}");
-                        }
-                    }
-
-                    count = 0;
-                    int lexemCount = 0;
-                    AppManager.WaitUpdate("Запись данных");
-                    IDbTransaction transLex = connection.BeginTransaction();
-                    foreach (string key in LexemDictionary.Keys)
-                    {
-                        if (LexemDictionary[key].IsNew)
-                        {
-                            GingerContext context = new GingerContext();
-                            context.Add(FieldLexemID, LexemDictionary[key].LexemID);
-                            context.Add(FieldLexemValue, key);
-
-                            if (!AppManager.ExecuteCommand(AppendLexemCommandID, context, connection))
+                            AppendRowToIndexList(_rowLIst[i].OfferRowID, _rowLIst[i].NativeName, relations, connection);
+                            count++;
+                            if (count == 100)
                             {
-                                RemoveRelationFromCache(LexemDictionary[key].LexemID, relations);
-                                AppManager.SendMessage($"Не удалось записать лексему '{key}'.", GetDisplayName());
+                                count = 0;
+                                AppManager.WaitUpdate($"Обработано {i + 1} из {_rowLIst.Count}");
                             }
-                            else
+                        }
+
+                        count = 0;
+                        int lexemCount = 0;
+                        AppManager.WaitUpdate("Запись данных");
+                        transLex = connection.BeginTransaction();
+                        foreach (string key in LexemDictionary.Keys)
+                        {
+                            if (LexemDictionary[key].IsNew)
                             {
-                                count++;
-                                lexemCount++;
-                                if (count == 100)
+                                GingerContext context = new GingerContext();
+                                context.Add(FieldLexemID, LexemDictionary[key].LexemID);
+                                context.Add(FieldLexemValue, key);
+
+                                if (!AppManager.ExecuteCommand(AppendLexemCommandID, context, connection))
                                 {
-                                    count = 0;
-                                    AppManager.WaitUpdate($"Добавлено лексем {lexemCount}");
+                                    RemoveRelationFromCache(LexemDictionary[key].LexemID, relations);
+                                    AppManager.SendMessage($"Не удалось записать лексему '{key}'.", GetDisplayName());
+                                }
+                                else
+                                {
+                                    count++;
+                                    lexemCount++;
+                                    if (count == 100)
+                                    {
+                                        count = 0;
+                                        AppManager.WaitUpdate($"Добавлено лексем {lexemCount}");
+                                    }
                                 }
                             }
                         }
-                    }
 
-                    count = 0;
-                    lexemCount = 0;
-                    foreach (LexemOfferRelation relation in relations)
-                    {
-                        dataConnector.ExecuteSQLText(string.Format(cmdLexOfferFormat, relation.LexemID, relation.OfferRowID, relation.OrderPosition), connection);
-                        count++;
-                        lexemCount++;
-                        if (count == 100)
+                        count = 0;
+                        lexemCount = 0;
+                        foreach (LexemOfferRelation relation in relations)
                         {
-                            count = 0;
-                            AppManager.WaitUpdate($"Записано связей {lexemCount} из {relations.Count}");
+                            dataConnector.ExecuteSQLText(string.Format(cmdLexOfferFormat, relation.LexemID, relation.OfferRowID, relation.OrderPosition), connection);
+                            count++;
+                            lexemCount++;
+                            if (count == 100)
+                            {
+                                count = 0;
+                                AppManager.WaitUpdate($"Записано связей {lexemCount} из {relations.Count}");
+                            }
                         }
+                        transLex.Commit();
+                        ExecuteResult = true;
                     }
-                    transLex.Commit();
-                    transLex.Dispose();
-                    AppManager.WaitEnd();
-                    ExecuteResult = true;
                 }
-                connection.Close();
-                connection.Dispose();
+                finally
+                {
+                    transLex?.Dispose();
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
+            AppManager.WaitEnd();
         }
 
         /// <summary>
