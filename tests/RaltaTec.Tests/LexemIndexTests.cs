@@ -51,5 +51,37 @@ namespace RaltaTec.Tests
             Assert.Equal(new[] { "5 CHANEL", "6 CHANCE", "7 EDT", "8 ALLURE", "9 EDP" }, lexems.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
             Assert.Equal(new[] { "5 1 0", "6 1 1", "7 1 2", "5 2 0", "8 2 1", "9 2 2" }, relations.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
         }
+
+        [Fact]
+        public void TotalIndexator_FailedRelationWriteReleasesDatabaseForNextRun()
+        {
+            string config = Database
+                + Table(3, "OfferRows", "CREATE TABLE OfferRows (OfferRowID INTEGER PRIMARY KEY, NativeName TEXT); INSERT INTO OfferRows VALUES (1, 'Chanel Chanel EDT')")
+                + Table(4, "Lexems", "CREATE TABLE Lexems (LexemID INTEGER PRIMARY KEY, Lexem TEXT)")
+                + Table(5, "LexemOfferRelations", "CREATE TABLE LexemOfferRelations (LexemID INT, OfferRowID INT, LexemPosition INT, UNIQUE (LexemID, OfferRowID))")
+                + Command(70, 0, "SELECT OfferRowID, NativeName FROM OfferRows")
+                + Command(71, 3, "DELETE FROM LexemOfferRelations")
+                + Command(72, 1, "INSERT INTO Lexems (LexemID, Lexem) VALUES (@LexemID, @Lexem)", "LexemID:Int32", "Lexem:String")
+                + "<ConfigGingerComponent><ID>80</ID><DisplayName>Индексирование</DisplayName><ComponentTypeName>RaltaTec.TotalLexemOfferIndexatorDB, RaltaTec</ComponentTypeName><ComponentProperties>"
+                + TestApp.Props("DataConnectorID", "1", "SelectOffersCommandID", "70", "DeleteAllIndexCommandID", "71", "AppendLexemCommandID", "72")
+                + "</ComponentProperties></ConfigGingerComponent>";
+            GingerAppManager app = TestApp.Load(TestApp.NewHome(), config);
+            Assert.True(app.CheckDataConnectors(), app.GetLogString());
+
+            // The repeated word breaks the unique relation: the run fails, its writes are rolled back and the database is free.
+            Assert.ThrowsAny<System.Exception>(() => ((TotalLexemOfferIndexatorDB)app.CreateComponent(80)).Execute());
+            Assert.True(app.ADOGetConnection(1, out IDbConnection connection), app.GetLogString());
+            using (connection)
+            {
+                app.GetDataConnector(1).ExecuteSQLText("UPDATE OfferRows SET NativeName = 'Chanel EDT'", connection);
+            }
+            TotalLexemOfferIndexatorDB indexator = Assert.IsType<TotalLexemOfferIndexatorDB>(app.CreateComponent(80));
+            indexator.Execute();
+            Assert.True(indexator.ExecuteResult, app.GetLogString());
+
+            DataTable lexems = new DataTable();
+            app.GetDataConnector(1).FillTable(lexems, "SELECT LexemID, Lexem FROM Lexems ORDER BY LexemID");
+            Assert.Equal(new[] { "1 CHANEL", "2 EDT" }, lexems.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
+        }
     }
 }
