@@ -46,6 +46,7 @@ namespace RaltaTec.ZenlaToCore
             if (this.Table == null) return;
             for (int i = 0; i < Table.Rows.Count; i++)
             {
+                if (Table.Rows[i].RowState == DataRowState.Deleted) continue;
                 addRowToDict(Table.Rows[i]);
             }
         }
@@ -340,6 +341,7 @@ namespace RaltaTec.ZenlaToCore
             List<string> list = new List<string>(Table.Rows.Count);
             foreach (DataRow row in Table.Rows)
             {
+                if (row.RowState == DataRowState.Deleted) continue;
                 if (!ValueUtils.IsNullOrDBNull(row[COLUMN_SYNONIMS]))
                 {
                     string item;
