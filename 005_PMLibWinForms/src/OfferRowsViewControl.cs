@@ -564,10 +564,7 @@ namespace PMLibWinForms
                 IExporter exp = _document.Service.AppManager.GetFileExporters()[0];
                 if (_document.Service.ExportOrderSimple(_document, exp, sfd.FileName))
                 {
-                    System.Diagnostics.Process process = new System.Diagnostics.Process();
-                    process.StartInfo = new System.Diagnostics.ProcessStartInfo(sfd.FileName);
-                    process.StartInfo.UseShellExecute = true;
-                    process.Start();
+                    ShellUtils.OpenFile(sfd.FileName);
                 }
             }
             sfd.Dispose();
@@ -589,10 +586,7 @@ namespace PMLibWinForms
             }
             if (sfd.ShowDialog() == DialogResult.OK) {
                 if (_document.Service.ExportOrderNative(_document, exp, sfd.FileName)) {
-                    System.Diagnostics.Process process = new System.Diagnostics.Process();
-                    process.StartInfo = new System.Diagnostics.ProcessStartInfo(sfd.FileName);
-                    process.StartInfo.UseShellExecute = true;
-                    process.Start();
+                    ShellUtils.OpenFile(sfd.FileName);
                 }
             }
             sfd.Dispose();

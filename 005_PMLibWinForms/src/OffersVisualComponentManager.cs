@@ -482,12 +482,10 @@ namespace PMLibWinForms
             {
                 if (Service.ExportOfferRows(Service.GetAllActiveOffers(), exporter, "Предложение", dlg.FileName))
                 {
-                    Process fileopener = new Process();
-                    fileopener.StartInfo = new ProcessStartInfo(dlg.FileName);
-                    fileopener.StartInfo.UseShellExecute = true;
-                    fileopener.Start();
+                    ShellUtils.OpenFile(dlg.FileName);
                 }
             }
+            dlg.Dispose();
         }
 
         private void BtnShowMail_Click(object sender, EventArgs e)
