@@ -366,5 +366,29 @@ namespace PMLibWinForms.Tests
                 Assert.Equal(4L, Convert.ToInt64(picked.Rows[0][0]));
             }
         }
+
+        // The selector run with no row-ID parameter name configured passes the offer code as RowID.
+        [Fact]
+        public void OfferSelectByContext_NoRowIDName_PassesRowID()
+        {
+            OfferServiceDB svc = StartDb(out GingerMainForm form, Item("ConfigGingerComponent", 54, "PMLibWinForms.OfferSelectByContextComponent", "OfferServiceID", "7", "FieldNameWithSearchName", "Name", "OnSelectCommandExecuteCommandID", "104")
+                + "<ConfigMenuItem><ID>55</ID><DisplayName>Подобрать предложение</DisplayName><OwnerCategory>0</OwnerCategory><Action>2</Action><ComponentID>54</ComponentID></ConfigMenuItem>"
+                + "<ConfigTableCheck><ID>56</ID><DataConnectorID>1</DataConnectorID><TableName>Requests</TableName><CreateScript>CREATE TABLE Requests (ID INT, Name TEXT, OfferRowID INT); INSERT INTO Requests VALUES (1, 'Gucci Bloom', NULL)</CreateScript></ConfigTableCheck>"
+                + Cmd(104, 2, "UPDATE Requests SET OfferRowID = @RowID WHERE ID = @ID", "RowID:Int32", "ID:Int32"));
+            using (form)
+            {
+                GingerContext request = new GingerContext("ID", 1);
+                request.Add("Name", "Gucci Bloom");
+                Modal<Form>(() => svc.AppManager.ConfigMenuExec(svc.AppManager.ConfigManager.MenuItems.Find(55), request), dlg =>
+                {
+                    Word(dlg, "bloom");
+                    All(dlg).OfType<ListView>().Single().SelectedIndices.Add(0);
+                    All(dlg).OfType<Button>().Single(b => b.Text == "Выбрать").PerformClick();
+                });
+                System.Data.DataTable picked = new System.Data.DataTable();
+                svc.AppManager.GetDataConnector(1).FillTable(picked, "SELECT OfferRowID FROM Requests WHERE ID = 1");
+                Assert.Equal(4L, Convert.ToInt64(picked.Rows[0][0]));
+            }
+        }
     }
 }
