@@ -156,5 +156,24 @@ namespace PMLibWinForms.Tests
                 Assert.Contains(All(auto).OfType<OfferSearchResultGridControl>().Single().ResultList, r => r.NativeID == "A-1");
             }
         }
+
+        // The selector by words over this service: its check of the result by key words, always on for a service
+        // other than the database one, runs, and the row of the pressed word is listed.
+        [Fact]
+        public void SelectOfferByWord_ChecksResultOverFilePriceLists()
+        {
+            OfferService svc = Start(out GingerMainForm form, out IOfferDocument doc);
+            using (form)
+            using (Form window = new Form())
+            {
+                SelectOfferByWordControl select = new SelectOfferByWordControl { Service = svc, Dock = DockStyle.Fill };
+                window.Controls.Add(select);
+                window.Show();
+                select.SetSearchName("Dior Sauvage");
+                SelectionScreensTests.Word(select, "sauvage");
+                ListView list = All(select).OfType<ListView>().Single();
+                Assert.Equal(new[] { "Dior Sauvage EDP 60 ml" }, Enumerable.Range(0, list.VirtualListSize).Select(i => list.Items[i].Text));
+            }
+        }
     }
 }
