@@ -735,8 +735,8 @@ namespace PMLibWinForms
         }
 
         /// <summary>
-        /// Drops the service and manager references; the handlers read both without null checks, so
-        /// the control is not meant to be used after this.
+        /// Closes the wizard opened from this screen and drops the service and manager references; the
+        /// handlers read both without null checks, so the control is not meant to be used after this.
         /// </summary>
         public void Release()
         {
@@ -746,6 +746,12 @@ namespace PMLibWinForms
             }
             if (this.AppManager != null)
             {
+                GingerContext ctx = new GingerContext();
+                ctx.Add("ConfigID", this.ConfigID);
+                if (this.AppManager.VisualComponentsManager.FindVisualElement(typeof(ParfumServiceOfferWizard), VisualElementLocation.AsDialog, ctx) is ParfumServiceOfferWizard wizard)
+                {
+                    this.AppManager.VisualComponentsManager.Close(wizard);
+                }
                 this.AppManager = null;
             }
         }
