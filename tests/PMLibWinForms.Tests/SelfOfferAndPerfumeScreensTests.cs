@@ -497,5 +497,29 @@ namespace PMLibWinForms.Tests
                 Assert.Equal(new[] { "252 Gucci" }, SelfOfferAndPerfumeScreens.Query(app, "SELECT PMID, Name FROM PBrands"));
             }
         }
+
+        // The definer closed while its wizard is open closes the wizard too, so the definer opened again attaches Dior
+        // Sauvage to the Dior row through a wizard of its own.
+        [Fact]
+        public void Definer_ClosedWithWizardOpen_ReopenedAttachesLine()
+        {
+            GingerAppManager app = SelfOfferAndPerfumeScreens.Start(Perfume
+                + SelfOfferAndPerfumeScreens.Component(270, "PMLibWinForms.ParfumServiceOffersDefiner, PMLibWinForms") + SelfOfferAndPerfumeScreens.Menu(271, 3, 270),
+                _messages, out GingerMainForm form, _server.Adress);
+            using (form)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    app.ConfigMenuExec(app.ConfigManager.MenuItems.Find(271));
+                    ParfumServiceOffersDefiner definer = app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.main).OfType<ParfumServiceOffersDefiner>().Single();
+                    DataGridView grid = SelfOfferAndPerfumeScreens.Named<DataGridView>(definer, "gingerDataGridView1");
+                    SelfOfferAndPerfumeScreens.Click(grid, grid.Columns["colOfferNameSendWizard"].Index, Array.IndexOf(SelfOfferAndPerfumeScreens.Rows(grid, 2), "Dior Sauvage EDP 60 ml"));
+                    if (i == 0)
+                        app.VisualComponentsManager.Close(definer);
+                }
+                Match(app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.separate).OfType<ParfumServiceOfferWizard>().Single(), "Dior", "Sauvage");
+                Assert.Equal(new[] { "1" }, SelfOfferAndPerfumeScreens.Query(app, "SELECT AromatID FROM OfferRows WHERE RowID = 2"));
+            }
+        }
     }
 }
