@@ -33,8 +33,14 @@ namespace RaltaTec
                 return;
             }
             AppManager.WaitBegin("Подождите. Идет запись новых данных");
-            ExecuteResult = Export(doc.Rows);
-            AppManager.WaitEnd();
+            try
+            {
+                ExecuteResult = Export(doc.Rows);
+            }
+            finally
+            {
+                AppManager.WaitEnd();
+            }
             doc.Reload();
         }
         #endregion Interfaces
