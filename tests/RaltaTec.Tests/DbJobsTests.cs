@@ -467,5 +467,18 @@ namespace RaltaTec.Tests
             Assert.True(svc.UpdateDocumentFromFile(doc, stored), app.GetLogString());
             Assert.Equal(File.ReadAllBytes(Path.Combine(home, "supplier.xls")), File.ReadAllBytes(stored));
         }
+
+        [Fact]
+        public void OwnPriceList_LeavesOutTheProductsOfAnExcludedSupplier()
+        {
+            // supplier 1 selected, supplier 2 excluded: Chance (101), which supplier 2 also offers, is left out
+            GingerAppManager app = Start(Offers() + SelfOffer
+                .Replace("UseNativeName INT); INSERT INTO SelfOffers VALUES (1, '1;2', 1, 1)", "UseNativeName INT, Excluded TEXT); INSERT INTO SelfOffers VALUES (1, '1', 1, 1, '2')")
+                .Replace("&lt;/ContextUseNativeName&gt;", "&lt;/ContextUseNativeName&gt;&lt;ContextPartnersException&gt;Excluded&lt;/ContextPartnersException&gt;")
+                .Replace("117,118,119,126<", "117,118,119,126,127<").Replace("UseNativeName FROM SelfOffers WHERE", "UseNativeName, Excluded FROM SelfOffers WHERE")
+                + Field(127, "Excluded", 0, "String", "<DataFieldTypeName>GingerCore.DataFieldStringEntityIDCollection, GingerCore</DataFieldTypeName>"));
+            SelfOfferDocument doc = (SelfOfferDocument)app.GetDocument(115, 1L);
+            Assert.Equal(new[] { "102 6300" }, doc.Rows.Select(r => r.ProductID + " " + r.Price.ToString("0")));
+        }
     }
 }
