@@ -480,5 +480,20 @@ namespace RaltaTec.Tests
             SelfOfferDocument doc = (SelfOfferDocument)app.GetDocument(115, 1L);
             Assert.Equal(new[] { "102 6300" }, doc.Rows.Select(r => r.ProductID + " " + r.Price.ToString("0")));
         }
+
+        [Fact]
+        public void OwnPriceList_PriceCheckOfVolumes_WithUnrecognisedRows_FlagsTheDearerSmallerBottle()
+        {
+            // two unrecognised rows are included; of Kenzo Flower the 30 costs more than the 50
+            GingerAppManager app = Start(Offers().Replace("3100, 103)", "3100, 103), (5, 1, 'A-3', 'Kenzo Flower EDT 30', 3500, 104), (6, 2, 'B-3', 'Kenzo Flower EDT 50', 3300, 105), "
+                    + "(7, 1, 'A-4', 'Пробник', 100, NULL), (8, 2, 'B-4', 'Пакет', 10, NULL)")
+                + SelfOffer.Replace("UseNativeName INT); INSERT INTO SelfOffers VALUES (1, '1;2', 1, 1)", "UseNativeName INT, WithUnknown INT); INSERT INTO SelfOffers VALUES (1, '1;2', 1, 1, 1)")
+                .Replace("&lt;/ContextUseNativeName&gt;", "&lt;/ContextUseNativeName&gt;&lt;ContextIncludeNotDefined&gt;WithUnknown&lt;/ContextIncludeNotDefined&gt;")
+                .Replace("117,118,119,126<", "117,118,119,126,127<").Replace("UseNativeName FROM SelfOffers WHERE", "UseNativeName, WithUnknown FROM SelfOffers WHERE")
+                + Field(127, "WithUnknown", 4, "Boolean") + Component(128, "SelfOfferRowsPriceCheckerVolumes", "Volumes", "30;50"));
+            SelfOfferDocument doc = (SelfOfferDocument)app.GetDocument(115, 1L);
+            doc.Rows.RunPriceTests(new[] { (SelfOfferRowsPriceChecker)app.CreateComponent(128) });
+            Assert.Equal(new[] { "Kenzo Flower EDT 30" }, doc.Rows.SuspiciouseDictionary.Keys.Select(r => r.ProductName));
+        }
     }
 }
