@@ -74,18 +74,9 @@ namespace RaltaTec.Models
             var item = Find(id);
             if (item != null)
             {
-                var staleKeys = new List<string>();
-                foreach (var pair in _namesDict)
-                {
-                    if (ReferenceEquals(pair.Value, item))
-                    {
-                        staleKeys.Add(pair.Key);
-                    }
-                }
-                foreach (var key in staleKeys)
-                {
-                    _namesDict.Remove(key);
-                }
+                foreach (var key in new List<string>(_namesDict.Keys))
+                    if (_namesDict[key] == item)
+                        _namesDict.Remove(key);
                 AddToExtended(item);
             }
             
