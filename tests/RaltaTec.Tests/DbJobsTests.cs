@@ -341,11 +341,10 @@ namespace RaltaTec.Tests
             Assert.Equal(new[] { "1 2", "2 0" }, customers.OfferDocuments.Select(d => d.GetPartnerID() + " " + d.Rows.Count));
         }
 
-        [Fact]
-        public void DBLight_ImportUpsertsRowsByComponent_SourceKeptInFolder()
+        // The light database service: rows are written by an upsert component, the source files are kept in "Sources".
+        static GingerAppManager StartDBLight(string home)
         {
-            string home = TestApp.NewHome();
-            GingerAppManager app = Start(Service(OfferServiceDBTests.Config, "OfferServiceDBLight", "PostRowsComponentID", "90", "SourceManagerComponentID", "91")
+            return Start(Service(OfferServiceDBTests.Config, "OfferServiceDBLight", "PostRowsComponentID", "90", "SourceManagerComponentID", "91")
                 + "<ConfigGingerComponent><ID>90</ID><DisplayName>Запись строк</DisplayName><ComponentTypeName>GingerCore.UpsetFromDataTableComponent, GingerCore</ComponentTypeName><ComponentProperties>"
                 + TestApp.Props("InsertCommandID", "92", "UpdateCommandID", "93", "CheckExistanceCommandID", "94", "KeyValueField", "RowID") + "</ComponentProperties></ConfigGingerComponent>"
                 + Command(92, 4, "INSERT INTO OfferRows (DocID, NativeID, NativeName, NativePrice, SourceTableIndex, SourceRowIndex) VALUES (@DocID, @NativeID, @NativeName, @NativePrice, @SourceTableIndex, @SourceRowIndex)",
@@ -353,6 +352,13 @@ namespace RaltaTec.Tests
                 + Command(93, 4, "UPDATE OfferRows SET NativeName = @NativeName, NativePrice = @NativePrice WHERE RowID = @RowID", "RowID:Int32", "NativeName:String", "NativePrice:Decimal")
                 + Command(94, 7, "SELECT IFNULL((SELECT RowID FROM OfferRows WHERE DocID = @DocID AND NativeID = @NativeID), 0)", "DocID:Int32", "NativeID:String")
                 + Component(91, "OfferSourceManagerFile", "SourcePath", "Sources"), home);
+        }
+
+        [Fact]
+        public void DBLight_ImportUpsertsRowsByComponent_SourceKeptInFolder()
+        {
+            string home = TestApp.NewHome();
+            GingerAppManager app = StartDBLight(home);
             OfferServiceDBLight svc = (OfferServiceDBLight)app.GetService(7);
             IOfferDocument doc = Import(svc);
             Assert.Equal(File.ReadAllBytes(Path.Combine(home, "supplier.xls")), File.ReadAllBytes(Path.Combine(home, "Sources", doc.DocumentID + ".xls")));
@@ -452,14 +458,7 @@ namespace RaltaTec.Tests
         public void DBLight_UpdateFromStoredSource_KeepsSource()
         {
             string home = TestApp.NewHome();
-            GingerAppManager app = Start(Service(OfferServiceDBTests.Config, "OfferServiceDBLight", "PostRowsComponentID", "90", "SourceManagerComponentID", "91")
-                + "<ConfigGingerComponent><ID>90</ID><DisplayName>Запись строк</DisplayName><ComponentTypeName>GingerCore.UpsetFromDataTableComponent, GingerCore</ComponentTypeName><ComponentProperties>"
-                + TestApp.Props("InsertCommandID", "92", "UpdateCommandID", "93", "CheckExistanceCommandID", "94", "KeyValueField", "RowID") + "</ComponentProperties></ConfigGingerComponent>"
-                + Command(92, 4, "INSERT INTO OfferRows (DocID, NativeID, NativeName, NativePrice, SourceTableIndex, SourceRowIndex) VALUES (@DocID, @NativeID, @NativeName, @NativePrice, @SourceTableIndex, @SourceRowIndex)",
-                    "DocID:Int32", "NativeID:String", "NativeName:String", "NativePrice:Decimal", "SourceTableIndex:Int32", "SourceRowIndex:Int32")
-                + Command(93, 4, "UPDATE OfferRows SET NativeName = @NativeName, NativePrice = @NativePrice WHERE RowID = @RowID", "RowID:Int32", "NativeName:String", "NativePrice:Decimal")
-                + Command(94, 7, "SELECT IFNULL((SELECT RowID FROM OfferRows WHERE DocID = @DocID AND NativeID = @NativeID), 0)", "DocID:Int32", "NativeID:String")
-                + Component(91, "OfferSourceManagerFile", "SourcePath", "Sources"), home);
+            GingerAppManager app = StartDBLight(home);
             OfferServiceDBLight svc = (OfferServiceDBLight)app.GetService(7);
             IOfferDocument doc = Import(svc);
             // the list is loaded again from its file in the folder

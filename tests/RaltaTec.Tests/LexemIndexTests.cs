@@ -25,6 +25,14 @@ namespace RaltaTec.Tests
                 + string.Concat(parameters.Select((p, i) => "<ConfigParameter><ID>" + (id * 10 + i) + "</ID><ParameterName>@" + p.Split(':')[0] + "</ParameterName><ConfigCommandID>" + id + "</ConfigCommandID><ParameterDataTypeName>System." + p.Split(':')[1] + "</ParameterDataTypeName></ConfigParameter>"));
         }
 
+        // The whole-index component (80) over the offer rows, with its commands.
+        static readonly string Indexator = Command(70, 0, "SELECT OfferRowID, NativeName FROM OfferRows")
+            + Command(71, 3, "DELETE FROM LexemOfferRelations")
+            + Command(72, 1, "INSERT INTO Lexems (LexemID, Lexem) VALUES (@LexemID, @Lexem)", "LexemID:Int32", "Lexem:String")
+            + "<ConfigGingerComponent><ID>80</ID><DisplayName>Индексирование</DisplayName><ComponentTypeName>RaltaTec.TotalLexemOfferIndexatorDB, RaltaTec</ComponentTypeName><ComponentProperties>"
+            + TestApp.Props("DataConnectorID", "1", "SelectOffersCommandID", "70", "DeleteAllIndexCommandID", "71", "AppendLexemCommandID", "72")
+            + "</ComponentProperties></ConfigGingerComponent>";
+
         [Fact]
         public void TotalIndexator_WritesNewLexemsAndRelationsKeepingStoredLexemIDs()
         {
@@ -32,12 +40,7 @@ namespace RaltaTec.Tests
                 + Table(3, "OfferRows", "CREATE TABLE OfferRows (OfferRowID INTEGER PRIMARY KEY, NativeName TEXT); INSERT INTO OfferRows VALUES (1, 'Chanel Chance EDT'), (2, 'chanel allure, edp')")
                 + Table(4, "Lexems", "CREATE TABLE Lexems (LexemID INTEGER PRIMARY KEY, Lexem TEXT); INSERT INTO Lexems VALUES (5, 'CHANEL')")
                 + Table(5, "LexemOfferRelations", "CREATE TABLE LexemOfferRelations (LexemID INT, OfferRowID INT, LexemPosition INT); INSERT INTO LexemOfferRelations VALUES (5, 9, 0)")
-                + Command(70, 0, "SELECT OfferRowID, NativeName FROM OfferRows")
-                + Command(71, 3, "DELETE FROM LexemOfferRelations")
-                + Command(72, 1, "INSERT INTO Lexems (LexemID, Lexem) VALUES (@LexemID, @Lexem)", "LexemID:Int32", "Lexem:String")
-                + "<ConfigGingerComponent><ID>80</ID><DisplayName>Индексирование</DisplayName><ComponentTypeName>RaltaTec.TotalLexemOfferIndexatorDB, RaltaTec</ComponentTypeName><ComponentProperties>"
-                + TestApp.Props("DataConnectorID", "1", "SelectOffersCommandID", "70", "DeleteAllIndexCommandID", "71", "AppendLexemCommandID", "72")
-                + "</ComponentProperties></ConfigGingerComponent>";
+                + Indexator;
             GingerAppManager app = TestApp.Load(TestApp.NewHome(), config);
             Assert.True(app.CheckDataConnectors(), app.GetLogString());
 
@@ -59,12 +62,7 @@ namespace RaltaTec.Tests
                 + Table(3, "OfferRows", "CREATE TABLE OfferRows (OfferRowID INTEGER PRIMARY KEY, NativeName TEXT); INSERT INTO OfferRows VALUES (1, 'Chanel Chanel EDT')")
                 + Table(4, "Lexems", "CREATE TABLE Lexems (LexemID INTEGER PRIMARY KEY, Lexem TEXT)")
                 + Table(5, "LexemOfferRelations", "CREATE TABLE LexemOfferRelations (LexemID INT, OfferRowID INT, LexemPosition INT, UNIQUE (LexemID, OfferRowID))")
-                + Command(70, 0, "SELECT OfferRowID, NativeName FROM OfferRows")
-                + Command(71, 3, "DELETE FROM LexemOfferRelations")
-                + Command(72, 1, "INSERT INTO Lexems (LexemID, Lexem) VALUES (@LexemID, @Lexem)", "LexemID:Int32", "Lexem:String")
-                + "<ConfigGingerComponent><ID>80</ID><DisplayName>Индексирование</DisplayName><ComponentTypeName>RaltaTec.TotalLexemOfferIndexatorDB, RaltaTec</ComponentTypeName><ComponentProperties>"
-                + TestApp.Props("DataConnectorID", "1", "SelectOffersCommandID", "70", "DeleteAllIndexCommandID", "71", "AppendLexemCommandID", "72")
-                + "</ComponentProperties></ConfigGingerComponent>";
+                + Indexator;
             GingerAppManager app = TestApp.Load(TestApp.NewHome(), config);
             Assert.True(app.CheckDataConnectors(), app.GetLogString());
 
