@@ -1,4 +1,4 @@
-// Stand-in for the ZenlaTo Online ("PM Online") web service (<address>/service/*.php) that 004_RaltaTec signs in to and exchanges data with; its state is plain files in a data folder.
+// Stand-in for the ZenlaTo Online ("PM Online") web service (<address>/service/*.php) that RaltaTec signs in to and exchanges data with; its state is plain files in a data folder.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

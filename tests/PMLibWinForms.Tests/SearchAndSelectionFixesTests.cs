@@ -80,7 +80,7 @@ namespace PMLibWinForms.Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Enterprise.sln")))
                 root = Path.GetDirectoryName(root);
-            string shipped = Regex.Match(File.ReadAllText(Path.Combine(root, "003_GingerPM", "Configuration.xml")), "CREATE TABLE OfferRows [^<]*").Value;
+            string shipped = Regex.Match(File.ReadAllText(Path.Combine(root, "GingerPM", "Configuration.xml")), "CREATE TABLE OfferRows [^<]*").Value;
             string database = Regex.Replace(Database, "CREATE TABLE OfferRows [^<]*", shipped + "; INSERT INTO OfferRows (RowID, DocID, NativeID, NativeName, NativePrice, ProductID) VALUES (1, 1, 'A-1', 'Dior Sauvage EDP 60ml', 4200, 101);"
                 + " INSERT INTO OfferRows (RowID, DocID, NativeID, NativeName, NativePrice) VALUES (2, 1, 'A-2', 'Gucci Bloom EDP 30ml', 3100)");
             OfferServiceDB svc = StartDb(out GingerMainForm form, View, database);

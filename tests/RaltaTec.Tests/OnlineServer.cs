@@ -31,7 +31,7 @@ namespace RaltaTec.Tests
             int ftpPort = FreePort(), port = FreePort();
             Start("/usr/bin/python3", string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u pm -P pm -d \"{1}\" -w", ftpPort, ftpDir), ftpPort);
             Start("mono", string.Format("\"{0}\" {1} \"{2}\" \"{3}\" 127.0.0.1:{4} pm pm", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OnlineService.exe"),
-                port, Data, Path.Combine(Root, "003_GingerPM", "Configuration.xml"), ftpPort), port);
+                port, Data, Path.Combine(Root, "GingerPM", "Configuration.xml"), ftpPort), port);
             Adress = "http://127.0.0.1:" + port;
         }
 

@@ -112,7 +112,7 @@ namespace RaltaTec.Tests
             GingerAppManager local = new GingerAppManager();
             ConfigurationLoaderFileProject loader = new ConfigurationLoaderFileProject();
             loader.SetAppManager(local, new ConfigSourceItem());
-            Assert.True(loader.Load(File.ReadAllBytes(Path.Combine(_server.Root, "003_GingerPM", "Configuration.xml"))));
+            Assert.True(loader.Load(File.ReadAllBytes(Path.Combine(_server.Root, "GingerPM", "Configuration.xml"))));
             Assert.Equal(local.ConfigManager.ConfigurationName, app.ConfigManager.ConfigurationName);
             Assert.NotEmpty(app.ConfigManager.MenuItems);
             Assert.Equal(local.ConfigManager.MenuItems.Select(m => m.DisplayName), app.ConfigManager.MenuItems.Select(m => m.DisplayName));
