@@ -1,220 +1,826 @@
-/*
- * Keeps the column mappers of an offer document and moves them to and from the document's settings
- * as XML. Read takes the mapper list setting when it is present and otherwise the single mapper
- * setting. Write and GetSerializeString first drop mappers whose required columns are not all
- * mapped. They then produce a ColumnMappers root with one element per mapper, holding that
- * mapper's own serialized text. A formatter shows whether a stored mapping string is present and
- * parses as XML.
- */
 using GingerCore;
 using System;
 using System.Collections.Generic;
-using System.Xml;
+using System.Data;
+using System.Linq;
+using System.Text;
 
 namespace RaltaTec
 {
-    public class OfferSourceColumnMapperList : List<OfferSourceColumnMapper>
-    { 
-        internal void ReadXML(IOfferDocument doc, XmlDocument dx)
-        {
-            this.Clear();
+    public class OfferSourceColumnMapper
+    {
+        public readonly List<OfferColumnInfoBase> InfoList = new List<OfferColumnInfoBase>();
 
-            // Each child element, whatever its name, yields one mapper, in document order; mappers
-            // without a non-negative source table index are dropped.
-            foreach (XmlNode xn in dx.DocumentElement.ChildNodes)
+        public int SourceTableIndex { get; set; } = -1;        
+        public int ColumnOrderIndex { get; set; } = -1;
+        
+        //mappingID -> OfferColumnInfoBase
+        Dictionary<int, OfferColumnInfoBase> _indexInfoList = new Dictionary<int, OfferColumnInfoBase>();
+
+        public OfferSourceColumnMapper(OfferRowsCollection collection)
+        {
+            for (int i = 0; i < collection.FieldsCount; i++)
             {
-                OfferSourceColumnMapper osc = new OfferSourceColumnMapper(doc.Rows);
-                osc.SetSerializeString(xn.InnerText);
-                if (osc.SourceTableIndex >= 0)
+                OfferColumnInfoBase cif = collection.GetField(i).ProduceMappingColumnInfo();
+                if (cif != null)
                 {
-                    this.Add(osc);
+                    InfoList.Add(cif);
                 }
-            }
-        }
-
-        internal void ReadArray(IOfferDocument doc)
-        {
-            // Malformed settings are reported as a warning and not thrown; mappers read before the
-            // failure stay in the list.
-            try
+            }        
+                                     
+            for (int i = 0; i < InfoList.Count; i++)
             {
-                XmlDocument dx = new XmlDocument();
-                dx.LoadXml(doc.MappingListSettings);
-                ReadXML(doc, dx);
-            }
-            catch (Exception e)
-            {
-                doc.AppManager.SendMessage(e.Message, doc.GetTitleString(), MessageLevel.Warning, false, false);
-            }
-        }
-
-        internal void ReadSingle(IOfferDocument doc)
-        {
-            Clear();
-            // An empty single setting leaves the list empty; unlike ReadXML, the mapper is kept
-            // whatever its SourceTableIndex.
-            if (!String.IsNullOrEmpty(doc.MappingSettings))
-            {
-                OfferSourceColumnMapper cmp = new OfferSourceColumnMapper(doc.Rows);
-                cmp.SetSerializeString(doc.MappingSettings);
-                this.Add(cmp);
-            }
-        }
-
-        internal XmlDocument ProduceXML()
-        {
-            XmlDocument dx = new XmlDocument();
-            XmlElement eRoot = dx.CreateElement("ColumnMappers");
-            dx.AppendChild(eRoot);
-            for (int i = 0; i < this.Count; i++)
-            {
-                // Elements are named Mapper0, Mapper1 and so on; ReadXML ignores the names and
-                // relies only on their order.
-                XmlNode nd = dx.CreateNode(XmlNodeType.Element, "Mapper" + i.ToString(), String.Empty);
-                nd.InnerText = this[i].GetSerializeString();
-                eRoot.AppendChild(nd);
-            }
-            return dx;
-        }
-
-        internal string GetSerializeString()
-        {
-            // Walks backwards so that RemoveAt does not shift entries still to be checked; this
-            // changes the list itself, not just the output.
-            for(int i = Count - 1; i >= 0; i--)
-            {
-                if(!this[i].IsAllRequiedMapped())
+                if(InfoList[i].ColumnType == OfferColumnType.barCode)
                 {
-                    this.RemoveAt(i);
+                    BarCode = (OfferColumnInfoBarCode)InfoList[i];
                 }
-            }
-            return this.ProduceXML().OuterXml;
-        }
-
-        public OfferSourceColumnMapper GetTableMapper(int tableIndex)
-        {
-            // Returns the first mapper for the table, or null when there is none; later mappers
-            // for the same table are never returned.
-            for(int i = 0; i < Count; i++)
-            {
-                if(this[i].SourceTableIndex == tableIndex)
+                else if (InfoList[i].ColumnType == OfferColumnType.comment)
                 {
-                    return this[i];
+                    Comment = (OfferColumnInfoComment)InfoList[i];
+                }
+                else if (InfoList[i].ColumnType == OfferColumnType.nativeID)
+                {
+                    NativeID = (OfferColumnInfoNativeID)InfoList[i];
+                }
+                else if (InfoList[i].ColumnType == OfferColumnType.nativeName)
+                {
+                    NativeName = (OfferColumnInfoNativeName)InfoList[i];
+                }
+                else if (InfoList[i].ColumnType == OfferColumnType.nativePrice)
+                {
+                    NativePrice = (OfferColumnInfoNativePrice)InfoList[i];
+                }
+                else if (InfoList[i].ColumnType == OfferColumnType.custom)
+                {
+                    OfferColumnInfoCustom iccus = (OfferColumnInfoCustom)(InfoList[i]);
+                    _indexInfoList.Add(iccus.Config.InternalMappingID, iccus);
+                }
+            }            
+        }
+        //Properties        
+        public int CodePage { get; set; }
+
+        public OfferColumnInfoNativeID NativeID { get; }
+        public OfferColumnInfoNativeName NativeName { get;  }
+        public OfferColumnInfoBarCode BarCode { get;  }
+        public OfferColumnInfoNativePrice NativePrice { get; }
+        public OfferColumnInfoComment Comment { get; }
+        //Methods
+
+        #region Serialize deserialize
+
+        private OfferColumnInfoBase GetInfoByElement(string element)
+        {
+            int ifx = element.IndexOf("=");
+            if (ifx < 0) { return null; }
+            string dpName = element.Substring(0,ifx);
+            for (int i = 0; i < InfoList.Count; i++)
+            {
+                if(InfoList[i].DataPropertyName.Equals(dpName, StringComparison.CurrentCultureIgnoreCase))
+                {
+                    return InfoList[i];
                 }
             }
             return null;
         }
 
-        public void Read(IOfferDocument doc)
+        public string GetSerializeString()
         {
-            this.Clear();
-            // The list setting wins whenever it is non-empty; the single setting is only a
-            // fallback.
-            if(String.IsNullOrEmpty(doc.MappingListSettings))
+            StringBuilder sb = new StringBuilder();
+            sb.Append("SourceTableIndex=");
+            sb.Append(SourceTableIndex);
+            sb.Append(";");
+            sb.Append("ColumnOrderIndex=");
+            sb.Append(ColumnOrderIndex);
+            sb.Append(";");
+            sb.Append("CodePage=");
+            sb.Append(CodePage);
+            for (int i = 0; i < InfoList.Count; i++)
             {
-                ReadSingle(doc);
-            }
-            else
-            {
-                ReadArray(doc);
-            }
-        }
-
-        public void Write(IOfferDocument doc)
-        {
-            for (int i = Count - 1; i >= 0; i--)
-            {
-                if (!this[i].IsAllRequiedMapped())
+                if(InfoList[i].HaveSource())
                 {
-                    this.RemoveAt(i);
+                    sb.Append(";");
+                    sb.Append(InfoList[i].GetSerializeString());
                 }
-            }
-            XmlDocument dx = this.ProduceXML();
-            // Always writes the list form, so a document read from the single setting is stored in
-            // the list form from then on.
-            doc.MappingListSettings = dx.OuterXml;
+            }            
+            return sb.ToString();
         }
 
-
-        public bool AllMappersHaveOrder()
-        {
-            // True only when every mapper has an order column for which IsMappedByData reports
-            // false; an empty list gives true.
-            for(int i = 0; i < Count; i++)
+        public void SetSerializeString(string value)
+        {            
+            string[] elements = value.Split(new char[] { ';'}, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < elements.Length; i++)
             {
-                if(this[i].ColumnOrderIndex < 0)
+                if(elements[i].StartsWith("SourceTableIndex"))
                 {
-                    return false;
+                    int xv;
+                    if(int.TryParse(elements[i].Substring(elements[i].IndexOf("=")+1), out xv))
+                    {
+                        SourceTableIndex = xv;
+                    }
+                }
+                else if (elements[i].StartsWith("ColumnOrderIndex"))
+                {
+                    int xv;
+                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out xv))
+                    {
+                        ColumnOrderIndex = xv;
+                    }
+                }
+                else if (elements[i].StartsWith("CodePage"))
+                {
+                    int xv;
+                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out xv))
+                    {
+                        CodePage = xv;
+                    }
                 }
                 else
                 {
-                    if(this[i].IsMappedByData(this[i].ColumnOrderIndex))
+                    OfferColumnInfoBase csi = GetInfoByElement(elements[i]);
+                    if(csi != null)
                     {
-                        return false;
+                        csi.SetSerializeString(elements[i]);
                     }
                 }
+            }
+        }
+
+        public static bool TestSerializeString(string value)
+        {
+            string[] elements = value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            if (elements.Length < 2) return false;
+            return true;
+        }
+        #endregion
+
+
+        //Info methods
+        virtual public OfferColumnInfoBase[] GetAllInfos()
+        {
+            return InfoList.ToArray();
+        }
+
+        public OfferColumnInfoBase GetMappedInfo(int columnIndex)
+        {
+            for (int i = 0; i < InfoList.Count; i++)
+            {
+                if(InfoList[i].IsMapped(columnIndex))
+                {
+                    return InfoList[i];
+                }
+            }
+            return null;
+        }
+
+        public void SetMappedInfo(OfferColumnInfoBase info, int columnIndex)
+        {
+            if(info.Single)
+            {
+                info.ClearMapping();
+            }
+            info.SetSourceIndex(columnIndex);
+        }
+               
+        public List<DataRow> GetAvailableRows (DataSet source)
+        {            
+            List<DataRow> ret = new List<DataRow>();
+            if(SourceTableIndex < 0 || SourceTableIndex >= source.Tables.Count)
+            {
+                return ret;
+            }
+            if(NativeName.SourceIndex < 0)
+            {
+                return ret;
+            }
+            if(NativePrice.SourceIndex < 0 || NativePrice.SourceIndex >= source.Tables[SourceTableIndex].Columns.Count)
+            {
+                return ret;
+            }
+
+            for (int i = 0; i < source.Tables[SourceTableIndex].Rows.Count; i++)
+            {
+                DataRow v = source.Tables[SourceTableIndex].Rows[i];
+                if(NativePrice.GetPrice(v[NativePrice.SourceIndex].ToString()) == 0){ continue; }
+                if(string.IsNullOrEmpty(NativeName.GetNativeName(v))) { continue; }
+                ret.Add(v);
+            }
+            return ret;
+        }
+
+        public bool IsRowValid(DataRow row)
+        {
+            if (NativePrice.SourceIndex < 0 || NativePrice.SourceIndex >= row.Table.Columns.Count)
+            {
+                return false;
+            }
+            if (NativePrice.SourceIndex < 0)
+            {
+                return false;
+            }
+            if (NativePrice.GetPrice(row) == 0) { return false; }
+            if (string.IsNullOrEmpty(NativeName.GetNativeName(row))) { return false; }
+            return true;
+        }
+
+        public OfferColumnInfoBase[] GetRequiedInfos()
+        {
+            List<OfferColumnInfoBase> ret = new List<OfferColumnInfoBase>();
+            OfferColumnInfoBase[] infos = GetAllInfos();            
+            for (int i = 0; i < infos.Length; i++)
+            {
+                if(infos[i].Requied)
+                {
+                    ret.Add(infos[i]);
+                }
+            }
+            return ret.ToArray();
+        }
+
+        public bool IsAllRequiedMapped()
+        {
+            var required = GetRequiedInfos();
+            foreach (var item in required)
+            {
+                if(item.SourceIndex < 0) { return false; }
             }
             return true;
         }
 
-        public static OfferSourceColumnMapperList Create(IOfferDocument doc)
+        public void ValidateIndexes(DataTable source)
         {
-            OfferSourceColumnMapperList lst = new OfferSourceColumnMapperList();
-            lst.Read(doc);
-            return lst;
-        }
-    }
-
-    [GingerCore.Config.ConfigDescription("Формат вывода строки с xml мэппингом")]
-    public class OfferSourceColumnMapperFormatter : IGingerFormatter
-    {
-        public bool AllowCreate => false;
-
-        public bool AllowDismiss => false;
-
-        public string Format(string format, object arg, IFormatProvider formatProvider)
-        {
-            return this.GetDisplayValue(arg);
-        }
-
-        public string GetDisplayValue(object value)
-        {
-            // Null and DBNull both show as having no mapping.
-            if (value.IsNullOrDBNull())
+            for (int i = 0; i < InfoList.Count; i++)
             {
-                return "нет разметки";
+                InfoList[i].ValidateIndex(source);
             }
+        }
 
-            string xml = value.ToString();
-            if (String.IsNullOrWhiteSpace(xml))
+        public bool HaveMappingInfos()
+        {
+            for (int i = 0; i < InfoList.Count; i++)
             {
-                return "нет разметки";
+                if (InfoList[i].HaveSource()) return true;
+            }
+            return false;
+        }
+
+        public OfferColumnInfoBase GetMappingColumnInfo(int mappingID)
+        {
+            if(_indexInfoList.ContainsKey(mappingID))
+            {
+                return _indexInfoList[mappingID];
             }
             else
             {
-                try
+                if(mappingID == OfferServiceBase.MN_BARCODE)
                 {
-                    XmlDocument dx = new XmlDocument();
-                    // Only checks that the text parses as XML, not that it holds any mappers.
-                    dx.LoadXml(xml);
-                    return "разметка есть";
+                    return BarCode;
                 }
-                catch(Exception e)
+                if (mappingID == OfferServiceBase.MN_COMMENT)
                 {
-                    return "ОШИБКА РАЗМЕТКИ! " + e.Message;
+                    return Comment;
+                }
+                if (mappingID == OfferServiceBase.MN_NATIVE_ID)
+                {
+                    return NativeID;
+                }
+                if (mappingID == OfferServiceBase.MN_NATIVE_NAME)
+                {
+                    return NativeName;
+                }
+                if (mappingID == OfferServiceBase.MN_NATIVE_PRICE)
+                {
+                    return NativePrice;
+                }
+            }
+            return null;
+        }
+
+        public bool IsMappedByData(int columnIndex)
+        {
+            for (int i = 0; i < InfoList.Count; i++)
+            {
+                if(InfoList[i].IsMapped(columnIndex))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void Clear()
+        {
+            foreach (var item in InfoList)
+            {
+                item.ClearMapping();
+            } 
+        }
+        
+    }
+
+    public abstract class OfferColumnInfoBase
+    {
+        private string _displayName = string.Empty;
+        protected List<int> sourceColumnIndexList = new List<int>();
+
+        public int SourceIndex { get { return GetSourceIndex(); } }
+        public OfferColumnType ColumnType { get { return GetColumnType(); } }
+        public bool Single { get { return GetSingle(); } }
+        public bool AllowEmpty { get { return GetAllowEmpty(); } }
+        public bool Requied { get { return GetRequied(); } }
+        public string DataPropertyName { get { return GetDataPropertyName(); } }
+        public string DisplayName { get { return GetDisplayName(); } set { _displayName = value; } }
+
+        protected abstract OfferColumnType GetColumnType();
+        protected abstract bool GetSingle();
+        protected abstract bool GetAllowEmpty();
+        protected abstract bool GetRequied();
+        protected abstract string GetDataPropertyName();
+        protected virtual string GetDisplayName()
+        {
+            if (string.IsNullOrEmpty(_displayName))
+            {
+                return ColumnType.ToString();
+            }
+            return _displayName;
+        }
+
+        protected int GetSourceIndex()
+        {
+            if (sourceColumnIndexList.Count == 0)
+            {
+                return -1;
+            }
+            return sourceColumnIndexList[0];
+        }
+        public void ClearSourceIndexes()
+        {
+            sourceColumnIndexList.Clear();
+        }
+        public bool HaveSource()
+        {
+            return sourceColumnIndexList.Count > 0;
+        }
+
+        public void SetSourceIndex(int value)
+        {
+            if (sourceColumnIndexList.Count == 0)
+            {
+                sourceColumnIndexList.Add(value);
+                return;
+            }
+
+            if (Single)
+            {
+                sourceColumnIndexList[0] = value;
+            }
+            else
+            {                
+                sourceColumnIndexList.Add(value);
+            }
+        }
+
+        public void RemoveSourceIndex(int value)
+        {
+            if (sourceColumnIndexList.Contains(value))
+            {
+                sourceColumnIndexList.Remove(value);
+            }
+        }
+
+        protected virtual string GetSerializeName()
+        {
+            return ColumnType.ToString();
+        }
+
+        public virtual string GetSerializeString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(GetSerializeName());            
+            sb.Append("=");
+            for (int i = 0; i < sourceColumnIndexList.Count; i++)
+            {
+                if(i > 0)
+                {
+                    sb.Append(",");
+                }
+                sb.Append(sourceColumnIndexList[i]);
+            }            
+            return sb.ToString();
+        }
+
+        public virtual void SetSerializeString(string element)
+        {
+            ClearSourceIndexes();
+          
+            if (string.IsNullOrEmpty(element))
+            {
+                return;
+            }
+            string[] args = element.Split(new char[] { '=' });
+            if(args.Length != 2)
+            {
+                return;
+            }
+            var sx = args[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var item in sx)
+            {
+                int val;
+                if (int.TryParse(item, out val))
+                {
+                    SetSourceIndex(val);
                 }
             }
         }
 
-        public object GetFormat(Type formatType)
+        public bool IsMapped(int columnIndex)
         {
-            // Returns itself only for ICustomFormatter, so string formatting can reach Format
-            // above.
-            if(formatType == typeof(ICustomFormatter))
+            if (SourceIndex == columnIndex)
             {
-                return this;
+                return true;
             }
-            return null;
+            if (!Single)
+            {
+                if (sourceColumnIndexList.Contains(columnIndex))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
+        public void ClearMapping()
+        {
+            sourceColumnIndexList.Clear();
+        }
+
+        public virtual void ValidateIndex(DataTable source)
+        {
+            if(SourceIndex > source.Columns.Count - 1)
+            {
+                ClearMapping();
+            }            
+        }
+        
+    }
+
+    public class OfferColumnInfoNativeID : OfferColumnInfoBase
+    {
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.nativeID;
+        }
+        protected override bool GetAllowEmpty() { return true; }
+        protected override bool GetSingle()
+        {
+            return true;
+        }
+        protected override bool GetRequied() { return false; }
+        
+        protected override string GetDataPropertyName()
+        {
+            return OfferServiceBase.DN_NATIVE_ID;
+        }
+
+        public string GetNativeID(DataRow row)
+        {
+            if(SourceIndex < 0 || SourceIndex >= row.Table.Columns.Count)
+            {
+                return string.Empty;
+            }
+            return row[SourceIndex].ToString();
+        }
+        
+    }
+
+    public class OfferColumnInfoNativeName : OfferColumnInfoBase
+    {
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.nativeName;
+        }
+        protected override bool GetAllowEmpty() { return false; }        
+        protected override bool GetSingle()
+        {
+            return false;
+        }
+        protected override bool GetRequied() { return true; }
+
+        protected override string GetDataPropertyName()
+        {
+            return OfferServiceBase.DN_NATIVE_NAME;
+        }
+
+        public int[] SourceIndexes
+        {
+            get { return sourceColumnIndexList.ToArray(); }
+        }
+                
+        public string GetNativeName(DataRow row)
+        {
+            if(sourceColumnIndexList.Count == 1)
+            {
+                if (sourceColumnIndexList[0] >= row.Table.Columns.Count)
+                {
+                    return string.Empty;
+                }
+                return row[sourceColumnIndexList[0]].ToString();
+            }
+            else
+            {
+                StringBuilder sb = new StringBuilder();
+                for (int i = 0; i < sourceColumnIndexList.Count; i++)
+                {
+                    if(sourceColumnIndexList[i] < row.Table.Columns.Count)
+                    {
+                        object o = row[sourceColumnIndexList[i]];
+                        if(!ValueUtils.IsNullOrDBNull(o))
+                        {
+                            if(sb.Length > 0)
+                            {
+                                sb.Append(" ");
+                            }
+                            sb.Append(o);
+                        }
+                    }
+                }
+                return sb.ToString();
+            }            
+        }
+        public string GetNativeName(string[] cells)
+        {
+            if (sourceColumnIndexList.Count == 1)
+            {
+                if (sourceColumnIndexList[0] >= cells.Length)
+                {
+                    return string.Empty;
+                }
+                return cells[sourceColumnIndexList[0]];
+            }
+            else
+            {
+                StringBuilder sb = new StringBuilder();
+                for (int i = 0; i < sourceColumnIndexList.Count; i++)
+                {
+                    if (sourceColumnIndexList[i] < cells.Length)
+                    {
+                        string o = cells[sourceColumnIndexList[i]];
+                        if (!string.IsNullOrEmpty(o))
+                        {
+                            if (sb.Length > 0)
+                            {
+                                sb.Append(" ");
+                            }
+                            sb.Append(o);
+                        }
+                    }
+                }
+                return sb.ToString();
+            }
+        }
+
+        public override void ValidateIndex(DataTable source)
+        {
+            for (int i = 0; i < sourceColumnIndexList.Count; i++)
+            {
+                if (sourceColumnIndexList[i] >= source.Columns.Count)
+                {
+                    ClearMapping();
+                    return;
+                }
+            }
+        }
+    }
+
+    public class OfferColumnInfoBarCode : OfferColumnInfoBase
+    {
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.barCode;
+        }
+        protected override bool GetAllowEmpty() { return true; }        
+        protected override bool GetSingle()
+        {
+            return true;
+        }
+        protected override bool GetRequied() { return false; }
+
+        protected override string GetDataPropertyName()
+        {
+            return OfferServiceBase.DN_BARCODE;
+        }
+        
+        public string GetBarCode(DataRow row)
+        {
+            if (SourceIndex < 0 || SourceIndex >= row.Table.Columns.Count)
+            {
+                return string.Empty;
+            }
+            return row[SourceIndex].ToString();
+        }        
+    }
+
+    public class OfferColumnInfoNativePrice : OfferColumnInfoBase
+    {
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.nativePrice;
+        }
+        protected override bool GetAllowEmpty() { return false; }      
+
+        protected override bool GetSingle()
+        {
+            return true;
+        }
+        
+        protected override bool GetRequied() { return true; }
+
+        protected override string GetDataPropertyName()
+        {
+            return OfferServiceBase.DN_NATIVE_PRICE;
+        }
+
+        public decimal GetPrice(string source)
+        {
+            decimal value;
+            if (ValueUtils.ExtractPrice(source, out value))
+            {
+                return value;
+            }
+            return 0;
+        }
+        public decimal GetPrice(DataRow row)
+        {
+            if (SourceIndex < 0 || SourceIndex >= row.Table.Columns.Count)
+            {
+                return 0;
+            }
+            object o = row[SourceIndex];
+            
+            if (ValueUtils.IsNullOrDBNull(o))
+            {
+                return 0;
+            }
+            if (o is decimal)
+            {
+                return (decimal)o;
+            }
+            else
+            {
+                return GetPrice(o.ToString());
+            }           
+        }
+    }
+
+    public class OfferColumnInfoComment : OfferColumnInfoBase
+    {
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.comment;
+        }
+        protected override bool GetAllowEmpty() { return true; }
+        
+        protected override bool GetSingle()
+        {
+            return false;
+        }
+        
+        protected override bool GetRequied() { return false; }
+
+        protected override string GetDataPropertyName()
+        {
+            return OfferServiceBase.DN_COMMENT;
+        }
+
+        public override void ValidateIndex(DataTable source)
+        {
+            for (int i = 0; i < sourceColumnIndexList.Count; i++)
+            {
+                if (sourceColumnIndexList[i] >= source.Columns.Count)
+                {
+                    ClearMapping();
+                    return;
+                }
+            }
+        }
+
+        public string GetComment(DataRow row)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < sourceColumnIndexList.Count; i++)
+            {
+                if (sourceColumnIndexList[i] < row.Table.Columns.Count)
+                {
+                    object o = row[sourceColumnIndexList[i]];
+                    if (!ValueUtils.IsNullOrDBNull(o))
+                    {
+                        if(sb.Length > 0)
+                        {
+                            sb.Append(" ");
+                        }
+                        sb.Append(o);
+                    }
+                }
+            }
+            return sb.ToString();
+        }
+    }
+    public class OfferColumnInfoCustom : OfferColumnInfoBase
+    {
+        private ConfigOfferRowField _config=null;
+        public OfferColumnInfoCustom(ConfigOfferRowField configField)
+        {
+            _config = configField;
+        }
+        public OfferColumnInfoCustom(OfferRowDataField df)
+        {
+            _config = new ConfigOfferRowField(df.Service, df.FieldName, df.InternalMappingID);
+            _config.SingleSource = df.SingleSource;
+            _config.UseForSourceMapper = true;
+            _config.AllowEmpty = !df.Requied;
+            _config.Caption = df.Caption;
+            _config.SingleSource = df.SingleSource;
+        }
+        protected override bool GetAllowEmpty()
+        {
+            return _config.AllowEmpty;
+        }
+        protected override OfferColumnType GetColumnType()
+        {
+            return OfferColumnType.custom;
+        }
+        protected override bool GetRequied()
+        {
+            return !_config.AllowEmpty;
+        }
+        protected override bool GetSingle()
+        {
+            return _config.SingleSource;
+        }
+        protected override string GetDisplayName()
+        {
+            return _config.Caption;
+        }
+        protected override string GetDataPropertyName()
+        {
+            return _config.DataPropertyName;
+        }
+
+        protected override string GetSerializeName()
+        {
+            return _config.DataPropertyName;
+        }
+        public string GetStringValue(DataRow row)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < sourceColumnIndexList.Count; i++)
+            {
+                if (sourceColumnIndexList[i] < row.Table.Columns.Count)
+                {
+                    object o = row[sourceColumnIndexList[i]];
+                    if (!ValueUtils.IsNullOrDBNull(o))
+                    {
+                        if (sb.Length > 0)
+                        {
+                            sb.Append(" ");
+                        }
+                        sb.Append(o);
+                    }
+                }
+            }
+            return sb.ToString();
+        }
+        public string GetStringValue(string[] cells)
+        {
+            if (sourceColumnIndexList.Count == 1)
+            {
+                if (sourceColumnIndexList[0] >= cells.Length)
+                {
+                    return string.Empty;
+                }
+                return cells[sourceColumnIndexList[0]];
+            }
+            else
+            {
+                StringBuilder sb = new StringBuilder();
+                for (int i = 0; i < sourceColumnIndexList.Count; i++)
+                {
+                    if (sourceColumnIndexList[i] < cells.Length)
+                    {
+                        string o = cells[sourceColumnIndexList[i]];
+                        if (!string.IsNullOrEmpty(o))
+                        {
+                            if (sb.Length > 0)
+                            {
+                                sb.Append(" ");
+                            }
+                            sb.Append(o);
+                        }
+                    }
+                }
+                return sb.ToString();
+            }
+        }
+
+        public ConfigOfferRowField Config { get { return _config; } }
     }
 }
