@@ -9,7 +9,7 @@ namespace PMLibWinForms.Tests
 {
     public class EditorTests
     {
-        // The markups editor that 004 names by type for ExportMobileCreaterBase.Averages: a row edited in its grid
+        // The markups editor that RaltaTec names by type for ExportMobileCreaterBase.Averages: a row edited in its grid
         // comes back in the serialized list and changes the calculated price.
         [Fact]
         public void AverageListEditor_EditedRowChangesCalculatedPrice()

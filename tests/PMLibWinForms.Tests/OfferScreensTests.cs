@@ -16,7 +16,7 @@ using Xunit;
 
 namespace PMLibWinForms.Tests
 {
-    // The offer service of the program with 005's OffersVisualComponentManager as its visual manager, in the
+    // The offer service of the program with the PMLibWinForms OffersVisualComponentManager as its visual manager, in the
     // GingerWinForms main window; the price list is imported through the create dialog the way a user maps it.
     public class OfferScreensTests
     {

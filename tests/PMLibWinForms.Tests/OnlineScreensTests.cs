@@ -15,7 +15,7 @@ using Xunit;
 
 namespace PMLibWinForms.Tests
 {
-    // The ZenlaTo Online screens of 005 in the GingerWinForms main window, signed in to the online stand-in
+    // The ZenlaTo Online screens of PMLibWinForms in the GingerWinForms main window, signed in to the online stand-in
     // (the account in the application variables, as the splash leaves it), over the SQLite database data.db.
     public class OnlineScreensTests : IClassFixture<OnlineServer>, IDisposable
     {

@@ -12,7 +12,7 @@ using static PMLibWinForms.Tests.OfferScreensTests;
 
 namespace PMLibWinForms.Tests
 {
-    // Selection, search-by-word, by-product and matrix screens of 005 over the program's offer service in the main window.
+    // Selection, search-by-word, by-product and matrix screens of PMLibWinForms over the program's offer service in the main window.
     public class SelectionScreensTests
     {
         static string Cmd(int id, int method, string text, params string[] parameters)

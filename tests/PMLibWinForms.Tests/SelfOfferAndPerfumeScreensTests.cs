@@ -205,7 +205,7 @@ namespace PMLibWinForms.Tests
         }
     }
 
-    // The own price list: SelfOfferDocument (004) opened in the document window with 005's children.
+    // The own price list: SelfOfferDocument (RaltaTec) opened in the document window with the PMLibWinForms children.
     public class SelfOfferScreensTests
     {
         readonly List<string> _messages = new List<string>();

@@ -9,7 +9,7 @@ using static RaltaTec.Tests.LexemIndexTests;
 
 namespace RaltaTec.Tests
 {
-    // The 004 jobs that work on the database, through the SQLite connector: the database is created at start from the
+    // The RaltaTec jobs that work on the database, through the SQLite connector: the database is created at start from the
     // table checks of the configuration and holds two suppliers with a price list each (service #7, documents #8).
     public partial class DbJobsTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RaltaTec.Tests
 {
-    // The first session: no login stored, the online service asks for it at start (issue 14, item 4).
+    // The first session: no login stored, the online service asks for it at start.
     public class OnlineLoginTests : IClassFixture<OnlineServer>
     {
         readonly OnlineServer _server;

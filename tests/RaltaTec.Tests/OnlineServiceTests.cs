@@ -10,7 +10,7 @@ using Xunit;
 
 namespace RaltaTec.Tests
 {
-    // The online jobs of 004 against the stand-in, joined as the program joins them: the address is the
+    // The online jobs of RaltaTec against the stand-in, joined as the program joins them: the address is the
     // ZenlaToOnlineAdress application variable (set by the splash), the login the service's user properties.
     public class OnlineServiceTests : IClassFixture<OnlineServer>
     {

@@ -7,7 +7,7 @@ using RaltaTec.ZenlaToCore;
 
 namespace RaltaTec.Tests
 {
-    // The WinForms offer screens (005) stand in here as a scripted user: the service creates this by
+    // The WinForms offer screens (PMLibWinForms) stand in here as a scripted user: the service creates this by
     // VisualManagerTypeName, dialogs answer from the fields set by the test, window calls are recorded.
     public class TestVisualManager : IOffersVisualComponentManager
     {
@@ -17,7 +17,7 @@ namespace RaltaTec.Tests
 
         public OfferServiceBase Service { get; set; }
         public void ShowOfferDocumentImport(IOfferDocument doc, DataSet sourceDataset, int selectedTableIndex = 0) { }
-        // As 005's FormNewOffersAndMapping: load the file, map the first sheet, fill the rows, keep the mapping.
+        // As the PMLibWinForms FormNewOffersAndMapping: load the file, map the first sheet, fill the rows, keep the mapping.
         public IOfferDocument ShowCreateOfferDialog(string fileName, GingerContext newDocumentContext = null)
         {
             IOfferDocument doc = Service.CreateDocument();

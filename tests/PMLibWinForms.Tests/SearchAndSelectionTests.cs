@@ -13,8 +13,8 @@ using static PMLibWinForms.Tests.SelectionScreensTests;
 
 namespace PMLibWinForms.Tests
 {
-    // The selection view and the search result grid over the database offer service (issue 14, items 5-7).
-    public class SearchAndSelectionFixesTests
+    // The selection view and the search result grid over the database offer service.
+    public class SearchAndSelectionTests
     {
         // "Выбранные записи" as configured, opened from the menu
         static readonly string View = Item("ConfigGingerComponent", 60, "PMLibWinForms.OfferRowsSelectionViewGingerComponent", "OfferServiceConfigID", "7")

@@ -9,7 +9,7 @@ using static PMLibWinForms.Tests.OfferScreensTests;
 
 namespace PMLibWinForms.Tests
 {
-    public class ShellFixesTests
+    public class MailDetectRequestTests
     {
         // "Запрос прайсов" of the mail detector for a supplier whose price list is old: the shell's "Отправить письмо"
         // dialog shows the recipient, subject, body and copy-to-sender; with a second recipient typed in, the mail reaches

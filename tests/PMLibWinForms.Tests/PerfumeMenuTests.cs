@@ -14,12 +14,12 @@ namespace PMLibWinForms.Tests
 {
     // The perfume catalogue as a new user tries it from the menu: the batch matcher over the configuration of PerfumeScreensTests,
     // the line import over local tables of its own and an HTTP connector.
-    public class PerfumeFixesTests : IClassFixture<OnlineServer>
+    public class PerfumeMenuTests : IClassFixture<OnlineServer>
     {
         readonly OnlineServer _server;
         readonly List<string> _messages = new List<string>();
 
-        public PerfumeFixesTests(OnlineServer server)
+        public PerfumeMenuTests(OnlineServer server)
         {
             _server = server;
         }

@@ -11,11 +11,11 @@ namespace RaltaTec.Tests
 {
     // The perfume catalogue against the online stand-in: the account is the service's user properties, the address
     // the ZenlaToOnlineAdress application variable, as in OnlineServiceTests.
-    public class MoreJobsOnlineTests : IClassFixture<OnlineServer>
+    public class PerfumeCatalogueOnlineTests : IClassFixture<OnlineServer>
     {
         readonly OnlineServer _server;
 
-        public MoreJobsOnlineTests(OnlineServer server)
+        public PerfumeCatalogueOnlineTests(OnlineServer server)
         {
             _server = server;
         }
@@ -55,8 +55,8 @@ namespace RaltaTec.Tests
         }
     }
 
-    // More 004 jobs on the SQLite database: two suppliers' price lists (service #7, documents #8) stored in it.
-    public class MoreJobsTests
+    // RaltaTec jobs on the SQLite database: two suppliers' price lists (service #7, documents #8) stored in it.
+    public class StoredPriceListsTests
     {
         static string Table(int id, string name, string script)
         {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GingerWinForms.Tests
 {
-    public class ShellFixesTests
+    public class DataBrowserFilterTests
     {
         // The data browser's quick filter on a number column keeps the rows whose number holds the typed digits.
         [Fact]

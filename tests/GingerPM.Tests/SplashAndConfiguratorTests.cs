@@ -9,8 +9,8 @@ using Xunit;
 
 namespace GingerPM.Tests
 {
-    // Issue 13: the start (splash) and the shell as the program joins them.
-    public class StartFixesTests
+    // The start (splash) and the shell as the program joins them.
+    public class SplashAndConfiguratorTests
     {
         internal static GingerAppManager NewApp(string home, params string[] userLines)
         {
@@ -72,11 +72,11 @@ namespace GingerPM.Tests
         }
     }
 
-    public class StartFixesOnlineTests : IClassFixture<OnlineServer>
+    public class SplashOnlineLoginTests : IClassFixture<OnlineServer>
     {
         readonly OnlineServer _server;
 
-        public StartFixesOnlineTests(OnlineServer server)
+        public SplashOnlineLoginTests(OnlineServer server)
         {
             _server = server;
         }
@@ -84,8 +84,8 @@ namespace GingerPM.Tests
         [Fact]
         public void Online_login_with_a_wrong_password_is_reported_on_the_splash()
         {
-            string home = StartFixesTests.Home();
-            GingerAppManager app = StartFixesTests.NewApp(home, "ZenlaTo Online|||Стенд|||zenlatoOnline|||" + _server.Adress + "|||" + home + "|||False");
+            string home = SplashAndConfiguratorTests.Home();
+            GingerAppManager app = SplashAndConfiguratorTests.NewApp(home, "ZenlaTo Online|||Стенд|||zenlatoOnline|||" + _server.Adress + "|||" + home + "|||False");
             using (FormSplash splash = new FormSplash { AppManager = app, StartOptions = new GingerStartupOptions() })
             using (Timer timer = new Timer { Interval = 100 })
             {
