@@ -35,15 +35,15 @@ namespace DataServices
             if (firstRowIsHeader && lines.Length > 0)
             {
                 string[] strs = lines[0].Split(delimeter);
-                for (int ii = 0; ii < strs.Length; ii++)
+                for (int columnIndex = 0; columnIndex < strs.Length; columnIndex++)
                 {
-                    if (string.IsNullOrEmpty(strs[ii]))
+                    if (string.IsNullOrEmpty(strs[columnIndex]))
                     {
-                        result.Columns.Add("Column" + ii.ToString());
+                        result.Columns.Add("Column" + columnIndex.ToString());
                     }
                     else
                     {
-                        result.Columns.Add(strs[ii]);
+                        result.Columns.Add(strs[columnIndex]);
                     }
                 }
             }
@@ -52,20 +52,20 @@ namespace DataServices
             {
                 startrow = 1;
             }
-            for (int ii = startrow; ii < lines.Length; ii++)
+            for (int rowIndex = startrow; rowIndex < lines.Length; rowIndex++)
             {
-                string[] values = lines[ii].Split(delimeter);
-                for (int iii = 0; iii < values.Length; iii++)
+                string[] values = lines[rowIndex].Split(delimeter);
+                for (int columnIndex = 0; columnIndex < values.Length; columnIndex++)
                 {
-                    if (result.Columns.Count==iii)
+                    if (result.Columns.Count==columnIndex)
                     {
-                        result.Columns.Add("Column" + iii.ToString());
+                        result.Columns.Add("Column" + columnIndex.ToString());
                     }
                 }
                 DataRow r = result.NewRow();
-                for (int iii = 0; iii < values.Length; iii++)
+                for (int columnIndex = 0; columnIndex < values.Length; columnIndex++)
                 {
-                    r[iii] = values[iii];
+                    r[columnIndex] = values[columnIndex];
                 }
                 result.Rows.Add(r);
             }
