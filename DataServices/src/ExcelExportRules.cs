@@ -54,12 +54,12 @@ namespace DataServices
         {
             Dictionary<int, string> dict = new Dictionary<int, string>();
             string[] items = StringUtils.StringToArray(MappingDictSerialize, ";");
-            foreach (string varName in items)
+            foreach (string pair in items)
             {
-                string[] tmp = varName.Split('=');
-                int buf;
-                if (tmp.Length == 2 && Int32.TryParse(tmp[0], out buf))
-                    dict[buf] = tmp[1];
+                string[] parts = pair.Split('=');
+                int position;
+                if (parts.Length == 2 && Int32.TryParse(parts[0], out position))
+                    dict[position] = parts[1];
             }
 
             return dict;
@@ -73,12 +73,12 @@ namespace DataServices
         {
             HashSet<int> set = new HashSet<int>();
             string[] items = StringUtils.StringToArray(MappingDictSerialize, ";");
-            foreach (string varName in items)
+            foreach (string pair in items)
             {
-                string[] tmp = varName.Split('=');
-                int buf;
-                if (tmp.Length == 2 && Int32.TryParse(tmp[0], out buf))
-                    set.Add(buf);
+                string[] parts = pair.Split('=');
+                int position;
+                if (parts.Length == 2 && Int32.TryParse(parts[0], out position))
+                    set.Add(position);
             }
 
             return set.ToArray();
@@ -113,15 +113,15 @@ namespace DataServices
         {
             Dictionary<string, int> dict = new Dictionary<string, int>(StringComparer.CurrentCultureIgnoreCase);
             string[] items = StringUtils.StringToArray(MappingDictSerialize, ";");
-            foreach (string varName in items)
+            foreach (string pair in items)
             {
-                string[] tmp = varName.Split('=');
-                int buf;
-                if (tmp.Length == 2 && int.TryParse(tmp[0], out buf))
+                string[] parts = pair.Split('=');
+                int position;
+                if (parts.Length == 2 && int.TryParse(parts[0], out position))
                 {
-                    string key = tmp[1];
+                    string key = parts[1];
                     if (!string.IsNullOrEmpty(key) && !dict.ContainsKey(key))
-                        dict.Add(key, buf);
+                        dict.Add(key, position);
                 }
             }
 
