@@ -71,8 +71,8 @@ namespace DataServices
             try
             {
                 object excelObj = Activator.CreateInstance(Type.GetTypeFromProgID("Excel.Application"));
-                object oWBs = excelObj.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, excelObj, null);
-                object oWorkBook = oWBs.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, oWBs, new object[] { fileName });
+                object workbooks = excelObj.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, excelObj, null);
+                object oWorkBook = workbooks.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, workbooks, new object[] { fileName });
                 excelObj.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, excelObj, new object[] { true });
 
                 string methodREF = oWorkBook.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, oWorkBook, new object[] { }) + "!" + methodName;
@@ -88,7 +88,7 @@ namespace DataServices
 
                 // Clean up
                 oWorkBook = null;
-                oWBs = null;
+                workbooks = null;
                 excelObj = null;
             }
             catch (Exception ex)
@@ -127,8 +127,8 @@ namespace DataServices
             if (app == null) return;
             try
             {
-                object oWorkBook = app.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, app, null);
-                oWorkBook.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, oWorkBook, new object[] { });
+                object workbooks = app.GetType().InvokeMember("Workbooks", BindingFlags.GetProperty, null, app, null);
+                workbooks.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, workbooks, new object[] { });
             }
             finally
             {
