@@ -35,28 +35,28 @@ namespace DataServices
         /// <param name="em"></param>
         private void UpdateTableWithGroupValues(DataTable table, GingerEntityManager em)
         {
-            GingerEntityManager em2 = AppManager.GetEntityManager(GroupEntityManagerID) as GingerEntityManager;
-            if (em2 != null)
+            GingerEntityManager groupManager = AppManager.GetEntityManager(GroupEntityManagerID) as GingerEntityManager;
+            if (groupManager != null)
             {
                 if (!table.Columns.Contains(FieldNameGroupName))
                 {
                     table.Columns.Add(FieldNameGroupName, typeof(string));
                 }
-                if (FieldNameGroupName.Equals(em2.Config.DisplayDataPropertyName))
+                if (FieldNameGroupName.Equals(groupManager.Config.DisplayDataPropertyName))
                 {
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        table.Rows[i][FieldNameGroupName] = em2.GetEntityDisplayName(em.GetItemPropertyValue(table.Rows[i][FieldNameProductID], em2.Config.KeyDataPropertyName));
+                        table.Rows[i][FieldNameGroupName] = groupManager.GetEntityDisplayName(em.GetItemPropertyValue(table.Rows[i][FieldNameProductID], groupManager.Config.KeyDataPropertyName));
                     }
                 }
                 else
                 {
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        object key = em.GetItemPropertyValue(table.Rows[i][FieldNameProductID], em2.Config.KeyDataPropertyName);
+                        object key = em.GetItemPropertyValue(table.Rows[i][FieldNameProductID], groupManager.Config.KeyDataPropertyName);
                         if (key != null)
                         {
-                            table.Rows[i][FieldNameGroupName] = ValueUtils.ValueToString(em2.GetItemPropertyValue(key, FieldNameGroupName));
+                            table.Rows[i][FieldNameGroupName] = ValueUtils.ValueToString(groupManager.GetItemPropertyValue(key, FieldNameGroupName));
                         }
                     }
                 }
