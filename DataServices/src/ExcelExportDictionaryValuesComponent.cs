@@ -109,7 +109,7 @@ namespace DataServices
                 return false;
             }
             _config.GetExtendedConfigProperties().Apply(this);
-            AppManager.Settings.RestoreGingerComponentUserProperties((IGingerComponent)this);
+            AppManager.Settings.RestoreGingerComponentUserProperties(this);
             return true;
         }
     }

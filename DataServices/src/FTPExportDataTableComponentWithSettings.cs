@@ -43,7 +43,7 @@ namespace DataServices
         /// <returns></returns>
         protected override bool InitInstanceProperties()
         {
-            AppManager.Settings.RestoreGingerComponentUserProperties((IGingerComponent)this);
+            AppManager.Settings.RestoreGingerComponentUserProperties(this);
             ExportFileName = UserExportFile;
             FTPAdress = UserFtpAdress;
             FTPUser = UserFtpLogin;

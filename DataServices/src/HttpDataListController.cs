@@ -349,7 +349,7 @@ namespace DataServices
 
             Clear();
 
-            DataSourceChanged?.Invoke((object)this, new DataControllerEventArgs(this));
+            DataSourceChanged?.Invoke(this, new DataControllerEventArgs(this));
 
             RaiseListChanged();
 
@@ -393,7 +393,7 @@ namespace DataServices
                 DataLoaded = LoadCSV(str);
             }
 
-            DataSourceChanged?.Invoke((object)this, new DataControllerEventArgs(this));
+            DataSourceChanged?.Invoke(this, new DataControllerEventArgs(this));
 
             RaiseListChanged();
 
