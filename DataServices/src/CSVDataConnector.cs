@@ -170,12 +170,12 @@ namespace DataServices
         {
             string delimeter = GetStringDelimeter();
             List<string> result = new List<string>();
-            StringBuilder tmpBuilder = new StringBuilder();
+            StringBuilder valueBuilder = new StringBuilder();
             StringBuilder delimBuilder = new StringBuilder();
             bool waitEndStringValue = false;
             for (int i = 0; i < row.Length; i++)
             {
-                tmpBuilder.Append(row[i]);
+                valueBuilder.Append(row[i]);
 
                 if (row[i].Equals('\"'))
                 {
@@ -189,14 +189,14 @@ namespace DataServices
 
                 if (!waitEndStringValue && IsDelimeter(row[i], delimeter, delimBuilder))
                 {
-                    string data = tmpBuilder.ToString();
+                    string data = valueBuilder.ToString();
                     result.Add(data.Substring(0, data.Length - delimBuilder.Length));
                     delimBuilder.Clear();
-                    tmpBuilder.Clear();
+                    valueBuilder.Clear();
                 }
                 else if (i == row.Length - 1)
                 {
-                    result.Add(tmpBuilder.ToString());
+                    result.Add(valueBuilder.ToString());
                 }
             }
 

@@ -291,15 +291,15 @@ namespace DataServices
                 return false;
             }
 
-            string[] str = strData.Split(new string[] { strEndL }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = strData.Split(new string[] { strEndL }, StringSplitOptions.RemoveEmptyEntries);
             int i = 0;
 
             Dictionary<int, DataField> parsedFields = new Dictionary<int, DataField>();
 
-            if (CSVFirstRowIsCaption && str.Length > 0)
+            if (CSVFirstRowIsCaption && lines.Length > 0)
             {
                 i = 1;
-                string[] flds = str[0].Split(new string[] { strDelim }, StringSplitOptions.None);
+                string[] flds = lines[0].Split(new string[] { strDelim }, StringSplitOptions.None);
                 for (int index = 0; index < flds.Length; index++)
                 {
                     DataField df = DataFields.Find(flds[index]);
@@ -313,18 +313,18 @@ namespace DataServices
                     parsedFields.Add(index, DataFields[index]);
             }
 
-            for (int ss = i; ss < str.Length; ss++)
+            for (int lineIndex = i; lineIndex < lines.Length; lineIndex++)
             {
-                if (!String.IsNullOrWhiteSpace(str[ss]))
+                if (!String.IsNullOrWhiteSpace(lines[lineIndex]))
                 {
-                    string[] flds = str[ss].Split(new string[] { strDelim }, StringSplitOptions.None);
+                    string[] flds = lines[lineIndex].Split(new string[] { strDelim }, StringSplitOptions.None);
                     GingerDataObjectControlled newRow = new GingerDataObjectControlled(this);
 
-                    for (int ff = 0; ff < flds.Length; ff++)
+                    for (int fieldIndex = 0; fieldIndex < flds.Length; fieldIndex++)
                     {
-                        if (parsedFields.ContainsKey(ff))
+                        if (parsedFields.ContainsKey(fieldIndex))
                         {
-                            newRow.SetValue(parsedFields[ff], flds[ff]);
+                            newRow.SetValue(parsedFields[fieldIndex], flds[fieldIndex]);
                         }
                     }
                     Add(newRow);
@@ -658,8 +658,7 @@ namespace DataServices
         {
             if(item is GingerDataObjectBase)
             {
-                var x = (GingerDataObjectBase)item;
-                return base.IndexOf(x);
+                return base.IndexOf((GingerDataObjectBase)item);
             }
             throw new InvalidCastException("Элемент не является GingerDataObjectBase");
         }
