@@ -426,11 +426,11 @@ namespace DataServices.Extra.Cysavia
 
         public int IndexOf(IGingerData item)
         {
-            if(item is WBOrderInfo whs)
+            if(item is WBOrderInfo order)
             {
                 for(int i = 0; i < this.Count; i++)
                 {
-                    if(this[i].Equals(whs))
+                    if(this[i].Equals(order))
                         return i;
                 }
 
