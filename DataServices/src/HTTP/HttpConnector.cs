@@ -91,11 +91,11 @@ namespace DataServices.HTTP
             {
                 foreach (var key in context.Keys)
                 {
-                    var retVal = ValueUtils.ValueToString(context[key]);
+                    var value = ValueUtils.ValueToString(context[key]);
                     
                     HttpClient.DefaultRequestHeaders.Remove(key);
-                    if (String.IsNullOrWhiteSpace(retVal) == false )
-                        HttpClient.DefaultRequestHeaders.Add(key, retVal);
+                    if (String.IsNullOrWhiteSpace(value) == false )
+                        HttpClient.DefaultRequestHeaders.Add(key, value);
                 }
             }
         }
