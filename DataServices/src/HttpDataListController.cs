@@ -640,8 +640,7 @@ namespace DataServices
 
         public IGingerData[] GetItems()
         {
-            var result = ToArray();
-            return result;
+            return ToArray();
         }
 
         public ConfigItem GetOwnerConfiguration()

@@ -463,8 +463,7 @@ namespace DataServices.Extra.Cysavia
 
         public IGingerData[] GetItems()
         {
-            IGingerData[] items = this.ToArray();            
-            return items;
+            return this.ToArray();
         }
 
         public object GetValue(int index, string dataProperty)

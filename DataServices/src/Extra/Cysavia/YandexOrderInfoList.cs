@@ -255,8 +255,7 @@ namespace DataServices.Extra.Cysavia
 
         public IGingerData[] GetItems()
         {
-            IGingerData[] result = this.ToArray();
-            return result;
+            return this.ToArray();
         }
 
         public int GetListenCollectionCount()
