@@ -217,7 +217,7 @@ namespace RaltaTec
 
         public int GetInternalEncoding()
         {
-            return 1251;
+            return FileCodePages.WINDOWS_1251;
         }
         public void WriteToInternalFile(string fileName)
         {

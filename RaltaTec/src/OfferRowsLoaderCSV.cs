@@ -39,7 +39,7 @@ namespace RaltaTec
 
             char[] separator = new char[] { ';' };
 
-            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(1251)))
+            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(FileCodePages.WINDOWS_1251)))
             {
                 while (sr.Peek() >= 0)
                 {
@@ -72,7 +72,7 @@ namespace RaltaTec
                     return emptySet;
                 }
 
-                using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(1251)))
+                using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(FileCodePages.WINDOWS_1251)))
                 {
                     while (sr.Peek() >= 0)
                     {
@@ -105,7 +105,7 @@ namespace RaltaTec
                 return OfferLoadResult.sourceNotExists;
             }
 
-            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(1251)))
+            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(FileCodePages.WINDOWS_1251)))
             {
                 while (sr.Peek() >= 0)
                 {
@@ -144,7 +144,7 @@ namespace RaltaTec
                 return OfferLoadResult.sourceNotExists;
             }
 
-            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(1251)))
+            using (StreamReader sr = new StreamReader(fileName, Encoding.GetEncoding(FileCodePages.WINDOWS_1251)))
             {
                 while (sr.Peek() >= 0)
                 {

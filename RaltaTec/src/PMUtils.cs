@@ -239,7 +239,7 @@ namespace RaltaTec
             using (MemoryStream mem = new MemoryStream(bytes))
             {
                 ExcelReaderConfiguration conf = new ExcelReaderConfiguration();
-                conf.FallbackEncoding = Encoding.GetEncoding(1251);
+                conf.FallbackEncoding = Encoding.GetEncoding(FileCodePages.WINDOWS_1251);
                 using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(mem, conf))
                 {
                     retvalue = reader.AsDataSet();
