@@ -172,7 +172,7 @@ namespace RaltaTec
             }
             // The cell is converted with ValueAsInteger using a fallback of 0, the same value that
             // is returned when there is no row id column.
-            return ((Object)cells[_rowIDIndex]).ValueAsInteger(0);
+            return cells[_rowIDIndex].ValueAsInteger(0);
         }
 
         #endregion
@@ -252,7 +252,7 @@ namespace RaltaTec
             }
             // Passes decimal.Zero as the ValueAsDecimal fallback; a missing price column fails
             // validation, but the price cell itself is not checked further.
-            _nativePrice = ((object)cells[_nativePriceIndex]).ValueAsDecimal(decimal.Zero);
+            _nativePrice = cells[_nativePriceIndex].ValueAsDecimal(decimal.Zero);
 
             return true;
         }
@@ -324,7 +324,7 @@ namespace RaltaTec
                 return -1;
             }
             // -1 means unknown, for the source row, the source table and the order column alike.
-            return ((object)cells[_sourceRowIndex]).ValueAsInteger(-1);
+            return cells[_sourceRowIndex].ValueAsInteger(-1);
         }
 
         protected override int GetSourceTableIndex()
@@ -333,7 +333,7 @@ namespace RaltaTec
             {
                 return -1;
             }
-            return ((object)cells[_sourceTableIndex]).ValueAsInteger(-1);
+            return cells[_sourceTableIndex].ValueAsInteger(-1);
         }
 
         protected override int GetOrderColumnIndex()
@@ -342,7 +342,7 @@ namespace RaltaTec
             {
                 return -1;
             }
-            return ((object)cells[_orderColumnIndex]).ValueAsInteger(-1);
+            return cells[_orderColumnIndex].ValueAsInteger(-1);
         }
 
 
@@ -352,7 +352,7 @@ namespace RaltaTec
             {
                 return false;
             }
-            return ((object)cells[_isNewIndex]).ValueAsBool(false);
+            return cells[_isNewIndex].ValueAsBool(false);
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace RaltaTec
                 return false;
             }
 
-            return ((object)cells[_ignoreIndex]).ValueAsBool(false);
+            return cells[_ignoreIndex].ValueAsBool(false);
         }
 
         /// <summary>
