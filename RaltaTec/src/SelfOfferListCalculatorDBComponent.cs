@@ -208,14 +208,14 @@ namespace RaltaTec
             rl.ProductGroupFieldName = this.GroupFieldName;
             rl.ExRate = 1;
             //выбранные поставщики
-            int[] idp = (Document.ValuesController[ContextSelectedPartnersID].Field as DataFieldStringEntityIDCollection).ConvertToIntArray(Document.ValuesController[ContextSelectedPartnersID].Value);
+            int[] partnersID = (Document.ValuesController[ContextSelectedPartnersID].Field as DataFieldStringEntityIDCollection).ConvertToIntArray(Document.ValuesController[ContextSelectedPartnersID].Value);
             int[] partExept = new int[0];
             if (!string.IsNullOrWhiteSpace(ContextExceptedPartnersID))
             {
                 partExept = (Document.ValuesController[ContextSelectedPartnersID].Field as DataFieldStringEntityIDCollection).ConvertToIntArray(Document.ValuesController[ContextExceptedPartnersID].Value);
             }
-            ISelfOfferPriceRule fto =  null;
-            ISelfOfferPriceRule tft = null;
+            ISelfOfferPriceRule rule =  null;
+            ISelfOfferPriceRule alterRule = null;
             
             if(!string.IsNullOrWhiteSpace(ContextPriceRuleID))
             {
@@ -223,40 +223,40 @@ namespace RaltaTec
             }
             if (PriceRuleComponent == 0)
             {
-                fto = new SelfOfferFitTo();
+                rule = new SelfOfferFitTo();
                 if (!string.IsNullOrWhiteSpace(ContextPiceRules))
                 {
-                    fto.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
+                    rule.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
                 }
             }
             else
             {
-                fto = AppManager.CreateComponent(PriceRuleComponent) as ISelfOfferPriceRule;
-                if (fto == null)
+                rule = AppManager.CreateComponent(PriceRuleComponent) as ISelfOfferPriceRule;
+                if (rule == null)
                 {
                     AppManager.SendMessage("Не удалось создать компонент правила цен. Будет использован стандартный.", this.GetDisplayName(), MessageLevel.Warning);
-                    fto = new SelfOfferFitTo();
+                    rule = new SelfOfferFitTo();
                     if (!string.IsNullOrWhiteSpace(ContextPiceRules))
                     {
-                        fto.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
+                        rule.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
                     }
                 }
                 else if(!string.IsNullOrWhiteSpace(ContextPiceRules))
                 {
-                    fto.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
+                    rule.FromSerializeString(Document.ValuesController[ContextPiceRules].ValueAsString());
                 }
                 if (PriceRuleComponentAlter != 0)
                 {
-                    tft = AppManager.CreateComponent(PriceRuleComponentAlter) as ISelfOfferPriceRule;
-                    if (tft != null && !string.IsNullOrWhiteSpace(ContextPriceRulesAlter))
+                    alterRule = AppManager.CreateComponent(PriceRuleComponentAlter) as ISelfOfferPriceRule;
+                    if (alterRule != null && !string.IsNullOrWhiteSpace(ContextPriceRulesAlter))
                     {
-                        tft.FromSerializeString(Document.ValuesController[ContextPriceRulesAlter].ValueAsString());
+                        alterRule.FromSerializeString(Document.ValuesController[ContextPriceRulesAlter].ValueAsString());
                     }
                 }
             }
 
             rl.CheckDocumentsBeforeCalculating = CheckOffersBeforeExecuting;
-            rl.Calculate(idp, fto,tft);
+            rl.Calculate(partnersID, rule,alterRule);
             //include table
             if (AppendRowsCommandID != 0)
             {                
