@@ -284,13 +284,13 @@ namespace RaltaTec
         /// <returns></returns>
         public decimal GetOrderNativeSum(IOfferDocument doc)
         {
-            decimal out_qut = 0;
+            decimal sum = 0;
             for (int i = 0; i < _list.Count; i++)
             {
                 if (_list[i].Row.Document.Equals(doc))
-                    out_qut += _list[i].NativeSum;
+                    sum += _list[i].NativeSum;
             }
-            return out_qut;
+            return sum;
         }
 
         /// <summary>
@@ -300,13 +300,13 @@ namespace RaltaTec
         /// <returns></returns>
         public decimal GetOrderBaseSum(IOfferDocument doc)
         {
-            decimal out_qut = 0;
+            decimal sum = 0;
             for (int i = 0; i < _list.Count; i++)
             {
                 if (_list[i].Row.Document.Equals(doc))
-                    out_qut += _list[i].Sum;
+                    sum += _list[i].Sum;
             }
-            return out_qut;
+            return sum;
         }
 
 

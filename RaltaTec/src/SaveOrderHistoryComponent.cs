@@ -72,19 +72,19 @@ namespace RaltaTec
             if (!string.IsNullOrWhiteSpace(this.ContextNameMoment))
             {
                 DataColumn colMom = tbl.Columns.Add(this.ContextNameMoment, typeof(DateTime));
-                DateTime mom_t = DateTime.Now;
+                DateTime moment = DateTime.Now;
                 for ( int i = 0; i < tbl.Rows.Count; i++)
                 {
-                    tbl.Rows[i][colMom] = mom_t;
+                    tbl.Rows[i][colMom] = moment;
                 }
             }
             if (!string.IsNullOrWhiteSpace(this.ContextNameID))
             {
-                DataColumn colMom = tbl.Columns.Add(this.ContextNameID, typeof(int));
-                int rand_t = AppManager.NewID();
+                DataColumn colID = tbl.Columns.Add(this.ContextNameID, typeof(int));
+                int newID = AppManager.NewID();
                 for (int i = 0; i < tbl.Rows.Count; i++)
                 {
-                    tbl.Rows[i][colMom] = rand_t;
+                    tbl.Rows[i][colID] = newID;
                 }
             }
             ExecuteResult = AppManager.ExecuteCommand( this.SaveCommandID, tbl);
