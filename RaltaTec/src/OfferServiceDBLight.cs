@@ -32,22 +32,22 @@ namespace RaltaTec
             postComp.KeyValueField = this.FieldNameRowID;
             postComp.SourceTableName = "OfferRows";
             AppManager.WaitBegin("Создание таблицы импорта '" + document.PartnerName + "'");
-            using (DataTable orx = new DataTable(postComp.SourceTableName))
+            using (DataTable importTable = new DataTable(postComp.SourceTableName))
             {
-                orx.Columns.Add(FieldNameNativeID); // key
-                orx.Columns.Add(FieldNameNativeName);
-                orx.Columns.Add(FieldNameNativePrice, typeof(decimal));
-                orx.Columns.Add(FieldNamePrice, typeof(decimal));
-                orx.Columns.Add(FieldNameBarCode);
-                orx.Columns.Add(FieldNameComment);
-                orx.Columns.Add(FieldNameSourceTableName);
-                orx.Columns.Add(FieldNameSourceTableIndex);
-                orx.Columns.Add(FieldNameSourceRowIndex);
-                orx.Columns.Add(FieldNameSourceOrderColumnIndex);
-                orx.Columns.Add(FieldNameDocID);
+                importTable.Columns.Add(FieldNameNativeID); // key
+                importTable.Columns.Add(FieldNameNativeName);
+                importTable.Columns.Add(FieldNameNativePrice, typeof(decimal));
+                importTable.Columns.Add(FieldNamePrice, typeof(decimal));
+                importTable.Columns.Add(FieldNameBarCode);
+                importTable.Columns.Add(FieldNameComment);
+                importTable.Columns.Add(FieldNameSourceTableName);
+                importTable.Columns.Add(FieldNameSourceTableIndex);
+                importTable.Columns.Add(FieldNameSourceRowIndex);
+                importTable.Columns.Add(FieldNameSourceOrderColumnIndex);
+                importTable.Columns.Add(FieldNameDocID);
                 for (int i = 0; i < document.Rows.Count; i++)
                 {
-                    DataRow row = orx.NewRow();
+                    DataRow row = importTable.NewRow();
                     row[FieldNameNativeID] = document.Rows[i].NativeID;
                     row[FieldNameNativeName] = document.Rows[i].NativeName;
                     row[FieldNameNativePrice] = document.Rows[i].NativePrice;
@@ -59,15 +59,15 @@ namespace RaltaTec
                     row[FieldNameSourceRowIndex] = document.Rows[i].SourceRowIndex;
                     row[FieldNameSourceOrderColumnIndex] = -1;
                     row[FieldNameDocID] = document.DocumentID;
-                    orx.Rows.Add(row);
+                    importTable.Rows.Add(row);
                 }
-                orx.AcceptChanges();
+                importTable.AcceptChanges();
                 AppManager.WaitUpdate("Запись данных '" + document.PartnerName + "'");
-                postComp.ExecuteContext.Add(postComp.SourceTableName, orx);
+                postComp.ExecuteContext.Add(postComp.SourceTableName, importTable);
                 postComp.ExecuteContext.Add(FieldNameDocID, document.DocumentID);
                 postComp.Execute();
                 result = postComp.ExecuteResult;
-                DataUtils.EmptyDataTable(orx);
+                DataUtils.EmptyDataTable(importTable);
             }
             AppManager.WaitUpdate("Загрузка новых данных");
             LoadDocumentRowsFromDB(document);

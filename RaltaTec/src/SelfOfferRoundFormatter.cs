@@ -17,15 +17,15 @@ namespace RaltaTec
         public string GetDisplayValue(object value)
         {
             if (ValueUtils.IsNullOrDBNull(value)) return "не задано";
-            int rrr = ValueUtils.ValueAsInteger(value, 100);
-            switch (rrr)
+            int digits = ValueUtils.ValueAsInteger(value, 100);
+            switch (digits)
             {
                 case -2: return "до сотен";
                 case -1: return "до десятков";
                 case 0: return "до целого";
                 case 1: return "до десятой части";
                 case 2: return "до сотой части";
-                default: return rrr.ToString();
+                default: return digits.ToString();
             }
         }
 
