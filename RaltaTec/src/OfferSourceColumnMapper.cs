@@ -52,8 +52,8 @@ namespace RaltaTec
                 }
                 else if (InfoList[i].ColumnType == OfferColumnType.custom)
                 {
-                    OfferColumnInfoCustom iccus = (OfferColumnInfoCustom)(InfoList[i]);
-                    _indexInfoList.Add(iccus.Config.InternalMappingID, iccus);
+                    OfferColumnInfoCustom customInfo = (OfferColumnInfoCustom)(InfoList[i]);
+                    _indexInfoList.Add(customInfo.Config.InternalMappingID, customInfo);
                 }
             }            
         }
@@ -71,9 +71,9 @@ namespace RaltaTec
 
         private OfferColumnInfoBase GetInfoByElement(string element)
         {
-            int ifx = element.IndexOf("=");
-            if (ifx < 0) { return null; }
-            string dpName = element.Substring(0,ifx);
+            int separatorIndex = element.IndexOf("=");
+            if (separatorIndex < 0) { return null; }
+            string dpName = element.Substring(0,separatorIndex);
             for (int i = 0; i < InfoList.Count; i++)
             {
                 if(InfoList[i].DataPropertyName.Equals(dpName, StringComparison.CurrentCultureIgnoreCase))
@@ -113,26 +113,26 @@ namespace RaltaTec
             {
                 if(elements[i].StartsWith("SourceTableIndex"))
                 {
-                    int xv;
-                    if(int.TryParse(elements[i].Substring(elements[i].IndexOf("=")+1), out xv))
+                    int parsed;
+                    if(int.TryParse(elements[i].Substring(elements[i].IndexOf("=")+1), out parsed))
                     {
-                        SourceTableIndex = xv;
+                        SourceTableIndex = parsed;
                     }
                 }
                 else if (elements[i].StartsWith("ColumnOrderIndex"))
                 {
-                    int xv;
-                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out xv))
+                    int parsed;
+                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out parsed))
                     {
-                        ColumnOrderIndex = xv;
+                        ColumnOrderIndex = parsed;
                     }
                 }
                 else if (elements[i].StartsWith("CodePage"))
                 {
-                    int xv;
-                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out xv))
+                    int parsed;
+                    if (int.TryParse(elements[i].Substring(elements[i].IndexOf("=") + 1), out parsed))
                     {
-                        CodePage = xv;
+                        CodePage = parsed;
                     }
                 }
                 else
@@ -422,8 +422,8 @@ namespace RaltaTec
             {
                 return;
             }
-            var sx = args[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var item in sx)
+            var indexes = args[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var item in indexes)
             {
                 int val;
                 if (int.TryParse(item, out val))
