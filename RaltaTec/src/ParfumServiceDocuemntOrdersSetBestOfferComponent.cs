@@ -186,8 +186,8 @@ namespace RaltaTec
 
             ExecuteResult = false;
 
-            IDataTableController moc = AppManager.GetDataController(SelfOffersDataController) as IDataTableController;
-            if (moc == null)
+            IDataTableController selfOffersController = AppManager.GetDataController(SelfOffersDataController) as IDataTableController;
+            if (selfOffersController == null)
             {
                 AppManager.SendMessage("Не удалось получить список шаблонов своих прайс-листов", MessageLevel.Error);
                 return;
@@ -195,7 +195,7 @@ namespace RaltaTec
 
             //============= Выбор параметров
             DataRow focusedRow;
-            if ( AppManager.SelectDataRow(moc, out focusedRow))
+            if ( AppManager.SelectDataRow(selfOffersController, out focusedRow))
             {
                 //нужно получить ключ
                 object o = DataUtils.PrimaryKeyValue(focusedRow);

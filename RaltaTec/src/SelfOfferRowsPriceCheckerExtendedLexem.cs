@@ -94,10 +94,10 @@ namespace RaltaTec
                 if (_testerLexems.Contains(row.Lexems[i]))
                 {
                     // найден маркер тестера
-                    var lexsandlist = GetLexemsWithout(row.Lexems, row.Lexems[i]);
+                    var lexemsWithoutTester = GetLexemsWithout(row.Lexems, row.Lexems[i]);
 
                     // Ищем похожие без слова
-                    var withouts = row.OwnerList.SelectHashIntersect(lexsandlist,true);
+                    var withouts = row.OwnerList.SelectHashIntersect(lexemsWithoutTester,true);
                     foreach (var without in withouts)
                     {
                         // какие соответствуют - их отмечаем
@@ -124,14 +124,14 @@ namespace RaltaTec
             
             for (int i = 0; i < list.Count; i++)
             {
-                HashSet<string> lexemwithhlex = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
+                HashSet<string> lexemsWithExtended = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
                 foreach (var c in list[i].Lexems)
                 {
-                    lexemwithhlex.Add(c);
+                    lexemsWithExtended.Add(c);
                 }
-                lexemwithhlex.Add(this.ExtendedLexem);
+                lexemsWithExtended.Add(this.ExtendedLexem);
 
-                var withlexem = list.GetSame(lexemwithhlex.ToArray());
+                var withlexem = list.GetSame(lexemsWithExtended.ToArray());
                 foreach (var wi in withlexem)
                 {
                     if (!wi.Equals (list[i]) && wi.Lexems.Length == list[i].Lexems.Length + 1 && wi.Price >= list[i].Price)
