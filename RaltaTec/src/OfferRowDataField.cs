@@ -68,8 +68,7 @@ namespace RaltaTec
         /// <returns></returns>
         public virtual OfferColumnInfoBase ProduceMappingColumnInfo()
         {
-            OfferColumnInfoCustom outObj = new OfferColumnInfoCustom(this);
-            return outObj;
+            return new OfferColumnInfoCustom(this);
         }
 
         /// <summary>

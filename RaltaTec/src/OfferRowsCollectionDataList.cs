@@ -428,8 +428,7 @@ namespace RaltaTec
 
         public IGingerData[] GetItems()
         {
-            IGingerData[] result = this.ToArray();
-            return result;
+            return this.ToArray();
         }
 
         public bool SetValue(object value, int rowIndex, string dataProperty)

@@ -210,8 +210,7 @@ namespace RaltaTec
         /// </summary>
         protected virtual GingerContext GetContextForSelectOfferRows(IOfferDocument doc)
         {
-            GingerContext context = new GingerContext(((IDataController)doc).KeyFieldName, ((IGingerDocument)doc).DocumentID);
-            return context;
+            return new GingerContext(((IDataController)doc).KeyFieldName, ((IGingerDocument)doc).DocumentID);
         }
 
         /// <summary>

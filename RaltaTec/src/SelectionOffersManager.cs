@@ -194,8 +194,7 @@ namespace RaltaTec
         {
             Object v = AppManager.ExecuteScalar(ProfileSelectContentCommandID, new GingerContext(ContextProfileID, profileID));
             if (ValueUtils.IsNullOrDBNull(v)) return new Object[0];
-            Object[] result = ListUtils.FromSerializeString(v.ToString(), DELIMETER).ToArray();
-            return result;
+            return ListUtils.FromSerializeString(v.ToString(), DELIMETER).ToArray();
         }
 
         public void EnableAll(bool refresh = true)

@@ -327,8 +327,7 @@ namespace RaltaTec
         /// <returns>Список элементов</returns>
         public IGingerData[] GetItems()
         {
-            IGingerData[] list = this.ToArray();
-            return list;
+            return this.ToArray();
         }
 
         /// <summary>
