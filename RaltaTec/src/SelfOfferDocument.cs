@@ -571,19 +571,19 @@ namespace RaltaTec
                 AppManager.SendMessage("Нет настроеных проверок", GetDisplayName(), MessageLevel.MsgWarn);
                 return;
             }
-            List<GingerCore.Config.ConfigGingerComponent> _alist = new List<ConfigGingerComponent>();
+            List<GingerCore.Config.ConfigGingerComponent> checkComponents = new List<ConfigGingerComponent>();
             foreach (int cid in configComponents)
             {
                 ConfigGingerComponent found = AppManager.ConfigManager.Components.Find(cid);
-                if (found != null) { _alist.Add(found); }
+                if (found != null) { checkComponents.Add(found); }
             }
-            if (_alist.Count == 0)
+            if (checkComponents.Count == 0)
             {
                 AppManager.SendMessage("Нет настроеных проверок", GetDisplayName(), MessageLevel.MsgWarn);
                 return;
             }
             object obj;
-            if (!AppManager.SelectObject(_alist.ToArray(), out obj, "DisplayName", "Выберите тест", "Правила по которым будет осуществлятся проверка", new string[] { "Description" })) { return; }
+            if (!AppManager.SelectObject(checkComponents.ToArray(), out obj, "DisplayName", "Выберите тест", "Правила по которым будет осуществлятся проверка", new string[] { "Description" })) { return; }
 
             ConfigGingerComponent cc = obj as ConfigGingerComponent;
             if (cc == null) { return; }
