@@ -44,23 +44,23 @@ namespace RaltaTec
                 bool selectResult = AppManager.ExecuteReader(out dr, SelectSourceCommandID, selectContext);
                 if (selectResult)
                 {
-                    int x = dr.GetOrdinal(DataPropertyNativeName);
-                    int y = dr.GetOrdinal(DataPropertyProductID);
+                    int nativeNameIndex = dr.GetOrdinal(DataPropertyNativeName);
+                    int productIDIndex = dr.GetOrdinal(DataPropertyProductID);
                     while (dr.Read())
                     {
-                        string q = dr.GetString(x);
-                        object w = dr.GetValue(y);
-                        if (_dict.ContainsKey(q)) 
+                        string nativeName = dr.GetString(nativeNameIndex);
+                        object productID = dr.GetValue(productIDIndex);
+                        if (_dict.ContainsKey(nativeName)) 
                         {
-                            if (!_dict[q].Contains(w))
+                            if (!_dict[nativeName].Contains(productID))
                             {
-                                _dict[q].Add(w); 
+                                _dict[nativeName].Add(productID); 
                             }
                             continue;
                         }
-                        List<object> lio = new List<object>();
-                        lio.Add(w);
-                        _dict.Add(q, lio);
+                        List<object> productIDs = new List<object>();
+                        productIDs.Add(productID);
+                        _dict.Add(nativeName, productIDs);
                     }
                     dr.Close();
                     dr.Dispose();
