@@ -53,17 +53,17 @@ namespace RaltaTec
         {
             if (_partnerService == null)
             {
-                IGingerService[] sX = appManager.GetServices(typeof(PartnerService));
-                if (sX.Length == 0 || sX.Length > 1)
+                IGingerService[] partnerServices = appManager.GetServices(typeof(PartnerService));
+                if (partnerServices.Length == 0 || partnerServices.Length > 1)
                     _partnerService = null;
-                else _partnerService = sX[0] as PartnerService;
+                else _partnerService = partnerServices[0] as PartnerService;
             }
             if ( _offerService == null)
             {
-                IGingerService[] oX = appManager.GetServices(typeof(IOfferService));
-                if (oX.Length == 0 || oX.Length > 1)
+                IGingerService[] offerServices = appManager.GetServices(typeof(IOfferService));
+                if (offerServices.Length == 0 || offerServices.Length > 1)
                     _offerService = null;
-                else _offerService = oX[0] as IOfferService;
+                else _offerService = offerServices[0] as IOfferService;
             }
             DataFieldSet dfs = new DataFieldSet(appManager);
             PropertyInfo[] pis = typeof(MobilePMOffer).GetProperties();
@@ -172,12 +172,12 @@ namespace RaltaTec
                 object pk = this.PartnerSerice.GetPartnerIDByEMail(offer.contact_email);
                 if (pk == null)
                     newPartnerCount++; // нет такого поставщика у нас (даже не пытаемся искать документ)
-                int did = ValueUtils.ValueAsInteger(pk, 0);
-                if (did == 0)
+                int partnerID = ValueUtils.ValueAsInteger(pk, 0);
+                if (partnerID == 0)
                     continue;
-                foreach (IOfferDocument offxDoc in this.OfferService.OfferDocuments.SelectDocumentByPartnerID(did))
+                foreach (IOfferDocument offerDoc in this.OfferService.OfferDocuments.SelectDocumentByPartnerID(partnerID))
                 {
-                    if (offxDoc.DocumentDate < offDate)
+                    if (offerDoc.DocumentDate < offDate)
                         changedDocCount++; // документ устарел
                 }
             }                

@@ -56,16 +56,16 @@ namespace RaltaTec
             // инициализируем сервисы после старта
             _partService = AppManager.GetService(this.PartnerServiceID) as PartnerService;
             _offerService = AppManager.GetService(this.OfferServiceID) as IOfferService;
-            StringBuilder sX = new StringBuilder();
-            sX.Append("Проверка не выполнена. Следуюущие сервисы необходимы:");
-            bool nbd = false;
+            StringBuilder missingServicesMessage = new StringBuilder();
+            missingServicesMessage.Append("Проверка не выполнена. Следуюущие сервисы необходимы:");
+            bool serviceMissing = false;
             if (_partService == null)
-            { sX.Append("\r\n - сервис поставщиков"); nbd = true; }
+            { missingServicesMessage.Append("\r\n - сервис поставщиков"); serviceMissing = true; }
             if (_offerService == null)
-            { sX.Append("\r\n - сервис предложений"); nbd = true; }
-            if (nbd)
+            { missingServicesMessage.Append("\r\n - сервис предложений"); serviceMissing = true; }
+            if (serviceMissing)
             {
-                AppManager.AddStartupMessageItem(sX.ToString(), GetDisplayName(), MessageLevel.warn);
+                AppManager.AddStartupMessageItem(missingServicesMessage.ToString(), GetDisplayName(), MessageLevel.warn);
                 return;
             }
             offList.SetServices(_partService, _offerService);
