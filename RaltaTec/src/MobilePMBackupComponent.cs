@@ -105,7 +105,7 @@ namespace RaltaTec
             ExecuteResult = false;
             AppManager.WaitBegin("Идет сжатие данных.");
             long lBefore = getDBSize() / 1024;
-            string ziFile = Path.Combine(Path.GetDirectoryName(_dbFileName), "BeforeVacuum.zip");
+            string zipFile = Path.Combine(Path.GetDirectoryName(_dbFileName), "BeforeVacuum.zip");
             string dir = Path.Combine(Path.GetDirectoryName(_dbFileName), "Backup");
             try
             {
@@ -113,9 +113,9 @@ namespace RaltaTec
                     Directory.Delete(dir, true);
                 Directory.CreateDirectory(dir);
                 File.Copy(_dbFileName, Path.Combine(dir, Path.GetFileName(_dbFileName)));
-                if (File.Exists(ziFile))
-                    File.Delete(ziFile);
-                ZipFile.CreateFromDirectory(dir, ziFile);
+                if (File.Exists(zipFile))
+                    File.Delete(zipFile);
+                ZipFile.CreateFromDirectory(dir, zipFile);
             }
             catch (Exception exc)
             {
@@ -155,7 +155,7 @@ namespace RaltaTec
         public void BackupLocal()
         {
             ExecuteResult = false;
-            if (AppManager.SelectFileNameToSave("ZIP|*.zip", out string ziFile, ".zip"))
+            if (AppManager.SelectFileNameToSave("ZIP|*.zip", out string zipFile, ".zip"))
             {
                 string dir = Path.Combine(Path.GetDirectoryName(_dbFileName), "Backup");
                 try
@@ -164,9 +164,9 @@ namespace RaltaTec
                         Directory.Delete(dir, true);
                     Directory.CreateDirectory(dir);
                     File.Copy(_dbFileName, Path.Combine(dir, Path.GetFileName(_dbFileName)));
-                    if (File.Exists(ziFile))
-                        File.Delete(ziFile);
-                    ZipFile.CreateFromDirectory(dir, ziFile);
+                    if (File.Exists(zipFile))
+                        File.Delete(zipFile);
+                    ZipFile.CreateFromDirectory(dir, zipFile);
                 }
                 catch (Exception exc)
                 {
@@ -256,7 +256,7 @@ namespace RaltaTec
         public void RestoreLocal()
         {
             ExecuteResult = false;
-            if (!AppManager.SelectFile("ZIP|*.zip", out string ziFile))
+            if (!AppManager.SelectFile("ZIP|*.zip", out string zipFile))
                 return;
             string shadowFile = GetShadowCopyFileName();
             if (File.Exists(shadowFile))
@@ -295,12 +295,12 @@ namespace RaltaTec
                     return;
                 }
             }
-            string volkovoDir = Path.Combine(dir, "Backup");
-            if (Directory.Exists(volkovoDir))
+            string extractDir = Path.Combine(dir, "Backup");
+            if (Directory.Exists(extractDir))
             {
                 try
                 {
-                    Directory.Delete(volkovoDir, true);
+                    Directory.Delete(extractDir, true);
                 }
                 catch (Exception exc)
                 {
@@ -310,7 +310,7 @@ namespace RaltaTec
             }
             try
             {
-                Directory.CreateDirectory(volkovoDir);
+                Directory.CreateDirectory(extractDir);
             }
             catch (Exception exc)
             {
@@ -319,14 +319,14 @@ namespace RaltaTec
             }
             try
             {
-                ZipFile.ExtractToDirectory(ziFile, volkovoDir);
+                ZipFile.ExtractToDirectory(zipFile, extractDir);
             }
             catch (Exception exc)
             {
                 AppManager.SendMessage(exc, GetDisplayName(), MessageLevel.Error);
                 return;
             }
-            string[] files = Directory.GetFiles(volkovoDir);
+            string[] files = Directory.GetFiles(extractDir);
             if (files.Length != 1)
             {
                 AppManager.SendMessage("В архиве больше одного файла или ни одного", GetDisplayName(), MessageLevel.Error);
