@@ -98,7 +98,7 @@ namespace RaltaTec
 
             // The comparer ignores case and words are lowercased before they are added, so each
             // word is stored once and later written in sorted order.
-            SortedSet<string> nsl = new SortedSet<string>(StringComparer.InvariantCultureIgnoreCase);
+            SortedSet<string> allLexems = new SortedSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
             bool haveAverages = false;
             SelfOfferAverageList avgList = null;
@@ -153,13 +153,13 @@ namespace RaltaTec
                     }
                     // Joins the lowercased words with underscores that also open and close the
                     // string, e.g. words "Red" and "Apple" give "_red_apple_".
-                    StringBuilder strType = new StringBuilder();
-                    strType.Append("_");
+                    StringBuilder formattedName = new StringBuilder();
+                    formattedName.Append("_");
                     for (int l = 0; l < lexems.Length; l++)
                     {
                         string lexem = lexems[l].ToLower();
-                        strType.Append(lexem);
-                        strType.Append("_");
+                        formattedName.Append(lexem);
+                        formattedName.Append("_");
 
                         // A single character that is neither a letter nor a digit, such as "-",
                         // stays in the formatted name but is kept out of the word list.
@@ -168,12 +168,12 @@ namespace RaltaTec
                             continue;
                         }
 
-                        if (!nsl.Contains(lexem))
+                        if (!allLexems.Contains(lexem))
                         {
-                            nsl.Add(lexem);
+                            allLexems.Add(lexem);
                         }
                     }
-                    row[ROW_FORMATTED_NAME] = strType.ToString();
+                    row[ROW_FORMATTED_NAME] = formattedName.ToString();
                     row[ROW_PRODUCT_ID] = doc.Rows[i].ProductID;
 
                     // In native-price mode, ExRate is applied only when the native price equals
@@ -224,7 +224,7 @@ namespace RaltaTec
             // Words are written once all documents are done, one per row in the first column. Any
             // exception from adding a row is swallowed, so a rejected word is skipped and the
             // remaining words still load.
-            foreach (string item in nsl)
+            foreach (string item in allLexems)
             {
                 DataRow row = tableLexems.NewRow();
                 row[0] = item;

@@ -235,13 +235,13 @@ namespace RaltaTec
                     }
 
                     string[] lexems = document.Rows[rowIndex].GetLexems(false);
-                    StringBuilder loader = new StringBuilder();
-                    loader.Append("_");
+                    StringBuilder formattedName = new StringBuilder();
+                    formattedName.Append("_");
                     for (int i = 0; i < lexems.Length; i++)
                     {
                         string l = lexems[i].ToLower();
-                        loader.Append(l);
-                        loader.Append("_");
+                        formattedName.Append(l);
+                        formattedName.Append("_");
                         //Если лексема не односимвольная не-буквенно-цифровая
                         if ((l.Length != 1) || (char.IsLetterOrDigit(l[0])))
                         {
@@ -249,7 +249,7 @@ namespace RaltaTec
                                 allLexems.Add(l);
                         }
                     }
-                    row[ROW_FORMATTED_NAME] = loader.ToString();
+                    row[ROW_FORMATTED_NAME] = formattedName.ToString();
                     row[ROW_PRODUCT_ID] = document.Rows[rowIndex].ProductID;
                     if (_useSalePrice)
                     {
