@@ -303,7 +303,7 @@ namespace RaltaTec.Ginger4 {
     }
 
     private void PexecuteUngroup(DataColumn groupColumn, DataColumn valueColumn,
-      DataColumn checkColumn, int startRowIndex, bool incedible) {
+      DataColumn checkColumn, int startRowIndex, bool append) {
       string group = string.Empty;
       string previouseGroup = string.Empty;
 
@@ -312,7 +312,7 @@ namespace RaltaTec.Ginger4 {
         if (string.IsNullOrEmpty(SourceTable.Rows[i][checkColumn]
           .ToString())) {
           // New group name start
-          if (incedible) {
+          if (append) {
             if (group.Length == 0) {
               group = SourceTable.Rows[i][groupColumn]
                 .ToString();
@@ -797,7 +797,7 @@ namespace RaltaTec.Ginger4 {
     }
 
     public bool Ungroup(int groupColumnIndex, int valueColumnIndex, int checkColumnIndex,
-      int startRowIndex, bool incredible) {
+      int startRowIndex, bool append) {
       PcheckSourceTable();
       PcheckIndex(groupColumnIndex);
       PcheckIndex(valueColumnIndex);
@@ -808,7 +808,7 @@ namespace RaltaTec.Ginger4 {
       DataColumn checkColumn = SourceTable.Columns[checkColumnIndex];
 
       try {
-        PexecuteUngroup(groupColumn, valueColumn, checkColumn, startRowIndex, incredible);
+        PexecuteUngroup(groupColumn, valueColumn, checkColumn, startRowIndex, append);
       } catch (Exception exc) {
         PraiseErrorOccuredEvent(exc.Message);
         // Fail
@@ -820,7 +820,7 @@ namespace RaltaTec.Ginger4 {
       string macros =
         "Ungroup(" + groupColumnIndex.ToString() + ", " + valueColumnIndex.ToString() + ", "
         + checkColumnIndex.ToString() + ", " + startRowIndex.ToString() + ", "
-        + incredible.ToString() + ");";
+        + append.ToString() + ");";
       _macrosList.Add(macros);
 
       return true;
