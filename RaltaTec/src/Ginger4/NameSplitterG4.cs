@@ -53,8 +53,7 @@ namespace RaltaTec.Ginger4
                 i++;
             }
 
-            var split = temp.Split(new string[] { delim }, StringSplitOptions.RemoveEmptyEntries);
-            return split;
+            return temp.Split(new string[] { delim }, StringSplitOptions.RemoveEmptyEntries);
 
         }
 
