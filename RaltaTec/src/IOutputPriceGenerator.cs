@@ -112,17 +112,17 @@ namespace RaltaTec
         {
             GingerContext context = new GingerContext();
             context.ReadCsvString(value, true);
-            int a = 0;
-            if (context.Contains("MinPrice") && int.TryParse(context["MinPrice"].ToString(), out a))
-                MinPrice = a / 100m;
+            int storedMinPrice = 0;
+            if (context.Contains("MinPrice") && int.TryParse(context["MinPrice"].ToString(), out storedMinPrice))
+                MinPrice = storedMinPrice / 100m;
 
-            int b = 0;
-            if (context.Contains("PercentOver") && int.TryParse(context["PercentOver"].ToString(), out b))
-                PercentOver = b / 100m;
+            int storedPercentOver = 0;
+            if (context.Contains("PercentOver") && int.TryParse(context["PercentOver"].ToString(), out storedPercentOver))
+                PercentOver = storedPercentOver / 100m;
 
-            int c = 0;
-            if (context.Contains("SumOver") && int.TryParse(context["SumOver"].ToString(), out c))
-                SumOver = c / 100m;
+            int storedSumOver = 0;
+            if (context.Contains("SumOver") && int.TryParse(context["SumOver"].ToString(), out storedSumOver))
+                SumOver = storedSumOver / 100m;
         }
         #endregion
 
