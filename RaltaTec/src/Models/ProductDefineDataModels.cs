@@ -123,10 +123,10 @@ namespace RaltaTec.Models
                     int brandID = getBrandID(rowIndex); // если линия, то доопределяем ключ значением поля с бренда
                     if (brandID > 0 && !entity.Exist(brandID))
                     {
-                        LinePM als = ParfumService.FindLine(brandID, entityKey); //загружаем линие с ПК
-                        if (als != null)
+                        LinePM line = ParfumService.FindLine(brandID, entityKey); //загружаем линие с ПК
+                        if (line != null)
                         {
-                            (entity as IEntityManagerGingerItem).Append(als);
+                            (entity as IEntityManagerGingerItem).Append(line);
                             return; // если определили ссылку на линию, больше ничего делать не будем
                         }
                     }                        
@@ -183,9 +183,9 @@ namespace RaltaTec.Models
                         if (entity.EntityType == ZenlaToItemType.line) {
                             int brandID = getBrandID(rowIndex); // если линия, то доопределяем ключ значением поля с бренда
                             if (brandID > 0 && !entity.Exist(brandID)) {
-                                LinePM als = ParfumService.FindLine(brandID, newKey); //загружаем линие с ПК
-                                if (als != null) {
-                                    (entity as IEntityManagerGingerItem).Append(als);
+                                LinePM line = ParfumService.FindLine(brandID, newKey); //загружаем линие с ПК
+                                if (line != null) {
+                                    (entity as IEntityManagerGingerItem).Append(line);
                                 }
                             }
                         }
