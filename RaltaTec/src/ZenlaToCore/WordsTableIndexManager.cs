@@ -361,9 +361,9 @@ namespace RaltaTec.ZenlaToCore
                     }
                     else
                     {
-                        LexemDataRowHolder cm = new LexemDataRowHolder(new Lexem(words[i]));
-                        cm.RowsDictionary.Add(currentRow[_keyColumn], currentRow);
-                        _dictWordLexemDataRowHolder.Add(words[i], cm);
+                        LexemDataRowHolder holder = new LexemDataRowHolder(new Lexem(words[i]));
+                        holder.RowsDictionary.Add(currentRow[_keyColumn], currentRow);
+                        _dictWordLexemDataRowHolder.Add(words[i], holder);
                     }
                 }
                 rowsForNotice++;
@@ -423,9 +423,9 @@ namespace RaltaTec.ZenlaToCore
                 }
                 else
                 {
-                    LexemDataRowHolder cm = new LexemDataRowHolder(new Lexem(words[i]));
-                    cm.RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
-                    _dictWordLexemDataRowHolder.Add(words[i], cm);
+                    LexemDataRowHolder holder = new LexemDataRowHolder(new Lexem(words[i]));
+                    holder.RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
+                    _dictWordLexemDataRowHolder.Add(words[i], holder);
                 }
             }
             if (PhrasesDict != null)
@@ -440,9 +440,9 @@ namespace RaltaTec.ZenlaToCore
                     }
                     else
                     {
-                        LexemDataRowHolder cm = new LexemDataRowHolder(new Lexem(pharses[i].DisplayValue));
-                        cm.RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
-                        _dictWordLexemDataRowHolder.Add(pharses[i].DisplayValue, cm);
+                        LexemDataRowHolder holder = new LexemDataRowHolder(new Lexem(pharses[i].DisplayValue));
+                        holder.RowsDictionary.Add(indexedRow[_keyColumn], indexedRow);
+                        _dictWordLexemDataRowHolder.Add(pharses[i].DisplayValue, holder);
                     }
                 }
             }
@@ -459,10 +459,10 @@ namespace RaltaTec.ZenlaToCore
                     string word = ewc[i];
                     if (_dictWordLexemDataRowHolder.ContainsKey(word))
                     {
-                        LexemDataRowHolder LexemHolder = _dictWordLexemDataRowHolder[word];
-                        if (LexemHolder.RowsDictionary.ContainsKey(eID))
+                        LexemDataRowHolder holder = _dictWordLexemDataRowHolder[word];
+                        if (holder.RowsDictionary.ContainsKey(eID))
                         {
-                            LexemHolder.RowsDictionary.Remove(eID);
+                            holder.RowsDictionary.Remove(eID);
                         }
                     }
                 }
@@ -478,13 +478,13 @@ namespace RaltaTec.ZenlaToCore
                 if (_dictWordLexemDataRowHolder.ContainsKey(phrases[i].DisplayValue)) continue;
                 List<DataRow> linked = Select(phrases[i].Words.ToArray());
                 if (linked.Count == 0) continue;
-                LexemDataRowHolder cm = new LexemDataRowHolder(new Lexem(phrases[i].DisplayValue));
+                LexemDataRowHolder holder = new LexemDataRowHolder(new Lexem(phrases[i].DisplayValue));
                 for (int j = 0; j < linked.Count; j++)
                 {
                     DataRow d = linked[j];
-                    cm.RowsDictionary.Add(d[_keyColumn], d);
+                    holder.RowsDictionary.Add(d[_keyColumn], d);
                 }
-                _dictWordLexemDataRowHolder.Add(phrases[i].DisplayValue, cm);
+                _dictWordLexemDataRowHolder.Add(phrases[i].DisplayValue, holder);
             }
         }
 
