@@ -313,7 +313,7 @@ namespace RaltaTec
             }
         }
 
-        private void LoadLexemIndex(DataSet df)
+        private void LoadLexemIndex(DataSet ds)
         {
             //Новая версия экспорта
             //8-bit support
@@ -321,10 +321,10 @@ namespace RaltaTec
             //Выделение лексем
             char[] delims = GingerCore.StringUtils.TokenizeDelimeters();
             Dictionary<string, int> indexedLexems = new Dictionary<string, int>(System.StringComparer.CurrentCultureIgnoreCase);
-            for (int i = 0; i < df.Tables[TABLE_ROWS_NAME].Rows.Count; i++)
+            for (int i = 0; i < ds.Tables[TABLE_ROWS_NAME].Rows.Count; i++)
             {
-                string nativeName = ValueUtils.ValueToString(df.Tables[TABLE_ROWS_NAME].Rows[i][ROW_NATIVE_NAME]);
-                int rowID = ValueUtils.ValueAsInteger(df.Tables[TABLE_ROWS_NAME].Rows[i][ROW_ID], -1);
+                string nativeName = ValueUtils.ValueToString(ds.Tables[TABLE_ROWS_NAME].Rows[i][ROW_NATIVE_NAME]);
+                int rowID = ValueUtils.ValueAsInteger(ds.Tables[TABLE_ROWS_NAME].Rows[i][ROW_ID], -1);
                 if ((!string.IsNullOrWhiteSpace(nativeName)) && (rowID >= 0))
                 {
                     string[] lexems = GingerCore.StringUtils.Tokenize(nativeName.ToUpper(), delims);
@@ -337,10 +337,10 @@ namespace RaltaTec
                         {
                             lexemAssociatedID = random.Next();
                             indexedLexems.Add(lexems[lexemID], lexemAssociatedID);
-                            DataRow indexRow = df.Tables[LEXEM_INDEX_TABLE].NewRow();
+                            DataRow indexRow = ds.Tables[LEXEM_INDEX_TABLE].NewRow();
                             indexRow[LEXEM_INDEX_LEXEM_ID] = lexemAssociatedID;
                             indexRow[LEXEM_INDEX_LEXEM_VALUE] = lexems[lexemID];
-                            df.Tables[LEXEM_INDEX_TABLE].Rows.Add(indexRow) ;
+                            ds.Tables[LEXEM_INDEX_TABLE].Rows.Add(indexRow) ;
                         }
                         else
                         {
@@ -348,11 +348,11 @@ namespace RaltaTec
                         }
 
                         //Добавлем строку связи
-                        DataRow relationRow = df.Tables[LEXEM_OFFER_RELATION_TABLE].NewRow();
+                        DataRow relationRow = ds.Tables[LEXEM_OFFER_RELATION_TABLE].NewRow();
                         relationRow[LEXEM_OFFER_RELATOIN_LEXEM_ID] = lexemAssociatedID;
                         relationRow[LEXEM_OFFER_RELATION_OFFER_ROW_ID] = rowID;
                         relationRow[LEXEM_OFFER_RELATION_LEXEM_POSITION] = lexemID;
-                        df.Tables[LEXEM_OFFER_RELATION_TABLE].Rows.Add(relationRow);
+                        ds.Tables[LEXEM_OFFER_RELATION_TABLE].Rows.Add(relationRow);
                     }
                 }
             }
