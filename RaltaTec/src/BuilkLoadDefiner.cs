@@ -74,10 +74,10 @@ namespace RaltaTec
                     AppManager.ExecuteCommand(AfterWorkCommandID, cx);
                     for(int i = 0;i < dt.Rows.Count; i ++)
                     {
-                        int x = (int)dt.Rows[i][0];
-                        if (dct.ContainsKey(x))
+                        int rowIdent = (int)dt.Rows[i][0];
+                        if (dct.ContainsKey(rowIdent))
                         {
-                            dct[x].SetProductFromDefiner(dt.Rows[i][3], this);
+                            dct[rowIdent].SetProductFromDefiner(dt.Rows[i][3], this);
                         }
                     }
                     DataUtils.EmptyDataTable(dt);
