@@ -772,11 +772,11 @@ namespace RaltaTec.Ginger4 {
       PcheckIndex(currentColumnIndex);
       PcheckIndex(addedColumnIndex);
 
-      DataColumn c = SourceTable.Columns[currentColumnIndex];
-      DataColumn p = SourceTable.Columns[addedColumnIndex];
+      DataColumn currentColumn = SourceTable.Columns[currentColumnIndex];
+      DataColumn addedColumn = SourceTable.Columns[addedColumnIndex];
 
       try {
-        PexecuteJoinColumn(c, p, append);
+        PexecuteJoinColumn(currentColumn, addedColumn, append);
       } catch (Exception exc) {
         PraiseErrorOccuredEvent(exc.Message);
         // Fail
