@@ -91,8 +91,7 @@ namespace RaltaTec
         {
             try
             {
-                FileInfo fi = new FileInfo(_dbFileName);
-                return fi.Length;
+                return new FileInfo(_dbFileName).Length;
             }
             catch
             {

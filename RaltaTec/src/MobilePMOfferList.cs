@@ -210,8 +210,7 @@ namespace RaltaTec
 
         public IGingerValuesContext GetContext(int rowIndex)
         {
-            MobilePMOffer offer = this[rowIndex];
-            return offer.GetContext();
+            return this[rowIndex].GetContext();
         }
 
         #endregion IGingerObjectList

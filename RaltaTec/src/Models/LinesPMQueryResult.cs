@@ -217,8 +217,7 @@ namespace RaltaTec.Models
             if (DataFields == null)
             {
                 DataFields = new DataFieldSet(appManager);
-                Type type = typeof(LinePM);
-                PropertyInfo[] fields = type.GetProperties();
+                PropertyInfo[] fields = typeof(LinePM).GetProperties();
                 for (int i = 0; i < fields.Length; ++i)
                 {
                     DataField df = appManager.CreateDataField(fields[i], null);

@@ -275,8 +275,7 @@ namespace RaltaTec.ZenlaToCore
         #region IPropertySerializer Members
         public string GetSerializeString()
         {
-            XmlDocument doc = ReflectionUtils.GetPropertiesXML(this, typeof(UserPropertyAttribute));
-            return doc.OuterXml;
+            return ReflectionUtils.GetPropertiesXML(this, typeof(UserPropertyAttribute)).OuterXml;
         }
         public void SetSerializeString(string value)
         {
