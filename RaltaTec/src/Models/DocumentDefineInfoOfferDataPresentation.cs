@@ -94,8 +94,8 @@ namespace RaltaTec.Models
         public void ExecuteDetect()
         {
             
-            DefineInfoDetector d2 = new DefineInfoDetector(_defineList, _defineList.ParfumService);
-            d2.DetectAll();
+            DefineInfoDetector detector = new DefineInfoDetector(_defineList, _defineList.ParfumService);
+            detector.DetectAll();
             RaiseListChanged();
         }
 
@@ -113,8 +113,8 @@ namespace RaltaTec.Models
                     lst.Add(i);
                 }
             }
-            DefineInfoDetector d2 = new DefineInfoDetector(lst, _defineList.ParfumService);
-            d2.DetectAll();
+            DefineInfoDetector detector = new DefineInfoDetector(lst, _defineList.ParfumService);
+            detector.DetectAll();
 
             RaiseListChanged();
         }
@@ -132,8 +132,8 @@ namespace RaltaTec.Models
                     lst.Add(i);
                 }
             }
-            DefineInfoDetector d2 = new DefineInfoDetector(lst, _defineList.ParfumService);
-            d2.DetectBrandsAndLines();
+            DefineInfoDetector detector = new DefineInfoDetector(lst, _defineList.ParfumService);
+            detector.DetectBrandsAndLines();
 
             RaiseListChanged();
         }
@@ -144,8 +144,8 @@ namespace RaltaTec.Models
         [Config.ScriptableMethod("Переопределение представления брендов для всех записей")]
         public void ExecuteDetectBrandOnly()
         {
-            DefineInfoDetector d = new DefineInfoDetector(_defineList, _defineList.ParfumService);
-            d.DetectAllExceptLine();
+            DefineInfoDetector detector = new DefineInfoDetector(_defineList, _defineList.ParfumService);
+            detector.DetectAllExceptLine();
             RaiseListChanged();
         }
 

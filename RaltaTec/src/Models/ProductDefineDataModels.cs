@@ -596,8 +596,8 @@ namespace RaltaTec.Models
         /// </remarks>
         [ScriptableMethod("Автоопределение для всех полей кроме линий")]
         public void ExecuteDetectFirst() {
-            DefineInfoDetector dtr = new DefineInfoDetector(_defineDict.Values, ParfumService);
-            dtr.DetectAll();
+            DefineInfoDetector detector = new DefineInfoDetector(_defineDict.Values, ParfumService);
+            detector.DetectAll();
             RaiseListChanged();
             AppManager.SendMessage("Первый шаг завершен.", MessageLevel.Info);
         }
