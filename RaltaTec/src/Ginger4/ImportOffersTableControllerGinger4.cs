@@ -176,16 +176,16 @@ namespace RaltaTec.Ginger4
                     continue;
                 var cvType = Type.GetType(dp[i].ValueCalculatorClassName);
                 var cvCtor = cvType == null ? null : cvType.GetConstructor(new Type[] { });
-                var cvTemp = cvCtor == null ? null : cvCtor.Invoke(null) as IValueCalculator;
+                var calculator = cvCtor == null ? null : cvCtor.Invoke(null) as IValueCalculator;
 
-                if (cvTemp == null)
+                if (calculator == null)
                 {
                     _appManager.SendMessage("Unable to create " + dp[i].ValueCalculatorClassName + " for calculating", Config.DisplayName, MessageLevel.Error, false, false);
                     continue;
                 }
                 for (int j = 0; j < Table.Rows.Count; j++)
                 {
-                    var val = cvTemp.Calculate(dp[i].ValueExpression, new GingerContext(Table.Rows[j]));
+                    var val = calculator.Calculate(dp[i].ValueExpression, new GingerContext(Table.Rows[j]));
                     Table.Rows[j][dp[i].ColumnName] = val;
                 }
 
