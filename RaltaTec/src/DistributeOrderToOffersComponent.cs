@@ -76,8 +76,8 @@ namespace RaltaTec
             StringBuilder problemString = new StringBuilder();
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
-                string nname = dataTable.Rows[i][this.OrderNativeField].ValueToString();
-                if (String.IsNullOrWhiteSpace(nname))
+                string nativeName = dataTable.Rows[i][this.OrderNativeField].ValueToString();
+                if (String.IsNullOrWhiteSpace(nativeName))
                 {
                     if (problemString.Length > 0) problemString.Append("\r\n");
                     problemString.Append("Запись не имеет названия в прайсе");
@@ -88,7 +88,7 @@ namespace RaltaTec
                     if (quant == 0)
                     {
                         if (problemString.Length > 0) problemString.Append("\r\n");
-                        problemString.Append(nname);
+                        problemString.Append(nativeName);
                         problemString.Append(" - нет заказанного количества");
                     }
                     else
@@ -97,13 +97,13 @@ namespace RaltaTec
                         if (partnerID == 0)
                         {
                             if (problemString.Length > 0) problemString.Append("\r\n");
-                            problemString.Append(nname);
+                            problemString.Append(nativeName);
                             problemString.Append(" - нет кода поставщика");
                         }
-                        else if (!service.AddOrder(nname, quant, partnerID))
+                        else if (!service.AddOrder(nativeName, quant, partnerID))
                         {
                             if (problemString.Length > 0) problemString.Append("\r\n");
-                            problemString.Append(nname);
+                            problemString.Append(nativeName);
                             problemString.Append(" - не найден в прайс-листе от поставщика");
                         }
                     }
