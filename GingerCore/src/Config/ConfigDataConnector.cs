@@ -62,10 +62,10 @@ namespace GingerCore.Config
                 cs = cstype.GetConstructor(new Type[] { }).Invoke(null);
                 if (ReflectionUtils.InterfaceImplemented(cs.GetType(), typeof(IDataConnector)))
                 {
-                    IDataConnector crdninst = (IDataConnector)cs;
-                    crdninst.SetAppManager(ConfigManager.GetAppManager(), this);
-                    crdninst.InitConnectionString();
-                    bool testRes = crdninst.TestConnection();
+                    IDataConnector connector = (IDataConnector)cs;
+                    connector.SetAppManager(ConfigManager.GetAppManager(), this);
+                    connector.InitConnectionString();
+                    bool testRes = connector.TestConnection();
                     if (testRes == false)
                     {
                         WriteError("Connection failed");
@@ -73,7 +73,7 @@ namespace GingerCore.Config
                     else
                     {
                         Validated = true;
-                        ConfigManager.SendValidatedComponent(crdninst);
+                        ConfigManager.SendValidatedComponent(connector);
                     }
                     return testRes;
                 }

@@ -625,12 +625,12 @@ namespace GingerCore.Config
             List<ConfigGingerComponent> resultList = new List<ConfigGingerComponent>(idArray.Length);
             foreach (int id in idArray)
             {
-                ConfigGingerComponent cmd = Components.Find(id);
-                if (cmd == null)
+                ConfigGingerComponent component = Components.Find(id);
+                if (component == null)
                 {
                     if (throwErrorOnMissing) throw new Exception(string.Format("Invalid component id {0}", id));
                 }
-                else resultList.Add(cmd);
+                else resultList.Add(component);
             }
             return resultList.ToArray();
         }
@@ -1223,11 +1223,11 @@ namespace GingerCore.Config
                 }
                 if (candidates[i].PropertyType.IsEnum)
                 {
-                    DataFieldEnum fieldInt = new DataFieldEnum();
-                    fieldInt.EnumType = candidates[i].PropertyType;
-                    fieldInt.FieldName = candidates[i].Name;
-                    fieldInt.Caption = ReflectionUtils.PropertyDisplayName(candidates[i]);
-                    result.Add(fieldInt);
+                    DataFieldEnum fieldEnum = new DataFieldEnum();
+                    fieldEnum.EnumType = candidates[i].PropertyType;
+                    fieldEnum.FieldName = candidates[i].Name;
+                    fieldEnum.Caption = ReflectionUtils.PropertyDisplayName(candidates[i]);
+                    result.Add(fieldEnum);
                 }
 
                 else if (candidates[i].PropertyType == typeof(int))

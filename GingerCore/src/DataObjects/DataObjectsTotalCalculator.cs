@@ -80,17 +80,17 @@ namespace GingerCore.DataObjects
         public void Add(DataField column, DataObjectsTotalType t = DataObjectsTotalType.sum, string format = "")
         {
             //обрабатываем
-            var del = AddColumn(column);
-            if (del == null) return;
-            del.TypeTotal = t;
-            del.Format = format;
+            var item = AddColumn(column);
+            if (item == null) return;
+            item.TypeTotal = t;
+            item.Format = format;
             //оповещение
             if (SetChanged != null) SetChanged(this, new EventArgs());
         }
 
-        public void Add(DataField column, Data.TotalType dt = Data.TotalType.sum, string format = "")
+        public void Add(DataField column, Data.TotalType totalType = Data.TotalType.sum, string format = "")
         {
-            Add(column, ConvertTotalType(dt), format);
+            Add(column, ConvertTotalType(totalType), format);
         }
 
         public void AddRange(DataField[] columns)
@@ -116,11 +116,11 @@ namespace GingerCore.DataObjects
                 //итоги
                 if (df.IsTotal)
                 {
-                    var dt = AddColumn(df);
-                    if (dt != null)
+                    var item = AddColumn(df);
+                    if (item != null)
                     {
-                        dt.TypeTotal = DataObjectsTotalType.sum;
-                        dt.Format = df.Format;
+                        item.TypeTotal = DataObjectsTotalType.sum;
+                        item.Format = df.Format;
                     }
                 }
             }
