@@ -9,13 +9,11 @@ namespace GingerCore.Config
 
         protected ConfigDataFieldSet GetDataFieldSet()
         {
-            ConfigDataFieldSet cdfs = new ConfigDataFieldSet(DataFieldsID, "DataFieldsID", this);
-            return cdfs;
+            return new ConfigDataFieldSet(DataFieldsID, "DataFieldsID", this);
         }
         private ConfigInEditItemSet GetInEditItemSet()
         {
-            ConfigInEditItemSet cdfs = new ConfigInEditItemSet(InEditsID, "InEditsID", this);
-            return cdfs;
+            return new ConfigInEditItemSet(InEditsID, "InEditsID", this);
         }
 
         private string GetAssemblyName()
@@ -285,8 +283,7 @@ namespace GingerCore.Config
         /// <returns>List of getSelectRow commands</returns>
         public ConfigItem[] GetSelectRowCommandsList()
         {           
-            ConfigItem[] commands = ConfigManager.GetCommands(DataConnectorID, CommandMethod.selectRow);            
-            return commands;
+            return ConfigManager.GetCommands(DataConnectorID, CommandMethod.selectRow);            
         }
 
         /// <summary>
@@ -295,8 +292,7 @@ namespace GingerCore.Config
         /// <returns>List of insert commands</returns>
         public ConfigItem[] GetInsertCommandsList()
         {            
-            ConfigItem[] commands = ConfigManager.GetCommands(DataConnectorID, CommandMethod.insert);
-            return commands;
+            return ConfigManager.GetCommands(DataConnectorID, CommandMethod.insert);
         }
 
         /// <summary>
@@ -305,8 +301,7 @@ namespace GingerCore.Config
         /// <returns>List of update commands</returns>
         public ConfigItem[] GetUpdateCommandsList()
         {            
-            ConfigItem[] commands = ConfigManager.GetCommands(DataConnectorID, CommandMethod.update);
-            return commands;
+            return ConfigManager.GetCommands(DataConnectorID, CommandMethod.update);
         }
 
         /// <summary>
@@ -315,8 +310,7 @@ namespace GingerCore.Config
         /// <returns>List of delete commands</returns>
         public ConfigItem[] GetDeleteCommandsList()
         {
-            ConfigItem[] commands = ConfigManager.GetCommands(DataConnectorID, CommandMethod.delete);
-            return commands;
+            return ConfigManager.GetCommands(DataConnectorID, CommandMethod.delete);
         }
 
         public bool IsEditable(string dataPropertyName)

@@ -655,8 +655,7 @@ namespace GingerCore.Config
 
         public ConfigItem[] GetSelectCommandsList()
         {
-            ConfigItem[] times = this.ConfigManager.GetCommands(this.DataConnectorID, CommandMethod.select);
-            return times;
+            return this.ConfigManager.GetCommands(this.DataConnectorID, CommandMethod.select);
         }
 
         [Configurable]

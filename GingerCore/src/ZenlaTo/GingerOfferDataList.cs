@@ -353,8 +353,7 @@ namespace GingerCore.ZenlaTo
 
         private GingerOfferRow NewOffer()
         {
-            GingerOfferRow ret = new GingerOfferRow(this);
-            return ret;
+            return new GingerOfferRow(this);
         }
 
         Dictionary<int, GingerOfferRow> _dictionaryID = new Dictionary<int, GingerOfferRow>();
@@ -758,8 +757,7 @@ namespace GingerCore.ZenlaTo
 
         public IGingerData[] GetItems()
         {
-            IGingerData[] ret = this.ToArray();
-            return ret;
+            return this.ToArray();
         }
 
         IEnumerator<IGingerOfferRow> IEnumerable<IGingerOfferRow>.GetEnumerator()
