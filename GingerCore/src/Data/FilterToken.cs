@@ -417,7 +417,7 @@ namespace GingerCore.Data
                 result.Append("|");
                 result.Append(token.Act.DisplayString);
                 result.Append("|");
-                result.Append((string)token.FilteringExpression);
+                result.Append(token.FilteringExpression);
                 if (i < _lst.Count - 1)
                     result.Append(";");
             }

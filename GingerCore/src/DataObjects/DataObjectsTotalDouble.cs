@@ -27,7 +27,7 @@ namespace GingerCore.DataObjects
             if (this.View.Count == 0)
                 return string.Empty;
             if (total == DataObjectsTotalType.avg)
-                return this.count == 0 ? string.Empty : ((double)this.sum / (double)this.count).ToString(format);
+                return this.count == 0 ? string.Empty : (this.sum / (double)this.count).ToString(format);
             if (total == DataObjectsTotalType.max)
                 return this.max.ToString(format);
             if (total == DataObjectsTotalType.min)
