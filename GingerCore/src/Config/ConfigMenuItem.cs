@@ -269,11 +269,11 @@ namespace GingerCore.Config
             }
             else if (this.OwnerCategory == GingerObjectCategory.component)
             {
-                ConfigGingerComponent compoc = ConfigManager.Components.Find(this.OwnerObjectID);
-                if (compoc == null)
+                ConfigGingerComponent cmpcfg = ConfigManager.Components.Find(this.OwnerObjectID);
+                if (cmpcfg == null)
                     sb.Append(" - компонент ???");
                 else
-                    sb.Append(String.Format(DEVNAME_TEMPLATE, "компонент", compoc.DisplayName));
+                    sb.Append(String.Format(DEVNAME_TEMPLATE, "компонент", cmpcfg.DisplayName));
             }
             else if (this.OwnerCategory == GingerObjectCategory.table)
             {

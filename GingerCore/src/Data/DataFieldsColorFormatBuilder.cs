@@ -426,27 +426,27 @@ namespace GingerCore.Data
                     bool foreDefault = true;
                     bool backDefault = true;
                     StyleFont style = StyleFont.normal;
-                    int n;
-                    if (Int32.TryParse(token.Attributes.GetNamedItem(ATR_FORE_COLOR).Value, out n))
+                    int parsedColor;
+                    if (Int32.TryParse(token.Attributes.GetNamedItem(ATR_FORE_COLOR).Value, out parsedColor))
                     {
-                        foreColor = n;
+                        foreColor = parsedColor;
                     }
 
-                    if (Int32.TryParse(token.Attributes.GetNamedItem(ATR_BACK_COLOR).Value, out n))
+                    if (Int32.TryParse(token.Attributes.GetNamedItem(ATR_BACK_COLOR).Value, out parsedColor))
                     {
-                        backColor = n;
+                        backColor = parsedColor;
                     }
 
-                    bool m;
-                    if (Boolean.TryParse(token.Attributes.GetNamedItem(ATR_FORE_DEFAULT).Value, out m))
+                    bool parsedForeDefault;
+                    if (Boolean.TryParse(token.Attributes.GetNamedItem(ATR_FORE_DEFAULT).Value, out parsedForeDefault))
                     {
-                        foreDefault = m;
+                        foreDefault = parsedForeDefault;
                     }
 
-                    bool k;
-                    if (Boolean.TryParse(token.Attributes.GetNamedItem(ATR_BACK_DEFAULT).Value, out k))
+                    bool parsedBackDefault;
+                    if (Boolean.TryParse(token.Attributes.GetNamedItem(ATR_BACK_DEFAULT).Value, out parsedBackDefault))
                     {
-                        backDefault = k;
+                        backDefault = parsedBackDefault;
                     }
 
                     // FontStyle may be absent; a missing or unparseable value leaves normal style.

@@ -1204,15 +1204,15 @@ namespace GingerCore.Data
 
             if (_appManager.ConfirmDataRowsDelete(this, rows.Length))
             {
-                bool pg = false;
+                bool showProgress = false;
                 if (rows.Length > 2)
                 {
                     AppManager.SendProgressStart("Удаление записей", rows.Length, true);
-                    pg = true;
+                    showProgress = true;
                 }
                 for (int i = 0; i < rows.Length; i++)
                 {
-                    if (pg)
+                    if (showProgress)
                     {
                         AppManager.SendProgressStep(i + 1);
                     }
@@ -1220,7 +1220,7 @@ namespace GingerCore.Data
                     // this is neccessary to keep sinchronisation with Update
                     Delete(rows[i]);
                 }
-                if (pg)
+                if (showProgress)
                 {
                     AppManager.SendProgressEnd();
                 }

@@ -106,55 +106,55 @@ namespace GingerCore.Semantic
 
         public string[] TranslateToArrayStartingWith(string lexem)
         {
-            LexemSet om = null;
+            LexemSet matchedSet = null;
             foreach (string s in this.Keys)
             {
                 if (s.StartsWith(lexem, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    if (om == null)
+                    if (matchedSet == null)
                     {
-                        om = new LexemSet(this[s]);
+                        matchedSet = new LexemSet(this[s]);
                     }
                     else
                     {
-                        om.UnionWith(this[s]);
+                        matchedSet.UnionWith(this[s]);
                     }
                 }
             }
-            if (om == null)
+            if (matchedSet == null)
             {
                 return new string[0];
             }
             else
             {
-                return om.ToArray();
+                return matchedSet.ToArray();
             }
         }
 
         public string[] TranslateToArrayContains(string lexem)
         {
-            LexemSet om = null;
+            LexemSet matchedSet = null;
             foreach (string s in this.Keys)
             {
                 if (s.Contains(lexem, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    if (om == null)
+                    if (matchedSet == null)
                     {
-                        om = new LexemSet(this[s]);
+                        matchedSet = new LexemSet(this[s]);
                     }
                     else
                     {
-                        om.UnionWith(this[s]);
+                        matchedSet.UnionWith(this[s]);
                     }
                 }
             }
-            if (om == null)
+            if (matchedSet == null)
             {
                 return new string[0];
             }
             else
             {
-                return om.ToArray();
+                return matchedSet.ToArray();
             }
         }
     }
