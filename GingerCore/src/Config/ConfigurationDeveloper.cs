@@ -989,20 +989,20 @@ namespace GingerCore.Config
 
         public void RemoveInvalidID(ConfigIDCollection collection)
         {
-            List<int> indicatorList = new List<int>();
+            List<int> invalidIDs = new List<int>();
             
             for (int i = 0; i < collection.Count; i++)
             {
                 ConfigItem csi = ConfigManager.Find(collection.ConfigType, collection[i]);
                 if (csi == null)
                 {
-                    indicatorList.Add(collection[i]);
+                    invalidIDs.Add(collection[i]);
                 }
             }
 
-            for (int i = 0; i < indicatorList.Count; i++)
+            for (int i = 0; i < invalidIDs.Count; i++)
             {
-                collection.Delete(indicatorList[i]);
+                collection.Delete(invalidIDs[i]);
             }
         }
 

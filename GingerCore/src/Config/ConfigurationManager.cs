@@ -1516,10 +1516,10 @@ namespace GingerCore.Config
         }
         public ConfigReferenceBook[] DetectSelectableReferenceBooks(ConfigEntityInfo entity)
         {
-            List<ConfigReferenceBook> idCollection = new List<ConfigReferenceBook>();
-            foreach (ConfigReferenceBook t in ReferenceBooks)
-                if (t.EntityInfoID == entity.ID) idCollection.Add(t);
-            return idCollection.ToArray();
+            List<ConfigReferenceBook> books = new List<ConfigReferenceBook>();
+            foreach (ConfigReferenceBook book in ReferenceBooks)
+                if (book.EntityInfoID == entity.ID) books.Add(book);
+            return books.ToArray();
         }
         public ConfigReferenceBook[] DetectSelectableReferenceBooks(ConfigParameter configParam)
         {
