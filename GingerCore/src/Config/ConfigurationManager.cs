@@ -505,7 +505,7 @@ namespace GingerCore.Config
         public ConfigItem[] GetConfigItemsOfTypeAny(Type t, GingerContext propertiesContext)
         {
             ConfigItem[] items = GetConfigItemsOfType(t, false);
-            List<ConfigItem> l = new List<ConfigItem>();
+            List<ConfigItem> filteredItems = new List<ConfigItem>();
             // check for item properties
             for (int i = 0; i < items.Length; i++)
             {
@@ -540,10 +540,10 @@ namespace GingerCore.Config
                     }
                 }
                 if (OneOfCondtionMeet)
-                    l.Add(items[i]);
+                    filteredItems.Add(items[i]);
             }
-            l.Sort(CompareItemsByDisplayName);
-            return l.ToArray();
+            filteredItems.Sort(CompareItemsByDisplayName);
+            return filteredItems.ToArray();
         }
 
         public ConfigItem[] GetConfigItemsOfType(Type t, string filter, object filterSender = null)
