@@ -42,8 +42,7 @@ namespace GingerCore.Models
         #region GingrData
         public object GetValue(DataField df)
         {
-            object val = GetType().GetProperty(df.FieldName)?.GetValue(this);
-            return val ?? null;
+            return GetType().GetProperty(df.FieldName)?.GetValue(this);
         }
         #endregion
     }
