@@ -452,17 +452,17 @@ namespace GingerCore.ZenlaTo
             }
         }
 
-        private void AppendRows(DataTable tmp)
+        private void AppendRows(DataTable table)
         {
-            for (int row = 0; row < tmp.Rows.Count; row++)
+            for (int row = 0; row < table.Rows.Count; row++)
             {
                 GingerOfferRow item = NewOffer();
                 foreach (DataField df in DataFields)
                 {
-                    int i = tmp.Columns.IndexOf(df.FieldName);
+                    int i = table.Columns.IndexOf(df.FieldName);
                     if ((i >= 0))
                     {
-                        item.SetValue(df, tmp.Rows[row][i]);
+                        item.SetValue(df, table.Rows[row][i]);
                     }
                 }
                 if (item.IsValid())
@@ -472,9 +472,9 @@ namespace GingerCore.ZenlaTo
             }
         }
 
-        private IGingerData AppendFirstow(DataTable tmp)
+        private IGingerData AppendFirstow(DataTable table)
         {
-            if (tmp.Rows.Count == 0)
+            if (table.Rows.Count == 0)
             {
                 return null;
             }
@@ -482,10 +482,10 @@ namespace GingerCore.ZenlaTo
             GingerOfferRow item = NewOffer();
             foreach (DataField df in DataFields)
             {
-                int i = tmp.Columns.IndexOf(df.FieldName);
+                int i = table.Columns.IndexOf(df.FieldName);
                 if ((i >= 0))
                 {
-                    item.SetValue(df, tmp.Rows[0][i]);
+                    item.SetValue(df, table.Rows[0][i]);
                 }
             }
             if (item.IsValid())
