@@ -774,8 +774,7 @@ namespace GingerCore.ZenlaTo
         {
             if(item is GingerOfferRow)
             {
-                GingerOfferRow tmp = (GingerOfferRow)item;
-                return base.IndexOf(tmp);
+                return base.IndexOf((GingerOfferRow)item);
             }
             throw new InvalidCastException("Элемент не является GingerOfferRow");
         }
