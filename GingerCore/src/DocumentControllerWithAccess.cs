@@ -217,11 +217,10 @@ namespace GingerCore
             // Search for depends in other tables -if found - one of the found tables were registered!
             if (AppManager.ConfigManager.Commands.Exists(DocumentDependenceLockCommandID))
             {
-                var tst = AppManager.ExecuteScalar(DocumentDependenceLockCommandID, ValuesController.GetContext());
-                var tst2 = ValueUtils.ValueAsInteger(tst, 0);
-                if (tst2 != 0)
+                var writtenOffCount = ValueUtils.ValueAsInteger(AppManager.ExecuteScalar(DocumentDependenceLockCommandID, ValuesController.GetContext()), 0);
+                if (writtenOffCount != 0)
                 {
-                    AppManager.SendMessage("Найдено " + tst2.ToString() + " уже списанных товаров. Снятие с проводки не разрешено.", GetDisplayName(), MessageLevel.critical, false, false);
+                    AppManager.SendMessage("Найдено " + writtenOffCount.ToString() + " уже списанных товаров. Снятие с проводки не разрешено.", GetDisplayName(), MessageLevel.critical, false, false);
                     return false;
                 }
             }
