@@ -71,11 +71,11 @@ namespace GingerCore
             if (refFieldNames.Length == 0) return val.ToString();
             if (RefTableControllerID == 0) return val.ToString();
             if (FieldSet == null) return val.ToString();
-            string ds;
+            string cachedDisplay;
             if (UseAppDisplayValuesCashe && FieldSet.AppManager.DisplayValuesCashe.Find(
-                GingerObjectCategory.table, RefTableControllerID, val, out ds))
+                GingerObjectCategory.table, RefTableControllerID, val, out cachedDisplay))
             {
-                return ds;
+                return cachedDisplay;
             }
             IDataTableController tbc = FieldSet.AppManager.GetDataController(RefTableControllerID) as IDataTableController;
             if (tbc == null) return val.ToString();
@@ -85,22 +85,22 @@ namespace GingerCore
             {
                 if (tbc.DataFields.Contains(refFieldNames[0]))
                 {
-                    DataField frf = tbc.DataFields.Find(refFieldNames[0]);
-                    string ds2 = frf.GetDisplayValue(tbc.GetValue(r, frf));
+                    DataField referenceField = tbc.DataFields.Find(refFieldNames[0]);
+                    string fieldDisplay = referenceField.GetDisplayValue(tbc.GetValue(r, referenceField));
                     if (UseAppDisplayValuesCashe)
                     {
-                        FieldSet.AppManager.DisplayValuesCashe.Add(GingerObjectCategory.table, RefTableControllerID, val, ds2);
+                        FieldSet.AppManager.DisplayValuesCashe.Add(GingerObjectCategory.table, RefTableControllerID, val, fieldDisplay);
                     }
-                    return ds2;
+                    return fieldDisplay;
                 }
                 return val.ToString();
             }
-            string ds3 = tbc.DataFields.GetDisplayString(r, refFieldNames);
-            if (UseAppDisplayValuesCashe && !string.IsNullOrWhiteSpace(ds3))
+            string rowDisplay = tbc.DataFields.GetDisplayString(r, refFieldNames);
+            if (UseAppDisplayValuesCashe && !string.IsNullOrWhiteSpace(rowDisplay))
             {
-                FieldSet.AppManager.DisplayValuesCashe.Add(GingerObjectCategory.table, RefTableControllerID, val, ds3);
+                FieldSet.AppManager.DisplayValuesCashe.Add(GingerObjectCategory.table, RefTableControllerID, val, rowDisplay);
             }
-            return ds3;
+            return rowDisplay;
         }
 
         protected override DataFieldEditRule GetEditRule()
