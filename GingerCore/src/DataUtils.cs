@@ -773,7 +773,7 @@ namespace GingerCore
 
         public static void RetrieveDataFieldSet(DataFieldSet dfs, NativeInfoParameter[] nParams, ConfigParametersList cplst)
         {
-            int doingIndx = cplst.Count;
+            int nextOrderRange = cplst.Count;
             for (int i = 0; i < nParams.Length; i++)
             {
                 if (cplst.ParameterNameExists(nParams[i].ParameterName))
@@ -789,8 +789,8 @@ namespace GingerCore
                 {
                     DataField df = nParams[i].ToDataField();
                     dfs.Add(df);
-                    df.OrderRange = doingIndx;
-                    doingIndx++;
+                    df.OrderRange = nextOrderRange;
+                    nextOrderRange++;
                 }
             }
             dfs.SortByOrderRange();
