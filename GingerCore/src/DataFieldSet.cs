@@ -64,7 +64,7 @@ namespace GingerCore
 
             for (int i = 0; i < Count; ++i)
             {
-                if((int)this[i].SecondaryOrder != 0 && !this[i].DataPropertyName.Equals(this[i].FieldName))
+                if(this[i].SecondaryOrder != DataFieldSecondaryOrder.none && !this[i].DataPropertyName.Equals(this[i].FieldName))
                 {
                     return false;
                 }

@@ -19,7 +19,7 @@ namespace GingerCore
             List<DataFieldDisplayItem> rs = new List<DataFieldDisplayItem>();
             foreach (DataFieldDisplayItem secondary in _list)
             {
-                if ((int)secondary.Field.SecondaryOrder != 0
+                if (secondary.Field.SecondaryOrder != DataFieldSecondaryOrder.none
                     && secondary.Field.DataPropertyName.Equals(Field.DataPropertyName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     rs.Add(secondary);
@@ -72,7 +72,7 @@ namespace GingerCore
                 return null;
             }
             DataFieldDisplayItem di = PrevItem;
-            while ((int)di.Field.SecondaryOrder != 0)
+            while (di.Field.SecondaryOrder != DataFieldSecondaryOrder.none)
             {
                 di = di.PrevItem;
                 if (di == null)
@@ -91,7 +91,7 @@ namespace GingerCore
                 return null;
             }
 
-            while ((int)di.Field.SecondaryOrder != 0)
+            while (di.Field.SecondaryOrder != DataFieldSecondaryOrder.none)
             {
                 di = di.NextItem;
                 if (di == null)
@@ -271,7 +271,7 @@ namespace GingerCore
         {
             foreach (DataFieldDisplayItem di in this)
             {
-                if (onlyMain && (int)di.Field.SecondaryOrder != 0)
+                if (onlyMain && di.Field.SecondaryOrder != DataFieldSecondaryOrder.none)
                 {
                     continue;
                 }
@@ -288,7 +288,7 @@ namespace GingerCore
             DisplayList.Clear();
             for (int i = 0; i < Count; ++i)
             {
-                if ((int)this[i].Field.SecondaryOrder == 0)
+                if (this[i].Field.SecondaryOrder == DataFieldSecondaryOrder.none)
                 {
                     DisplayList.Add(this[i]);
                 }
@@ -300,7 +300,7 @@ namespace GingerCore
             int rs = item1.Order.CompareTo(item2.Order);
             if(rs == 0)
             {
-                if((int)item2.Field.SecondaryOrder == 0)
+                if(item2.Field.SecondaryOrder == DataFieldSecondaryOrder.none)
                 {
                     if(item1.Field.SecondaryOrder == DataFieldSecondaryOrder.before)
                     {
@@ -312,7 +312,7 @@ namespace GingerCore
                     }
                 }
 
-                if ((int)item1.Field.SecondaryOrder == 0)
+                if (item1.Field.SecondaryOrder == DataFieldSecondaryOrder.none)
                 {
                     if (item2.Field.SecondaryOrder == DataFieldSecondaryOrder.before)
                     {
@@ -368,7 +368,7 @@ namespace GingerCore
         {
             for (int i = 0; i < Count; ++i)
             {
-                if ((int)this[i].Field.SecondaryOrder == 0
+                if (this[i].Field.SecondaryOrder == DataFieldSecondaryOrder.none
                     && this[i].Field.DataPropertyName.Equals(dataProperty, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return this[i].Order;
