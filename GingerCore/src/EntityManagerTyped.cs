@@ -23,7 +23,7 @@ namespace GingerCore
             return this._formatter;
         }
 
-        public IGingerFormatter Formatter => (IGingerFormatter)this.getFormatter();
+        public IGingerFormatter Formatter => this.getFormatter();
 
         public ConfigEntityInfo Config { get; private set; }
 
@@ -104,7 +104,7 @@ namespace GingerCore
         {
             if (context.Contains(this.Config.KeyDataPropertyName))
                 return new CompaundItem(context[this.Config.KeyDataPropertyName], this.GetEntityDisplayName(context[this.Config.KeyDataPropertyName]), this.Config.EntityName);
-            return (CompaundItem)null;
+            return null;
         }
 
         public void Release()
@@ -124,7 +124,7 @@ namespace GingerCore
                 return false;
             if (!ReflectionUtils.InterfaceImplemented(type, typeof(INameService)))
             {
-                this.AppManager.SendConfigurationError("Контроллер списка должен реализовывать интерфейс INameService", (ConfigItem)this.Config);
+                this.AppManager.SendConfigurationError("Контроллер списка должен реализовывать интерфейс INameService", this.Config);
                 return false;
             }
             return true;
@@ -139,10 +139,10 @@ namespace GingerCore
             this.Config = config as ConfigEntityInfo;
             if (this.Config == null)
             {
-                this.AppManager.SendConfigurationError((object)this, config);
+                this.AppManager.SendConfigurationError(this, config);
                 return false;
             }
-            this.Config.GetExtendedConfigProperties().Apply((object)this);
+            this.Config.GetExtendedConfigProperties().Apply(this);
             return this.CheckConfigurationProperties();
         }
     }
