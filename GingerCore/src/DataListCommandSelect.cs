@@ -642,8 +642,7 @@ namespace GingerCore
 
         public IGingerData[] GetItems()
         {
-            IGingerData[] igda = this.ToArray();
-            return igda;
+            return this.ToArray();
         }
 
         public ConfigItem GetOwnerConfiguration()
@@ -660,8 +659,7 @@ namespace GingerCore
         {
             if (item is GingerDataObjectBase)
             {
-                GingerDataObjectBase igda = (GingerDataObjectBase)item;
-                return base.IndexOf(igda);
+                return base.IndexOf((GingerDataObjectBase)item);
             }
             throw new InvalidCastException("Элемент не является GingerDataObjectBase");
         }
