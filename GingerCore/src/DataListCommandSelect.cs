@@ -73,10 +73,10 @@ namespace GingerCore
             {
                 if (_useKeyStr)
                 {
-                    string scls = key.ToString();
-                    if (this._keyStrDict.ContainsKey(scls))
+                    string stringKey = key.ToString();
+                    if (this._keyStrDict.ContainsKey(stringKey))
                     {
-                        return this._keyStrDict[scls];
+                        return this._keyStrDict[stringKey];
                     }
                 }
                 else
