@@ -111,27 +111,27 @@ namespace GingerCore {
 			StorService storService = AppManager.GetService(this.StorServiceID) as StorService;
 			if (storService == null) return;
 			this.ReloadStorService(storService);
-			List<string> tmpProductNames = new List<string>();
-			Dictionary<int, int> tmpProductTotals = new Dictionary<int, int>();
+			List<string> shortageLines = new List<string>();
+			Dictionary<int, int> productTotals = new Dictionary<int, int>();
 			
 			for (int i = 0; i < docRows.Rows.Count; i++) {
                 int productId = ValueUtils.ValueAsInteger(docRows.Rows[i][this.ContextProductID], 0);
                 int quantaty = ValueUtils.ValueAsInteger(docRows.Rows[i][this.ContextQuantaty], 0);
 				int productTotal;
-				tmpProductTotals.TryGetValue(productId, out productTotal);
+				productTotals.TryGetValue(productId, out productTotal);
 				productTotal += quantaty;
-				tmpProductTotals[productId] = productTotal;
+				productTotals[productId] = productTotal;
 				if (storService.GetProductRemains(productId) < productTotal) {
-					tmpProductNames.Add(docRows.Rows[i][this.ContextProductName].ToString() + " выписано: " + productTotal.ToString() + " шт., в наличии: " 
+					shortageLines.Add(docRows.Rows[i][this.ContextProductName].ToString() + " выписано: " + productTotal.ToString() + " шт., в наличии: " 
 						+ storService.GetProductRemains(productId).ToString() + "шт.");
 				}
 			}
-			if (tmpProductNames.Count > 0) {
+			if (shortageLines.Count > 0) {
 				StringBuilder msg = new StringBuilder();
 				msg.Append("Не хватает: \r\n");
-				for (int ii = 0; ii < tmpProductNames.Count; ii++) {
+				for (int ii = 0; ii < shortageLines.Count; ii++) {
 					if (ii > 0) msg.Append("\r\n");
-					msg.Append(tmpProductNames[ii]);
+					msg.Append(shortageLines[ii]);
 				}
 				AppManager.SendMessage(msg.ToString(), this.GetDisplayName(), MessageLevel.critical,false, false);
 				DataUtils.EmptyDataTable(docRows);
