@@ -381,8 +381,8 @@ namespace GingerCore
         public void Save(GingerAppManager appManager, int configID)
         {
             XmlDocument doc = new XmlDocument();
-            XmlNode sctn = doc.CreateElement(SETTINGS_KEY);
-            doc.AppendChild(sctn);
+            XmlNode settingsNode = doc.CreateElement(SETTINGS_KEY);
+            doc.AppendChild(settingsNode);
             StringBuilder sb = new StringBuilder();
             int i = 0;
             foreach (string s in _hiddenProperties)
