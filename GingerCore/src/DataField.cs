@@ -568,9 +568,9 @@ namespace GingerCore
 
         protected virtual DataField GetClone()
         {
-            DataField ds = MemberwiseClone() as DataField;
-            ds.FieldSet = null;
-            return ds;
+            DataField clone = MemberwiseClone() as DataField;
+            clone.FieldSet = null;
+            return clone;
         }
 
         protected virtual bool      GetAllowDBNull()        
