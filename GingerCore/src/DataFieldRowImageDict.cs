@@ -131,14 +131,14 @@ namespace GingerCore
         /// Добавить образ в словарь
         /// </summary>
         /// <param name="key">Ключ</param>
-        /// <param name="resrs">Образ</param>
-        public void AddImageResource(int key, ConfigImageResource resrs)
+        /// <param name="imageResource">Образ</param>
+        public void AddImageResource(int key, ConfigImageResource imageResource)
         {
             if (_resDict == null)
             {
                 GetDictionary();
             }
-            _resDict[key] = resrs;
+            _resDict[key] = imageResource;
         }
 
         /// <summary>
