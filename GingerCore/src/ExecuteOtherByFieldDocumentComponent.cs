@@ -40,18 +40,18 @@ namespace GingerCore
                 AppManager.SendConfigurationError("Поле с ID исполняемого компонента не задано");
                 return;
             }
-            IGingerDocumentExecutableComponent drec = AppManager.CreateComponent(Document.ValuesController[FieldComponentID].ValueAsInteger())
+            IGingerDocumentExecutableComponent otherComponent = AppManager.CreateComponent(Document.ValuesController[FieldComponentID].ValueAsInteger())
                                                         as IGingerDocumentExecutableComponent;
 
-            if (drec == null) 
+            if (otherComponent == null) 
             {
                 AppManager.SendMessage("Не удалось создать компонент ID #" + Document.ValuesController[FieldComponentID].ValueAsString(),
                     GetDisplayName(), MessageLevel.critical);
                 return;
             }
-            drec.SetDocument(Document);
-            drec.Execute();
-            ExecuteResult = drec.ExecuteResult;
+            otherComponent.SetDocument(Document);
+            otherComponent.Execute();
+            ExecuteResult = otherComponent.ExecuteResult;
         }
 
         public void SetDocument(IGingerDocument value)
