@@ -121,8 +121,7 @@ namespace GingerCore
 
         protected virtual GingerContext GetCustomAddCommandContext(IGingerValuesContext context)
         {
-            GingerContext outputContext = new GingerContext(context);
-            return outputContext;
+            return new GingerContext(context);
         }
 
         protected virtual bool GetAllowImport()
