@@ -80,19 +80,19 @@ namespace GingerPM
 
             appManager.SetWorkstationName(Environment.MachineName);
 
-            string baseFolder = "WorkstationID.txt";
-            baseFolder = Path.Combine(homePath, baseFolder);
+            string workstationIdFile = "WorkstationID.txt";
+            workstationIdFile = Path.Combine(homePath, workstationIdFile);
             // The ID is created once with NewID and then reused from the file on every later
             // start. The file text is passed on exactly as stored, and a write failure here is not
             // caught.
-            if (File.Exists(baseFolder))
+            if (File.Exists(workstationIdFile))
             {
-                appManager.SetWorkstationID(File.ReadAllText(baseFolder));
+                appManager.SetWorkstationID(File.ReadAllText(workstationIdFile));
             }
             else
             {
                 string newValue = appManager.NewID().ToString();
-                File.WriteAllText(baseFolder, newValue);
+                File.WriteAllText(workstationIdFile, newValue);
                 appManager.SetWorkstationID(newValue);
             }
 
