@@ -131,7 +131,7 @@ namespace PMLibWinForms.CustomControls
       this.gingerDataGridViewSelection.Columns.Clear();
       // A width equal to the row height, with autosizing off, gives a fixed square cell for the
       // star image.
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewImageColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewImageColumn()
       {
         DataPropertyName = "BrandExistDB",
         Width = this.gingerDataGridViewSelection.RowTemplate.Height,
@@ -145,17 +145,17 @@ namespace PMLibWinForms.CustomControls
       dataGridViewTextBoxColumn1.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
       dataGridViewTextBoxColumn1.HeaderText = "Бренд";
       dataGridViewTextBoxColumn1.SortMode = DataGridViewColumnSortMode.Programmatic;
-      int num1 = (int) columns1.Add((DataGridViewColumn) dataGridViewTextBoxColumn1);
+      int num1 = (int) columns1.Add(dataGridViewTextBoxColumn1);
       DataGridViewColumnCollection columns2 = this.gingerDataGridViewSelection.Columns;
       DataGridViewTextBoxColumn dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
       dataGridViewTextBoxColumn2.DataPropertyName = "BrandCountry";
       dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
       dataGridViewTextBoxColumn2.HeaderText = "Страна";
       dataGridViewTextBoxColumn2.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num2 = (int) columns2.Add((DataGridViewColumn) dataGridViewTextBoxColumn2);
+      int num2 = (int) columns2.Add(dataGridViewTextBoxColumn2);
       // Every row shows the column Text on the button because UseColumnTextForButtonValue is set;
       // CellValueNeeded supplies no value for it.
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewButtonColumn()
       {
         DataPropertyName = "BrandSelect",
         Width = 75,
@@ -176,7 +176,7 @@ namespace PMLibWinForms.CustomControls
     private void buildLineSelectGrid()
     {
       this.gingerDataGridViewSelection.Columns.Clear();
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewImageColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewImageColumn()
       {
         DataPropertyName = "LineExistDB",
         Width = this.gingerDataGridViewSelection.RowTemplate.Height,
@@ -190,29 +190,29 @@ namespace PMLibWinForms.CustomControls
       dataGridViewTextBoxColumn1.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
       dataGridViewTextBoxColumn1.HeaderText = "Бренд";
       dataGridViewTextBoxColumn1.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num1 = (int) columns1.Add((DataGridViewColumn) dataGridViewTextBoxColumn1);
+      int num1 = (int) columns1.Add(dataGridViewTextBoxColumn1);
       DataGridViewColumnCollection columns2 = this.gingerDataGridViewSelection.Columns;
       DataGridViewTextBoxColumn dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
       dataGridViewTextBoxColumn2.DataPropertyName = "LineName";
       dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
       dataGridViewTextBoxColumn2.HeaderText = "Линия";
       dataGridViewTextBoxColumn2.SortMode = DataGridViewColumnSortMode.Programmatic;
-      int num2 = (int) columns2.Add((DataGridViewColumn) dataGridViewTextBoxColumn2);
+      int num2 = (int) columns2.Add(dataGridViewTextBoxColumn2);
       DataGridViewColumnCollection columns3 = this.gingerDataGridViewSelection.Columns;
       DataGridViewTextBoxColumn dataGridViewTextBoxColumn3 = new DataGridViewTextBoxColumn();
       dataGridViewTextBoxColumn3.DataPropertyName = "LineSex";
       dataGridViewTextBoxColumn3.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
       dataGridViewTextBoxColumn3.HeaderText = "Пол";
       dataGridViewTextBoxColumn3.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num3 = (int) columns3.Add((DataGridViewColumn) dataGridViewTextBoxColumn3);
+      int num3 = (int) columns3.Add(dataGridViewTextBoxColumn3);
       DataGridViewColumnCollection columns4 = this.gingerDataGridViewSelection.Columns;
       DataGridViewTextBoxColumn dataGridViewTextBoxColumn4 = new DataGridViewTextBoxColumn();
       dataGridViewTextBoxColumn4.DataPropertyName = "LineYear";
       dataGridViewTextBoxColumn4.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
       dataGridViewTextBoxColumn4.HeaderText = "Год";
       dataGridViewTextBoxColumn4.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num4 = (int) columns4.Add((DataGridViewColumn) dataGridViewTextBoxColumn4);
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewButtonColumn()
+      int num4 = (int) columns4.Add(dataGridViewTextBoxColumn4);
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewButtonColumn()
       {
         DataPropertyName = "LineSelect",
         Width = 75,
@@ -230,7 +230,7 @@ namespace PMLibWinForms.CustomControls
     private void buildOfferModelsSelectGrid()
     {
       this.gingerDataGridViewSelection.Columns.Clear();
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewButtonColumn()
       {
         DataPropertyName = "OfferRemove",
         Text = "X",
@@ -240,56 +240,56 @@ namespace PMLibWinForms.CustomControls
         Resizable = DataGridViewTriState.False
       });
       // Status star whose image and tooltip compare the offer's AromatID with _selectedAromatID.
-      this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewImageColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewImageColumn()
       {
         DataPropertyName = "OfferAromatDefineStatus",
         Width = this.gingerDataGridViewSelection.RowTemplate.Height,
         SortMode = DataGridViewColumnSortMode.NotSortable,
         Resizable = DataGridViewTriState.False
       });
-      int num1 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewTextBoxColumn()
+      int num1 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferName",
         Width = 200,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Предложения"
       });
-      int num2 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewTextBoxColumn()
+      int num2 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferPrice",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Цена"
       });
-      int num3 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewTextBoxColumn()
+      int num3 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferPostav",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Поставщик"
       });
-      int num4 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewLabelButtonColumn()
+      int num4 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferConcentree",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Тип"
       });
-      int num5 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewLabelButtonColumn()
+      int num5 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferVolume",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Объем/вес"
       });
-      int num6 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewLabelButtonColumn()
+      int num6 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferPack",
         Width = 100,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Упаковка"
       });
-      int num7 = (int) this.gingerDataGridViewSelection.Columns.Add((DataGridViewColumn) new DataGridViewLabelButtonColumn()
+      int num7 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferDetail",
         Width = 100,
@@ -382,7 +382,7 @@ namespace PMLibWinForms.CustomControls
       foreach (string original in ParfumService.LexemJoiner.Combine(words, true))
       {
         Models.WordInfoParfum wordInfoParfum = new Models.WordInfoParfum(original);
-        this._nativeWordsCollection.Add((ZenlaToCore.WordInfo) wordInfoParfum);
+        this._nativeWordsCollection.Add(wordInfoParfum);
         // SetWordInfoParfumType fixes the unit's ParfumType, which getLinesGenderFilter and
         // getLinesConcentreeFilter read later.
         Models.WordInfoParfumType parfumType = ParfumService.SetWordInfoParfumType(wordInfoParfum);
@@ -446,7 +446,7 @@ namespace PMLibWinForms.CustomControls
     /// </summary>
     private ParfumServiceOfferWizard2.LineListGenderFilter getLinesGenderFilter()
     {
-      foreach (ZenlaToCore.WordInfo wordInfo1 in (List<ZenlaToCore.WordInfo>) this._nativeWordsCollection)
+      foreach (ZenlaToCore.WordInfo wordInfo1 in this._nativeWordsCollection)
       {
         if (wordInfo1 is Models.WordInfoParfum wordInfo2 && wordInfo2.Selected && wordInfo2.ParfumType == Models.WordInfoParfumType.gender)
         {
@@ -502,7 +502,7 @@ namespace PMLibWinForms.CustomControls
     /// </summary>
     private ParfumServiceOfferWizard2.LineListConcentreeFilter getLinesConcentreeFilter()
     {
-      foreach (ZenlaToCore.WordInfo wordInfo1 in (List<ZenlaToCore.WordInfo>) this._nativeWordsCollection)
+      foreach (ZenlaToCore.WordInfo wordInfo1 in this._nativeWordsCollection)
       {
         if (wordInfo1 is Models.WordInfoParfum wordInfo2 && wordInfo2.Selected && wordInfo2.ParfumType == Models.WordInfoParfumType.concentree)
         {
@@ -578,14 +578,14 @@ namespace PMLibWinForms.CustomControls
       string[][] selectionArray = this._nativeWordsCollection.ToSelectionArray();
       if (selectionArray.Length == 0)
       {
-        this._brandsList.AddRange((IEnumerable<Models.BrandPM>) this.ParfumService.GetZenlaToBrands());
+        this._brandsList.AddRange(this.ParfumService.GetZenlaToBrands());
       }
       else
       {
         // Example: the selection array [["Aqua"], ["Blue", "Bleu"]] keeps a brand whose names set
         // holds "Bleu". The flag then breaks out of both loops, so each brand is added at most
         // once.
-        foreach (Models.BrandPM brand in (List<Models.BrandPM>) ParfumService.BrandsPM)
+        foreach (Models.BrandPM brand in ParfumService.BrandsPM)
         {
           HashSet<string> allMeansNames = brand.GetAllMeansNames();
           bool flag = false;
@@ -624,8 +624,8 @@ namespace PMLibWinForms.CustomControls
     /// </summary>
     private HashSet<string> selectedWordsForLines()
     {
-      HashSet<string> stringSet = new HashSet<string>((IEqualityComparer<string>) StringComparer.CurrentCultureIgnoreCase);
-      foreach (ZenlaToCore.WordInfo wordInfo in (List<ZenlaToCore.WordInfo>) this._nativeWordsCollection)
+      HashSet<string> stringSet = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
+      foreach (ZenlaToCore.WordInfo wordInfo in this._nativeWordsCollection)
       {
         if (wordInfo.Selected)
           stringSet.Add(wordInfo.InputWord);
@@ -660,7 +660,7 @@ namespace PMLibWinForms.CustomControls
       if (this._selectedBrand == null)
         return;
       HashSet<string> wordInfoStrings = this.selectedWordsForLines();
-      foreach (Models.LinePM designerLine in this.ParfumService.GetZenlaToLines((long) this._selectedBrand.id))
+      foreach (Models.LinePM designerLine in this.ParfumService.GetZenlaToLines(this._selectedBrand.id))
       {
         // A line is dropped only when its sex is exactly the opposite value; lines with any other
         // sex value pass both gender filters.
@@ -706,7 +706,7 @@ namespace PMLibWinForms.CustomControls
           Models.WordInfoParfum wordInfoParfum = new Models.WordInfoParfum(exception);
           wordInfoParfum.Excepted = true;
           wordInfoParfum.SetSelectedSilence(true);
-          this._exceptWordsCollection.Add((ZenlaToCore.WordInfo) wordInfoParfum);
+          this._exceptWordsCollection.Add(wordInfoParfum);
         }
       }
       // User exceptions follow the same rule as line exceptions.
@@ -717,7 +717,7 @@ namespace PMLibWinForms.CustomControls
           Models.WordInfoParfum wordInfoParfum = new Models.WordInfoParfum(userException);
           wordInfoParfum.Excepted = true;
           wordInfoParfum.SetSelectedSilence(true);
-          this._exceptWordsCollection.Add((ZenlaToCore.WordInfo) wordInfoParfum);
+          this._exceptWordsCollection.Add(wordInfoParfum);
         }
       }
       this.nameByWordsViewControlExceptionLexems.SetWords(this._exceptWordsCollection);
@@ -767,7 +767,7 @@ namespace PMLibWinForms.CustomControls
     {
       get
       {
-        return (IEnumerable<Models.ParfumServiceOfferModel>) this._offerModelsList;
+        return this._offerModelsList;
       }
     }
 
@@ -783,7 +783,7 @@ namespace PMLibWinForms.CustomControls
       // header cells, which carry no row value.
       if (e.ColumnIndex < 0)
         return;
-      string dataPropertyName = ((DataGridView) this.gingerDataGridViewSelection).Columns[e.ColumnIndex].DataPropertyName;
+      string dataPropertyName = this.gingerDataGridViewSelection.Columns[e.ColumnIndex].DataPropertyName;
       if (e.RowIndex < 0)
         return;
       switch (this.GridMode)
@@ -796,22 +796,22 @@ namespace PMLibWinForms.CustomControls
           if (dataPropertyName == "BrandExistDB")
           {
             // The star is green when the brand exists in the local database and grey otherwise.
-            if (this.ParfumService.LocalAromatAdapter.BrandAdapter.LocalExists((IZenlaToGingerItem) brand))
+            if (this.ParfumService.LocalAromatAdapter.BrandAdapter.LocalExists(brand))
             {
-              e.Value = (object) Resources.star_green;
+              e.Value = Resources.star_green;
               break;
             }
-            e.Value = (object) Resources.star_grey;
+            e.Value = Resources.star_grey;
             break;
           }
           if (dataPropertyName == "BrandName")
           {
-            e.Value = (object) brand.ClearName;
+            e.Value = brand.ClearName;
             break;
           }
           if (dataPropertyName == "BrandCountry")
           {
-            e.Value = (object) brand.country;
+            e.Value = brand.country;
             break;
           }
           break;
@@ -821,33 +821,33 @@ namespace PMLibWinForms.CustomControls
           Models.LinePM line1 = this._linesList[e.RowIndex];
           if (dataPropertyName == "LineExistDB")
           {
-            if (this.ParfumService.LocalAromatAdapter.LocalExists((IZenlaToGingerItem) line1))
+            if (this.ParfumService.LocalAromatAdapter.LocalExists(line1))
             {
-              e.Value = (object) Resources.star_green;
+              e.Value = Resources.star_green;
               break;
             }
-            e.Value = (object) Resources.star_grey;
+            e.Value = Resources.star_grey;
             break;
           }
           if (dataPropertyName == "LineBrandName")
           {
             // The brand is found by designerID; an unknown brand shows an empty string.
-            e.Value = (object) this.ParfumService.BrandsPM.Find((long) line1.designerID)?.ClearName ?? (object) string.Empty;
+            e.Value = this.ParfumService.BrandsPM.Find(line1.designerID)?.ClearName ?? string.Empty;
             break;
           }
           if (dataPropertyName == "LineName")
           {
-            e.Value = (object) line1.line;
+            e.Value = line1.line;
             break;
           }
           if (dataPropertyName == "LineSex")
           {
-            e.Value = (object) line1.sex;
+            e.Value = line1.sex;
             break;
           }
           if (dataPropertyName == "LineYear")
           {
-            e.Value = (object) line1.year;
+            e.Value = line1.year;
             break;
           }
           break;
@@ -862,52 +862,52 @@ namespace PMLibWinForms.CustomControls
             // chosen ID 42, an offer AromatID of 17 gives red and 42 gives green.
             if (serviceOfferModel.AromatID <= 0 || this._selectedAromatID == 0)
             {
-              e.Value = (object) Resources.star_grey;
+              e.Value = Resources.star_grey;
               break;
             }
             if (serviceOfferModel.AromatID == this._selectedAromatID)
             {
-              e.Value = (object) Resources.star_green;
+              e.Value = Resources.star_green;
               break;
             }
-            e.Value = (object) Resources.star_red;
+            e.Value = Resources.star_red;
             break;
           }
           if (dataPropertyName == "OfferName")
           {
-            e.Value = (object) serviceOfferModel.OfferRow.NativeName;
+            e.Value = serviceOfferModel.OfferRow.NativeName;
             break;
           }
           if (dataPropertyName == "OfferConcentree")
           {
-            e.Value = (object) serviceOfferModel.ProductType;
+            e.Value = serviceOfferModel.ProductType;
             break;
           }
           if (dataPropertyName == "OfferDetail")
           {
-            e.Value = (object) serviceOfferModel.Comment;
+            e.Value = serviceOfferModel.Comment;
             break;
           }
           if (dataPropertyName == "OfferPack")
           {
-            e.Value = (object) serviceOfferModel.Pack;
+            e.Value = serviceOfferModel.Pack;
             break;
           }
           if (dataPropertyName == "OfferPostav")
           {
-            e.Value = (object) serviceOfferModel.OfferRow.Document.PartnerName;
+            e.Value = serviceOfferModel.OfferRow.Document.PartnerName;
             break;
           }
           if (dataPropertyName == "OfferPrice")
           {
             // The price shows two decimals in the current culture, so 12.5 appears as 12.50 or
             // 12,50.
-            e.Value = (object) serviceOfferModel.OfferRow.Price.ToString("0.00");
+            e.Value = serviceOfferModel.OfferRow.Price.ToString("0.00");
             break;
           }
           if (dataPropertyName == "OfferVolume")
           {
-            e.Value = (object) serviceOfferModel.Volume;
+            e.Value = serviceOfferModel.Volume;
             break;
           }
           break;
@@ -923,7 +923,7 @@ namespace PMLibWinForms.CustomControls
     {
       if (e.ColumnIndex < 0)
         return;
-      string dataPropertyName = ((DataGridView) this.gingerDataGridViewSelection).Columns[e.ColumnIndex].DataPropertyName;
+      string dataPropertyName = this.gingerDataGridViewSelection.Columns[e.ColumnIndex].DataPropertyName;
       if (e.RowIndex < 0)
         return;
       switch (this.GridMode)
@@ -934,7 +934,7 @@ namespace PMLibWinForms.CustomControls
           Models.BrandPM brand = this._brandsList[e.RowIndex];
           if (dataPropertyName == "BrandExistDB")
           {
-            e.ToolTipText = !this.ParfumService.LocalAromatAdapter.BrandAdapter.LocalExists((IZenlaToGingerItem) brand) ? "Этот юренж пока отсутствует в БД" : "Этот бренд внесен в БД";
+            e.ToolTipText = !this.ParfumService.LocalAromatAdapter.BrandAdapter.LocalExists(brand) ? "Этот юренж пока отсутствует в БД" : "Этот бренд внесен в БД";
             break;
           }
           if (dataPropertyName != "BrandSelect")
@@ -947,14 +947,14 @@ namespace PMLibWinForms.CustomControls
           Models.LinePM line = this._linesList[e.RowIndex];
           if (dataPropertyName == "LineExistDB")
           {
-            e.ToolTipText = !this.ParfumService.LocalAromatAdapter.LocalExists((IZenlaToGingerItem) line) ? "Этот аромат пока отсутствует в БД" : "Этот аромат уже внесен в БД";
+            e.ToolTipText = !this.ParfumService.LocalAromatAdapter.LocalExists(line) ? "Этот аромат пока отсутствует в БД" : "Этот аромат уже внесен в БД";
             break;
           }
           if (dataPropertyName != "LineSelect")
             break;
           // The Select button tooltip depends on local existence: pick the existing aromat, or add
           // a new one and pick it.
-          e.ToolTipText = this.ParfumService.LocalAromatAdapter.LocalExists((IZenlaToGingerItem) line) ? "Нажмите чтобы выбрать аромат из БД" : "Нажмите чтобы внести новый аромат в БД и выбрать";
+          e.ToolTipText = this.ParfumService.LocalAromatAdapter.LocalExists(line) ? "Нажмите чтобы выбрать аромат из БД" : "Нажмите чтобы внести новый аромат в БД и выбрать";
           break;
         case ParfumServiceOfferWizard2.GridDataMode.offer:
           if (e.RowIndex >= this._offerModelsList.Count)
@@ -993,7 +993,7 @@ namespace PMLibWinForms.CustomControls
     {
       if (e.ColumnIndex < 0)
         return;
-      string dataPropertyName = ((DataGridView) this.gingerDataGridViewSelection).Columns[e.ColumnIndex].DataPropertyName;
+      string dataPropertyName = this.gingerDataGridViewSelection.Columns[e.ColumnIndex].DataPropertyName;
       if (e.RowIndex < 0)
         return;
       switch (this.GridMode)
@@ -1076,12 +1076,12 @@ namespace PMLibWinForms.CustomControls
       this._config = config as ConfigGingerComponent;
       if (this._config == null)
       {
-        this.AppManager.SendConfigurationError((object) this, config);
+        this.AppManager.SendConfigurationError(this, config);
         return false;
       }
       // These property values are applied before the service lookup, so they are in place even
       // when the method then fails.
-      this._config.GetExtendedConfigProperties().Apply((object) this);
+      this._config.GetExtendedConfigProperties().Apply(this);
       this.ParfumService = this.AppManager.GetService(typeof (RaltaTec.ParfumService)) as RaltaTec.ParfumService;
       if (this.ParfumService == null)
       {
@@ -1091,8 +1091,8 @@ namespace PMLibWinForms.CustomControls
       VisualStyler visualStyler = VisualStyler.TryGetVisualStyler(this.AppManager);
       if (visualStyler != null)
       {
-        visualStyler.Apply((DataGridView) this.gingerDataGridViewSelection);
-        visualStyler.ApplyControl((Control) this);
+        visualStyler.Apply(this.gingerDataGridViewSelection);
+        visualStyler.ApplyControl(this);
       }
       return true;
     }
