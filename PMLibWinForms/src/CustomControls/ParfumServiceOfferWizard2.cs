@@ -139,20 +139,18 @@ namespace PMLibWinForms.CustomControls
         SortMode = DataGridViewColumnSortMode.NotSortable,
         Resizable = DataGridViewTriState.False
       });
-      DataGridViewColumnCollection columns1 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn1.DataPropertyName = "BrandName";
-      dataGridViewTextBoxColumn1.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-      dataGridViewTextBoxColumn1.HeaderText = "Бренд";
-      dataGridViewTextBoxColumn1.SortMode = DataGridViewColumnSortMode.Programmatic;
-      int num1 = (int) columns1.Add(dataGridViewTextBoxColumn1);
-      DataGridViewColumnCollection columns2 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn2.DataPropertyName = "BrandCountry";
-      dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
-      dataGridViewTextBoxColumn2.HeaderText = "Страна";
-      dataGridViewTextBoxColumn2.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num2 = (int) columns2.Add(dataGridViewTextBoxColumn2);
+      DataGridViewTextBoxColumn brandNameColumn = new DataGridViewTextBoxColumn();
+      brandNameColumn.DataPropertyName = "BrandName";
+      brandNameColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+      brandNameColumn.HeaderText = "Бренд";
+      brandNameColumn.SortMode = DataGridViewColumnSortMode.Programmatic;
+      this.gingerDataGridViewSelection.Columns.Add(brandNameColumn);
+      DataGridViewTextBoxColumn countryColumn = new DataGridViewTextBoxColumn();
+      countryColumn.DataPropertyName = "BrandCountry";
+      countryColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
+      countryColumn.HeaderText = "Страна";
+      countryColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
+      this.gingerDataGridViewSelection.Columns.Add(countryColumn);
       // Every row shows the column Text on the button because UseColumnTextForButtonValue is set;
       // CellValueNeeded supplies no value for it.
       this.gingerDataGridViewSelection.Columns.Add(new DataGridViewButtonColumn()
@@ -184,34 +182,30 @@ namespace PMLibWinForms.CustomControls
         SortMode = DataGridViewColumnSortMode.NotSortable,
         Resizable = DataGridViewTriState.False
       });
-      DataGridViewColumnCollection columns1 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn1.DataPropertyName = "LineBrandName";
-      dataGridViewTextBoxColumn1.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
-      dataGridViewTextBoxColumn1.HeaderText = "Бренд";
-      dataGridViewTextBoxColumn1.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num1 = (int) columns1.Add(dataGridViewTextBoxColumn1);
-      DataGridViewColumnCollection columns2 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn2 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn2.DataPropertyName = "LineName";
-      dataGridViewTextBoxColumn2.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-      dataGridViewTextBoxColumn2.HeaderText = "Линия";
-      dataGridViewTextBoxColumn2.SortMode = DataGridViewColumnSortMode.Programmatic;
-      int num2 = (int) columns2.Add(dataGridViewTextBoxColumn2);
-      DataGridViewColumnCollection columns3 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn3 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn3.DataPropertyName = "LineSex";
-      dataGridViewTextBoxColumn3.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
-      dataGridViewTextBoxColumn3.HeaderText = "Пол";
-      dataGridViewTextBoxColumn3.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num3 = (int) columns3.Add(dataGridViewTextBoxColumn3);
-      DataGridViewColumnCollection columns4 = this.gingerDataGridViewSelection.Columns;
-      DataGridViewTextBoxColumn dataGridViewTextBoxColumn4 = new DataGridViewTextBoxColumn();
-      dataGridViewTextBoxColumn4.DataPropertyName = "LineYear";
-      dataGridViewTextBoxColumn4.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
-      dataGridViewTextBoxColumn4.HeaderText = "Год";
-      dataGridViewTextBoxColumn4.SortMode = DataGridViewColumnSortMode.NotSortable;
-      int num4 = (int) columns4.Add(dataGridViewTextBoxColumn4);
+      DataGridViewTextBoxColumn brandNameColumn = new DataGridViewTextBoxColumn();
+      brandNameColumn.DataPropertyName = "LineBrandName";
+      brandNameColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
+      brandNameColumn.HeaderText = "Бренд";
+      brandNameColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
+      this.gingerDataGridViewSelection.Columns.Add(brandNameColumn);
+      DataGridViewTextBoxColumn lineNameColumn = new DataGridViewTextBoxColumn();
+      lineNameColumn.DataPropertyName = "LineName";
+      lineNameColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+      lineNameColumn.HeaderText = "Линия";
+      lineNameColumn.SortMode = DataGridViewColumnSortMode.Programmatic;
+      this.gingerDataGridViewSelection.Columns.Add(lineNameColumn);
+      DataGridViewTextBoxColumn sexColumn = new DataGridViewTextBoxColumn();
+      sexColumn.DataPropertyName = "LineSex";
+      sexColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
+      sexColumn.HeaderText = "Пол";
+      sexColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
+      this.gingerDataGridViewSelection.Columns.Add(sexColumn);
+      DataGridViewTextBoxColumn yearColumn = new DataGridViewTextBoxColumn();
+      yearColumn.DataPropertyName = "LineYear";
+      yearColumn.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCellsExceptHeader;
+      yearColumn.HeaderText = "Год";
+      yearColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
+      this.gingerDataGridViewSelection.Columns.Add(yearColumn);
       this.gingerDataGridViewSelection.Columns.Add(new DataGridViewButtonColumn()
       {
         DataPropertyName = "LineSelect",
@@ -247,49 +241,49 @@ namespace PMLibWinForms.CustomControls
         SortMode = DataGridViewColumnSortMode.NotSortable,
         Resizable = DataGridViewTriState.False
       });
-      int num1 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferName",
         Width = 200,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Предложения"
       });
-      int num2 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferPrice",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Цена"
       });
-      int num3 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewTextBoxColumn()
       {
         DataPropertyName = "OfferPostav",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Поставщик"
       });
-      int num4 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferConcentree",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Тип"
       });
-      int num5 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferVolume",
         Width = 75,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Объем/вес"
       });
-      int num6 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferPack",
         Width = 100,
         SortMode = DataGridViewColumnSortMode.Programmatic,
         HeaderText = "Упаковка"
       });
-      int num7 = (int) this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
+      this.gingerDataGridViewSelection.Columns.Add(new DataGridViewLabelButtonColumn()
       {
         DataPropertyName = "OfferDetail",
         Width = 100,
