@@ -583,16 +583,14 @@ namespace PMLibWinForms.CustomControls
         {
           HashSet<string> allMeansNames = brand.GetAllMeansNames();
           bool flag = false;
-          string[][] strArray1 = selectionArray;
           int index1 = 0;
-          while (index1 < strArray1.Length)
+          while (index1 < selectionArray.Length)
           {
-            string[] strArray2 = strArray1[index1];
-            string[] strArray3 = strArray2;
+            string[] group = selectionArray[index1];
             int index2 = 0;
-            while (index2 < strArray3.Length)
+            while (index2 < group.Length)
             {
-              string str = strArray3[index2];
+              string str = group[index2];
               if (allMeansNames.Contains(str))
               {
                 flag = true;
