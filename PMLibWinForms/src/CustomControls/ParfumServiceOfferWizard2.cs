@@ -440,12 +440,12 @@ namespace PMLibWinForms.CustomControls
     /// </summary>
     private ParfumServiceOfferWizard2.LineListGenderFilter getLinesGenderFilter()
     {
-      foreach (ZenlaToCore.WordInfo wordInfo1 in this._nativeWordsCollection)
+      foreach (ZenlaToCore.WordInfo wordInfo in this._nativeWordsCollection)
       {
-        if (wordInfo1 is Models.WordInfoParfum wordInfo2 && wordInfo2.Selected && wordInfo2.ParfumType == Models.WordInfoParfumType.gender)
+        if (wordInfo is Models.WordInfoParfum parfumWord && parfumWord.Selected && parfumWord.ParfumType == Models.WordInfoParfumType.gender)
         {
           Models.GenderPM genderPm;
-          if (ParfumService.GendersPM.IndexNames.TryGetValue(wordInfo2.InputWord, out genderPm))
+          if (ParfumService.GendersPM.IndexNames.TryGetValue(parfumWord.InputWord, out genderPm))
           {
             if (genderPm.SexName.Equals("male"))
               return ParfumServiceOfferWizard2.LineListGenderFilter.forMan;
@@ -496,12 +496,12 @@ namespace PMLibWinForms.CustomControls
     /// </summary>
     private ParfumServiceOfferWizard2.LineListConcentreeFilter getLinesConcentreeFilter()
     {
-      foreach (ZenlaToCore.WordInfo wordInfo1 in this._nativeWordsCollection)
+      foreach (ZenlaToCore.WordInfo wordInfo in this._nativeWordsCollection)
       {
-        if (wordInfo1 is Models.WordInfoParfum wordInfo2 && wordInfo2.Selected && wordInfo2.ParfumType == Models.WordInfoParfumType.concentree)
+        if (wordInfo is Models.WordInfoParfum parfumWord && parfumWord.Selected && parfumWord.ParfumType == Models.WordInfoParfumType.concentree)
         {
           Models.ConcPM conc;
-          if (ParfumService.ConcentreesPM.IndexNames.TryGetValue(wordInfo2.InputWord, out conc))
+          if (ParfumService.ConcentreesPM.IndexNames.TryGetValue(parfumWord.InputWord, out conc))
             return this.detectConcentreeFilter(conc);
         }
       }
@@ -810,10 +810,10 @@ namespace PMLibWinForms.CustomControls
         case ParfumServiceOfferWizard2.GridDataMode.line:
           if (e.RowIndex >= this._linesList.Count)
             break;
-          Models.LinePM line1 = this._linesList[e.RowIndex];
+          Models.LinePM line = this._linesList[e.RowIndex];
           if (dataPropertyName == "LineExistDB")
           {
-            if (this.ParfumService.LocalAromatAdapter.LocalExists(line1))
+            if (this.ParfumService.LocalAromatAdapter.LocalExists(line))
             {
               e.Value = Resources.star_green;
               break;
@@ -824,22 +824,22 @@ namespace PMLibWinForms.CustomControls
           if (dataPropertyName == "LineBrandName")
           {
             // The brand is found by designerID; an unknown brand shows an empty string.
-            e.Value = this.ParfumService.BrandsPM.Find(line1.designerID)?.ClearName ?? string.Empty;
+            e.Value = this.ParfumService.BrandsPM.Find(line.designerID)?.ClearName ?? string.Empty;
             break;
           }
           if (dataPropertyName == "LineName")
           {
-            e.Value = line1.line;
+            e.Value = line.line;
             break;
           }
           if (dataPropertyName == "LineSex")
           {
-            e.Value = line1.sex;
+            e.Value = line.sex;
             break;
           }
           if (dataPropertyName == "LineYear")
           {
-            e.Value = line1.year;
+            e.Value = line.year;
             break;
           }
           break;
