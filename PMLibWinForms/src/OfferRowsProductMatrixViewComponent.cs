@@ -20,32 +20,32 @@ namespace PMLibWinForms
             var tbl = dctrl.Table.Clone();
             tbl.PrimaryKey = new DataColumn[0];
 
-            DataColumn fp = tbl.Columns.Add("CurrentOfferPrice", typeof(decimal));
-            fp.Caption = "Цена " + _offerDoc.PartnerName;
-            fp.DefaultValue = decimal.Zero;
+            DataColumn priceColumn = tbl.Columns.Add("CurrentOfferPrice", typeof(decimal));
+            priceColumn.Caption = "Цена " + _offerDoc.PartnerName;
+            priceColumn.DefaultValue = decimal.Zero;
 
-            DataColumn fr = tbl.Columns.Add("OfferRowID");
-            fr.Caption = "Код предложения";
+            DataColumn rowIDColumn = tbl.Columns.Add("OfferRowID");
+            rowIDColumn.Caption = "Код предложения";
 
-            DataColumn bpm = tbl.Columns.Add("BestPriceMark", typeof(bool));
-            bpm.Caption = "Мин. предложение";
-            bpm.DefaultValue = false;
+            DataColumn bestPriceColumn = tbl.Columns.Add("BestPriceMark", typeof(bool));
+            bestPriceColumn.Caption = "Мин. предложение";
+            bestPriceColumn.DefaultValue = false;
 
             for (int i = 0; i < _offerDoc.Rows.Count; i++)
             {
                 if (_offerDoc.Rows[i].Defined)
                 {
-                    var srow = dctrl.Table.Rows.Find(_offerDoc.Rows[i].ProductID);
-                    if (srow != null)
+                    var productRow = dctrl.Table.Rows.Find(_offerDoc.Rows[i].ProductID);
+                    if (productRow != null)
                     {
-                        var pr = DataUtils.InsertRowValues(tbl, new GingerContext(srow), false);
-                        pr[fp] = _offerDoc.Rows[i].Price;
-                        pr[fr] = _offerDoc.Rows[i].GetRowID();
+                        var newRow = DataUtils.InsertRowValues(tbl, new GingerContext(productRow), false);
+                        newRow[priceColumn] = _offerDoc.Rows[i].Price;
+                        newRow[rowIDColumn] = _offerDoc.Rows[i].GetRowID();
                     }
                 }
             }
 
-            tbl.PrimaryKey = new DataColumn[] { fr };
+            tbl.PrimaryKey = new DataColumn[] { rowIDColumn };
             tbl.AcceptChanges();
             return tbl;
         }
@@ -134,19 +134,19 @@ namespace PMLibWinForms
 
             var tbl = GetRowsTable();
 
-            var flds = AppManager.GetDataController(ProductDataControllerID, null).DataFields.Clone();
+            var fields = AppManager.GetDataController(ProductDataControllerID, null).DataFields.Clone();
 
-            DataFieldBool fbpm = new DataFieldBool();
-            fbpm.RetrieveDataColumn(tbl.Columns["BestPriceMark"]);
-            fbpm.Visible = false;
-            flds.Add(fbpm);
+            DataFieldBool bestPriceField = new DataFieldBool();
+            bestPriceField.RetrieveDataColumn(tbl.Columns["BestPriceMark"]);
+            bestPriceField.Visible = false;
+            fields.Add(bestPriceField);
 
-            DataFieldInteger ffr = new DataFieldInteger();
-            ffr.RetrieveDataColumn(tbl.Columns["OfferRowID"]);
-            ffr.Visible = false;
-            flds.Add(ffr);
+            DataFieldInteger rowIDField = new DataFieldInteger();
+            rowIDField.RetrieveDataColumn(tbl.Columns["OfferRowID"]);
+            rowIDField.Visible = false;
+            fields.Add(rowIDField);
 
-            SetTable(tbl, flds);
+            SetTable(tbl, fields);
 
             CheckBestPrice(tbl);
         }
