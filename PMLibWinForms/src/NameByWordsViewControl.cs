@@ -203,12 +203,12 @@ namespace PMLibWinForms
                 if (info != null)
                 {
                     IWordInfoControl con = ProduceInfoControl(info, DrawAsLabel);
-                    WordInfoEventArgs ev3 = new WordInfoEventArgs(info);
+                    WordInfoEventArgs containsArgs = new WordInfoEventArgs(info);
                     // Preset to true, so the word stays in its normal colour unless a handler
                     // clears Result.
-                    ev3.Result = true;
-                    WordInfoContainsInSearchArray?.Invoke(this, ev3);
-                    if (!ev3.Result)
+                    containsArgs.Result = true;
+                    WordInfoContainsInSearchArray?.Invoke(this, containsArgs);
+                    if (!containsArgs.Result)
                     {
                         ((Control)con).ForeColor = System.Drawing.Color.Red;
                     }
@@ -237,10 +237,10 @@ namespace PMLibWinForms
                 if (info != null)
                 {
                     IWordInfoControl con = ProduceInfoControl(info, DrawAsLabel);
-                    WordInfoEventArgs ev3 = new WordInfoEventArgs(info);
-                    ev3.Result = true;
-                    WordInfoContainsInSearchArray?.Invoke(this, ev3);
-                    if (!ev3.Result)
+                    WordInfoEventArgs containsArgs = new WordInfoEventArgs(info);
+                    containsArgs.Result = true;
+                    WordInfoContainsInSearchArray?.Invoke(this, containsArgs);
+                    if (!containsArgs.Result)
                     {
                         ((Control)con).ForeColor = System.Drawing.Color.Red;
                     }
@@ -269,10 +269,10 @@ namespace PMLibWinForms
                 if (info != null)
                 {
                     IWordInfoControl con = ProduceInfoControl(info, DrawAsLabel);
-                    WordInfoEventArgs ev3 = new WordInfoEventArgs(info);
-                    ev3.Result = true;
-                    WordInfoContainsInSearchArray?.Invoke(this, ev3);
-                    if (!ev3.Result)
+                    WordInfoEventArgs containsArgs = new WordInfoEventArgs(info);
+                    containsArgs.Result = true;
+                    WordInfoContainsInSearchArray?.Invoke(this, containsArgs);
+                    if (!containsArgs.Result)
                     {
                         ((Control)con).ForeColor = System.Drawing.Color.Red;
                     }
@@ -365,13 +365,13 @@ namespace PMLibWinForms
         public int GetRowCount()
         {
             int count = 1;
-            int curb = BUTTONS_HEIGHT + this.Margin.Top + this.Margin.Bottom;
+            int rowBottom = BUTTONS_HEIGHT + this.Margin.Top + this.Margin.Bottom;
             foreach (Control con in flowLayoutPanel1.Controls)
             {
-                if (con.Bottom > curb)
+                if (con.Bottom > rowBottom)
                 {
                     count++;
-                    curb = con.Bottom + this.Margin.Bottom;
+                    rowBottom = con.Bottom + this.Margin.Bottom;
                 }
             }
             return count;

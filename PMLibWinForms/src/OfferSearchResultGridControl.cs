@@ -904,10 +904,10 @@ namespace PMLibWinForms
         /// </summary>
         private void button3_Click(object sender, EventArgs e)
         {
-            decimal dexrate;
-            if (InputUtils.EditDecimal(this._outputExrate, "Курс для пересчета", "Введите курс на который будут умножаться учетные цены", out dexrate))
+            decimal exrate;
+            if (InputUtils.EditDecimal(this._outputExrate, "Курс для пересчета", "Введите курс на который будут умножаться учетные цены", out exrate))
             {
-                this._outputExrate = dexrate;
+                this._outputExrate = exrate;
                 gingerDataGridView1.Invalidate();
 
                 if (ResultList.Count > 0)
@@ -915,7 +915,7 @@ namespace PMLibWinForms
                     IOfferService serv = ResultList[0].Document.Service;
                     if (ReflectionUtils.IsTypeOrSubClass(serv.GetType(), typeof(OfferServiceBase), (Type)null))
                     {
-                        ((OfferServiceBase)serv).OutputPriceExrate = dexrate;
+                        ((OfferServiceBase)serv).OutputPriceExrate = exrate;
                         //Сохранение в настройки
                         serv.AppManager.Settings.SaveGingerComponentUserProperties(serv);
                     }
@@ -1008,17 +1008,17 @@ namespace PMLibWinForms
             List<object> res;
             if(InputUtils.SelectItems(arr,"Добавить исключения","Выберите минус-слова",out res))
             {
-                string[] parr = new string[res.Count];
+                string[] exceptionWords = new string[res.Count];
                 for(int i = 0; i<res.Count; i++)
                 {
-                    parr[i] = res[i].ToString();
+                    exceptionWords[i] = res[i].ToString();
                 }
 
-                if (parr.Length > 0)
+                if (exceptionWords.Length > 0)
                 {
                     if (AddExceptions != null)
                     {
-                        AddExceptions(this, new StringArrayEventArgs(parr));
+                        AddExceptions(this, new StringArrayEventArgs(exceptionWords));
                     }
                 }
             }
@@ -1036,10 +1036,10 @@ namespace PMLibWinForms
             string[] arr = row.GetLexems(false);
             IOfferService serv = row.Document.Service;
 
-            String lx;
-            if (serv.AppManager.VisualComponentsManager.SelectString(arr, out lx))
+            String lexem;
+            if (serv.AppManager.VisualComponentsManager.SelectString(arr, out lexem))
             {
-                RaltaTec.ZenlaToCore.WordInfo wi = serv.Engine.ProduceWordInfo(lx);
+                RaltaTec.ZenlaToCore.WordInfo wi = serv.Engine.ProduceWordInfo(lexem);
                 if(serv.EditWordInfoDialog(wi))
                 {
                     if (NeedRequery != null)

@@ -26,16 +26,16 @@ namespace PMLibWinForms
             if (_info == null)
                 return;
             SizeF sz = g.MeasureString(_info.InputWord, this.Font);
-            var rz = parentRect;
-            rz.X += this.Margin.Left;
-            rz.Width -= this.Margin.Horizontal;
+            var textRect = parentRect;
+            textRect.X += this.Margin.Left;
+            textRect.Width -= this.Margin.Horizontal;
             int hText = (int)sz.Height;
 
-            rz.Y = (this.Height / 2) - (hText / 2);
+            textRect.Y = (this.Height / 2) - (hText / 2);
 
-            using (Brush p = new SolidBrush(this.ForeColor))
+            using (Brush brush = new SolidBrush(this.ForeColor))
             {
-                g.DrawString(_info.InputWord, this.Font, p, rz);
+                g.DrawString(_info.InputWord, this.Font, brush, textRect);
             }
         }
 
