@@ -49,7 +49,7 @@ namespace PMLibWinForms
             // controls are disposed here because the panel no longer owns them.
             for (int i = flowLayoutPanel1.Controls.Count - 1; i >= 0; i--)
             {
-                Control control = (Control)flowLayoutPanel1.Controls[i];
+                Control control = flowLayoutPanel1.Controls[i];
                 flowLayoutPanel1.Controls.Remove(control);
                 control.Dispose();
             }

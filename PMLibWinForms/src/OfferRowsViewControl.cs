@@ -314,7 +314,7 @@ namespace PMLibWinForms
                     if (pi != null)
                     {
                         int docConfigId = ValueUtils.ValueAsInteger(pi.GetValue(_document.Service), 0);
-                        im = GingerWinForms.VisualComponentManagerWinForms.GetImageSmall((GingerCore.Config.ConfigItem)_document.Service.AppManager.ConfigManager.Documents.Find(docConfigId));
+                        im = GingerWinForms.VisualComponentManagerWinForms.GetImageSmall(_document.Service.AppManager.ConfigManager.Documents.Find(docConfigId));
                     }
                 }
                 tsbSaveRequest.Image = im;
@@ -766,7 +766,7 @@ namespace PMLibWinForms
                 return;
             }
             IRequestDocument reqDoc;
-            if (!_document.Service.CreateRequestDocumentFromOrder((IOfferDocument)_document, out reqDoc))
+            if (!_document.Service.CreateRequestDocumentFromOrder(_document, out reqDoc))
             {
                 return;
             }
