@@ -168,9 +168,9 @@ namespace PMLibWinForms
                 MessageBox.Show("Недоступен сервис прайс-листов или поставщиков");
                 return;
             }
-            foreach (MobilePMOffer mr in List)
+            foreach (MobilePMOffer offer in List)
             {                
-                if (mr.GetState() == MobilePMOfferState.NewOfferDB) UpdateOfferDB(mr, mr.GetDocumentForUpdate());
+                if (offer.GetState() == MobilePMOfferState.NewOfferDB) UpdateOfferDB(offer, offer.GetDocumentForUpdate());
             }
             this.Grid.Invalidate();
         }

@@ -544,13 +544,13 @@ namespace PMLibWinForms
                     if (File.Exists(fileToSend))
                         File.Delete(fileToSend);
 
-                    bool write = false;
+                    bool written = false;
                     if (dlg.AttachmentNative)
-                        write = Service.ExportOrderNative(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend);
+                        written = Service.ExportOrderNative(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend);
                     else
-                        write = Service.ExportOrderSimple(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend);
+                        written = Service.ExportOrderSimple(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend);
 
-                    if (!write)
+                    if (!written)
                     {
                         if (MessageBox.Show("Не удалось создать файл заказа. Продлжить без вложения?", "Ошибка", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK)
                         {
@@ -618,13 +618,13 @@ namespace PMLibWinForms
                     if (File.Exists(fileToSend))
                         File.Delete(fileToSend);
 
-                    bool write = false;
+                    bool written = false;
                     if (dlg.AttachmentNative)
-                        write = Service.ExportOrderNative(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend, quantityCollection);
+                        written = Service.ExportOrderNative(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend, quantityCollection);
                     else
-                        write = Service.ExportOrderSimple(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend, quantityCollection);
+                        written = Service.ExportOrderSimple(doc, Service.AppManager.GetFileExporter("xlsx"), fileToSend, quantityCollection);
 
-                    if (!write)
+                    if (!written)
                     {
                         Service.AppManager.SendMessage("Не удалось создать файл заказа. Продлжить без вложения?", "Ошибка", MessageLevel.Warning, false, false);
                         dlg.Dispose();

@@ -131,9 +131,9 @@ namespace PMLibWinForms
 
             for (int i = 0; i < _table.Rows.Count; i++)
             {
-                List<IOfferRow> lstOfrow = matrix.Select(_table.Rows[i][ProductIDFieldName].ToString());
+                List<IOfferRow> productOffers = matrix.Select(_table.Rows[i][ProductIDFieldName].ToString());
 
-                if (lstOfrow.Count == 0)
+                if (productOffers.Count == 0)
                 {
                     _table.Rows[i][colOrdered] = 0;
                     _table.Rows[i][colTotalOffer] = 0;
@@ -141,32 +141,32 @@ namespace PMLibWinForms
                 else
                 {
                     decimal ordered = 0.00M;
-                    foreach (IOfferRow row in lstOfrow)
+                    foreach (IOfferRow row in productOffers)
                     {
                         ordered += row.OrderQuantaty;
                     }
 
                     _table.Rows[i][colOrdered] = ordered;
-                    _table.Rows[i][colTotalOffer] = lstOfrow.Count;
-                    _table.Rows[i][colRangesOffer] = lstOfrow[0].Price.ToString("0.00") + " - " + lstOfrow[lstOfrow.Count - 1].Price.ToString("0.00");
+                    _table.Rows[i][colTotalOffer] = productOffers.Count;
+                    _table.Rows[i][colRangesOffer] = productOffers[0].Price.ToString("0.00") + " - " + productOffers[productOffers.Count - 1].Price.ToString("0.00");
 
 
-                    for (int j = 0; j < lstOfrow.Count; j++)
+                    for (int j = 0; j < productOffers.Count; j++)
                     {
                         if (j == 0)
                         {
-                            _table.Rows[i][colPrice1] = lstOfrow[j].Price;
-                            _table.Rows[i][colPrice1Part] = lstOfrow[j].Document.PartnerName;
+                            _table.Rows[i][colPrice1] = productOffers[j].Price;
+                            _table.Rows[i][colPrice1Part] = productOffers[j].Document.PartnerName;
                         }
                         else if (j == 1)
                         {
-                            _table.Rows[i][colPrice2] = lstOfrow[j].Price;
-                            _table.Rows[i][colPrice2Part] = lstOfrow[j].Document.PartnerName;
+                            _table.Rows[i][colPrice2] = productOffers[j].Price;
+                            _table.Rows[i][colPrice2Part] = productOffers[j].Document.PartnerName;
                         }
                         else if (j == 2)
                         {
-                            _table.Rows[i][colPrice3] = lstOfrow[j].Price;
-                            _table.Rows[i][colPrice3Part] = lstOfrow[j].Document.PartnerName;
+                            _table.Rows[i][colPrice3] = productOffers[j].Price;
+                            _table.Rows[i][colPrice3Part] = productOffers[j].Document.PartnerName;
                         }
 
                     }
