@@ -609,17 +609,17 @@ namespace PMLibWinForms
     public int[] GetColumnsWidth()
     {
       // Before a service is set the list has no columns, so the result is an empty array.
-      int[] ca = new int[listView1.Columns.Count];
+      int[] widths = new int[listView1.Columns.Count];
       for (int i = 0; i < listView1.Columns.Count; i++)
       {
-        ca[i] = listView1.Columns[i].Width;
+        widths[i] = listView1.Columns[i].Width;
       }
-      return ca;
+      return widths;
     }
 
-    public void SetColumnsWidth(int[] wa)
+    public void SetColumnsWidth(int[] widths)
     {
-      for (int i = 0; i < wa.Length; i++)
+      for (int i = 0; i < widths.Length; i++)
       {
         // Stored widths beyond the current column count are ignored. With fewer widths than
         // columns, the remaining columns keep their width.
@@ -627,7 +627,7 @@ namespace PMLibWinForms
         {
           return;
         }
-        listView1.Columns[i].Width = wa[i];
+        listView1.Columns[i].Width = widths[i];
       }
     }
 
