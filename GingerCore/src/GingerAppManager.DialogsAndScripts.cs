@@ -168,14 +168,14 @@ namespace GingerCore
                 else
                 {
                     MethodInfo method = service.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                     }
                     else
                     {
                         string execCaption;
-                        if (!this.ExecuteMethod((object)service, method, item.ParamValues, this.ApplicationContext, out execCaption))
+                        if (!this.ExecuteMethod(service, method, item.ParamValues, this.ApplicationContext, out execCaption))
                             this.SendMessage(execCaption, service.GetDisplayName(), MessageLevel.critical, false, false);
                         if (!this.ConfigManager.Scripts.Exists(item.ScriptAfter))
                             return;
@@ -186,14 +186,14 @@ namespace GingerCore
             else if (item.Action == MenuActionType.executeAppMethod)
             {
                 MethodInfo method = this.GetType().GetMethod(item.MethodName);
-                if (method == (MethodInfo)null)
+                if (method == null)
                 {
                     this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                 }
                 else
                 {
                     string execCaption;
-                    if (!this.ExecuteMethod((object)this, method, item.ParamValues, this.ApplicationContext, out execCaption))
+                    if (!this.ExecuteMethod(this, method, item.ParamValues, this.ApplicationContext, out execCaption))
                         this.SendMessage(execCaption, "Application", MessageLevel.critical, false, false);
                     if (!this.ConfigManager.Scripts.Exists(item.ScriptAfter))
                         return;
@@ -202,7 +202,7 @@ namespace GingerCore
             }
             else if (item.Action == MenuActionType.executeComponentMethod)
             {
-                IGingerComponent gingerComponent = (IGingerComponent)null;
+                IGingerComponent gingerComponent = null;
                 if (sender != null && sender is IGingerComponent && ((IGingerComponent)sender).ConfigID == item.ComponentID)
                     gingerComponent = sender as IGingerComponent;
                 if (gingerComponent == null)
@@ -216,13 +216,13 @@ namespace GingerCore
                 else
                 {
                     MethodInfo method = gingerComponent.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                         return;
                     }
                     string execCaption;
-                    if (!this.ExecuteMethod((object)gingerComponent, method, item.ParamValues, this.ApplicationContext, out execCaption))
+                    if (!this.ExecuteMethod(gingerComponent, method, item.ParamValues, this.ApplicationContext, out execCaption))
                     {
                         this.SendMessage(execCaption, gingerComponent.GetDisplayName(), MessageLevel.critical, false, false);
                         return;
@@ -247,7 +247,7 @@ namespace GingerCore
                         this.ExecuteCommandDialog(command, true, context);
                         return;
                     }
-                    this.ExecuteCommandDialog(command, true, (GingerContext)null);
+                    this.ExecuteCommandDialog(command, true, null);
                     if (!this.ConfigManager.Scripts.Exists(item.ScriptAfter))
                         return;
                     this.ExecuteScript(item.ScriptAfter, this.ApplicationContext);
@@ -267,7 +267,7 @@ namespace GingerCore
                         this.SendConfigurationError("Insert command missing");
                         return;
                     }
-                    IGingerDocument newDocument = this.DocumentProduceWithDialog(document.ID, (GingerContext)null);
+                    IGingerDocument newDocument = this.DocumentProduceWithDialog(document.ID, null);
                     if (newDocument == null)
                         return;
                     this.ShowDocument(newDocument);
@@ -287,9 +287,9 @@ namespace GingerCore
                     if (ReflectionUtils.InterfaceImplemented(sender.GetType(), typeof(IControllable)))
                         sender = ((IControllable)sender).Controller;
                     MethodInfo method = sender.GetType().GetMethod(methodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
-                        this.SendConfigurationError(string.Format("Метод {0} не найден в {1}", (object)methodName, (object)sender.GetType()));
+                        this.SendConfigurationError(string.Format("Метод {0} не найден в {1}", methodName, sender.GetType()));
                     }
                     else
                     {
@@ -325,9 +325,9 @@ namespace GingerCore
                     if (ReflectionUtils.InterfaceImplemented(sender.GetType(), typeof(IControllable)))
                         sender = ((IControllable)sender).Controller;
                     MethodInfo method = sender.GetType().GetMethod(methodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
-                        this.SendConfigurationError(string.Format("Метод {0} не найден в {1}", (object)methodName, (object)sender.GetType()));
+                        this.SendConfigurationError(string.Format("Метод {0} не найден в {1}", methodName, sender.GetType()));
                     }
                     else
                     {
@@ -395,13 +395,13 @@ namespace GingerCore
                         return;
                     }
                     MethodInfo method = component.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                         return;
                     }
                     string execCaption;
-                    if (!this.ExecuteMethod((object)component, method, item.ParamValues, gingerExecutableComponent.ExecuteContext, out execCaption))
+                    if (!this.ExecuteMethod(component, method, item.ParamValues, gingerExecutableComponent.ExecuteContext, out execCaption))
                     {
                         this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                         return;
@@ -410,13 +410,13 @@ namespace GingerCore
                 else
                 {
                     MethodInfo method = component.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                         return;
                     }
                     string execCaption;
-                    if (!this.ExecuteMethod((object)component, method, item.ParamValues, doc.ValuesController.GetContext(), out execCaption))
+                    if (!this.ExecuteMethod(component, method, item.ParamValues, doc.ValuesController.GetContext(), out execCaption))
                         this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                 }
             }
@@ -429,14 +429,14 @@ namespace GingerCore
                 else
                 {
                     MethodInfo method = doc.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendConfigurationError("Метод " + item.MethodName + " не найден");
                     }
                     else
                     {
                         string execCaption;
-                        if (!this.ExecuteMethod((object)doc, method, item.ParamValues, doc.ValuesController.GetContext(), out execCaption))
+                        if (!this.ExecuteMethod(doc, method, item.ParamValues, doc.ValuesController.GetContext(), out execCaption))
                             this.SendMessage(execCaption, doc.GetDisplayName(), MessageLevel.critical, false, false);
                     }
                 }
@@ -469,7 +469,7 @@ namespace GingerCore
                 else
                 {
                     MethodInfo method = component.GetType().GetMethod(item.MethodName);
-                    if (method == (MethodInfo)null)
+                    if (method == null)
                     {
                         this.SendMessage("Method " + item.MethodName + " not found!", "Configuration error", MessageLevel.critical, false, false);
                     }
@@ -477,7 +477,7 @@ namespace GingerCore
                     {
                         (component as IGingerExecutableComponent)?.ExecuteContext.Join(context, true);
                         string execCaption;
-                        if (!this.ExecuteMethod((object)component, method, item.ParamValues, context, out execCaption))
+                        if (!this.ExecuteMethod(component, method, item.ParamValues, context, out execCaption))
                             this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                     }
                 }
@@ -596,13 +596,13 @@ namespace GingerCore
                     return false;
                 }
                 MethodInfo method = service.GetType().GetMethod(configScriptStep.Method);
-                if (method == (MethodInfo)null)
+                if (method == null)
                 {
                     this.SendMessage("Method " + configScriptStep.Method + " not found!", "Configuration error", MessageLevel.critical, false, false);
                     return false;
                 }
                 string execCaption;
-                if (!this.ExecuteMethod((object)service, method, configScriptStep.Parameters, context, out execCaption))
+                if (!this.ExecuteMethod(service, method, configScriptStep.Parameters, context, out execCaption))
                 {
                     this.SendMessage(execCaption, service.GetDisplayName(), MessageLevel.critical, false, false);
                     return false;
@@ -612,13 +612,13 @@ namespace GingerCore
             if (configScriptStep.StepType == ScriptStepType.executeAppMethod)
             {
                 MethodInfo method = this.GetType().GetMethod(configScriptStep.Method);
-                if (method == (MethodInfo)null)
+                if (method == null)
                 {
                     this.SendMessage("Method " + configScriptStep.Method + " not found!", "Configuration error", MessageLevel.critical, false, false);
                     return false;
                 }
                 string execCaption;
-                if (!this.ExecuteMethod((object)this, method, configScriptStep.Parameters, context, out execCaption))
+                if (!this.ExecuteMethod(this, method, configScriptStep.Parameters, context, out execCaption))
                 {
                     this.SendMessage(execCaption, this.ConfigManager.ConfigurationName, MessageLevel.critical, false, false);
                     return false;
@@ -636,7 +636,7 @@ namespace GingerCore
                     if (string.IsNullOrWhiteSpace(methodName))
                         methodName = "Execute";
                     string execCaption;
-                    if (!this.ExecuteMethod((object)component, methodName, context, out execCaption))
+                    if (!this.ExecuteMethod(component, methodName, context, out execCaption))
                     {
                         this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                         return false;
@@ -675,13 +675,13 @@ namespace GingerCore
             else
             {
                 MethodInfo method = component.GetType().GetMethod(methodName);
-                if (method == (MethodInfo)null)
+                if (method == null)
                 {
                     this.SendMessage("Method '" + methodName + "' not found!", "Configuration error", MessageLevel.critical, false, false);
                     return false;
                 }
                 string execCaption;
-                if (!this.ExecuteMethod((object)component, method, string.Empty, new GingerContext(), out execCaption))
+                if (!this.ExecuteMethod(component, method, string.Empty, new GingerContext(), out execCaption))
                 {
                     this.SendMessage(execCaption, component.GetDisplayName(), MessageLevel.critical, false, false);
                 }
@@ -727,7 +727,7 @@ namespace GingerCore
             int configID1;
             if (!int.TryParse(configID, out configID1))
                 return;
-            this.VisualComponentsManager.ResetControllerView(configID1, (object)null);
+            this.VisualComponentsManager.ResetControllerView(configID1, null);
         }
 
         [ScriptableMethod("Перегружает все контроллеры с названием ключевого поля как параметр")]
@@ -742,7 +742,7 @@ namespace GingerCore
             foreach (IDataController dataController in dataControllerList)
             {
                 dataController.LoadData();
-                this.VisualComponentsManager.ResetControllerView(dataController.ConfigID, (object)null);
+                this.VisualComponentsManager.ResetControllerView(dataController.ConfigID, null);
             }
         }
 
@@ -772,7 +772,7 @@ namespace GingerCore
                 {
                     DataRow row = tableController.Table.Rows.Find(keyValue);
                     if (this.RefreshDataRow(row, tableController.CommandsSet.SelectRowCommand))
-                        this.VisualComponentsManager.ResetControllerView(tableController.ConfigID, (object)null);
+                        this.VisualComponentsManager.ResetControllerView(tableController.ConfigID, null);
                 }
             }
         }
@@ -808,8 +808,8 @@ namespace GingerCore
             if (gingerComponent == null)
                 return;
             MethodInfo method = gingerComponent.GetType().GetMethod(methodName);
-            if (method != (MethodInfo)null)
-                method.Invoke((object)gingerComponent, (object[])null);
+            if (method != null)
+                method.Invoke(gingerComponent, null);
         }
 
         [ScriptableMethod("Очищает все элементы в StartupList")]
@@ -834,13 +834,13 @@ namespace GingerCore
             if (configGingerComponent == null)
                 return;
             Type componentType = configGingerComponent.GetComponentType();
-            if (componentType == (Type)null)
+            if (componentType == null)
                 return;
             MethodInfo method = componentType.GetMethod(methodName);
-            if (method == (MethodInfo)null)
+            if (method == null)
                 return;
-            foreach (object visibleObject in this.VisualComponentsManager.GetVisibleObjects(componentType, new GingerContext("ConfigID", (object)index)))
-                method.Invoke(visibleObject, (object[])null);
+            foreach (object visibleObject in this.VisualComponentsManager.GetVisibleObjects(componentType, new GingerContext("ConfigID", index)))
+                method.Invoke(visibleObject, null);
         }
     }
 }

@@ -688,7 +688,7 @@ namespace GingerCore
                     }
                 }
             }
-            return GetDataController(configController, (GingerContext)null, listener);
+            return GetDataController(configController, null, listener);
         }
 
         public object FindDataTableControllerFieldValue(int configControllerID, object keyValue, string fieldName)

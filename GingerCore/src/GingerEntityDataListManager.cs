@@ -162,8 +162,8 @@ namespace GingerCore
         public object GetFormat(Type formatType)
         {
             if (formatType == typeof(ICustomFormatter))
-                return (object)this;
-            return (object)null;
+                return this;
+            return null;
         }
     }
 }

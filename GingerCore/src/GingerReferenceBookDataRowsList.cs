@@ -208,7 +208,7 @@ namespace GingerCore
                 this.AppManager.SendConfigurationError(this, config);
                 return false;
             }
-            this._config.GetExtendedConfigProperties().Apply((object)this);
+            this._config.GetExtendedConfigProperties().Apply(this);
             IDataTableController controller = AppManager.GetDataController(_config.DataControllerID) as IDataTableController;
             if (controller == null)
             {

@@ -247,7 +247,7 @@ namespace GingerCore
                 this.AppManager.SendConfigurationError(this, config);
                 return false;
             }
-            this._config.GetExtendedConfigProperties().Apply((object)this);
+            this._config.GetExtendedConfigProperties().Apply(this);
             this._tableController = AppManager.GetDataController(_config.DataControllerID) as IDataTableController;
             if (this._tableController == null)
             {
