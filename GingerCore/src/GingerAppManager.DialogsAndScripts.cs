@@ -362,8 +362,8 @@ namespace GingerCore
                 }
                 else
                 {
-                    bool flag = this.ExecuteCommandDialog(command, true, doc.ValuesController.GetContext());
-                    if (item.ScriptAfter == 0 || !flag)
+                    bool executed = this.ExecuteCommandDialog(command, true, doc.ValuesController.GetContext());
+                    if (item.ScriptAfter == 0 || !executed)
                         return;
                     this.ExecuteScript(item.ScriptAfter, doc.ValuesController.GetContext());
                 }
@@ -507,23 +507,23 @@ namespace GingerCore
             IGingerComponent component = this.CreateComponent(item.ComponentID);
             if (component == null)
                 return;
-            bool flag = false;
+            bool showProgress = false;
             if (selectedRows.Length > 2)
-                flag = true;
+                showProgress = true;
             if (ReflectionUtils.InterfaceImplemented(component.GetType(), typeof(IGingerExecutableDataRowComponent)))
             {
                 IGingerExecutableDataRowComponent gingerExecutableDataRow = component as IGingerExecutableDataRowComponent;
                 gingerExecutableDataRow.TableController = controller;
-                if (flag)
+                if (showProgress)
                     this.SendProgressStart(gingerExecutableDataRow.GetDisplayName(), selectedRows.Length, true);
                 for (int index = 0; index < selectedRows.Length; ++index)
                 {
-                    if (flag)
+                    if (showProgress)
                         this.SendProgressStep(index);
                     gingerExecutableDataRow.Row = selectedRows[index];
                     gingerExecutableDataRow.Execute();
                 }
-                if (!flag)
+                if (!showProgress)
                     return;
                 this.SendProgressEnd();
             }
@@ -541,18 +541,18 @@ namespace GingerCore
             IGingerComponent component = this.CreateComponent(item.ComponentID);
             if (component == null)
                 return;
-            bool flag = false;
+            bool showWait = false;
             if (selectedRows.Length > 2)
-                flag = true;
+                showWait = true;
             if (ReflectionUtils.InterfaceImplemented(component.GetType(), typeof(IGingerExecutableDataRowsFromCollectionComponent)))
             {
                 IGingerExecutableDataRowsFromCollectionComponent collectionComponent = component as IGingerExecutableDataRowsFromCollectionComponent;
                 collectionComponent.Collection = collection;
                 collectionComponent.Rows = selectedRows;
-                if (flag)
+                if (showWait)
                     this.WaitBegin("Подождите...");
                 collectionComponent.Execute();
-                if (!flag)
+                if (!showWait)
                     return;
                 this.WaitEnd();
             }
@@ -691,23 +691,23 @@ namespace GingerCore
 
         public void ExecuteComponentOnDataRows(int componentID, IDataTableController controller, DataRow[] rows)
         {
-            bool flag = false;
+            bool showProgress = false;
             IGingerExecutableDataRowComponent executableDataRow = this.CreateComponent(componentID) as IGingerExecutableDataRowComponent;
             if (executableDataRow == null)
                 return;
             executableDataRow.TableController = controller;
             if (rows.Length > 2)
-                flag = true;
-            if (flag)
+                showProgress = true;
+            if (showProgress)
                 this.SendProgressStart(executableDataRow.GetDisplayName(), rows.Length, true);
             for (int index = 0; index < rows.Length; ++index)
             {
-                if (flag)
+                if (showProgress)
                     this.SendProgressStep(index);
                 executableDataRow.Row = rows[index];
                 executableDataRow.Execute();
             }
-            if (!flag)
+            if (!showProgress)
                 return;
             this.SendProgressEnd();
         }
@@ -715,19 +715,19 @@ namespace GingerCore
         [ScriptableMethod("Перегружает контроллер с configID как параметр")]
         public void ReloadTableController(string configID)
         {
-            int configID1;
-            if (!int.TryParse(configID, out configID1) || !this._dataControllersDict.ContainsKey(configID1))
+            int intConfigID;
+            if (!int.TryParse(configID, out intConfigID) || !this._dataControllersDict.ContainsKey(intConfigID))
                 return;
-            (this._dataControllersDict[configID1] as IDataTableController)?.LoadData();
+            (this._dataControllersDict[intConfigID] as IDataTableController)?.LoadData();
         }
 
         [ScriptableMethod("Обновляет данные в интерфейсе приложения контроллера с configID как параметр")]
         public void ResetControllerView(string configID)
         {
-            int configID1;
-            if (!int.TryParse(configID, out configID1))
+            int intConfigID;
+            if (!int.TryParse(configID, out intConfigID))
                 return;
-            this.VisualComponentsManager.ResetControllerView(configID1, null);
+            this.VisualComponentsManager.ResetControllerView(intConfigID, null);
         }
 
         [ScriptableMethod("Перегружает все контроллеры с названием ключевого поля как параметр")]
@@ -781,10 +781,10 @@ namespace GingerCore
         public void ReloadDocument(string documentTypeID, string documentID)
         {
             int typeId;
-            int num;
-            if (!int.TryParse(documentTypeID, out typeId) || !int.TryParse(documentID, out num))
+            int intDocumentID;
+            if (!int.TryParse(documentTypeID, out typeId) || !int.TryParse(documentID, out intDocumentID))
                 return;
-            this.VisualComponentsManager.ReloadOpenedDocument(typeId, num);
+            this.VisualComponentsManager.ReloadOpenedDocument(typeId, intDocumentID);
         }
 
         [ScriptableMethod("Обновляет данные в активном документе (если есть).")]
@@ -801,10 +801,10 @@ namespace GingerCore
         [ScriptableMethod("Выполняет действие в визуальном компоненте если он открыт")]
         public void ExecuteVisualComponentMethod(string componentID, string methodName)
         {
-            int componentID1;
-            if (!int.TryParse(componentID, out componentID1))
+            int intComponentID;
+            if (!int.TryParse(componentID, out intComponentID))
                 return;
-            IVisualGingerComponent gingerComponent = this.VisualComponentsManager.FindVisualComponent(componentID1);
+            IVisualGingerComponent gingerComponent = this.VisualComponentsManager.FindVisualComponent(intComponentID);
             if (gingerComponent == null)
                 return;
             MethodInfo method = gingerComponent.GetType().GetMethod(methodName);
