@@ -338,8 +338,8 @@ namespace GingerCore
 			}
 			else
 			{
-				CompaundItem selectedItem2;
-				if (SelectEntity(cardController.EntityID, out selectedItem2, null) && DocumentFillEmpty(cardController, selectedItem2.Key))
+				CompaundItem selectedItem;
+				if (SelectEntity(cardController.EntityID, out selectedItem, null) && DocumentFillEmpty(cardController, selectedItem.Key))
 				{
 					VisualComponentsManager.ShowDocument(cardController);
 				}
@@ -523,7 +523,7 @@ namespace GingerCore
 				SendMessage("Не удается прочитать данные с помошью " + cmdConfig.DisplayName, "Ошибка доступа", MessageLevel.critical, false, false);
 				return false;
 			}
-			System.Collections.Generic.Dictionary<System.Data.DataColumn, int> dictionary = new System.Collections.Generic.Dictionary<System.Data.DataColumn, int>();
+			System.Collections.Generic.Dictionary<System.Data.DataColumn, int> ordinalByColumn = new System.Collections.Generic.Dictionary<System.Data.DataColumn, int>();
 			for (int i = 0; i < table.Columns.Count; i++)
 			{
 				if (string.IsNullOrWhiteSpace(table.Columns[i].Expression))
@@ -539,12 +539,12 @@ namespace GingerCore
 					}
 					if (ordinal >= 0)
 					{
-						dictionary.Add(table.Columns[i], ordinal);
+						ordinalByColumn.Add(table.Columns[i], ordinal);
 					}
 				}
 			}
-			int num = 0;
-			int num2 = 0;
+			int rowsSinceUpdate = 0;
+			int loadedCount = 0;
 			if (useWaitUpdate)
 			{
 				WaitBegin("Загрузка данных " + cmdConfig.DisplayName);
@@ -554,19 +554,19 @@ namespace GingerCore
 				while (dataReader.Read())
 				{
 					System.Data.DataRow dataRow = table.NewRow();
-					foreach (System.Data.DataColumn key in dictionary.Keys)
+					foreach (System.Data.DataColumn key in ordinalByColumn.Keys)
 					{
-						dataRow[key] = dataReader.GetValue(dictionary[key]);
+						dataRow[key] = dataReader.GetValue(ordinalByColumn[key]);
 					}
 					table.Rows.Add(dataRow);
 					if (useWaitUpdate)
 					{
-						num++;
-						num2++;
-						if (num >= 1000)
+						rowsSinceUpdate++;
+						loadedCount++;
+						if (rowsSinceUpdate >= 1000)
 						{
-							num = 0;
-							WaitUpdate(cmdConfig.DisplayName + " загружено записей:" + num2);
+							rowsSinceUpdate = 0;
+							WaitUpdate(cmdConfig.DisplayName + " загружено записей:" + loadedCount);
 						}
 					}
 				}
@@ -605,8 +605,8 @@ namespace GingerCore
 			}
 			System.Data.DataColumn primaryKeyColumn = table.PrimaryKey[0];
 			int primaryKeyOrdinal = -1;
-			System.Collections.Generic.List<System.Data.DataColumn> list = new System.Collections.Generic.List<System.Data.DataColumn>();
-			System.Collections.Generic.Dictionary<System.Data.DataColumn, int> dictionary = new System.Collections.Generic.Dictionary<System.Data.DataColumn, int>();
+			System.Collections.Generic.List<System.Data.DataColumn> readOnlyColumns = new System.Collections.Generic.List<System.Data.DataColumn>();
+			System.Collections.Generic.Dictionary<System.Data.DataColumn, int> ordinalByColumn = new System.Collections.Generic.Dictionary<System.Data.DataColumn, int>();
 			for (int i = 0; i < table.Columns.Count; i++)
 			{
 				if (!string.IsNullOrWhiteSpace(table.Columns[i].Expression))
@@ -639,10 +639,10 @@ namespace GingerCore
 				}
 				if (ordinal >= 0)
 				{
-					dictionary.Add(table.Columns[i], ordinal);
+					ordinalByColumn.Add(table.Columns[i], ordinal);
 					if (table.Columns[i].ReadOnly)
 					{
-						list.Add(table.Columns[i]);
+						readOnlyColumns.Add(table.Columns[i]);
 						table.Columns[i].ReadOnly = false;
 					}
 				}
@@ -658,9 +658,9 @@ namespace GingerCore
 						dataRow = table.NewRow();
 						dataRow[primaryKeyColumn] = value;
 					}
-					foreach (System.Data.DataColumn key in dictionary.Keys)
+					foreach (System.Data.DataColumn key in ordinalByColumn.Keys)
 					{
-						dataRow[key] = dataReader.GetValue(dictionary[key]);
+						dataRow[key] = dataReader.GetValue(ordinalByColumn[key]);
 					}
 					if (dataRow.RowState == System.Data.DataRowState.Detached)
 					{
@@ -673,7 +673,7 @@ namespace GingerCore
 			{
 				dataReader.Close();
 				dataReader.Dispose();
-				foreach (System.Data.DataColumn item in list)
+				foreach (System.Data.DataColumn item in readOnlyColumns)
 				{
 					item.ReadOnly = true;
 				}
@@ -971,10 +971,10 @@ namespace GingerCore
 			{
 				for (int j = 0; j < sourceTable.Rows.Count; j++)
 				{
-					GingerContext inputContext2 = new GingerContext(sourceTable.Rows[j]);
-					if (dataConnector.ExecuteCommand(configCommand, inputContext2, false))
+					GingerContext inputContext = new GingerContext(sourceTable.Rows[j]);
+					if (dataConnector.ExecuteCommand(configCommand, inputContext, false))
 					{
-						sourceTable.Rows[j][outputParamContextName] = inputContext2[outputParamContextName];
+						sourceTable.Rows[j][outputParamContextName] = inputContext[outputParamContextName];
 					}
 					else
 					{
