@@ -109,7 +109,7 @@ namespace GingerCore
             else
             {
                 string[] sp = paramValues.Split(',');
-                List<object> po = new List<object>();
+                List<object> arguments = new List<object>();
                 for (int i = 0; i < sp.Length; i++)
                 {
                     string s = sp[i].Trim();
@@ -118,7 +118,7 @@ namespace GingerCore
                         string k = s.Substring(1, s.Length - 2);
                         if (context.Contains(k))
                         {
-                            po.Add(context[k]);
+                            arguments.Add(context[k]);
                         }
                         else
                         {
@@ -128,12 +128,12 @@ namespace GingerCore
                     }
                     else
                     {
-                        po.Add(s);
+                        arguments.Add(s);
                     }
                 }
                 try
                 {
-                    method.Invoke(inst, po.ToArray());
+                    method.Invoke(inst, arguments.ToArray());
                 }
                 catch (Exception ex)
                 {
@@ -414,20 +414,20 @@ namespace GingerCore
             if (string.IsNullOrWhiteSpace(clipboardText)) return false;
 
             // разбиваем на строки
-            string[] lns = clipboardText.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = clipboardText.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             // Определяем разделитель
-            bool edDel = false;
-            for (int i = 0; i < lns.Length; i++)
+            bool tabMissing = false;
+            for (int i = 0; i < lines.Length; i++)
             {
-                if (!String.IsNullOrWhiteSpace(lns[i]) && !lns[i].Contains("\t"))
+                if (!String.IsNullOrWhiteSpace(lines[i]) && !lines[i].Contains("\t"))
                 {
-                    edDel = true;
+                    tabMissing = true;
                     break;
                 }
             }
             string sep = "\t";
-            if (edDel)
+            if (tabMissing)
             {
                 // нужно запросить пользователя разделитель
                 if (VisualComponentsManager.EditStringShort(string.Empty, "Уточните разделитель", "Как минимум в одной строке не найден символ разделителя - табуляция. Если хотите использовать его оставьте поле пустым или введите другое значение разделителя.", out string newSep))
@@ -440,7 +440,7 @@ namespace GingerCore
                 }
             }
             // формируем таблицу
-            var t = DataUtils.TableFromTextLines(lns, sep);
+            var t = DataUtils.TableFromTextLines(lines, sep);
             t.TableName = "Clipboard";
             result.Tables.Add(t);
             t.AcceptChanges();
@@ -686,21 +686,21 @@ namespace GingerCore
             NetUtils.SetSecurityProtocols();
             var request = WebRequest.CreateHttp(NetUtils.GetAdressWithParams(adress, paramContext));
             request.Method = queryType.ToString();
-            foreach (var hder in headersContext?.Keys ?? new string[0])
+            foreach (var header in headersContext?.Keys ?? new string[0])
             {
-                request.Headers.Add(hder, headersContext.GetStringOrEmpty(hder));
+                request.Headers.Add(header, headersContext.GetStringOrEmpty(header));
             }
             try
             {
-                WebResponse rp = request.GetResponse();
-                using (Stream stream = rp.GetResponseStream())
+                WebResponse response = request.GetResponse();
+                using (Stream stream = response.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(stream))
                     {
                         result = sr.ReadToEnd();
                     }
                 }
-                rp.Close();
+                response.Close();
                 return true;
             }
             catch (WebException ex)
@@ -721,9 +721,9 @@ namespace GingerCore
             NetUtils.SetSecurityProtocols();
             var request = WebRequest.CreateHttp(NetUtils.GetAdressWithParams(adress, paramContext));
             request.Method = "POST";
-            foreach (var hder in headersContext.Keys)
+            foreach (var header in headersContext.Keys)
             {
-                request.Headers.Add(hder, headersContext.GetStringOrEmpty(hder));
+                request.Headers.Add(header, headersContext.GetStringOrEmpty(header));
             }
 
             byte[] data = encoding.GetBytes(content);
@@ -743,15 +743,15 @@ namespace GingerCore
 
             try
             {
-                WebResponse rp = request.GetResponse();
-                using (Stream stream = rp.GetResponseStream())
+                WebResponse response = request.GetResponse();
+                using (Stream stream = response.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(stream))
                     {
                         result = sr.ReadToEnd();
                     }
                 }
-                rp.Close();
+                response.Close();
             }
             catch (WebException ex)
             {
@@ -772,9 +772,9 @@ namespace GingerCore
             NetUtils.SetSecurityProtocols();
             var request = WebRequest.CreateHttp(NetUtils.GetAdressWithParams(adress, new GingerContext()));
             request.Method = "POST";
-            foreach (var hder in headersContext.Keys)
+            foreach (var header in headersContext.Keys)
             {
-                request.Headers.Add(hder, headersContext.GetStringOrEmpty(hder));
+                request.Headers.Add(header, headersContext.GetStringOrEmpty(header));
             }
             byte[] rContent = Encoding.UTF8.GetBytes(paramContent);
 
@@ -799,15 +799,15 @@ namespace GingerCore
 
             try
             {
-                WebResponse rp = request.GetResponse();
-                using (Stream stream = rp.GetResponseStream())
+                WebResponse response = request.GetResponse();
+                using (Stream stream = response.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(stream))
                     {
                         result = sr.ReadToEnd();
                     }
                 }
-                rp.Close();
+                response.Close();
             }
             catch (WebException ex)
             {
