@@ -962,13 +962,13 @@ namespace GingerCore
             {
                 return _inEditDict[inEditID];
             }
-            ConfigInEditItem ce = ConfigManager.InPlaceEditors.Find(inEditID);
-            if (ce == null) return null;
-            IGingerInEditComponent gdg = Factory.CreateObject(ce.EditorTypeName) as IGingerInEditComponent;
-            if (gdg == null) return null;
-            if (!gdg.SetAppManager(this, ce)) return null;
-            _inEditDict.Add(inEditID, gdg);
-            return gdg;
+            ConfigInEditItem config = ConfigManager.InPlaceEditors.Find(inEditID);
+            if (config == null) return null;
+            IGingerInEditComponent editor = Factory.CreateObject(config.EditorTypeName) as IGingerInEditComponent;
+            if (editor == null) return null;
+            if (!editor.SetAppManager(this, config)) return null;
+            _inEditDict.Add(inEditID, editor);
+            return editor;
         }
         #endregion Object brokering
 

@@ -425,8 +425,8 @@ namespace GingerCore
 
         public void ReplaceEntryByPropertyValue(object inst)
         {
-            Type OT = inst.GetType();
-            if(OT==null)
+            Type instType = inst.GetType();
+            if(instType==null)
             {
                 return;
             }
@@ -438,10 +438,10 @@ namespace GingerCore
                     if (currStrV.StartsWith("[") && currStrV.EndsWith("]"))
                     {
                         string propName = currStrV.Substring(1, currStrV.Length - 2);
-                        PropertyInfo oPI = OT.GetProperty(propName);
-                        if (oPI != null)
+                        PropertyInfo property = instType.GetProperty(propName);
+                        if (property != null)
                         {
-                            _dict[key] = oPI.GetValue(inst);
+                            _dict[key] = property.GetValue(inst);
                         }
                     }
                 }
@@ -470,8 +470,8 @@ namespace GingerCore
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(xmlText);
-            System.Xml.XmlNodeList uds = doc.DocumentElement.ChildNodes;
-            foreach (System.Xml.XmlNode node in uds)
+            System.Xml.XmlNodeList childNodes = doc.DocumentElement.ChildNodes;
+            foreach (System.Xml.XmlNode node in childNodes)
             {
                 if (node.NodeType == System.Xml.XmlNodeType.Element && (!Contains(node.Name) || overWrite))
                 {

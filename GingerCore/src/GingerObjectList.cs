@@ -150,7 +150,7 @@ namespace GingerCore
 
         public void Fill(DataTable table, bool removeMisssing)
         {
-            int iidcol = GetIDColumnIndex(table);
+            int idColumnIndex = GetIDColumnIndex(table);
 
             List<T> removeList = new List<T>();
             removeList.AddRange(ToArray());
@@ -161,7 +161,7 @@ namespace GingerCore
             {
                 T obj = new T();
 
-                obj.SetID(table.Rows[i][iidcol]);
+                obj.SetID(table.Rows[i][idColumnIndex]);
 
                 T existing;
                 if (this._keys.TryGetValue(obj.ObjectID, out existing))
@@ -191,14 +191,14 @@ namespace GingerCore
         //загрузка данных из таблицы с очисткой текущего содержимого. Например для справочника классов SRO.
         public void Load(DataTable table)
         {
-            int iidcol = GetIDColumnIndex(table);
+            int idColumnIndex = GetIDColumnIndex(table);
             this.Clear();
 
             for (int i = 0; i < table.Rows.Count; i++)
             {
                 T obj = new T();
 
-                obj.SetID(table.Rows[i][iidcol]);
+                obj.SetID(table.Rows[i][idColumnIndex]);
 
                 ReflectionUtils.LoadProperties(obj, table.Rows[i]);
                 base.Add(obj);

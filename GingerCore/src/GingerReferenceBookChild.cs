@@ -75,12 +75,12 @@ namespace GingerCore
                     DataTable dt = AppManager.ExecuteSelectCommand(PartRefreshConfigCommandID, new GingerContext(SelectDataProperty, parentReferenceItem.KeyValue));
                     if (dt != null)
                     {
-                        int kid = dt.Columns.IndexOf(TableController.KeyFieldName);
-                        if (kid >= 0)
+                        int keyColumnIndex = dt.Columns.IndexOf(TableController.KeyFieldName);
+                        if (keyColumnIndex >= 0)
                         {
                             for (int rowIdx = 0; rowIdx < dt.Rows.Count; rowIdx++)
                             {
-                                DataRow row = TableController.Table.Rows.Find(dt.Rows[rowIdx][kid]);
+                                DataRow row = TableController.Table.Rows.Find(dt.Rows[rowIdx][keyColumnIndex]);
                                 if (row == null)
                                 {
                                     DataUtils.InsertRowValues(TableController.Table, new GingerContext(dt.Rows[rowIdx]), true);

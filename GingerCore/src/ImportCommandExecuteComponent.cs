@@ -184,15 +184,15 @@ namespace GingerCore
             DataSet ds = null;
             if (clipBoard)
             {
-                DataSet tds;
-                bool rc = AppManager.LoadDatasetFromClipboard(out tds);
-                if (rc) ds = tds;
+                DataSet loadedSet;
+                bool rc = AppManager.LoadDatasetFromClipboard(out loadedSet);
+                if (rc) ds = loadedSet;
             }
             else
             {
-                DataSet tds;
-                bool rc = AppManager.LoadDatasetFromFile(out tds);
-                if (rc) ds = tds;
+                DataSet loadedSet;
+                bool rc = AppManager.LoadDatasetFromFile(out loadedSet);
+                if (rc) ds = loadedSet;
             }
             if ((ds != null) && (AppManager.VisualComponentsManager.ExecuteMappingDialog(ds, dataFieldSet, null, GetDisplayName(), GetDescription())))
             {

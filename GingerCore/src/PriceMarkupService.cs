@@ -47,9 +47,9 @@ namespace GingerCore
 
         #region Helpers
 
-        private int GetFieldIndexWithAlarm(DataTable tmp, string filedName)
+        private int GetFieldIndexWithAlarm(DataTable table, string filedName)
         {
-            int index = tmp.Columns.IndexOf(filedName);
+            int index = table.Columns.IndexOf(filedName);
             if (index < 0)
                 AppManager.SendConfigurationError("Поле " + filedName + " отсутствует в таблице");
             return index;

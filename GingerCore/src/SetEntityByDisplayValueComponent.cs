@@ -65,22 +65,22 @@ namespace	GingerCore
 			ExecuteResult = false;
 			// Both fields are looked up by name in the controller and cast to DataFieldEntity to
 			// reach their entity managers.
-			DataFieldEntity srcf = TableController.DataFields.Find(SourceEntityFieldName) as DataFieldEntity;
-			DataFieldEntity dstf = TableController.DataFields.Find(TargetEntityFieldName) as DataFieldEntity;
+			DataFieldEntity sourceField = TableController.DataFields.Find(SourceEntityFieldName) as DataFieldEntity;
+			DataFieldEntity targetField = TableController.DataFields.Find(TargetEntityFieldName) as DataFieldEntity;
 			// The row is indexed by SourceEntityFieldName, so the row's column name must match the
 			// controller field name.
-			string str=srcf.EntityManager.GetEntityDisplayName(Row[SourceEntityFieldName]);
+			string str=sourceField.EntityManager.GetEntityDisplayName(Row[SourceEntityFieldName]);
 			// A blank display name skips the lookup and leaves ExecuteResult false.
 			if (!string.IsNullOrWhiteSpace(str))
 			{
-				object id = dstf.EntityManager.FindEntityObjectIDWithDisplayValue(str, true);
+				object id = targetField.EntityManager.FindEntityObjectIDWithDisplayValue(str, true);
 				// A null or DBNull ID means no match, so the row is left unchanged and the result
 				// stays false.
 				if (!ValueUtils.IsNullOrDBNull(id))
 				{
 					// The result is whatever the controller's SetValue reports for writing the ID
 					// into the target field.
-					ExecuteResult = this.TableController.SetValue(Row, dstf, id);
+					ExecuteResult = this.TableController.SetValue(Row, targetField, id);
 				}
 			}
 		}

@@ -213,13 +213,13 @@ namespace GingerCore
 
     public DataViewTotalCalculator ProduceTotalCalculator()
     {
-      DataViewTotalCalculator ndvtc = new DataViewTotalCalculator();
+      DataViewTotalCalculator calculator = new DataViewTotalCalculator();
 
       for (int i = 0; i < DataFields.Count; i++)
         if (DataFields[i].Total != TotalType.none && Table.Columns.IndexOf(DataFields[i].FieldName) >= 0)
-          ndvtc.Add(Table.Columns[i], DataFields[i].Total, DataFields[i].Format);
+          calculator.Add(Table.Columns[i], DataFields[i].Total, DataFields[i].Format);
 
-      return ndvtc;
+      return calculator;
     }
 
     public bool RefreshRow(DataRow row)
