@@ -834,8 +834,7 @@ namespace GingerCore
 
         public object[] GetSelectionArray()
         {
-            var r = GetRowsSelection();
-            return r;
+            return GetRowsSelection();
         }
 
         public object GetKey(int rowIndex)

@@ -644,9 +644,7 @@ namespace GingerCore
         #endregion
         public object[] GetSelectionArray()
         {
-            object[] retval = GetRowsSelection();
-
-            return retval;
+            return GetRowsSelection();
         }
 
         public object GetKey(int rowIndex)
