@@ -674,9 +674,9 @@ namespace GingerCore
 
         public void SelectEditTableDB(IDataConnector connector)
         {
-            Config.NativeInfoTable it = SelectTableDB(connector);
-            if (it == null) return;
-            EditTableDB(connector, it);
+            Config.NativeInfoTable infoTable = SelectTableDB(connector);
+            if (infoTable == null) return;
+            EditTableDB(connector, infoTable);
         }
 
         public bool GetHttpResultString(string adress, out string result, GingerContext paramContext = null, GingerContext headersContext = null, NetUtils.QueryType queryType = NetUtils.QueryType.GET)

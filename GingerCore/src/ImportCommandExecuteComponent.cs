@@ -115,8 +115,8 @@ namespace GingerCore
                 for (int i = 0; i < tbl.Rows.Count; i++)
                 {
                     object val;
-                    bool re = AppManager.ExecuteScalar(CheckExistanceCommandID, new GingerContext(tbl.Rows[i]), conn, out val);
-                    if (re)
+                    bool executed = AppManager.ExecuteScalar(CheckExistanceCommandID, new GingerContext(tbl.Rows[i]), conn, out val);
+                    if (executed)
                     {
                         if (ValueUtils.ValueAsInteger(val, 0) != 0) deleteRows.Add(tbl.Rows[i]);
                     }

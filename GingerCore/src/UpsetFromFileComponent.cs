@@ -28,11 +28,11 @@ namespace   GingerCore
 				return;
 			}
 			DataFieldSet dfs = c.GetConfigParametersList().ToDataFieldSet(AppManager);
-			GingerCore.Config.ConfigCommand cu = AppManager.ConfigManager.Commands.Find(UpdateCommandID);
-			if (cu != null)
+			GingerCore.Config.ConfigCommand updateCommand = AppManager.ConfigManager.Commands.Find(UpdateCommandID);
+			if (updateCommand != null)
 			{
-				DataFieldSet du=cu.GetConfigParametersList().ToDataFieldSet(AppManager);
-				dfs.Join(du, false);
+				DataFieldSet updateFields=updateCommand.GetConfigParametersList().ToDataFieldSet(AppManager);
+				dfs.Join(updateFields, false);
 			}
 
 			DataSet ds;
