@@ -48,6 +48,9 @@ namespace RaltaTec.Tests
 
             DocumentDefineInfoOfferDataPresentation define = Assert.IsType<DocumentDefineInfoOfferDataPresentation>(app.CreateDataPresentation(66));
             define.SetDocument(doc);
+            define.ExecuteDetectBrandOnly(); // the brands alone
+            Assert.Equal(new[] { "Chanel||||0", "Dior ( Диор )||||0", "||||0" },
+                define.Cast<DefineInfoOffer>().Select(d => string.Join("|", d.BrandName, d.LineName, d.ConcentreeName, d.PackName, d.Volume)));
             define.ExecuteDetect();
             Assert.Equal(new[] { "Chanel|Chance (female) 2002 ( Chance )|eau de toilette ( EDT )||100",
                 "Dior ( Диор )|Sauvage (male) 2015 ( Саваж )|eau de parfum ( парфюмерная вода )|tester ( тестер )|60", "||||75" },

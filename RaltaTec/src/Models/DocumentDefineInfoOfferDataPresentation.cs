@@ -145,7 +145,7 @@ namespace RaltaTec.Models
         public void ExecuteDetectBrandOnly()
         {
             DefineInfoDetector detector = new DefineInfoDetector(_defineList, _defineList.ParfumService);
-            detector.DetectAllExceptLine();
+            detector.DetectBrands();
             RaiseListChanged();
         }
 
