@@ -45,13 +45,13 @@ namespace RaltaTec
         public void Execute()
         {
             ExecuteResult = false;
-            foreach (IOfferDocument ox in _service.OfferDocuments)
-                ox.ClearOrder();
             // обработка
             int errorCount = 0;
             int[] pids = SelectPartnersID();
             if (pids.Length == 0)
                 return;
+            foreach (IOfferDocument ox in _service.OfferDocuments)
+                ox.ClearOrder();
             for (int i = 0; i < _controller.Table.Rows.Count; i++)
             {
                 int pid = ValueUtils.ValueAsInteger(_controller.Table.Rows[i][_service.FieldNamePartnerID], 0);

@@ -68,10 +68,11 @@ namespace RaltaTec.Tests
                 .Replace("&lt;/Properties&gt;</ServiceProperties>", props.Substring(18, props.Length - 37) + "&lt;/Properties&gt;</ServiceProperties>");
         }
 
-        // The user who, asked to pick, keeps the offered items checked, takes the first row of a list and chooses File.
+        // The user who, asked to pick, keeps the offered items checked (or none with PickNone), takes the first row of a list and chooses File.
         class PickingUi : TestApp.ConfirmingUi
         {
             public string File;
+            public bool PickNone;
             public override IMessage Invoke(IMessage msg)
             {
                 var call = (IMethodCallMessage)msg;
@@ -79,7 +80,7 @@ namespace RaltaTec.Tests
                 if (call.MethodName == "SelectFile" || call.MethodName == "SelectFileNameToSave")
                     args[1] = File;
                 else if (call.MethodName == "SelectItems")
-                    args[3] = args[args.Length - 1];
+                    args[3] = PickNone ? new object[0] : args[args.Length - 1];
                 else if (call.MethodName == "SelectFromDataCollection")
                     args[2] = new GingerContext(((GingerDataRowsView)args[0])[0]);
                 else
@@ -238,6 +239,11 @@ namespace RaltaTec.Tests
             Assert.True(retrive.ExecuteResult, app.GetLogString());
             Assert.Equal(new[] { 5m, 0m, 0m, 4m }, svc.OfferDocuments.SelectMany(d => d.Rows).Select(r => r.OrderQuantaty));
             Assert.Equal(new[] { "1", "1", "1" }, Rows(app, "SELECT Sended FROM ClientOrders"));
+
+            // the user unchecks every supplier: the orders in the price lists stay
+            Ui(app).PickNone = true;
+            retrive.Execute();
+            Assert.Equal(new[] { 5m, 0m, 0m, 4m }, svc.OfferDocuments.SelectMany(d => d.Rows).Select(r => r.OrderQuantaty));
         }
 
         [Fact]
