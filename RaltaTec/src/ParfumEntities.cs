@@ -772,7 +772,7 @@ namespace RaltaTec
     [ConfigHidden(false)]
     [ConfigDisplayName("Упаковка PM")]
     [ConfigDescription("Упаковка PM на локальном кеше через команды")]
-    public class ParfumPackCommandsEntity : ParfumPropertyCommandsEntity<ConcPM>, IParfumDataEntity
+    public class ParfumPackCommandsEntity : ParfumPropertyCommandsEntity<PackPM>, IParfumDataEntity
     {
         public ZenlaToItemType EntityType
         {

@@ -461,6 +461,20 @@ namespace RaltaTec.Tests
         }
 
         [Fact]
+        public void PackEntity_AppendsPackToLocalTable()
+        {
+            GingerAppManager app = Start(Database + Table(170, "Packs", "CREATE TABLE Packs (id INT, name TEXT)")
+                + "<ConfigEntityInfo><ID>171</ID><DisplayName>Упаковки</DisplayName><EntityManagerTypeName>RaltaTec.ParfumPackCommandsEntity, RaltaTec</EntityManagerTypeName><EntityManagerProperties>"
+                + TestApp.Props("SelectCommandID", "172", "AppendCommandID", "173") + "</EntityManagerProperties><KeyDataPropertyName>id</KeyDataPropertyName><DisplayDataPropertyName>name</DisplayDataPropertyName></ConfigEntityInfo>"
+                + Command(172, 0, "SELECT id, name FROM Packs") + Command(173, 4, "INSERT INTO Packs VALUES (@id, @name)", "id:Int32", "name:String"));
+            app.LoadEntityManagers();
+            ParfumPackCommandsEntity packs = Assert.IsType<ParfumPackCommandsEntity>(app.GetEntityManager(171));
+            packs.Append(new Models.PackPM { id = 3, name = "tester" });
+            Assert.True(packs.Exist(3L), app.GetLogString());
+            Assert.Equal(new[] { "3 tester" }, Rows(app, "SELECT id, name FROM Packs"));
+        }
+
+        [Fact]
         public void DBLight_UpdateFromStoredSource_KeepsSource()
         {
             string home = TestApp.NewHome();
