@@ -12,7 +12,7 @@ namespace RaltaTec
     [ConfigHidden(false)]
     [ConfigDescription("Упаковка PM на локальном кеше в таблице БД")]
 	[ConfigDisplayName("Упаковка PM")]
-	public class ParfumPackTableEntity : ParfumPropertyTableEntity<ConcPM>, IParfumDataEntity
+	public class ParfumPackTableEntity : ParfumPropertyTableEntity<PackPM>, IParfumDataEntity
 	{		
 		public ZenlaToItemType EntityType
 		{
