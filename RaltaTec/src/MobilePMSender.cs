@@ -65,8 +65,8 @@ namespace RaltaTec
         }
 
         /// <summary>
-        /// A zip-format upload replaces this value with the path of the zip archive, so after a
-        /// zipped upload it no longer names the database.
+        /// The database to upload; a zip-format upload sends the zip archive made beside it and
+        /// leaves this value unchanged.
         /// </summary>
         public string OutputFileName
         {
@@ -105,6 +105,7 @@ namespace RaltaTec
 
             _status = StatusClient.Busy;
             RaiseStatusChangedEvent();
+            string sendFile = OutputFileName;
 
             // Zip mode copies the database alone into a fresh ExportSQLite folder beside it, then
             // zips that folder into a file with the same name and a .zip extension, e.g.
@@ -148,11 +149,11 @@ namespace RaltaTec
                     RaiseStatusChangedEvent();
                     return;
                 }
-                _outputFile = zipFile;
+                sendFile = zipFile;
             }
             // The whole file is read into memory, and sendBytes keeps its raw length for
             // comparison with the byte count the server reports.
-            byte[] fileReader = System.IO.File.ReadAllBytes(OutputFileName);
+            byte[] fileReader = System.IO.File.ReadAllBytes(sendFile);
             sendBytes = fileReader.Length;
             // The body is a single form field named db that holds the URL-encoded file bytes.
             // Because URL-encoded text contains only ASCII characters, encoding it as ASCII loses

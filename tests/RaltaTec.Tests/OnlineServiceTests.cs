@@ -371,6 +371,18 @@ namespace RaltaTec.Tests
         }
 
         [Fact]
+        public void Upload_ZippedTwiceBySameSender_BothReachTheServer()
+        {
+            string file = Path.Combine(Directory.CreateDirectory(TestApp.NewHome()).FullName, "export.sqlite");
+            File.WriteAllText(file, "SQLite format 3\0 tables");
+            MobilePMSender sender = new MobilePMSender { Account = new MobilePMAccount("demo", "demo123", _server.Adress), OutputFileName = file };
+            sender.Upload(MobilePMExportDBFileFormat.zip);
+            Assert.True(sender.GetStatus() == StatusClient.Ok, sender.Error);
+            sender.Upload(MobilePMExportDBFileFormat.zip);
+            Assert.True(sender.GetStatus() == StatusClient.Ok, sender.Error);
+        }
+
+        [Fact]
         public void Catalogue_PackSynonymDeleted_NoLongerFindsThePack()
         {
             GingerAppManager app = Start("<ConfigDataListController><ID>63</ID><DisplayName>PackPMCollection</DisplayName><ComponentTypeName>RaltaTec.Models.PackPMCollection, RaltaTec</ComponentTypeName><ComponentProperties>"
