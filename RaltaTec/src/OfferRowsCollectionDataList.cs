@@ -55,8 +55,12 @@ namespace RaltaTec
 
         internal override void ClearFields()
         {
-            _dataFields.Clear();
+            _dataFields?.Clear();
             base.ClearFields();
+            if (_config != null)
+            {
+                DataFieldsSetInit();
+            }
         }
         #endregion
 

@@ -475,6 +475,20 @@ namespace RaltaTec.Tests
         }
 
         [Fact]
+        public void OfferRowsList_ReadsThePriceListRows_AlsoAfterTheServiceFieldsAreReset()
+        {
+            GingerAppManager app = Start(Offers() + "<ConfigDataListController><ID>176</ID><DisplayName>Строки</DisplayName><ComponentTypeName>RaltaTec.OfferRowsCollectionDataList, RaltaTec</ComponentTypeName>"
+                + "<SelectCommandID>101</SelectCommandID><DataFieldsID>34,35,36</DataFieldsID></ConfigDataListController>");
+            OfferServiceDB svc = (OfferServiceDB)app.GetService(7);
+            OfferRowsCollectionDataList rows = (OfferRowsCollectionDataList)app.GetDataListControllerChild(176, (IDataSingleController)svc.OfferDocuments[1]);
+            Assert.Equal(new[] { "Chanel Chance EDT 100ml 5100", "Gucci Bloom EDP 30ml 3100" }, rows.Select(r => r.NativeName + " " + r.NativePrice));
+            rows.ResetDataFields(svc);
+            Assert.True(rows.LoadData(), app.GetLogString());
+            Assert.Equal(2, rows.Count);
+            new OfferRowsCollectionDataList().ResetDataFields(svc); // before its configuration
+        }
+
+        [Fact]
         public void DBLight_UpdateFromStoredSource_KeepsSource()
         {
             string home = TestApp.NewHome();
