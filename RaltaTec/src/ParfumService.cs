@@ -1093,6 +1093,7 @@ namespace RaltaTec
 
         public void RunStartWorkMethods()
         {
+            fillValidVolumesList();
             LoadOfferIdents();
             foreach (IParfumServiceEntity entity in new IParfumServiceEntity[] { EntityBrand, EntityAromat, EntityGender, EntityConcentree, EntityPack, EnityFlanker })
             {

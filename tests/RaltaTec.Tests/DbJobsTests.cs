@@ -454,6 +454,7 @@ namespace RaltaTec.Tests
                 + Command(139, 6, "UPDATE RequestItems SET OfferRowID = @RecVal WHERE RowID = @RecID", "RecID:Int32", "RecVal:Int32"),
                 beforeServices: a => a.ApplicationVariables.Add(GingerAppManager.PM_ACCOUNT_ADRESS, "http://127.0.0.1:9/"));
             app.ExecuteServicesStartMethods(); // as the main window does when it opens: the offers' idents are read
+            Assert.True(((ParfumService)app.GetService(9)).IsValidVolume("100"));
             // the user picks the own price list (the first of the list): its suppliers are kept in the request
             Assert.True(app.ExecuteComponentByDocument(132, 1L, 136), app.GetLogString());
             Assert.Equal(new[] { "1 1;2" }, Rows(app, "SELECT SelfOfferID, SelectedPartners FROM Requests"));
