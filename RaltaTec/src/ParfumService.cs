@@ -1094,6 +1094,7 @@ namespace RaltaTec
         public void RunStartWorkMethods()
         {
             fillValidVolumesList();
+            loadPMIDTranslatorsAll();
             LoadOfferIdents();
             foreach (IParfumServiceEntity entity in new IParfumServiceEntity[] { EntityBrand, EntityAromat, EntityGender, EntityConcentree, EntityPack, EnityFlanker })
             {
