@@ -895,6 +895,24 @@ namespace RaltaTec
             _brandTranslator.Load(brandsController, LocalBrandPMField);
         }
 
+        private void loadPMIDTranslatorAromat()
+        {
+            IDataTableController aromatController = AppManager.GetDataController(LocalAromatController) as IDataTableController;
+
+            if(aromatController == null)
+            {
+                AppManager.SendMessage("Локальная таблица ароматов не найдена. Компонент 'Парфюмерный каталог' может работать с ошибками", MessageLevel.Warning);
+                return;
+            }
+            if(!aromatController.DataFields.Contains(LocalAromaPMField))
+            {
+                AppManager.SendMessage("Поле" + LocalAromaPMField + " не найдено в таблице ароматов. Компонент 'Парфюмерный каталог' может работать с ошибками", MessageLevel.Warning);
+                return;
+            }
+
+            _lineTranslator.Load(aromatController, LocalAromaPMField);
+        }
+
         private void loadPMIDTranslatorSex()
         {
             IDataTableController sexController = AppManager.GetDataController(LocalSexController) as IDataTableController;
@@ -949,6 +967,7 @@ namespace RaltaTec
         private void loadPMIDTranslatorsAll()
         {
             loadPMIDTranslatorBrand();
+            loadPMIDTranslatorAromat();
             loadPMIDTranslatorSex();
             loadPMIDTranslatorProductType();
             loadPMIDTranslatorPack();

@@ -436,9 +436,11 @@ namespace RaltaTec.Tests
                 // the perfume service needs the online service; its account check meets a closed local port
                 + "<ConfigService><ID>127</ID><DisplayName>ZenlaTo Online</DisplayName><ServiceTypeName>RaltaTec.MobilePMService, RaltaTec</ServiceTypeName></ConfigService>"
                 + "<ConfigService><ID>9</ID><DisplayName>Парфюмерия</DisplayName><ServiceTypeName>RaltaTec.ParfumService, RaltaTec</ServiceTypeName><ServiceProperties>"
-                + TestApp.Props("OfferSeviceID", "7", "LoadOfferIdentCommand", "128", "LocalProductTypeController", "145") + "</ServiceProperties></ConfigService>"
+                + TestApp.Props("OfferSeviceID", "7", "LoadOfferIdentCommand", "128", "LocalProductTypeController", "145", "LocalAromatController", "149") + "</ServiceProperties></ConfigService>"
                 + Table(144, "ProductTypes", "CREATE TABLE ProductTypes (TypeID INTEGER PRIMARY KEY, ConcPMID INT); INSERT INTO ProductTypes VALUES (2, 11)")
                 + Command(146, 0, "SELECT TypeID, ConcPMID FROM ProductTypes") + Controller(145, 146, "TypeID", "147,148") + Field(147, "TypeID", 1, "Int32") + Field(148, "ConcPMID", 1, "Int32")
+                + Table(150, "Aromats", "CREATE TABLE Aromats (AromatID INTEGER PRIMARY KEY, LinePMID INT); INSERT INTO Aromats VALUES (30, 12)")
+                + Command(151, 0, "SELECT AromatID, LinePMID FROM Aromats") + Controller(149, 151, "AromatID", "152,153") + Field(152, "AromatID", 1, "Int32") + Field(153, "LinePMID", 1, "Int32")
                 + Table(129, "OfferIdents", "CREATE TABLE OfferIdents (RowID INT, AromatID INT, ProductTypeID INT, PackID INT, Vol NUMERIC, DetailID INT); "
                     + "INSERT INTO OfferIdents VALUES (1, 30, 2, 0, 100, 0), (2, 50, 3, 0, 60, 0), (3, 30, 2, 0, 100, 0), (4, 70, 3, 0, 30, 0)")
                 + Command(128, 0, "SELECT RowID, AromatID, ProductTypeID, PackID, Vol, DetailID FROM OfferIdents")
@@ -458,6 +460,7 @@ namespace RaltaTec.Tests
             app.ExecuteServicesStartMethods(); // as the main window does when it opens: the offers' idents are read
             Assert.True(((ParfumService)app.GetService(9)).IsValidVolume("100"));
             Assert.Equal(2, ((ParfumService)app.GetService(9)).GetLocalID(11, ZenlaToItemType.conc));
+            Assert.Equal(30, ((ParfumService)app.GetService(9)).GetLocalID(12, ZenlaToItemType.line));
             // the user picks the own price list (the first of the list): its suppliers are kept in the request
             Assert.True(app.ExecuteComponentByDocument(132, 1L, 136), app.GetLogString());
             Assert.Equal(new[] { "1 1;2" }, Rows(app, "SELECT SelfOfferID, SelectedPartners FROM Requests"));
