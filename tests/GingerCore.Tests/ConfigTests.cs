@@ -130,6 +130,22 @@ namespace GingerCore.Tests
             Assert.Contains("<Gone>x</Gone>", back.SerializeString);
         }
 
+        // Values with semicolons come back whole; a string written before ';' was doubled reads as before.
+        [Fact]
+        public void KeyValueStrings_KeepSemicolonsInValues()
+        {
+            ConfigKeyValueStringCollection kv = new ConfigKeyValueStringCollection();
+            kv["Files"] = "a.csv;b.csv";
+            kv["Sep"] = ";";
+            ConfigKeyValueStringCollection back = new ConfigKeyValueStringCollection { SerializeString = kv.SerializeString };
+            Assert.Equal(new[] { "Files", "Sep" }, back.Keys);
+            Assert.Equal("a.csv;b.csv", back["Files"]);
+            Assert.Equal(";", back["Sep"]);
+            back.SerializeString = "Path=C:\\data\\;Mode=1";
+            Assert.Equal("C:\\data\\", back["Path"]);
+            Assert.Equal("1", back["Mode"]);
+        }
+
         public enum Shade { light, dark }
 
         public class Target

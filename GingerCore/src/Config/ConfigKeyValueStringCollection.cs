@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace GingerCore.Config
 {
@@ -24,7 +25,8 @@ namespace GingerCore.Config
                 if (cc > 0) sb.Append(";");
                 sb.Append(s);
                 sb.Append("=");
-                sb.Append(_dict[s]);
+                // ';' внутри значения пишется как ';;'
+                sb.Append(_dict[s].Replace(";", ";;"));
                 cc++;
             }
             return sb.ToString();
@@ -34,10 +36,11 @@ namespace GingerCore.Config
         {
             _dict.Clear();
             if (string.IsNullOrEmpty(value)) return;
-            string[] parts = value.Split(new char [] {';'}, StringSplitOptions.RemoveEmptyEntries);
+            // разделитель - одиночная ';' или последняя ';' нечётной серии, ';;' - это ';' значения
+            string[] parts = Regex.Split(value, "(?<=(?<!;)(?:;;)*);(?!;)");
             for (int i = 0; i < parts.Length; i++)
             {
-                AddPair(parts[i]);
+                AddPair(parts[i].Replace(";;", ";"));
             }
         }
 
