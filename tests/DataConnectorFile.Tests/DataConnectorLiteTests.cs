@@ -162,6 +162,10 @@ public class DataConnectorLiteTests : IDisposable
         Assert.Equal(2, loadedRows.Rows.Count);
         Assert.Equal(10.5m, loadedRows.Rows[0]["Price"]);
         Assert.Equal("Lily", loadedRows.Rows[1]["Name"]);
+
+        GingerCore.Data.DocumentsCase<IGingerDocument> docs = new GingerCore.Data.DocumentsCase<IGingerDocument>(_app, 40);
+        docs.Load(new[] { Convert.ToInt32(doc.DocumentID) });
+        Assert.Equal("Заказ 7", Assert.Single(docs).ValuesController["Title"].Value);
     }
 
     [Fact]

@@ -36,8 +36,8 @@ namespace GingerCore.Data
         }
 
         /// <summary>
-        /// For an ID not yet in the list, an empty document of DocumentTypeID is created and added
-        /// only if it exists and LoadData returns true, so a failed load leaves the list unchanged.
+        /// For an ID not yet in the list, a document of DocumentTypeID is loaded with that ID and added
+        /// only if GetDocument returns it, so a failed load leaves the list unchanged.
         /// </summary>
         public void Load(int[] ids, bool reloadIfExists = false)
         {
@@ -53,8 +53,8 @@ namespace GingerCore.Data
                 }
                 else
                 {
-                    var newItem = AppManager.DocumentCreateEmpty(DocumentTypeID);
-                    if (newItem != null && newItem.LoadData())
+                    var newItem = AppManager.GetDocument(DocumentTypeID, ids[i]);
+                    if (newItem != null)
                     {
                         Add((T)newItem);
                     }
