@@ -705,6 +705,10 @@ namespace GingerCore
         {
             using (IDataReader rdr = AppManager.ExecuteReader(SelectRowCommandID, new GingerContext(inst)))
             {
+                if (rdr == null)
+                {
+                    return;
+                }
                 Dictionary<PropertyInfo, int> mapper = DataUtils.GetPropertyReaderMapper(rdr, typeof(T), false, false, false);
                 while (rdr.Read())
                 {

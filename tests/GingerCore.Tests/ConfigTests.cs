@@ -146,6 +146,25 @@ namespace GingerCore.Tests
             Assert.Equal("1", back["Mode"]);
         }
 
+        public class Brand : IGingerItem
+        {
+            public long ItemID { get; set; }
+            public string ItemName => "Бренд";
+            public object GetValue(string propertyName) => null;
+            public object GetValue(DataField df) => null;
+        }
+
+        // An entity over commands without a row-select command leaves an item that is reset as it was.
+        [Fact]
+        public void CommandEntityWithoutRowCommand_ResetLeavesTheItem()
+        {
+            CommandEntityManager<Brand> brands = new CommandEntityManager<Brand>();
+            Assert.True(brands.SetAppManager(Load(ConfigXml), new ConfigEntityInfo { ID = 60, DisplayName = "Бренды" }));
+            Brand brand = new Brand { ItemID = 5 };
+            brands.Reset(brand);
+            Assert.False(brands.Exist(brand));
+        }
+
         public enum Shade { light, dark }
 
         public class Target
