@@ -56,7 +56,7 @@ namespace GingerCore {
 		/// </summary>
 		public override object GetCalculatedValue(GingerContext context) {
 			if (InsureStorService()) {
-				return _storService.GetProductRemains(context);
+				return _storService.GetProductRemains(context, StorID);
 			}
 			return 0;
 		}

@@ -168,6 +168,20 @@ public class DataConnectorLiteTests : IDisposable
         Assert.Equal("Заказ 7", Assert.Single(docs).ValuesController["Title"].Value);
     }
 
+    // A warehouse column of the stock service counts the units of its own warehouse.
+    [Fact]
+    public void MultiStorRemainsFieldCountsItsWarehouse()
+    {
+        Assert.True(_app.CheckDataConnectors(), _app.GetLogString());
+        Assert.True(((DataConnectorLite)_app.GetDataConnector(1)).ExecuteSQLText("CREATE TABLE Reg (ID INTEGER, RowID INT, ProductID INT, Price NUMERIC, StorID INT); INSERT INTO Reg VALUES (1, 1, 7, 2, 1), (2, 1, 7, 2, 2), (3, 1, 7, 2, 2)"));
+        _app.ConfigManager.Commands.Add(new ConfigCommand { ID = 80, DisplayName = "Остатки", DataConnectorID = 1, CommandText = "SELECT ID, RowID, ProductID, Price, StorID FROM Reg", ConfigManager = _app.ConfigManager });
+        _app.ConfigManager.Services.Add(new ConfigService { ID = 81, DisplayName = "Склады", ServiceTypeName = typeof(MultiStorService).AssemblyQualifiedName, ServiceProperties = "<Properties><SelectRegisterFreeCommandID>80</SelectRegisterFreeCommandID></Properties>", ConfigManager = _app.ConfigManager });
+        _app.LoadServices();
+        _app.GetService(81).RunStartWorkMethods();
+        DataFieldMultiStorRemains remains = new DataFieldMultiStorRemains { StorServiceID = 81, StorID = 2, FieldSet = new DataFieldSet(_app) };
+        Assert.Equal(2, remains.GetCalculatedValue(new GingerContext("ProductID", 7)));
+    }
+
     [Fact]
     public void StartReportsMissingColumnOfExistingDatabase()
     {
