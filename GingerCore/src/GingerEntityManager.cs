@@ -390,7 +390,7 @@ namespace GingerCore
         public CompaundItem[] GetItems(string propertyName, object propertyValue)
         {
             List<DataRow> foundRows = new List<DataRow>();
-            if (_controller != null)
+            if (GetTableController() != null)
             {
                 for(int r = 0; r<_controller.Table.Rows.Count; r++)
                 {

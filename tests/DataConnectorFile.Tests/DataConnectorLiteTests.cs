@@ -74,6 +74,10 @@ public class DataConnectorLiteTests : IDisposable
         DataTable stored = _app.ExecuteSelectCommand(10, new GingerContext());
         Assert.Equal(1, stored.Rows.Count);
         Assert.Equal("Rosa", stored.Rows[0]["Name"]);
+
+        GingerEntityManager goods = new GingerEntityManager();
+        Assert.True(goods.SetAppManager(_app, new ConfigEntityInfo { ID = 25, DisplayName = "Товары", DataControllerID = 20, KeyDataPropertyName = "ID", DisplayDataPropertyName = "Name" }));
+        Assert.Equal("Rosa", Assert.Single(goods.GetItems("Name", "Rosa")).DisplayName);
     }
 
     [Fact]
