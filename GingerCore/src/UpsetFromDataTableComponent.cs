@@ -59,6 +59,7 @@ namespace   GingerCore
 		/// </summary>
 		[GingerCore.Config.Configurable]
 		[PropertyDescription("Необязательное название параметра с таблицей в контексте выполнения")]
+		[PropertyDefaultValue("ImportTable")]
 		public string SourceTableName { get; set; }
 		/// <summary>
 		///    Параметр. Необязательная команда перед запуском.

@@ -144,6 +144,23 @@ public class DataConnectorLiteTests : IDisposable
         }
     }
 
+    // The upsert component with no source table name set takes the table the file import puts under "ImportTable".
+    [Fact]
+    public void UpsetComponentWithoutSourceNameTakesImportTable()
+    {
+        Assert.True(_app.CheckDataConnectors(), _app.GetLogString());
+        _app.ConfigManager.Components.Add(new ConfigGingerComponent { ID = 18, DisplayName = "Запись товаров", ComponentTypeName = typeof(UpsetFromDataTableComponent).AssemblyQualifiedName, ConfigManager = _app.ConfigManager,
+            ComponentProperties = "<Properties><InsertCommandID>12</InsertCommandID><UpdateCommandID>13</UpdateCommandID><CheckExistanceCommandID>17</CheckExistanceCommandID><KeyValueField>ID</KeyValueField></Properties>" });
+        UpsetFromDataTableComponent post = (UpsetFromDataTableComponent)_app.CreateComponent(18);
+        DataTable table = new DataTable();
+        table.Columns.Add("Name", typeof(string));
+        table.Rows.Add("Iris");
+        post.ExecuteContext.Add("ImportTable", table);
+        post.Execute();
+        Assert.True(post.ExecuteResult, _app.GetLogString());
+        Assert.Equal("Iris", _app.ExecuteSelectCommand(10, new GingerContext()).Rows[0]["Name"]);
+    }
+
     [Fact]
     public void DocumentWithRowsIsSavedAndReadBack()
     {
