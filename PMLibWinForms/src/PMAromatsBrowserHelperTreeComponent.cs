@@ -26,9 +26,10 @@ namespace PMLibWinForms
                 return GingerWinForms.Properties.Resources.folders_16;
             }
 
-            if (this._imageDict.ContainsKey(item.ItemID))
+            long sexID = _parfumService.GendersPM.Find(ValueUtils.ValueToString(item.GetValue(ImageKeyDataPropertyName)))?.id ?? 0;
+            if (this._imageDict.ContainsKey(sexID))
             {
-                return this._imageDict[item.ItemID];
+                return this._imageDict[sexID];
             }
 
             return null;

@@ -484,7 +484,12 @@ namespace PMLibWinForms.Tests
                 Assert.Equal("Объем,60.0", SelfOfferAndPerfumeScreens.Rows(define, 0, 1)[4]);
                 PMAromatHelperComponent rowCard = SelfOfferAndPerfumeScreens.All(products).OfType<PMAromatHelperComponent>().Single();
                 Assert.Equal("Chanel Chance Chanel for women", SelfOfferAndPerfumeScreens.Named<Label>(rowCard, "lblAromatName").Text);
-                Assert.Equal(new[] { "Chanel", "Dior", "Gucci" }, SelfOfferAndPerfumeScreens.All(products).OfType<TreeView>().Single().Nodes.Cast<TreeNode>().Select(n => n.Text));
+                TreeView tree = SelfOfferAndPerfumeScreens.All(products).OfType<TreeView>().Single();
+                Assert.Equal(new[] { "Chanel", "Dior", "Gucci" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                tree.Nodes[0].Expand(); // Chance and Coco Mademoiselle, female
+                tree.Nodes[1].Expand(); // Sauvage, male
+                string female = tree.Nodes[0].Nodes[0].ImageKey, male = tree.Nodes[1].Nodes[0].ImageKey;
+                Assert.True(female != "" && male != "" && female != male && tree.Nodes[0].Nodes[1].ImageKey == female, female + "|" + male);
 
                 app.ConfigMenuExec(app.ConfigManager.MenuItems.Find(333));
                 Control brands = vm.GetElementsOnLocation(VisualElementLocation.main).OfType<IVisualGingerDataBrowser>().Cast<Control>().Last();
