@@ -399,11 +399,10 @@ namespace PMLibWinForms
 			// после загрузки - проверяем, есть ли инофрмация о ПРОДУКТЕ - тогда приоритет ей
 			int aromatID = 0;
 
-			// The product's fragrance wins only when it is positive and differs from the one
-			// shown; otherwise the directly selected fragrance is used. Example: the card shows
-			// 10, the product gives 10 and the fragrance context gives 7, so aromatID becomes 7
-			// and the card switches to 7.
-			if (productAromatPMID > 0 && productAromatPMID != _currentAromatID)
+			// The product's fragrance wins whenever it is positive; otherwise the directly
+			// selected fragrance is used. Example: the card shows 10, the product gives 10 and
+			// the fragrance context gives 7, so aromatID stays 10 and the card does not change.
+			if (productAromatPMID > 0)
 				aromatID = productAromatPMID;
 			else
 				aromatID = aromatPMID;

@@ -435,8 +435,14 @@ namespace PMLibWinForms.Tests
             GingerAppManager app = SelfOfferAndPerfumeScreens.Start(Perfume
                 + SelfOfferAndPerfumeScreens.Component(300, "PMLibWinForms.ParfumAddControl, PMLibWinForms", "ParfumServiceID", "9") + SelfOfferAndPerfumeScreens.Menu(301, 3, 300)
                 + SelfOfferAndPerfumeScreens.Component(302, "PMLibWinForms.CustomControls.ParfumServiceOfferWizard2, PMLibWinForms") + SelfOfferAndPerfumeScreens.Menu(303, 3, 302)
-                + SelfOfferAndPerfumeScreens.Component(304, "PMLibWinForms.PMAromatHelperComponent, PMLibWinForms", "PMServiceID", "5", "EntityInfoAromatPM", "310", "PMAromatIDFieldName", "LinePMID")
+                + SelfOfferAndPerfumeScreens.Component(304, "PMLibWinForms.PMAromatHelperComponent, PMLibWinForms", "PMServiceID", "5", "EntityInfoAromatPM", "310", "PMAromatIDFieldName", "LinePMID",
+                    "EntityProduct", "327", "GetAromatByProductCommandID", "328")
                 + SelfOfferAndPerfumeScreens.Menu(305, 17, 304)
+                + "<ConfigDataTableController><ID>326</ID><DisplayName>Товары</DisplayName><AssemblyName>GingerCore</AssemblyName><ControllerTypeName>GingerCore.Data.TableControllerCommands</ControllerTypeName>"
+                + "<DataConnectorID>1</DataConnectorID><PrimaryKey>ProductID</PrimaryKey><LoadModel>0</LoadModel><CommandSelectID>321</CommandSelectID></ConfigDataTableController>"
+                + "<ConfigEntityInfo><ID>327</ID><DisplayName>Товар</DisplayName><EntityManagerTypeName>GingerCore.GingerEntityManager, GingerCore</EntityManagerTypeName><DataControllerID>326</DataControllerID>"
+                + "<KeyDataPropertyName>ProductID</KeyDataPropertyName><DisplayDataPropertyName>ProductName</DisplayDataPropertyName></ConfigEntityInfo>"
+                + SelfOfferAndPerfumeScreens.Command(328, 7, "SELECT LinePMID FROM PProducts WHERE ProductID = @ProductID", "ProductID:Int64")
                 + "<ConfigEntityInfo><ID>310</ID><DisplayName>Аромат PM</DisplayName><EntityManagerTypeName>GingerCore.GingerEntityManager, GingerCore</EntityManagerTypeName><DataControllerID>253</DataControllerID>"
                 + "<KeyDataPropertyName>PMID</KeyDataPropertyName><DisplayDataPropertyName>Name</DisplayDataPropertyName></ConfigEntityInfo>"
                 + SelfOfferAndPerfumeScreens.Component(306, "PMLibWinForms.ParfumDefineItemViewBrowserComponent, PMLibWinForms")
@@ -471,6 +477,9 @@ namespace PMLibWinForms.Tests
                 PMAromatHelperComponent card = Application.OpenForms.Cast<Form>().SelectMany(SelfOfferAndPerfumeScreens.All).OfType<PMAromatHelperComponent>().Single();
                 Assert.Equal(new[] { "Chanel Chance Chanel for women", "female", "2002", "France" }, new[] { "lblAromatName", "lblSex", "lblYear", "lblCountry" }.Select(n => SelfOfferAndPerfumeScreens.Named<Label>(card, n).Text));
                 Assert.Equal("Верхние ноты: pink pepper, lemon, pineapple\r\nСредние ноты: hyacinth, jasmine\r\nШлейф: patchouli, vetiver, musk", SelfOfferAndPerfumeScreens.All(card).OfType<TextBox>().Single().Text);
+                app.GlobalContextAdd("ProductID", 2); // the product's line Sauvage takes priority over the aromat 610, also on the next reload
+                app.GlobalContextRaiseChangeEvent();
+                Assert.Equal("Dior Sauvage Dior for men", SelfOfferAndPerfumeScreens.Named<Label>(card, "lblAromatName").Text);
 
                 app.ConfigMenuExec(app.ConfigManager.MenuItems.Find(324));
                 Control products = vm.GetElementsOnLocation(VisualElementLocation.main).OfType<IVisualGingerDataBrowser>().Cast<Control>().Single();
