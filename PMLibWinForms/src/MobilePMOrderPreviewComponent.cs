@@ -21,9 +21,9 @@ namespace PMLibWinForms
         [Configurable(typeof(ConfigDocument))]
         public int TargetDocumentTypeID { get; set; }
 
-        // Код команды создания заголовка конечного документа
+        // Код скалярной команды создания заголовка конечного документа, возвращающей его код
         [Configurable(typeof(ConfigCommand))]
-        [ConfigCommandMethod(CommandMethod.Insert)]
+        [ConfigCommandMethod(CommandMethod.Scalar)]
         public int CreateTargetDocTitleCommandID { get; set; }
 
         // Команда получения кода заказчика (целое число) из логина подписчика. В случае неудачи предупреждение
@@ -146,8 +146,10 @@ namespace PMLibWinForms
                 validateSubscriberCommandContext.Add(OrderDateContextName, _orderDoc.RecieveDate);
             }
 
-            // Получить заголовок уже созданного конечного документа
-            IGingerDocument tdoc = AppManager.DocumentProduceWithDialog(TargetDocumentTypeID, validateSubscriberCommandContext);
+            // Получить заголовок уже созданного конечного документа (заданной командой создания заголовка, если она указана)
+            IGingerDocument tdoc = CreateTargetDocTitleCommandID > 0
+                ? AppManager.DocumentProduceWithDialog(TargetDocumentTypeID, CreateTargetDocTitleCommandID, validateSubscriberCommandContext)
+                : AppManager.DocumentProduceWithDialog(TargetDocumentTypeID, validateSubscriberCommandContext);
             // Если заголовок не создался то выход
             if (tdoc == null)
             {

@@ -185,11 +185,16 @@ namespace PMLibWinForms.Tests
         [Fact]
         public void Subscribers_ListedAndOrderPreviewedThenImportedAsDocument()
         {
+            string[] previewProps = { "TargetDocumentTypeID", "50", "ImportRowCommandID", "53",
+                    "OrderLoginContextName", "Client", "RowOrderNameContextName", "Name", "RowOrderQuantContextName", "Qty", "RowOrderPriceContextName", "Price",
+                    "RowOrderNativeName", "OfferName", "RowOrderOfferPrice", "OfferPrice", "RowOrderPartnerID", "PartnerID" };
             GingerAppManager app = Start(Offers + Menu(90, 60)
                 + Component(60, "PMLibWinForms.MobilePMSubscribeOrderComponent, PMLibWinForms", "OfferServiceID", "1", "ImportOrderAsDocumentComponentID", "61")
-                + Component(61, "PMLibWinForms.MobilePMOrderPreviewComponent, PMLibWinForms", "TargetDocumentTypeID", "50", "ImportRowCommandID", "53",
-                    "OrderLoginContextName", "Client", "RowOrderNameContextName", "Name", "RowOrderQuantContextName", "Qty", "RowOrderPriceContextName", "Price",
-                    "RowOrderNativeName", "OfferName", "RowOrderOfferPrice", "OfferPrice", "RowOrderPartnerID", "PartnerID")
+                + Component(61, "PMLibWinForms.MobilePMOrderPreviewComponent, PMLibWinForms", previewProps)
+                // the same preview with its own title creation command
+                + Menu(92, 62) + Component(62, "PMLibWinForms.MobilePMSubscribeOrderComponent, PMLibWinForms", "OfferServiceID", "1", "ImportOrderAsDocumentComponentID", "63")
+                + Component(63, "PMLibWinForms.MobilePMOrderPreviewComponent, PMLibWinForms", previewProps.Concat(new[] { "CreateTargetDocTitleCommandID", "56" }).ToArray())
+                + Command(56, 7, "INSERT INTO Orders (Client) VALUES ('web:' || @Client); SELECT last_insert_rowid()", "Client:String")
                 + "<ConfigTableCheck><ID>49</ID><DataConnectorID>5</DataConnectorID><TableName>Orders</TableName><CreateScript>CREATE TABLE Orders (OrderID INTEGER PRIMARY KEY, Client TEXT); "
                 + "CREATE TABLE OrderRows (OrderID INT, Name TEXT, Qty INT, Price NUMERIC, OfferName TEXT, OfferPrice NUMERIC, PartnerID INT)</CreateScript></ConfigTableCheck>"
                 + "<ConfigDocument><ID>50</ID><DisplayName>Заказ клиента</DisplayName><DataConnectorID>5</DataConnectorID><PrimaryKey>OrderID</PrimaryKey><DocumentIDFieldName>OrderID</DocumentIDFieldName>"
@@ -217,6 +222,15 @@ namespace PMLibWinForms.Tests
                 Assert.Equal("Gucci Bloom EDP 30ml 3 3100 Gucci Bloom EDP 30ml 3100", Scalar(app, "SELECT Name || ' ' || Qty || ' ' || Price || ' ' || OfferName || ' ' || OfferPrice FROM OrderRows"));
                 Assert.DoesNotContain(preview, app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.main));
                 Assert.Equal("shop1", app.VisualComponentsManager.GetActiveDocument().ValuesController["Client"].Value);
+
+                app.ConfigMenuExec(app.ConfigManager.MenuItems.Find(92));
+                subscribers = app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.main).OfType<MobilePMSubscribeOrderComponent>().Single(c => c.ConfigID == 62);
+                All(subscribers).OfType<ListView>().Single().Items[0].Selected = true;
+                All(subscribers).OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Заказ").PerformClick();
+                preview = app.VisualComponentsManager.GetElementsOnLocation(VisualElementLocation.main).OfType<MobilePMOrderPreviewComponent>().Single();
+                Answering(() => All(preview).OfType<Button>().Single(b => b.Name == "btnOk").PerformClick(),
+                    f => f.DialogResult = DialogResult.OK);
+                Assert.Equal("web:shop1 1", Scalar(app, "SELECT Client || ' ' || (SELECT COUNT(*) FROM OrderRows WHERE OrderID = 2) FROM Orders WHERE OrderID = 2"));
             }
         }
 
