@@ -132,6 +132,7 @@ namespace DataServices
              FastZip fz = new FastZip();
             
              fz.Password =psw; 
+             fz.EntryEncryptionMethod = ZipEncryptionMethod.AES256;
              fz.CompressionLevel = ICSharpCode.SharpZipLib.Zip.Compression.Deflater.CompressionLevel.BEST_COMPRESSION;
              try{
                 fz.CreateZip(outputFileName,inputFileName,true,String.Empty);

@@ -141,8 +141,12 @@ namespace DataServices.Tests
                 Directory.CreateDirectory(env.Path_("db/old"));
                 File.WriteAllText(env.Path_("db/old/a.txt"), "x");
                 Assert.True(backup.CreateArchiveWithPassword(env.Path_("db"), env.Path_("db.zip"), "pw"), string.Join("; ", env.Messages));
-                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(env.Path_("db.zip")))
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(env.Path_("db.zip")) { Password = "pw" })
+                {
                     Assert.NotNull(zip.GetEntry("old/a.txt"));
+                    Assert.Equal(256, zip.GetEntry("old/a.txt").AESKeySize);
+                    Assert.Equal("x", new StreamReader(zip.GetInputStream(zip.GetEntry("old/a.txt"))).ReadToEnd());
+                }
             }
         }
 
