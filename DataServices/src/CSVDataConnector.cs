@@ -609,6 +609,8 @@ namespace DataServices
 
                     table.Rows.Add(coppyRow);
                 }
+
+                return true;
             }
 
             return false;

@@ -23,6 +23,9 @@ namespace DataServices.Tests
                 Assert.Equal(new[] { "Code", "Name" }, t.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal("Мыло|жидкое", t.Rows[0]["Name"]);
                 Assert.Equal("2", t.Rows[1]["Code"]);
+                var again = t.Clone();
+                Assert.True(env.AM.ReloadDataTable(again, env.Command(conn, CommandMethod.select, CommandSyntaxType.text, "Goods")));
+                Assert.Equal(2, again.Rows.Count);
             }
         }
 
