@@ -79,6 +79,7 @@ namespace DataServices
         {
             ExecuteResult = false;
             BalanceValue = decimal.Zero;
+            extHeadersList.Clear();
 
             if (BalanceComponentID != 0)
             {

@@ -14,9 +14,9 @@ namespace DataServices
     {
         /// <summary>
         /// Keeps lines in the order they were added; nothing in this class removes them, so each
-        /// AddExtendedHeader call adds one more line.
+        /// AddExtendedHeader call adds one more line until a derived class clears the list.
         /// </summary>
-        List<string> extHeadersList = new List<string>();
+        protected List<string> extHeadersList = new List<string>();
 
         [ConfigurableAttribute]
         [PropertyDisplayName("Название документа")]

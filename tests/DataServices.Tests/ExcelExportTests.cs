@@ -212,6 +212,7 @@ namespace DataServices.Tests
                 c.SetDocument(env.Document(new { DocID = 7, DocNum = "15", DocDate = new DateTime(2024, 3, 1), Client = "ООО Ромашка" }));
                 string file = env.ChooseFile("inv.xlsx");
                 Env.Run(c.Execute);
+                Env.Run(c.Execute); // a second run keeps a single balance line
                 Assert.Equal(79.5m, c.BalanceValue);
                 using (var p = new ExcelPackage(new FileInfo(file)))
                 {
