@@ -116,6 +116,9 @@ namespace DataServices.Tests
                     Assert.Equal(3, ws.Dimension.Rows);
                     Assert.Equal(19, ws.Cells[3, 2].GetValue<int>());
                 }
+                env.Dialogs["SelectFile"] = a => false;
+                c.Execute();
+                Assert.False(c.ExecuteResult);
             }
         }
 

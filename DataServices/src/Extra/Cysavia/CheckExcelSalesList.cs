@@ -55,9 +55,9 @@ namespace DataServices.Extra.Cysavia
                     selectedFile, selectedFile,
                     CheckWorksheetIndex, validatorList.ToArray(), CheckRowsSkip
                 );
+                ExecuteResult = true;
+                ShellUtils.OpenFile(selectedFile);
             }
-            ExecuteResult = true;
-            ShellUtils.OpenFile(selectedFile);
         }
 
 
