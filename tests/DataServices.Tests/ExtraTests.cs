@@ -156,6 +156,8 @@ namespace DataServices.Tests
                 Assert.Equal(73m, list[0].yan_summa);
                 Assert.Equal(73m, list[0].check_summa);
                 Assert.Equal(2, list[0].PaymentList.Count);
+                list.LoadCheckList();
+                Assert.Equal(2, list[0].PaymentList.Count);
                 Assert.True(list.Delete(new GingerContext("id_zak", 6)), Join(env));
                 Assert.Single(list);
                 var post = http.Requests.Last();

@@ -409,6 +409,10 @@ namespace DataServices.Extra.Cysavia
         private  void initCheckList(DataSet xlDataset)
         {
             this._checkDict.Clear();
+            foreach (YandexOrderInfo info in this)
+            {
+                info.PaymentList.Clear();
+            }
             uploadCheckList(xlDataset);
         }
 
@@ -483,6 +487,10 @@ namespace DataServices.Extra.Cysavia
             }
             string[] files = Directory.GetFiles(folder);
             this._checkDict.Clear();
+            foreach (YandexOrderInfo info in this)
+            {
+                info.PaymentList.Clear();
+            }
             this.AppManager.WaitBegin("Загрузка файлов Яндекса");
             try
             {
