@@ -180,6 +180,11 @@ namespace DataServices.Tests
                 File.WriteAllText(env.ChooseFile("wb.txt"), "Заказ\tВыплата\tЛогистика\n900\t800.4\t100\n");
                 list.LoadCheckList();
                 Assert.Equal(701m, list[0].wb_summa_pay);
+                Directory.CreateDirectory(env.Path_("wb"));
+                File.Copy(env.Path_("wb.txt"), env.Path_("wb/wb.txt"));
+                env.Dialogs["SelectFolder"] = a => { a[0] = env.Path_("wb"); return true; };
+                list.LoadCheckFolder();
+                Assert.Equal(701m, list[0].wb_summa_pay);
                 list[0].selected = true;
                 list.MarkSelectedChecked();
                 var post = http.Requests.Single(r => r.Method == "POST");

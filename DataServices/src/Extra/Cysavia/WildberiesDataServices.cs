@@ -508,6 +508,11 @@ namespace DataServices.Extra.Cysavia
 
             string[] files = Directory.GetFiles(path);
             this._checkDict.Clear();
+            foreach(WBOrderInfo item in this)
+            {
+                item.wb_summa = 0m;
+                item.wb_summa_logist = 0m;
+            }
             AppManager.WaitBegin("Загрузка файлов WB");
             try
             {
