@@ -105,7 +105,7 @@ namespace DataServices
                 string htmlInfo = new StreamReader(stream, encode).ReadToEnd();
                 exc.Response.Close();
                 stream.Close();
-                return htmlInfo;
+                throw new System.Net.WebException(htmlInfo, exc);
             }
         }
     }

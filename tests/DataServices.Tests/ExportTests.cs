@@ -80,6 +80,19 @@ namespace DataServices.Tests
         }
 
         [Fact]
+        public void HttpLinkAnsweredWithAnErrorStatusFails()
+        {
+            using (var env = new Env())
+            using (var http = new HttpStub((r, body) => "нет страницы", 404))
+            {
+                var c = env.Component<HttpLinkExecuteComponent>(new { Link = http.Url + "run" });
+                c.Execute();
+                Assert.False(c.ExecuteResult);
+                Assert.Contains(env.Messages, m => m.Contains("нет страницы"));
+            }
+        }
+
+        [Fact]
         public void QueryIsExportedToExcelAndUploadedByFtp()
         {
             using (var env = new Env())

@@ -16,7 +16,7 @@ namespace DataServices.Tests
         public readonly List<(string Method, string Path, WebHeaderCollection Headers, string Body)> Requests = new List<(string, string, WebHeaderCollection, string)>();
         public readonly string Url = "http://127.0.0.1:" + FreePort() + "/";
 
-        public HttpStub(Func<HttpListenerRequest, string, string> reply)
+        public HttpStub(Func<HttpListenerRequest, string, string> reply, int status = 200)
         {
             _listener.Prefixes.Add(Url);
             _listener.Start();
@@ -31,6 +31,7 @@ namespace DataServices.Tests
                     headers.Add(ctx.Request.Headers);
                     lock (Requests) Requests.Add((ctx.Request.HttpMethod, ctx.Request.Url.PathAndQuery, headers, body));
                     byte[] answer = Encoding.UTF8.GetBytes(reply(ctx.Request, body) ?? "");
+                    ctx.Response.StatusCode = status;
                     ctx.Response.ContentType = "text/plain; charset=utf-8";
                     ctx.Response.OutputStream.Write(answer, 0, answer.Length);
                     ctx.Response.Close();
