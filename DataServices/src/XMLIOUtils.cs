@@ -35,17 +35,17 @@ namespace DataServices
             var serializer = new XmlSerializer(typeof (TType));
             var settings = new XmlWriterSettings {Indent = true, Encoding = encoding};
 
-            using (var stream = XmlWriter.Create(fileName, settings))
+            try
             {
-                try
+                using (var stream = XmlWriter.Create(fileName, settings))
                 {
                     serializer.Serialize(stream, sourceObject);
                 }
-                catch (Exception ex)
-                {
-                    error = ex.Message;
-                    return false;
-                }
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
             }
 
             return true;

@@ -143,6 +143,16 @@ namespace DataServices.Tests
         }
 
         [Fact]
+        public void XmlSerializeIntoAMissingFolderReturnsFalseWithTheError()
+        {
+            using (var env = new Env())
+            {
+                Assert.False(XMLIOUtils.Serialize(new[] { "Мыло" }, env.Path_("none/goods.xml"), out string error));
+                Assert.NotEmpty(error);
+            }
+        }
+
+        [Fact]
         public void BackupServiceStartsAndArchivesTheSubfoldersWithPassword()
         {
             using (var env = new Env())
