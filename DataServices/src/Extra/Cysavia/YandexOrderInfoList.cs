@@ -409,11 +409,16 @@ namespace DataServices.Extra.Cysavia
         private  void initCheckList(DataSet xlDataset)
         {
             this._checkDict.Clear();
+            clearPayments();
+            uploadCheckList(xlDataset);
+        }
+
+        private void clearPayments()
+        {
             foreach (YandexOrderInfo info in this)
             {
                 info.PaymentList.Clear();
             }
-            uploadCheckList(xlDataset);
         }
 
 
@@ -487,10 +492,7 @@ namespace DataServices.Extra.Cysavia
             }
             string[] files = Directory.GetFiles(folder);
             this._checkDict.Clear();
-            foreach (YandexOrderInfo info in this)
-            {
-                info.PaymentList.Clear();
-            }
+            clearPayments();
             this.AppManager.WaitBegin("Загрузка файлов Яндекса");
             try
             {
