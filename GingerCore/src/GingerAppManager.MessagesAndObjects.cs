@@ -682,7 +682,7 @@ namespace GingerCore
                         ValueControllerSet vSet = new ValueControllerSet(fieldSet);
                         if (VisualComponentsManager.ExecuteValuesDialog(vSet, configController.DisplayName, configController.Description, InputDialogType.setParams))
                         {
-                            return GetDataController(configController, vSet.GetContext(), null, true);
+                            return GetDataController(configController, vSet.GetContext(), listener, true);
                         }
                         return null;
                     }

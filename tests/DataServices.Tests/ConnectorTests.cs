@@ -88,6 +88,13 @@ namespace DataServices.Tests
                 Assert.True(c.LoadData(), string.Join("; ", env.Messages));
                 Assert.Equal(2, c.Table.Rows.Count);
                 Assert.Equal("Паста", c.Table.Rows[1]["Name"]);
+
+                // an on-request controller asks its parameters and keeps the caller's listener
+                int onRequest = env.TableController<HttpDataTableController>(conn, env.Command(conn, CommandMethod.select, CommandSyntaxType.webXML, "goods", "Stor"), env.Fields("Code", "Name"), new { XMLRootNode = "list" });
+                env.AM.ConfigManager.DataTableControllers.Find(onRequest).LoadModel = DataLoadModel.onRequest;
+                var listener = Env.Fake<IDataControllerListener>(new System.Collections.Generic.Dictionary<string, System.Func<object[], object>>());
+                var r = env.AM.GetDataController(onRequest, listener);
+                Assert.Contains(listener, env.AM.ListenersManager.GetListeners(r));
             }
         }
 
