@@ -99,6 +99,8 @@ namespace DataServices
                 }
                 catch (Exception exc)
                 {
+                    (exc as WebException)?.Response?.Close();
+                    AppManager.WaitEnd();
                     this.AppManager.SendMessage(exc.Message, this.GetDisplayName(), MessageLevel.Error, false, false);
                 }
             }

@@ -41,6 +41,14 @@ namespace DataServices.Tests
                 Assert.Equal("Мыло", (string)JArray.Parse(request.Body)[0]["ProductName"]);
                 Assert.Contains("принято", env.Messages);
             }
+            using (var env = new Env())
+            using (var http = new HttpStub((r, body) => "ошибка", 500))
+            {
+                var c = env.Component<JSONExportQueryComponent>(new { SelectCommandID = env.CsvSelect("Goods", Goods), HttpUploadAdress = http.Url + "upload" });
+                c.Execute();
+                Assert.False(c.ExecuteResult);
+                Assert.False(env.AM.IsBusy);
+            }
         }
 
         [Fact]
