@@ -415,6 +415,10 @@ namespace GingerCore
 
         public CompaundItem[] GetItems()
         {
+            if(GetTableController() == null)
+            {
+                return new CompaundItem[0];
+            }
             List<CompaundItem> items = new List<CompaundItem>(GetTableController().Table.Rows.Count);
             for(int r = 0; r<_controller.Table.Rows.Count; r++)
             {

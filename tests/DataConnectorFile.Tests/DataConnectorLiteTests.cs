@@ -78,6 +78,9 @@ public class DataConnectorLiteTests : IDisposable
         GingerEntityManager goods = new GingerEntityManager();
         Assert.True(goods.SetAppManager(_app, new ConfigEntityInfo { ID = 25, DisplayName = "Товары", DataControllerID = 20, KeyDataPropertyName = "ID", DisplayDataPropertyName = "Name" }));
         Assert.Equal("Rosa", Assert.Single(goods.GetItems("Name", "Rosa")).DisplayName);
+        GingerEntityManager unbound = new GingerEntityManager();
+        Assert.True(unbound.SetAppManager(_app, new ConfigEntityInfo { ID = 26, DisplayName = "Без данных", KeyDataPropertyName = "ID" }));
+        Assert.Empty(unbound.GetItems());
     }
 
     [Fact]
