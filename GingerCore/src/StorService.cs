@@ -321,7 +321,7 @@ namespace GingerCore
     public ConfigTestingResult[] TestConfig(GingerAppManager appManager, ConfigItem config)
     {
       var result = new List<ConfigTestingResult>();
-      if (!AppManager.CheckCommandAvailable(ActualityCheckDateCommand, false))
+      if (!appManager.CheckCommandAvailable(ActualityCheckDateCommand, false))
         result.Add(new ConfigTestingResult(MessageLevel.warning, config, "Рекомендуется установить команду получения актуальной даты остатков"));
       return result.ToArray();
     }
