@@ -11,7 +11,7 @@ namespace DataServices.HTTP
 {
     public class HttpConnector : IGingerService, ITestable
     {
-        public static readonly HttpClient HttpClient = new HttpClient();
+        public readonly HttpClient HttpClient = new HttpClient();
 
         private static readonly object HeadersLock = new object();
 
